@@ -1,0 +1,6 @@
+namespace Work_Hub.Helpers
+{
+    internal class ApiHelper
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace Work_Hub.Interfaces;
+
+public interface IHasUnsavedChanges
+{
+    bool HasUnsavedChanges { get; }
+}
