@@ -1,0 +1,257 @@
+// Stand-in for Stimulsoft Reports (Stimulsoft.Report): not the real library, which no registry serves.
+// StiReport keeps the pages, data sources and business objects that the project's report classes set up;
+// Render() evaluates the GetValue events of the texts page by page (it lays out and draws nothing), and
+// Print, Show and ExportDocument need the real engine, so they say so.
+using System.Collections;
+using System.Globalization;
+using System.Reflection;
+using Stimulsoft.Report.BarCodes;
+using Stimulsoft.Report.Components;
+using Stimulsoft.Report.Dictionary;
+using Stimulsoft.Report.Engine;
+using Stimulsoft.Report.Events;
+using Stimulsoft.Report.Print;
+
+namespace Stimulsoft.Report
+{
+    public enum StiExportFormat { Pdf, Excel2007, Word2007 }
+
+    public enum StiReportLanguageType { CSharp, VB }
+
+    public enum StiReportUnitType { Centimeters, Inches, Millimeters, HundredthsOfInch }
+
+    public class StiStyle { }
+
+    public class StiPagesCollection : List<StiPage> { }
+
+    public class StiReport
+    {
+        private readonly Dictionary<string, object> _businessObjects = new(StringComparer.OrdinalIgnoreCase);
+
+        public StiPagesCollection Pages { get; } = new StiPagesCollection();
+        public StiPagesCollection RenderedPages { get; } = new StiPagesCollection();
+        public StiDataCollection DataSources { get; } = new StiDataCollection();
+        public StiPrinterSettings PrinterSettings { get; set; } = new StiPrinterSettings();
+        public StiEngineVersion EngineVersion { get; set; } = StiEngineVersion.EngineV2;
+        public StiReportUnitType ReportUnit { get; set; } = StiReportUnitType.Centimeters;
+        public StiReportLanguageType ScriptLanguage { get; set; } = StiReportLanguageType.CSharp;
+        public string ReportName { get; set; } = "";
+        public string ReportAlias { get; set; } = "";
+        public bool NeedsCompiling { get; set; }
+        public string[] ReferencedAssemblies { get; set; } = Array.Empty<string>();
+        public bool IsRendered { get; private set; }
+
+        public int PageNumber { get; private set; }
+        public int TotalPageCount { get; private set; }
+        public string PageNofM => string.Format(CultureInfo.InvariantCulture, "Page {0} of {1}", PageNumber, TotalPageCount);
+
+        public event EventHandler EndRender;
+
+        /// <summary>Registers an object whose members the report's business objects read by name.</summary>
+        public void RegBusinessObject(string category, string name, object value)
+        {
+            _businessObjects[name] = value;
+        }
+
+        public object GetBusinessObject(string name) =>
+            _businessObjects.TryGetValue(name, out var value) ? value : null;
+
+        /// <summary>Evaluates every text of every page; the pages themselves are the rendered pages.</summary>
+        public void Render()
+        {
+            RenderedPages.Clear();
+            TotalPageCount = Pages.Count;
+            var deferred = new List<(StiText text, StiGetValue getValue)>();
+            for (int i = 0; i < Pages.Count; i++)
+            {
+                PageNumber = i + 1;
+                Evaluate(Pages[i], deferred);
+                RenderedPages.Add(Pages[i]);
+            }
+            foreach (var (text, getValue) in deferred)
+                text.Text = getValue(text);
+            IsRendered = true;
+            EndRender?.Invoke(this, EventArgs.Empty);
+        }
+
+        private static void Evaluate(StiContainer container, List<(StiText, StiGetValue)> deferred)
+        {
+            foreach (var component in container.Components)
+            {
+                if (component is StiText text)
+                {
+                    var e = new StiGetValueEventArgs { Value = text.Text };
+                    text.InvokeGetValue(e);
+                    text.Text = e.Value;
+                    if (e.StoreToPrinted && text.EndValue != null) deferred.Add((text, text.EndValue));
+                }
+                else if (component is StiContainer inner)
+                {
+                    Evaluate(inner, deferred);
+                }
+            }
+        }
+
+        public void InvokeRefreshViewer() { }
+
+        public void Print() => Print(PrinterSettings.ShowDialog);
+
+        public void Print(bool showPrintDialog) =>
+            throw new NotSupportedException("Printing needs the Stimulsoft Reports engine; this build has its stand-in.");
+
+        public void Show() =>
+            throw new NotSupportedException("The report viewer needs the Stimulsoft Reports engine; this build has its stand-in.");
+
+        public void ExportDocument(StiExportFormat format, string fileName) =>
+            throw new NotSupportedException("Export to " + format + " needs the Stimulsoft Reports engine; this build has its stand-in.");
+
+        public string ToString(object sender, object value, bool allowExcelCheck) =>
+            value == null || value is DBNull ? "" : Convert.ToString(value, CultureInfo.CurrentCulture);
+
+        public static object ChangeType(object value, Type conversionType, bool convertNulls)
+        {
+            if (value == null || value is DBNull)
+            {
+                if (!convertNulls) return null;
+                if (conversionType == typeof(string)) return "";
+                return conversionType.IsValueType ? Activator.CreateInstance(conversionType) : null;
+            }
+            if (conversionType.IsInstanceOfType(value)) return value;
+            var target = Nullable.GetUnderlyingType(conversionType) ?? conversionType;
+            return Convert.ChangeType(value, target, CultureInfo.CurrentCulture);
+        }
+    }
+}
+
+namespace Stimulsoft.Report.Engine
+{
+    public enum StiEngineVersion { EngineV1, EngineV2 }
+}
+
+namespace Stimulsoft.Report.Events
+{
+    public class StiGetValueEventArgs : EventArgs
+    {
+        public string Value { get; set; }
+        public bool StoreToPrinted { get; set; }
+    }
+
+    public delegate void StiGetValueEventHandler(object sender, StiGetValueEventArgs e);
+}
+
+namespace Stimulsoft.Report.Print
+{
+    public class StiPrinterSettings
+    {
+        public string PrinterName { get; set; } = "";
+        public bool ShowDialog { get; set; } = true;
+    }
+}
+
+namespace Stimulsoft.Report.Export { internal static class NamespaceMarker { } }
+namespace Stimulsoft.Report.Dialogs { internal static class NamespaceMarker { } }
+namespace Stimulsoft.Report.Chart { internal static class NamespaceMarker { } }
+namespace Stimulsoft.Report.Chart.Geoms { internal static class NamespaceMarker { } }
+namespace Stimulsoft.Report.Table { internal static class NamespaceMarker { } }
+namespace Stimulsoft.Report.Components.DragDrop { internal static class NamespaceMarker { } }
+
+namespace Stimulsoft.Report.Dictionary
+{
+    public class StiDataColumn
+    {
+        public StiDataColumn(string nameInSource, string name, string alias, Type type, string key = null)
+        {
+            NameInSource = nameInSource; Name = name; Alias = alias; Type = type; Key = key;
+        }
+
+        public string NameInSource { get; set; }
+        public string Name { get; set; }
+        public string Alias { get; set; }
+        public Type Type { get; set; }
+        public string Key { get; set; }
+    }
+
+    public class StiDataColumnsCollection : List<StiDataColumn> { }
+
+    public class StiDataSource
+    {
+        public StiDataSource(string nameInSource, string name, string alias, string key)
+        {
+            NameInSource = nameInSource; Name = name; Alias = alias; Key = key;
+        }
+
+        public string NameInSource { get; set; }
+        public string Name { get; set; }
+        public string Alias { get; set; }
+        public string Key { get; set; }
+        public StiDataColumnsCollection Columns { get; } = new StiDataColumnsCollection();
+
+        /// <summary>The rows (a DataTable, or any list of objects) and the current one.</summary>
+        public object Data { get; set; }
+        public int Position { get; set; }
+
+        public object this[string column] => StiMemberReader.Read(StiMemberReader.Current(Data, Position), column);
+    }
+
+    public class StiDataTableSource : StiDataSource
+    {
+        public StiDataTableSource(string nameInSource, string name, string alias, string key)
+            : base(nameInSource, name, alias, key) { }
+    }
+
+    public class StiDataCollection : List<StiDataSource> { }
+
+    public class StiBusinessObject
+    {
+        public StiBusinessObject(string category, string name, string alias, string key)
+        {
+            Category = category; Name = name; Alias = alias; Key = key;
+        }
+
+        public string Category { get; set; }
+        public string Name { get; set; }
+        public string Alias { get; set; }
+        public string Key { get; set; }
+        public StiDataColumnsCollection Columns { get; } = new StiDataColumnsCollection();
+        public StiBusinessObjectsCollection BusinessObjects { get; } = new StiBusinessObjectsCollection();
+
+        /// <summary>The object (or list of objects) that this business object reads; Position picks the current one.</summary>
+        public object BusinessObjectValue { get; set; }
+        public int Position { get; set; }
+
+        public object this[string column] =>
+            StiMemberReader.Read(StiMemberReader.Current(BusinessObjectValue, Position), column);
+    }
+
+    public class StiBusinessObjectsCollection : List<StiBusinessObject> { }
+
+    /// <summary>Reads a column by name from a DataRow, a dictionary or an object's property or field.</summary>
+    internal static class StiMemberReader
+    {
+        public static object Current(object data, int position)
+        {
+            if (data is System.Data.DataTable table)
+                return position >= 0 && position < table.Rows.Count ? table.Rows[position] : null;
+            if (data is IList list && data is not string)
+                return position >= 0 && position < list.Count ? list[position] : null;
+            return data;
+        }
+
+        public static object Read(object item, string column)
+        {
+            switch (item)
+            {
+                case null: return null;
+                case System.Data.DataRow row:
+                    return row.Table.Columns.Contains(column) ? row[column] : null;
+                case IDictionary dictionary:
+                    return dictionary.Contains(column) ? dictionary[column] : null;
+            }
+            const BindingFlags flags = BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase;
+            var type = item.GetType();
+            var property = type.GetProperty(column, flags);
+            if (property != null) return property.GetValue(item);
+            return type.GetField(column, flags)?.GetValue(item);
+        }
+    }
+}
