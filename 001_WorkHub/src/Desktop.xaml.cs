@@ -14,12 +14,10 @@ using System.Windows.Threading;
 using Work_Hub.Controls;
 using Work_Hub.Tools;
 using Work_Hub.Models;
-using Work_Hub.Models.Common;
 using Work_Hub.Helpers;
 using Work_Hub.Services;
 using System.Threading.Tasks;
 using Stimulsoft.Report;
-using Work_Hub.Report.reportform;
 using Microsoft.Win32;
 
 namespace Work_Hub
@@ -442,7 +440,7 @@ namespace Work_Hub
         {
             try
             {
-                Work_Hub.Windows.Setting.ExpiringDocumentsPopupWindow.ShowIfNeeded(this, force: false);
+                Work_Hub.Windows.Setting.ExpiringDocumentsPopupWindow.ShowIfNeeded(this, atStartup: false);
                 // Refresh the card's count after going through the popup.
                 LoadDashboardData();
             }

@@ -10,8 +10,6 @@ using Work_Hub.Controls;
 using Work_Hub.Interfaces;
 using Work_Hub.Models;
 using Work_Hub.Data;
-using ThemeService = Work_Hub.Services.ThemeService; // Alias للـ ThemeService
-using DataTableService = Work_Hub.Services.DataTableService; // Alias للـ DataTableService
 
 using Work_Hub.Helpers;
 using Work_Hub.Services;
@@ -115,6 +113,8 @@ namespace Work_Hub
             App.Language = ((obj != null) ? Convert.ToInt32(obj) : 1);
             InitializeWindow();
             InitTour();
+            Closed += (s, e) => { ShutdownDashboardLive(); DropProDash(); };
+            lblVersion.Text = "v" + System.Reflection.Assembly.GetExecutingAssembly().GetName().Version?.ToString(3);
             LoadTheme();
             Loadlogo();
             // Ctrl+F12 = فتح نافذة الإبلاغ

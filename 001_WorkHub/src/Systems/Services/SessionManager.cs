@@ -110,6 +110,8 @@ namespace Work_Hub.Services
         {
             try
             {
+                // يلغي اشتراكات الخمول ويوقف المراقبة ويصفّر علامة الخروج، فيعمل الخروج التالي بعد الدخول من جديد
+                Shutdown();
                 IdleWatcher.Instance.Stop();
 
                 App.UserCode = 0;

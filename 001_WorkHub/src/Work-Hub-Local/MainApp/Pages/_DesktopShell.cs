@@ -4,7 +4,6 @@ using System.Windows.Media;
 using System.Windows.Threading;
 using Work_Hub.Controls;
 using Work_Hub.Data;
-using Work_Hub.Forms;
 using Work_Hub.Models;
 
 namespace Work_Hub;
