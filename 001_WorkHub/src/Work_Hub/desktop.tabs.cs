@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Windows;
@@ -77,8 +76,9 @@ namespace Work_Hub
             foreach (var t in _tabs) t.Host.Visibility = t == tab ? Visibility.Visible : Visibility.Collapsed;
             welcomeScreen.Visibility = Visibility.Collapsed;
             proDashHost.Visibility = Visibility.Collapsed;
+            if (_proDash != null) _proDash.Visibility = Visibility.Collapsed;
             pageContainer.Visibility = Visibility.Visible;
-            if (tab.ThemedDark != App.IsDarkMode) ApplyThemeToPage(tab);
+            if (tab.ThemedDark != App.IsDarkMode) ApplyThemeToPage(tab, App.IsDarkMode);
             string title = App.Language == 0 ? tab.TitleAr : tab.TitleEn;
             lblPageTitle.Text = title;
             lblBreadcrumb.Text = (App.Language == 0 ? "الرئيسية > " : "Home > ") + title;
@@ -121,12 +121,13 @@ namespace Work_Hub
         /// <summary>الصفحة التي تخفي نفسها (زر التصغير) تُصغَّر إلى تبويبها ويظهر ما تحتها</summary>
         private void HookMinimize(UserControl page, PageTab tab)
         {
-            DependencyPropertyDescriptor.FromProperty(UIElement.VisibilityProperty, typeof(UIElement)).AddValueChanged(page, (s, e) =>
+            page.IsVisibleChanged += (s, e) =>
             {
+                // إخفاء التبويب نفسه لا يغيّر Visibility الصفحة؛ الصفحة وحدها تضبطها على Collapsed
                 if (page.Visibility == Visibility.Visible || tab.Page != page || !_tabs.Contains(tab)) return;
                 page.Visibility = Visibility.Visible;
                 if (_activeTab == tab) GoToWelcome();
-            });
+            };
         }
 
         /// <summary>يعتمد أي تعديل معلّق في جداول الصفحة قبل مغادرتها</summary>
@@ -203,7 +204,12 @@ namespace Work_Hub
                 try
                 {
                     _proDash = new Work_Hub.Dashboard.ProDashboardPage(f => DashAllowed(f), App.IsDarkMode);
-                    _proDash.LoadFailed += ex => Dispatcher.BeginInvoke(new Action(() => { _proDashOn = false; DropProDash(); ShowHomeDashboard(); }));
+                    _proDash.LoadFailed += ex => Dispatcher.BeginInvoke(new Action(() =>
+                    {
+                        _proDashOn = false;
+                        DropProDash();
+                        if (_activeTab == null) ShowHomeDashboard(); else UpdateDashSwitchText();
+                    }));
                     _proDash.ClassicRequested += () => { _proDashOn = false; ShowHomeDashboard(); };
                     _proDash.OpenRequested += (form, status) => Dispatcher.BeginInvoke(new Action(() =>
                     {
@@ -274,18 +280,18 @@ namespace Work_Hub
 
         private void ApplyThemeToOpenPages(bool isDarkMode)
         {
-            foreach (var tab in _tabs) ApplyThemeToPage(tab);
+            foreach (var tab in _tabs) ApplyThemeToPage(tab, isDarkMode);
         }
 
-        private static void ApplyThemeToPage(PageTab tab)
+        private static void ApplyThemeToPage(PageTab tab, bool isDarkMode)
         {
             try
             {
-                if (tab.Page is IThemeable th) th.ApplyTheme(App.IsDarkMode);
-                else tab.Page?.GetType().GetMethod("ApplyTheme", new[] { typeof(bool) })?.Invoke(tab.Page, new object[] { App.IsDarkMode });
+                if (tab.Page is IThemeable th) th.ApplyTheme(isDarkMode);
+                else tab.Page?.GetType().GetMethod("ApplyTheme", new[] { typeof(bool) })?.Invoke(tab.Page, new object[] { isDarkMode });
             }
             catch { }
-            tab.ThemedDark = App.IsDarkMode;
+            tab.ThemedDark = isDarkMode;
         }
 
         /// <summary>اللوجو المحفوظ على خادم الملفات (مسار يبدأ بـ /) يُنزَّل إلى الذاكرة</summary>
