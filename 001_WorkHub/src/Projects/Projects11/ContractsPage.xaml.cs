@@ -172,7 +172,7 @@ namespace Work_Hub.Projects.Projects11
             if (_c == null) return;
             try
             {
-                var exec = ContractData.Executed(_c.Code);
+                var exec = ContractData.Executed(_c.Code, null);
                 var last = ContractData.LastApprovedLines(_c.Code);
                 DataTable dt = DatabaseHelper.ExecuteQuery(
                     $@"SELECT * FROM contract_boq_items WHERE contract_code = N'{ContractSchema.S(_c.Code)}' AND ISNULL(is_deleted,0)=0
@@ -196,7 +196,7 @@ namespace Work_Hub.Projects.Projects11
                         Rate = ContractSchema.D(r["unit_rate"]),
                         RevAmt = ContractSchema.D(r["revised_amount"]),
                         Exec = exec.TryGetValue(code, out var e) ? e : 0,
-                        Claimed = last.TryGetValue(code, out var lc) ? lc.Claimed : 0,
+                        Claimed = last.TryGetValue(code, out var lc) ? lc.qty : 0,
                         Source = source,
                         VoCode = vo,
                         SourceD = source == "vo" ? L("أمر تغيير ", "VO ") + vo : vo.Length > 0 ? L("معدّل بـ ", "Changed by ") + vo : L("العقد", "Contract")
@@ -463,9 +463,9 @@ namespace Work_Hub.Projects.Projects11
                 if (TenderFormula.TryEval(l.RateText) == null || (l.ChangeType != "omit" && TenderFormula.TryEval(l.NewQtyText) == null))
                     return L("قيمة غير صحيحة في السطر «" + l.Desc + "»", "Invalid value in line \"" + l.Desc + "\"");
                 if (l.NewQty < 0) return L("الكمية لا تكون سالبة", "Quantity cannot be negative");
-                if (l.ChangeType != "add" && consumed.TryGetValue(l.ItemCode, out var lc) && l.NewQty < lc.Claimed)
-                    return L($"البند «{l.Desc}» مستخلص منه {lc.Claimed:N2} — لا يمكن أن تقل كميته عن ذلك",
-                        $"\"{l.Desc}\" has {lc.Claimed:N2} already claimed — its quantity cannot go below that");
+                if (l.ChangeType != "add" && consumed.TryGetValue(l.ItemCode, out var lc) && l.NewQty < lc.qty)
+                    return L($"البند «{l.Desc}» مستخلص منه {lc.qty:N2} — لا يمكن أن تقل كميته عن ذلك",
+                        $"\"{l.Desc}\" has {lc.qty:N2} already claimed — its quantity cannot go below that");
             }
             if (_lines.Where(l => l.ChangeType != "add").GroupBy(l => l.ItemCode).Any(g => g.Count() > 1))
                 return L("نفس بند العقد مكرر في الأمر", "The same contract item appears twice");
@@ -517,7 +517,7 @@ namespace Work_Hub.Projects.Projects11
                         old_qty={Nz(l.ChangeType == "add" ? 0 : l.OldQty)}, new_qty={Nz(l.NewQty)}, delta_amount={Nz(l.Delta)}";
                     if (l.Code.Length == 0)
                     {
-                        l.Code = ContractSchema.Code("VOL-", ++n);
+                        l.Code = ContractSchema.Code("VOL-", ++n, 5);
                         sb.AppendLine($@"INSERT INTO contract_vo_lines (code, vo_code, contract_code, item_code, change_type, section_name, item_desc, unit_text, unit_rate, old_qty, new_qty, delta_amount, notes,
                             is_deleted, company_id, created_by, created_date, Iding, pc_nm)
                             VALUES (N'{l.Code}', N'{Esc(vc)}', N'{Esc(_c.Code)}', N'{Esc(l.ChangeType == "add" ? "" : l.ItemCode)}', N'{Esc(l.ChangeType)}', N'{Esc(l.Section.Trim())}', N'{Esc(l.Desc.Trim())}',
@@ -567,7 +567,7 @@ namespace Work_Hub.Projects.Projects11
                         string sec = l.Section.Trim().Length > 0 ? l.Section.Trim() : L("أوامر التغيير", "Variations");
                         var existing = _items.FirstOrDefault(i => i.Section.Equals(sec, StringComparison.OrdinalIgnoreCase));
                         int sn = existing != null ? existing.SectionNo : (newSect.TryGetValue(sec, out var exist2) ? exist2 : (newSect[sec] = ++sect));
-                        string code = ContractSchema.Code("CBI-", ++bi);
+                        string code = ContractSchema.Code("CBI-", ++bi, 5);
                         decimal rev = Math.Round(l.NewQty * l.Rate, 2);
                         sb.AppendLine($@"INSERT INTO contract_boq_items (code, contract_code, section_no, section_name, sort_order, line_ref, drawing_ref, item_desc, spec_text, unit_text, is_lump_sum,
                             orig_qty, revised_qty, unit_rate, orig_amount, revised_amount, est_cost_rate, source, vo_code, notes, is_deleted, company_id, created_by, created_date, Iding, pc_nm)

@@ -470,7 +470,7 @@ namespace Work_Hub.Projects.Projects11
                 rows.Add(new[] { "", "", "", "", "", "", "", L("الإجمالي", "Total"), t.gross.ToString("0.00", Inv), "", "", "" });
                 rows.Add(new[] { "", "", "", "", "", "", "", L("الخصم", "Discount"), t.discount.ToString("0.00", Inv), "", "", "" });
                 rows.Add(new[] { "", "", "", "", "", "", "", L("الصافي", "Net"), t.net.ToString("0.00", Inv), "", "", "" });
-                Work_Hub.Helpers.ExcelImportHelper.WriteTemplate(dlg.FileName, (L("تحليل السعر", "Price Analysis"), headers, rows));
+                Work_Hub.Helpers.ExcelImportHelper.WriteTemplate(dlg.FileName, new[] { (L("تحليل السعر", "Price Analysis"), headers, rows) });
                 UpdateStatus(L("✅ تم التصدير: ", "✅ Exported: ") + dlg.FileName, true);
             }
             catch (Exception ex) { UpdateStatus(ex.Message, false); }
@@ -585,7 +585,7 @@ namespace Work_Hub.Projects.Projects11
                         material_cost=0, labor_cost=0, equipment_cost=0, subcontract_cost={Dec(Math.Round(qty * est, 2))}, item_status=N'{status2}', wbs=N'{Esc(Cut($"{row.SectionNo}.{pos}", 30))}'";
                     if (row.Code.Length == 0)
                     {
-                        row.Code = ContractSchema.Code("BOQ-", ++bseq);
+                        row.Code = ContractSchema.Code("BOQ-", ++bseq, 4);
                         sql.AppendLine($@"INSERT INTO pricing_boq (code, quote_code, section_no, section_name, sort_order, line_ref, drawing_ref, item_desc, spec_text, unit_text,
                             quantity, sell_rate, sell_formula, est_cost_rate, is_lump_sum, unit_price, total_price, direct_cost, material_rate, labor_rate, equipment_rate,
                             subcontract_rate, waste_pct, material_cost, labor_cost, equipment_cost, subcontract_cost, item_status, wbs, item_code, category_code, unit_code, notes,

@@ -153,7 +153,7 @@ namespace Work_Hub.Projects.Projects3
             {
                 var sfd = new SaveFileDialog { Filter = "Excel (*.xlsx)|*.xlsx", FileName = "WorkHub_Projects_Budget_Template.xlsx" };
                 if (sfd.ShowDialog() != true) return;
-                ExcelImportHelper.WriteTemplate(sfd.FileName,
+                ExcelImportHelper.WriteTemplate(sfd.FileName, new[] {
                     // 1- Projects
                     ("1-Projects", new[] { "Project Ref", "Project Name (EN)", "Project Name (AR)", "Client", "Start Date", "End Date", "Contract Value (QAR)", "Monthly Labour Budget (QAR)", "Project Manager (Employee No.)", "Pilot Project (Y/N)", "Notes" },
                         new List<string[]> { new[] { "P0001", "Head Office Maintenance", "صيانة المقر الرئيسي", "Client name", "2026-01-01", "2028-12-31", "", "150000", "DS0001", "N", "" } }),
@@ -165,7 +165,7 @@ namespace Work_Hub.Projects.Projects3
                         new List<string[]> { new[] { "P0001", "Cleaner - Male", "", "4", "1000", "0", "", "", "2026-01-01", "2028-12-31", "Normal", "", "12 hours 6 Days" } }),
                     // 4- Assignment
                     ("4-Assignment", new[] { "Employee No.", "Employee Name", "Project Ref", "Position / Job Title", "Main Site", "Start Date on Project", "Actual Basic Salary (QAR)", "Actual Allowances (QAR)", "Notes" },
-                        new List<string[]> { new[] { "DW0001", "Employee name", "P0001", "Cleaner - Male", "Head Office", "2026-01-01", "1000", "", "" } }));
+                        new List<string[]> { new[] { "DW0001", "Employee name", "P0001", "Cleaner - Male", "Head Office", "2026-01-01", "1000", "", "" } }) });
                 Status(Ar ? "✅ تم إنشاء القالب" : "✅ Template created", true);
             }
             catch (Exception ex) { Status(ex.Message, false); }

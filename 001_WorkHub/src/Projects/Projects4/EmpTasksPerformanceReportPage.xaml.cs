@@ -21,7 +21,7 @@ public partial class EmpTasksPerformanceReportPage:UserControl, Work_Hub.Interfa
     {
         InitializeComponent();
         // حماية الوصول — صلاحية تقارير الشؤون الهندسية (projects)
-        if (!Work_Hub.Services.PermissionGate.RequireReportAccess(this, "projects", closeHost: true)) return;
+        if (!Work_Hub.Services.PermissionGate.RequireReportAccess(this, "projects", autoClose: true)) return;
         // ربط أزرار الشريط بصلاحياتها
         Loaded += (_, __) => Work_Hub.Services.PermissionGate.ApplyToButtons(this, "projects");
         _language = App.Language; _isDarkMode = App.IsDarkMode;

@@ -7,7 +7,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Threading;
 using Microsoft.Win32;
-using Work_Hub.Classes;
 using Work_Hub.Interfaces;
 
 namespace Work_Hub.Projects.Projects4
@@ -202,6 +201,19 @@ namespace Work_Hub.Projects.Projects4
             model.Secs.Add(s);
             if (rows.Count == 0) model.Empty = Ar ? "لا توجد بيانات للفترة المحددة" : "No data for the selected period";
             return model;
+        }
+
+        // مسار التعمّق (مشروع › وظيفة) — BtnUp يرجع بالمستوى
+        private readonly Stack<(int Level, string Proj, string Pos, string Key, string Name)> _stack = new();
+
+        private async Task DrillAsync(int level, string key, string search, string name)
+        {
+            if (level == 1) { _proj = key; _projName = name; _pos = _posName = ""; }
+            else { _pos = key; _posName = name; }
+            _level = level;
+            ClearSearch();
+            if (search.Length > 0) txtSearch.Text = search;
+            await LoadTabAsync();
         }
 
         // نطاق التاريخ لكل فترة تجميع

@@ -256,7 +256,7 @@ SELECT COALESCE(k,''), COALESCE(b,''), (GROUPING(k) * 2 + GROUPING(b))::text,
             if (_tabButtons.Count > 0) { UpdateChrome(); Render(); }
         }
 
-        private sealed record PiePart(string Name, double V, string Color, ExecRow Row);
+        private sealed record PiePart(string Name, double V, string Color, ExecRow Row = null);
 
         private sealed class Kpi { public string Label = "", Value = "", Sub = "", Color = "#4F46E5"; }
         private sealed class Col { public string Header = "", Key = ""; public bool Num; public double W; }

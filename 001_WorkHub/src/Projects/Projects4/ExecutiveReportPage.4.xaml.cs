@@ -14,6 +14,7 @@ namespace Work_Hub.Projects.Projects4
             public Agg A = new Agg();
             public int Planned, Assigned;
             public decimal MonthlySal, MonthlyTot, Budget, BudgetSal;
+            public Item(string key) { Key = Name = key; }
         }
 
         /// <summary>Quick range; snaps the Group combo and reloads.</summary>

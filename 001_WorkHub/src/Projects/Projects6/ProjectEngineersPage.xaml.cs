@@ -12,7 +12,6 @@ using Work_Hub.Data;
 using Work_Hub.Interfaces;
 using Work_Hub.Models;
 using Work_Hub.Services;
-using Work_Hub.SQL;
 using Work_Hub.Tools;
 
 namespace Work_Hub.Projects.Projects6

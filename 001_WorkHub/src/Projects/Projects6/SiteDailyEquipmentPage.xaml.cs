@@ -26,7 +26,7 @@ namespace Work_Hub.Projects.Projects6
         {
             InitializeComponent();
             // صلاحية: Ts5.4i — قفل الصفحة
-            if (!Work_Hub.Services.PermissionGate.RequireAccess(this, "projects", FEATURE, constructorMode: true)) return;
+            if (!Work_Hub.Services.PermissionGate.RequireAccess(this, "projects", FEATURE, autoClose: true)) return;
             // صلاحية: Ts5.5 — تطبيق الصلاحيات على الأزرار تلقائياً
             Loaded += (_, __) => Work_Hub.Services.PermissionGate.ApplyToButtons(this, "projects", FEATURE);
             _language = App.Language;

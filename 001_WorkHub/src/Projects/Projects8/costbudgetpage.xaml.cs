@@ -37,7 +37,7 @@ namespace Work_Hub.Projects.Projects8
             InitializeComponent();
 
             // بوابة الصلاحيات قبل تحميل الصفحة
-            if (!PermissionGate.RequireAccess(this, "projects", FEATURE, force: true)) return;
+            if (!PermissionGate.RequireAccess(this, "projects", FEATURE, autoClose: true)) return;
 
             // إخفاء/تعطيل أزرار الإضافة والتعديل والحذف بحسب صلاحيات هذا المستخدم
             Loaded += (_, __) => PermissionGate.ApplyToButtons(this, "projects", FEATURE);

@@ -24,7 +24,7 @@ namespace Work_Hub.Projects.Projects1
         public TaskPrioritiesPage()
         {
             InitializeComponent();
-            if (!Work_Hub.Services.PermissionGate.RequireAccess(this, "projects", checkView: true)) return;
+            if (!Work_Hub.Services.PermissionGate.RequireAccess(this, "projects", autoClose: true)) return;
             this.Loaded += (_, _) => { Work_Hub.Services.PermissionGate.ApplyToButtons(this, "projects"); };
             _language = App.Language; _isDarkMode = App.IsDarkMode;
             TaskPriorityItem.SetLanguage(_language);

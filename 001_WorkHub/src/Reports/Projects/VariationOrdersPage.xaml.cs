@@ -33,7 +33,7 @@ namespace Work_Hub.Projects.Projects8
         public VariationOrdersPage()
         {
             InitializeComponent();
-            if (!PermissionGate.RequireAccess(this, "projects", FEATURE, requireAny: true)) return;
+            if (!PermissionGate.RequireAccess(this, "projects", FEATURE, autoClose: true)) return;
             Loaded += (s, e) => PermissionGate.ApplyToButtons(this, "projects", FEATURE);
 
             _language = App.Language;

@@ -8,8 +8,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using Microsoft.Win32;
 using Work_Hub.Interfaces;
-using Work_Hub.Projects.Common;
-using Work_Hub.ViewModels;
 
 namespace Work_Hub.Projects.Projects4
 {

@@ -181,6 +181,14 @@ namespace Work_Hub.Projects.Projects4
             return m;
         }
 
+        /// <summary>الطلبات المعلّقة من نوع واحد: الموظف، العمر بالأيام، مديره المباشر (الكود والاسم)، اسم الموظف.</summary>
+        private static Task<List<Dictionary<string, string>>> PendingRowsAsync(string sql, string cc, string pinEmp) =>
+            Q("SELECT x.emp_id, GREATEST(0, CURRENT_DATE - x.d::date)::text, COALESCE(e.manager_id,''),\n"
+            + "       COALESCE(m.full_name_ar,''), COALESCE(m.full_name_en,''), COALESCE(e.full_name_ar,''), COALESCE(e.full_name_en,'')\n"
+            + $"  FROM ({sql}) x\n"
+            + $"  LEFT JOIN employees e ON e.company_code::text = '{cc}' AND e.emp_code = x.emp_id\n"
+            + $"  LEFT JOIN employees m ON m.company_code::text = '{cc}' AND m.emp_code = e.manager_id{pinEmp}", 7, false);
+
         private async Task<Model> BuildComplianceAsync()
         {
             var m = new Model

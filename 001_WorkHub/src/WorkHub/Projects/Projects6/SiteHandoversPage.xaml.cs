@@ -29,7 +29,7 @@ namespace Work_Hub.Projects.Projects6
         public SiteHandoversPage()
         {
             InitializeComponent();
-            if (!PermissionGate.RequireAccess(this, "projects", FEATURE, autoGoBack: true)) return;
+            if (!PermissionGate.RequireAccess(this, "projects", FEATURE, autoClose: true)) return;
             Loaded += (s, e) => PermissionGate.ApplyToButtons(this, "projects", FEATURE);
             _language = App.Language; _isDarkMode = App.IsDarkMode;
             HandoverItem.SetLanguage(_language);

@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using DocumentFormat.OpenXml.Presentation;
 using DocumentFormat.OpenXml.Spreadsheet;
-using Work_Hub.Emp;
 
 namespace Work_Hub.Projects.Projects9
 {

@@ -42,7 +42,7 @@ namespace Work_Hub.Projects.Projects3
                 "SELECT TOP 1 ISNULL(NULLIF(full_name_en,''), full_name_ar) FROM employees WHERE emp_code = N'" + S(empCode) + "'") ?? empCode;
             string desc = $"{empName}: {fromProject} → {toProject} ({effective:yyyy-MM-dd})";
             var (outcome, requestCode, _) = ApprovalFlow.Start("Transfer", code, empCode, desc, fromProject);
-            if (outcome == ApprovalFlow.Outcome.Skipped || outcome == ApprovalFlow.Outcome.Error)
+            if (outcome == ApprovalFlow.Outcome.NotConfigured || outcome == ApprovalFlow.Outcome.Error)
             {
                 SetStatus(code, "Cancelled", "", sync);
                 return ar ? "لا يوجد مسار معرَّف لاعتماد النقل. عرّفه من «مسارات الموافقات» ← «مسارات جاهزة»."

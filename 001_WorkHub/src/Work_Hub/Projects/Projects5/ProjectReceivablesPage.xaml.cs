@@ -27,7 +27,7 @@ namespace Work_Hub.Projects.Projects5
         public ProjectReceivablesPage()
         {
             InitializeComponent();
-            if (!Services.PermissionGate.RequireAccess(this, "projects", FEATURE, showDenied: true))
+            if (!Services.PermissionGate.RequireAccess(this, "projects", FEATURE, autoClose: true))
                 return;
             this.Loaded += (s, e) => Services.PermissionGate.ApplyToButtons(this, "projects", FEATURE);
             _language = App.Language;

@@ -31,7 +31,7 @@ namespace Work_Hub.Projects.Projects6
         {
             InitializeComponent();
 
-            if (!Services.PermissionGate.RequireAccess(this, "projects", FEATURE, checkViewPermission: true)) return;
+            if (!Services.PermissionGate.RequireAccess(this, "projects", FEATURE, autoClose: true)) return;
             Loaded += (_, _) => Services.PermissionGate.ApplyToButtons(this, "projects", FEATURE);
 
             _language = App.Language;

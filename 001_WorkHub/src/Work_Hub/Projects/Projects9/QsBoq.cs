@@ -6,7 +6,6 @@ using System.Windows.Controls;
 using System.Windows.Media;
 
 using Microsoft.Win32;
-using Work_Hub.Lib;
 
 namespace Work_Hub.Projects.Projects9;
 

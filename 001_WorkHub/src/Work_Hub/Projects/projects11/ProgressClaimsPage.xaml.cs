@@ -206,7 +206,7 @@ namespace Work_Hub.Projects.Projects11
                         ContractQty = draft ? ContractSchema.D(lr["revised_qty"]) : ContractSchema.D(lr["contract_qty"]),
                         Rate = draft ? ContractSchema.D(lr["brate"]) : ContractSchema.D(lr["unit_rate"]),
                         PrevQty = draft && prev != null ? (prev.TryGetValue(icode, out var p) ? p.qty : 0m) : ContractSchema.D(lr["prev_qty"]),
-                        PrevAmt = draft && prev != null ? (prev.TryGetValue(icode, out var p2) ? p2.amount : 0m) : ContractSchema.D(lr["prev_amount"]),
+                        PrevAmt = draft && prev != null ? (prev.TryGetValue(icode, out var p2) ? p2.amt : 0m) : ContractSchema.D(lr["prev_amount"]),
                         CumQty = ContractSchema.D(lr["cum_qty"])
                     };
                     row.PropertyChanged += Line_Changed;
@@ -243,7 +243,7 @@ namespace Work_Hub.Projects.Projects11
                     Desc = ContractSchema.T(b["item_desc"]) + (ContractSchema.T(b["drawing_ref"]).Length > 0 ? " [" + ContractSchema.T(b["drawing_ref"]) + "]" : ""),
                     Unit = ContractSchema.T(b["unit_text"]), LumpSum = ContractSchema.B(b["is_lump_sum"]),
                     ContractQty = q, Rate = ContractSchema.D(b["unit_rate"]),
-                    PrevQty = had ? pv.qty : 0, PrevAmt = had ? pv.amount : 0
+                    PrevQty = had ? pv.qty : 0, PrevAmt = had ? pv.amt : 0
                 };
                 row.CumQty = row.PrevQty;
                 row.PropertyChanged += Line_Changed;
@@ -302,7 +302,7 @@ namespace Work_Hub.Projects.Projects11
                         ContractSchema.D(r["discount_applied"]), ContractSchema.D(r["other_deductions"]), ContractSchema.D(r["net_due"]));
             }
             var cur = cum - prevG;
-            var d = _c == null ? (0m, 0m, 0m) : ContractData.Deductions(_c, apv, cur, IsFinal);
+            var d = _c == null ? (adv: 0m, ret: 0m, disc: 0m) : ContractData.Deductions(_c, apv, cur, IsFinal);
             var other = ContractSchema.Num(txtOther.Text);
             return (cum, prevG, cur, d.adv, d.ret, d.disc, other, cur - d.adv - d.ret - d.disc - other);
         }
@@ -331,7 +331,7 @@ namespace Work_Hub.Projects.Projects11
             try
             {
                 if (_cur.Length == 0) _cur = DatabaseHelper.ExecuteScalar<string>("SELECT TOP 1 ISNULL(currency_code, N'QAR') FROM regional_settings ORDER BY Id DESC") ?? "QAR";
-                var nm = AmountInWords.NamesFor(_cur);
+                var nm = AmountInWords.NamesFor(_cur, "", "");
                 return _language == 0 ? AmountInWords.Arabic(Math.Abs(amount), 2, nm) : AmountInWords.English(Math.Abs(amount), 2, nm);
             }
             catch { return ""; }
@@ -508,7 +508,7 @@ namespace Work_Hub.Projects.Projects11
             var code = _claim.Code;
             DatabaseHelper.ExecuteNonQuery($@"UPDATE project_claims SET claim_status=N'ConsultApproved', consult_by=N'{ContractSchema.S(App.UserName ?? "")}', consult_date=CAST(GETDATE() AS DATE),
                 modified_by={App.UserCode}, modified_date=GETDATE() WHERE code=N'{ContractSchema.S(code)}'");
-            ContractSchema.Push(_syncService, "project_claims", code);
+            ContractSchema.Push(_syncService, "project_claims", code, false);
             LoadClaims(code);
             UpdateStatus(L("✅ تم اعتماد الاستشاري — بانتظار الاعتماد النهائي", "✅ Consultant approved — awaiting final approval"), true);
         }
@@ -557,7 +557,7 @@ namespace Work_Hub.Projects.Projects11
             var code = _claim.Code;
             DatabaseHelper.ExecuteNonQuery($@"UPDATE project_claims SET claim_status=N'Rejected', notes=LEFT(ISNULL(notes,N'') + N' | {S(L("مرفوض: ", "Rejected: ") + reason)}', 1000),
                 modified_by={App.UserCode}, modified_date=GETDATE() WHERE code=N'{S(code)}'");
-            ContractSchema.Push(_syncService, "project_claims", code);
+            ContractSchema.Push(_syncService, "project_claims", code, false);
             LoadClaims(code);
         }
 
@@ -571,7 +571,7 @@ namespace Work_Hub.Projects.Projects11
             {
                 if (!msk_ask.Show(L("إرجاع المستخلص إلى مسودة؟", "Return the claim to draft?"))) return;
                 DatabaseHelper.ExecuteNonQuery($"UPDATE project_claims SET claim_status=N'Draft', consult_by=NULL, consult_date=NULL, modified_by={App.UserCode}, modified_date=GETDATE() WHERE code=N'{S(code)}'");
-                ContractSchema.Push(_syncService, "project_claims", code);
+                ContractSchema.Push(_syncService, "project_claims", code, false);
                 LoadClaims(code);
                 return;
             }
@@ -587,8 +587,8 @@ namespace Work_Hub.Projects.Projects11
                 DatabaseHelper.ExecuteNonQuery($@"UPDATE project_claims SET claim_status=N'Draft', approved_by=NULL, approved_date=NULL, receivable_code=NULL, consult_by=NULL, consult_date=NULL,
                     modified_by={App.UserCode}, modified_date=GETDATE() WHERE code=N'{S(code)}';
                     {(_claim.Type == "Final" ? $"UPDATE project_contracts SET contract_status=N'Active', modified_by={App.UserCode}, modified_date=GETDATE() WHERE code=N'{S(_c.Code)}';" : "")}");
-                ContractSchema.Push(_syncService, "project_claims", code);
-                if (_claim.Type == "Final") ContractSchema.Push(_syncService, "project_contracts", _c.Code);
+                ContractSchema.Push(_syncService, "project_claims", code, false);
+                if (_claim.Type == "Final") ContractSchema.Push(_syncService, "project_contracts", _c.Code, false);
                 SetContract(ContractData.Load(_c.Code), code);
                 UpdateStatus(L("✅ تم إلغاء الاعتماد — المستخلص مسودة", "✅ Un-approved — the claim is a draft again"), true);
             }

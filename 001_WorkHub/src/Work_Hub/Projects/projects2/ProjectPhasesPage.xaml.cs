@@ -192,7 +192,7 @@ namespace Work_Hub.Projects.Projects2
                              {sort}, {startStr}, {endStr},
                              {compl}, N'{pStatus}', N'{notes}',
                              0, {App.CompanyId}, {App.UserCode}, GETDATE(), {App.UserCode}, N'{Environment.MachineName}')",
-                        extraWhere: $"project_id=N'{DatabaseHelper.SafeString(projCode)}'");
+                        scopeFilter: $"project_id=N'{DatabaseHelper.SafeString(projCode)}'");
 
                     // 2) احصل على الـ Id الحقيقى من الداتابيز بعد الإدخال
                     int newId = DatabaseHelper.ExecuteScalar<int>(

@@ -27,7 +27,7 @@ namespace Work_Hub.Projects.Projects2
         public ProjectTeamPage()
         {
             InitializeComponent();
-            if (!PermissionGate.RequireAccess(this, "projects", requireView: true)) return;
+            if (!PermissionGate.RequireAccess(this, "projects", autoClose: true)) return;
             Loaded += (s, e) => PermissionGate.ApplyToButtons(this, "projects");
 
             _language = App.Language;

@@ -264,7 +264,7 @@ namespace Work_Hub.Projects.Projects4
             sec.AddCol(Ar ? "ملاحظة" : "Note", "note", false, 170);
             sec.AddCol(Ar ? "الجوال" : "Mobile", "mob", false, 120);
 
-            foreach (var r in rows.OrderBy(EmpStatusRank))
+            foreach (var r in rows.OrderBy(RowKind))
             {
                 string en = EName(r, "f2", "f3");
                 string ee = S(r, "f4").Length > 0 ? S(r, "f4") : S(r, "f1");

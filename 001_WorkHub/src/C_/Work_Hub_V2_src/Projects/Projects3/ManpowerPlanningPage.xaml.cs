@@ -210,12 +210,14 @@ public partial class ManpowerPlanningPage : UserControl, IThemeable
                 if (dt != null && dt.Rows.Count > 0)
                 {
                     var row = dt.Rows[0];
-                    var data = new SyncServiceData<object, object, object, object, object, object, object, object, object, object, object, object, object, object, object>(
-                        row["project_code"], row["position_code"], row["job_title_id"], row["position_desc"],
-                        row["headcount"], row["budgeted_salary"], row["budgeted_allowances"], row["budgeted_total"],
-                        row["priority"], row["required_from"], row["required_to"],
-                        row["status"], row["notes"], row["is_deleted"], row["company_id"]);
-                    _syncService.TrackUpdate("project_manpower_plan", id, new KeyData<string>(code), data);
+                    var data = new
+                    {
+                        project_code = row["project_code"], position_code = row["position_code"], job_title_id = row["job_title_id"], position_desc = row["position_desc"],
+                        headcount = row["headcount"], budgeted_salary = row["budgeted_salary"], budgeted_allowances = row["budgeted_allowances"], budgeted_total = row["budgeted_total"],
+                        priority = row["priority"], required_from = row["required_from"], required_to = row["required_to"],
+                        status = row["status"], notes = row["notes"], is_deleted = row["is_deleted"], company_id = row["company_id"]
+                    };
+                    _syncService.TrackUpdate("project_manpower_plan", id, new { position_code = code }, data);
                 }
             }
             LoadData();

@@ -24,7 +24,7 @@ namespace Work_Hub.Projects.Projects1
         public ProjectCategoriesPage()
         {
             InitializeComponent();
-            if (!PermissionGate.RequireAccess(this, "projects", requireView: true)) return;
+            if (!PermissionGate.RequireAccess(this, "projects", autoClose: true)) return;
             Loaded += (s, e) => PermissionGate.ApplyToButtons(this, "projects");
 
             _language = App.Language;
