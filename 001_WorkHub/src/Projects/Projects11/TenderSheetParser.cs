@@ -66,10 +66,12 @@ public static class TenderSheetParser
         foreach (var row in ws.Worksheet.Descendants<Row>())
         {
             var cells = new Dictionary<int, CellData>();
+            int col = -1;
             foreach (var c in row.Elements<Cell>())
             {
-                int col = ColIndex(c.CellReference?.Value ?? "");
-                if (col < 0) continue;
+                // a cell without a reference follows the one before it
+                int at = ColIndex(c.CellReference?.Value ?? "");
+                col = at >= 0 ? at : col + 1;
                 var d = new CellData { Text = ExcelImportHelper.CellText(c, sst), Formula = (c.CellFormula?.Text ?? "").Trim() };
                 if (d.Text.Length > 0 || d.Formula.Length > 0) cells[col] = d;
             }
