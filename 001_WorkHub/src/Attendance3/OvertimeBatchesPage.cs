@@ -273,7 +273,7 @@ namespace Work_Hub.Attendance.Attendance3
 
                 string docTitle = $"{project} — {m:00}/{y} ({dt.Rows.Count} rows, {h:N1} h)";
                 var (oc, reqCode, curStep) = ApprovalFlow.Start("Overtime", code, "", docTitle, project, "", null);
-                if (oc == ApprovalFlow.Outcome.NoFlow)
+                if (oc == ApprovalFlow.Outcome.NotConfigured)
                 {
                     SetBatch(code, "Cancelled", "");
                     msgs.Show(Ar ? "لا يوجد مسار معرَّف لاعتماد الإضافي. عرّفه من «مسارات الموافقات» ← «مسارات جاهزة»."

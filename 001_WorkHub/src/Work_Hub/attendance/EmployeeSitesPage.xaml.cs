@@ -397,9 +397,9 @@ namespace Work_Hub.Attendance.Attendance1
                     if (sampleLoc2 != null) rows.Add(new[] { n, nm, sampleLoc2.ProjectCode, LocPlain(sampleLoc2) });
                 }
 
-                ExcelImportHelper.WriteTemplate(dlg.FileName, ("Sites",
+                ExcelImportHelper.WriteTemplate(dlg.FileName, new[] { ("Sites",
                     new[] { "Employee No", "Employee Name (reference)", "Project", "Location" },
-                    rows));
+                    rows) });
 
                 UpdateStatus(Ar ? "تم حفظ القالب — صف لكل موقع؛ الموظف ذو الموقعين يُكتب فى صفين" : "Template saved — one row per site; an employee with two sites takes two rows", true);
                 try { System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(dlg.FileName) { UseShellExecute = true }); } catch { }

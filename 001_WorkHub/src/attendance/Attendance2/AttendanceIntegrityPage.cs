@@ -316,7 +316,7 @@ namespace Work_Hub.Attendance.Attendance2
             {
                 var keep = (_gridB.SelectedItem as BatchView)?.Code ?? "";
                 _batches.Clear();
-                foreach (DataRow r in AttendanceSheetBatches.List(onlyPending: !(_chkDecided.IsChecked ?? false)).Rows)
+                foreach (DataRow r in AttendanceSheetBatches.List(pendingOnly: !(_chkDecided.IsChecked ?? false)).Rows)
                 {
                     var st = r["status"]?.ToString() ?? "";
                     _batches.Add(new BatchView
@@ -493,6 +493,32 @@ namespace Work_Hub.Attendance.Attendance2
             int n = AttendanceIntegrity.MarkReviewed(items, _txtNote.Text?.Trim() ?? "", _sync);
             Status(Ar ? $"✅ تمت مراجعة {n} حالة" : $"✅ {n} issue(s) marked reviewed", true);
             Scan();
+        }
+
+        /// <summary>The issues shown, to an Excel sheet with the grid's headers.</summary>
+        private void Export()
+        {
+            if (_rows.Count == 0) { Status(Ar ? "لا توجد حالات للتصدير" : "Nothing to export", false); return; }
+            var dlg = new SaveFileDialog { Filter = "Excel (*.xlsx)|*.xlsx", FileName = $"AttendanceIntegrity_{DateTime.Now:yyyyMMdd_HHmm}.xlsx" };
+            if (dlg.ShowDialog(Window.GetWindow(this)) != true) return;
+            try
+            {
+                using (var doc = SpreadsheetDocument.Create(dlg.FileName, SpreadsheetDocumentType.Workbook))
+                {
+                    var wb = doc.AddWorkbookPart();
+                    wb.Workbook = new Workbook();
+                    var ws = wb.AddNewPart<WorksheetPart>();
+                    var cursor = new RowCursor { Index = 1, Sheet = new SheetData() };
+                    ws.Worksheet = new Worksheet(cursor.Sheet);
+                    AddRow(_grid.Columns.Select(c => c.Header?.ToString() ?? "").ToArray(), ref cursor);
+                    foreach (var i in _rows)
+                        AddRow(new[] { i.DateText, i.EmpCode, i.EmpName, i.TypeText, i.Source, i.Original, i.Current, i.Diff, i.Effect, i.EditedBy, i.ReviewText }, ref cursor);
+                    wb.Workbook.AppendChild(new Sheets()).Append(new Sheet { Id = wb.GetIdOfPart(ws), SheetId = 1, Name = "Integrity" });
+                    wb.Workbook.Save();
+                }
+                Status((Ar ? "تم التصدير: " : "Exported: ") + System.IO.Path.GetFileName(dlg.FileName), true);
+            }
+            catch (Exception ex) { Status(ex.Message, false); }
         }
 
         private static void AddRow(string[] values, ref RowCursor cursor)

@@ -183,7 +183,7 @@ SELECT e.emp_code,
         // ════════════════════════ بناء ملف الملخص ════════════════════════
         private void BuildTemplate(string path, DataTable emps, int days)
         {
-            using var doc = SpreadsheetDocument.Create(path, SpreadsheetDocumentType.Workbook);
+            using var doc = SpreadsheetDocument.Create(path, DocumentFormat.OpenXml.SpreadsheetDocumentType.Workbook);
             var workbookPart  = doc.AddWorkbookPart();
             workbookPart.Workbook = new Workbook();
 

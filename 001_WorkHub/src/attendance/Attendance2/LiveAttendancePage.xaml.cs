@@ -8,7 +8,6 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using Work_Hub.Data;
 using Work_Hub.Interfaces;
-using Work_Hub.Localization;
 using Work_Hub.Services.Devices;
 
 namespace Work_Hub.Attendance.Attendance2

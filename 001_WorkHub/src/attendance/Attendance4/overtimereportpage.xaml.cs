@@ -12,32 +12,6 @@ using Work_Hub.Services;
 
 namespace Work_Hub.Attendance.Attendance1
 {
-    public class OTEmpSummary
-    {
-        public string EmpId { get; set; } = "";
-        public string EmpCode { get; set; } = "";
-        public string EmpName { get; set; } = "";
-        public string DeptName { get; set; } = "";
-        public int? SubsidiaryId { get; set; }
-        public string SubsidiaryName { get; set; } = "";
-        public int Entries { get; set; }
-        public decimal NormalHrs { get; set; }
-        public decimal HolidayHrs { get; set; }
-        public decimal NightHrs { get; set; }
-        public decimal EmergencyHrs { get; set; }
-        public decimal TotalHours => NormalHrs + HolidayHrs + NightHrs + EmergencyHrs;
-        public int ApprovedEntries { get; set; }
-        public int PendingEntries { get; set; }
-        public decimal TotalCost { get; set; }
-        public decimal TopDayHours { get; set; }
-        public string NormalHrsDisplay => NormalHrs.ToString("F1");
-        public string HolidayHrsDisplay => HolidayHrs.ToString("F1");
-        public string NightHrsDisplay => NightHrs.ToString("F1");
-        public string TotalHoursDisplay => TotalHours.ToString("F1");
-        public string TotalCostDisplay => TotalCost.ToString("F0");
-        public string TopDayDisplay => TopDayHours.ToString("F1");
-    }
-
     public partial class OvertimeReportPage : UserControl, IThemeable
     {
         private int _language;

@@ -14,27 +14,6 @@ using Work_Hub.Tools;
 
 namespace Work_Hub.Attendance.Attendance1
 {
-    public class WorkShiftItem
-    {
-        public int Code { get; set; }
-        public string? ArabicName { get; set; }
-        public string? EnglishName { get; set; }
-        public string? StartTime { get; set; }
-        public string? EndTime { get; set; }
-        public string? BreakStart { get; set; }
-        public string? BreakEnd { get; set; }
-        public int BreakDurationMin { get; set; }
-        public int GraceInMin { get; set; }
-        public int GraceOutMin { get; set; }
-        public decimal MinHours { get; set; }
-        public bool IsNightShift { get; set; }
-        public bool IsFlexible { get; set; }
-        public string? FlexStartFrom { get; set; }
-        public string? FlexStartTo { get; set; }
-        public bool EmployeeBreak { get; set; }
-        public bool AllowSplitBreak { get; set; }
-    }
-
     public partial class WorkShiftsPage : UserControl, IThemeable
     {
         private const string TABLE_NAME = "work_shifts";

@@ -228,7 +228,7 @@ namespace Work_Hub.Leaves.Leaves2
             {
                 var m = ApprovalFlow.PendingMap("Leave");
                 var resolved = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-                foreach (var role in m.Values.Select(v => v.approver).Where(a => a.Length > 0).Distinct(StringComparer.OrdinalIgnoreCase))
+                foreach (var role in m.Values.Select(v => v.Approvers).Where(a => a.Length > 0).Distinct(StringComparer.OrdinalIgnoreCase))
                     resolved[role] = ApprovalFlow.ApproverNames(role, language);
                 return (m, resolved);
             });
@@ -237,10 +237,10 @@ namespace Work_Hub.Leaves.Leaves2
                 if (r.Status != "Pending") continue;
                 if (map.TryGetValue(r.RequestCode, out var t))
                 {
-                    r.WfCode = t.wfCode;
-                    r.WfStep = t.stepLabel;
-                    r.WfApprover = t.approver;
-                    r.WfApproverName = approverNames.TryGetValue(t.approver, out var nm) ? nm : t.approver;
+                    r.WfCode = t.RequestCode;
+                    r.WfStep = t.StepName;
+                    r.WfApprover = t.Approvers;
+                    r.WfApproverName = approverNames.TryGetValue(t.Approvers, out var nm) ? nm : t.Approvers;
                 }
                 else
                 {

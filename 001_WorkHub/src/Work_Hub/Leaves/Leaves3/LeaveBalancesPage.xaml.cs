@@ -9,7 +9,6 @@ using Work_Hub.Helpers;
 using Work_Hub.Data;
 using Work_Hub.Interfaces;
 using Work_Hub.Services;
-using Work_Hub.Settings;
 using Work_Hub.Tools;
 using Work_Hub.Windows;
 

@@ -9,7 +9,6 @@ using Microsoft.Win32;
 using System.Data;
 using Work_Hub.Data;
 using Work_Hub.Helpers;
-using Work_Hub.Lang;
 using Work_Hub.Services;
 using Work_Hub.Tools;
 
