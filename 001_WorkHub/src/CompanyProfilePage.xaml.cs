@@ -18,7 +18,6 @@ using Microsoft.Win32;
 using Work_Hub.Data;
 using Work_Hub.Helpers;
 using Work_Hub.Interfaces;
-using Work_Hub.Lang.Components.Setting;
 using Work_Hub.Models;
 using Work_Hub.Services;
 using Work_Hub.Tools;

@@ -193,7 +193,7 @@ namespace Work_Hub.Windows
         {
             try
             {
-                var r = await Helpers.WhisperClient.PostPublicAsync(MasterUrl, "terms",
+                (bool Ok, JsonElement Data, string Code, string Error) r = await Helpers.WhisperClient.PostPublicAsync(MasterUrl, "terms",
                     new Dictionary<string, object?> { ["app"] = REG_APP, ["product"] = REG_PRODUCT });
                 if (!r.Ok) throw new Exception(r.Error);
                 if (r.Data.TryGetProperty("plans", out var plans) && plans.ValueKind == JsonValueKind.Array)
@@ -327,7 +327,7 @@ namespace Work_Hub.Windows
                 btnApplyDiscount.IsEnabled = false;
                 txtDiscountResult.Foreground = ToBrush("#64748B");
                 txtDiscountResult.Text = _language == 0 ? "جاري التحقق..." : "Verifying...";
-                var r = await Helpers.WhisperClient.PostPublicAsync(MasterUrl, "terms",
+                (bool Ok, JsonElement Data, string Code, string Error) r = await Helpers.WhisperClient.PostPublicAsync(MasterUrl, "terms",
                     new Dictionary<string, object?> { ["app"] = REG_APP, ["product"] = REG_PRODUCT, ["plan"] = _selectedPlan, ["discount_code"] = code });
                 if (!r.Ok && r.Code != "invalid_discount")
                 {
@@ -427,7 +427,7 @@ namespace Work_Hub.Windows
             {
                 btnConnect.IsEnabled = false;
                 string publicCode = txtCompanyCode.Text.Trim().ToUpper();
-                var r = await Helpers.WhisperClient.PostPublicAsync(MasterUrl, "link",
+                (bool Ok, JsonElement Data, string Code, string Error) r = await Helpers.WhisperClient.PostPublicAsync(MasterUrl, "link",
                     new Dictionary<string, object?>
                     {
                         ["app"] = REG_APP, ["product"] = REG_PRODUCT,
@@ -468,7 +468,7 @@ namespace Work_Hub.Windows
                 string serverNote;
                 try
                 {
-                    var vsm = await Helpers.ServerSyncHelper.VerifyServerFromMasterAsync();
+                    (bool ok, string serverUrl, string previousUrl, bool repaired, string error) vsm = await Helpers.ServerSyncHelper.VerifyServerFromMasterAsync();
                     if (vsm.ok)
                     {
                         _serverBaseUrl = vsm.serverUrl;
@@ -569,7 +569,7 @@ namespace Work_Hub.Windows
                 if (_discountApplied && !string.IsNullOrWhiteSpace(_appliedDiscountCode))
                     body["discount_code"] = _appliedDiscountCode;
 
-                var rr = await Helpers.WhisperClient.PostPublicAsync(MasterUrl, "register", body);
+                (bool Ok, JsonElement Data, string Code, string Error) rr = await Helpers.WhisperClient.PostPublicAsync(MasterUrl, "register", body);
                 if (!rr.Ok)
                 {
                     if (rr.Code == "invalid_discount") ResetDiscount();

@@ -9,7 +9,8 @@ namespace Work_Hub.Windows
     /// </summary>
     public static partial class ProjectsHelp
     {
-        private static readonly Dictionary<string, Def> Map;
+        // الشاشات التى لم يُكتب لها شرح بعد تعرض رسالة «لا يوجد شرح» (Show).
+        private static readonly Dictionary<string, Def> Map = new();
 
         private static Sec S(string icon, string titleAr, string titleEn, string bodyAr, string bodyEn) =>
             new Sec { Icon = icon, TitleAr = titleAr, TitleEn = titleEn, BodyAr = bodyAr, BodyEn = bodyEn };

@@ -2,7 +2,6 @@ using System;
 using System.Net.Http;
 using System.Windows;
 using Microsoft.Win32;
-using Work_Hub.Service;
 
 namespace Work_Hub.Windows.Setting
 {

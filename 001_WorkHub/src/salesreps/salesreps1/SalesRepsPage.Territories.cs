@@ -2,7 +2,6 @@ using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using Work_Hub.helpclasses;
 
 namespace Work_Hub.salesreps.salesreps1
 {

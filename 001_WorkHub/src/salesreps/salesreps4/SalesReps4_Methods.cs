@@ -17,11 +17,6 @@ using Stimulsoft.Report.Components;
 using Stimulsoft.Report.Export;
 using Stimulsoft.Report.Print;
 using Work_Hub;
-using Work_Hub.Class;
-using Work_Hub.Lookups_Pages;
-using Work_Hub.ViewModels;
-using CarCategory = Work_Hub.ViewModels.CarCategory;
-using Reservation = Work_Hub.ViewModels.Reservation;
 
 namespace Work_Hub.salesreps.salesreps4
 {

@@ -420,7 +420,7 @@ namespace Work_Hub.salesreps.salesreps4
 <head>
 <meta charset=""utf-8"" />
 <meta name=""viewport"" content=""width=device-width, initial-scale=1.0"" />
-{Helpers.MapTileHelper.LeafletHead(withCluster: true)}
+{Helpers.MapTileHelper.LeafletHead(markerCluster: true)}
 <style>
   html, body {{ margin:0; padding:0; height:100%; font-family: 'Segoe UI', Tahoma, Arial, sans-serif; }}
   #map {{ height: 100vh; width: 100%; }}

@@ -15,26 +15,6 @@ using Work_Hub.Windows;
 
 namespace Work_Hub.salesreps.salesreps4
 {
-    public class TerritoryPerfItem
-    {
-        public string TerritoryName { get; set; } = "";
-        public string City { get; set; } = "";
-        public int RepsCount { get; set; }
-        public int ClientsCount { get; set; }
-        public int VisitsCount { get; set; }
-        public int CompletedCount { get; set; }
-        public double CompletionRate => VisitsCount > 0 ? Math.Round((double)CompletedCount / VisitsCount * 100, 1) : 0;
-        public int AvgDuration { get; set; }
-        public int TasksTotal { get; set; }
-        public int TasksDone { get; set; }
-        public double ClientsPerRep => RepsCount > 0 ? Math.Round((double)ClientsCount / RepsCount, 1) : 0;
-        public double VisitsPerRep => RepsCount > 0 ? Math.Round((double)VisitsCount / RepsCount, 1) : 0;
-        public string CompletionDisplay => CompletionRate.ToString("F1") + "%";
-        public string AvgDurationDisplay => AvgDuration > 0 ? AvgDuration + " د" : "—";
-        public string ClientsPerRepDisplay => ClientsPerRep.ToString("F1");
-        public string VisitsPerRepDisplay => VisitsPerRep.ToString("F1");
-    }
-
     public partial class TerritoryPerformanceReportPage : UserControl, IThemeable
     {
         private int _language;

@@ -12,7 +12,6 @@ using Work_Hub.Helpers;
 using Work_Hub.Interfaces;
 using Work_Hub.Tools;
 using Work_Hub.Services;
-using static Work_Hub.Lookup.ViewModels.fams_mo_e;
 using Color = System.Drawing.Color;
 using Brushes = System.Windows.Media.Brushes;
 using SolidColorBrush = System.Windows.Media.SolidColorBrush;

@@ -5,7 +5,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
-using Work_Hub.Extensions;
 using Work_Hub.Employee.EmployeePro;
 using Work_Hub.Services;
 using Work_Hub.Tools;

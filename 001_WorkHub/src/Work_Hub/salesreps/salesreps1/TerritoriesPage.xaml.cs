@@ -14,30 +14,6 @@ using Work_Hub.Windows;
 
 namespace Work_Hub.salesreps.salesreps1
 {
-    public class TerritoryItem
-    {
-        public int    DbId         { get; set; }
-        public string Code         { get; set; } = "";
-        public string NameAr       { get; set; } = "";
-        public string NameEn       { get; set; } = "";
-        public string City         { get; set; } = "";
-        public string ParentCode   { get; set; } = "";
-        public string ParentName   { get; set; } = "";
-        public int    RepsCount    { get; set; }
-        public int    ClientsCount { get; set; }
-        public bool?  IsActive     { get; set; }
-        public string Notes        { get; set; } = "";
-
-        private static int _language = 0;
-        public static void SetLanguage(int lang) => _language = lang;
-
-        public string ActiveDisplay =>
-            IsActive == true
-                ? (_language == 0 ? "✅ نشط"     : "✅ Active")
-                : (_language == 0 ? "❌ غير نشط" : "❌ Inactive");
-        public string DisplayName => _language == 0 ? NameAr : NameEn;
-    }
-
     public partial class TerritoriesPage : UserControl, IThemeable
     {
         private const string TABLE_NAME = "territories";

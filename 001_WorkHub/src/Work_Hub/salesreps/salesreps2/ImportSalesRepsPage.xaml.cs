@@ -127,7 +127,7 @@ namespace Work_Hub.salesreps.salesreps2
 
         private void CreateTemplateFile(string path)
         {
-            using var doc = SpreadsheetDocument.Create(path, SpreadsheetDocumentType.Workbook);
+            using var doc = SpreadsheetDocument.Create(path, DocumentFormat.OpenXml.SpreadsheetDocumentType.Workbook);
             var wbPart = doc.AddWorkbookPart(); wbPart.Workbook = new Workbook();
             var wsPart = wbPart.AddNewPart<WorksheetPart>();
             var sheetData = new SheetData(); wsPart.Worksheet = new Worksheet(sheetData);
