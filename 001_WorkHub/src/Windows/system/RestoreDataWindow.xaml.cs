@@ -178,7 +178,7 @@ namespace Work_Hub.Windows
         }
 
         // ===== Backup Folder =====
-        private static string GetWorkHubBackupFolder()
+        internal static string GetWorkHubBackupFolder()
         {
             try
             {
@@ -481,12 +481,12 @@ namespace Work_Hub.Windows
             }
         }
 
-        private static string EscapeSql(string s)
+        internal static string EscapeSql(string s)
         {
             return s?.Replace("'", "''") ?? "";
         }
 
-        private static string QuoteName(string name)
+        internal static string QuoteName(string name)
         {
             return "[" + (name ?? "").Replace("]", "]]") + "]";
         }
