@@ -161,7 +161,7 @@ namespace Work_Hub.Windows.Setting
                     Services.FileUploadHelper.PickerTitle("اختر ملف المستند", "Select Document File"),
                     "company_document",
                     App.CompanyId.ToString(),
-                    recordId: 0);
+                    maxSizeBytes: 0);
 
                 if (result.Cancelled || !result.Success) return;
 

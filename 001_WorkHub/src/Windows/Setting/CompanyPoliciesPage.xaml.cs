@@ -55,7 +55,7 @@ namespace Work_Hub.Windows.Setting
             _module = employeeMode ? "organization" : "settings";
             _screenKey = employeeMode ? "MyPoliciesForm" : "CompanyPoliciesForm";
 
-            if (!PermissionGate.RequireAccess(this, _module, _screenKey, hideWhenAllDenied: true))
+            if (!PermissionGate.RequireAccess(this, _module, _screenKey, autoClose: true))
                 return;
 
             this.Loaded += (s, e) =>
@@ -587,9 +587,9 @@ namespace Work_Hub.Windows.Setting
                 var up = await FileUploadHelper.PickAndUploadAsync(
                     FileUploadHelper.DocumentsFilter(),
                     FileUploadHelper.PickerTitle("اختر ملف السياسة (PDF / Word)", "Select Policy File (PDF / Word)"),
-                    moduleFolder: "company_policy",
+                    category: "company_policy",
                     entityId: App.CompanyId.ToString(),
-                    recordId: 0);
+                    maxSizeBytes: 0);
 
                 if (up.Cancelled || !up.Success)
                 {

@@ -28,7 +28,7 @@ namespace Work_Hub.Windows
         {
             InitializeComponent();
 
-            if (!Services.PermissionGate.RequireAccess(this, "settings", readOnlyAllowed: true)) return;
+            if (!Services.PermissionGate.RequireAccess(this, "settings", autoClose: true)) return;
             Loaded += (s, e) => Services.PermissionGate.ApplyToButtons(this, "settings");
 
             _language = App.Language;

@@ -25,7 +25,7 @@ namespace Work_Hub.Windows.Setting
         public LogoBrandingPage()
         {
             InitializeComponent();
-            if (!Work_Hub.Services.PermissionGate.RequireAccess(this, "settings", preserveLayout: true)) return;
+            if (!Work_Hub.Services.PermissionGate.RequireAccess(this, "settings", autoClose: true)) return;
             this.Loaded += (s, e) => Work_Hub.Services.PermissionGate.ApplyToButtons(this, "settings");
             _language = App.Language;
             _isDarkMode = App.IsDarkMode;
@@ -232,7 +232,7 @@ namespace Work_Hub.Windows.Setting
                     FileUploadHelper.PickerTitle("اختر شعار الشركة", "Select Company Logo"),
                     category: "logo",
                     entityId: App.CompanyId.ToString(),
-                    maxBytes: 2L * 1024 * 1024);
+                    maxSizeBytes: 2L * 1024 * 1024);
 
                 if (result.Cancelled || !result.Success) return;
 

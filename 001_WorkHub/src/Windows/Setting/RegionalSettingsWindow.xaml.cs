@@ -22,7 +22,7 @@ namespace Work_Hub.Windows
         {
             InitializeComponent();
             // ── Access gate ──
-            if (!Services.PermissionGate.RequireAccess(this, "settings", requireRead: true)) return;
+            if (!Services.PermissionGate.RequireAccess(this, "settings", autoClose: true)) return;
             Loaded += (s, e) => Services.PermissionGate.ApplyToButtons(this, "settings");
             _language = App.Language;
             _isDarkMode = App.IsDarkMode;

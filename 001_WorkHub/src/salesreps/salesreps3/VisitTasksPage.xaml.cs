@@ -32,7 +32,7 @@ namespace Work_Hub.salesreps.salesreps3
         public VisitTasksPage()
         {
             InitializeComponent();
-            if (!Work_Hub.Services.PermissionGate.RequireAccess(this, "salesreps", writeF: true)) return;
+            if (!Work_Hub.Services.PermissionGate.RequireAccess(this, "salesreps", autoClose: true)) return;
             Loaded += delegate { Work_Hub.Services.PermissionGate.ApplyToButtons(this, "salesreps"); };
             _language    = App.Language;
             _isDarkMode  = App.IsDarkMode;

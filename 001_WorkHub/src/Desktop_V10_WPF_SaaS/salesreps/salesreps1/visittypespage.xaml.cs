@@ -25,7 +25,7 @@ namespace Work_Hub.salesreps.salesreps1
         public VisitTypesPage()
         {
             InitializeComponent();
-            if (!PermissionGate.RequireAccess(this, "salesreps", admin: true)) return;
+            if (!PermissionGate.RequireAccess(this, "salesreps", autoClose: true)) return;
             Loaded += (s, e) => PermissionGate.ApplyToButtons(this, "salesreps");
             _language = App.Language;
             _isDarkMode = App.IsDarkMode;

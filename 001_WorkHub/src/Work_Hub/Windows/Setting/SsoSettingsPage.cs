@@ -35,7 +35,7 @@ namespace Work_Hub.Windows.Setting
         {
             _language = App.Language;
             FlowDirection = Ar ? FlowDirection.RightToLeft : FlowDirection.LeftToRight;
-            if (!PermissionGate.RequireAccess(this, Module, Form, fullPage: true)) return;
+            if (!PermissionGate.RequireAccess(this, Module, Form, autoClose: true)) return;
             Build();
             ApplyTheme(App.IsDarkMode);
             Loaded += async (s, e) => { await LoadCfg(); await LoadUsers(); };
