@@ -13,8 +13,8 @@ namespace Work_Hub.Windows
         {
             string version = "";
             try { version = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version?.ToString() ?? ""; } catch { }
-            string company = Ar ? (App.CompanyNameAr.Length > 0 ? App.CompanyNameAr : App.CompanyNameEn)
-                                : (App.CompanyNameEn.Length > 0 ? App.CompanyNameEn : App.CompanyNameAr);
+            string company = Ar ? (string.IsNullOrEmpty(App.CompanyNameAr) ? App.CompanyNameEn : App.CompanyNameAr)
+                                : (string.IsNullOrEmpty(App.CompanyNameEn) ? App.CompanyNameAr : App.CompanyNameEn);
 
             var grid = new Grid();
             grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(200) });
