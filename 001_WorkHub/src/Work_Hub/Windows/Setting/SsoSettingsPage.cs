@@ -5,7 +5,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
-using Work_Hub.Extensions;
 using Work_Hub.Employee.EmployeePro;
 using Work_Hub.Services;
 using Work_Hub.Tools;
@@ -36,7 +35,7 @@ namespace Work_Hub.Windows.Setting
         {
             _language = App.Language;
             FlowDirection = Ar ? FlowDirection.RightToLeft : FlowDirection.LeftToRight;
-            if (!PermissionGate.RequireAccess(this, Module, Form, fullPage: true)) return;
+            if (!PermissionGate.RequireAccess(this, Module, Form, autoClose: true)) return;
             Build();
             ApplyTheme(App.IsDarkMode);
             Loaded += async (s, e) => { await LoadCfg(); await LoadUsers(); };
