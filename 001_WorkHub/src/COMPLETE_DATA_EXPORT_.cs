@@ -27,7 +27,7 @@ namespace Work_Hub.Payroll.Payroll2
             _language = App.Language;
             _isDarkMode = App.IsDarkMode;
 
-            if (!Services.PermissionGate.RequireAccess(this, "payroll", requireDelete: true)) return;
+            if (!Services.PermissionGate.RequireAccess(this, "payroll", true)) return;
             Loaded += (s, e) => Services.PermissionGate.ApplyToButtons(this, "payroll");
             try
             {

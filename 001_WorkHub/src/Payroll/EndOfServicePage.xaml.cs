@@ -38,7 +38,7 @@ namespace Work_Hub.Payroll.Payroll5
         {
             InitializeComponent();
             _language = App.Language; _loaded = true; _isDarkMode = App.IsDarkMode;
-            if (!PermissionGate.RequireAccess(this, "payroll", "EndOfServiceForm", useEmbeddedWindow: true)) return;
+            if (!PermissionGate.RequireAccess(this, "payroll", "EndOfServiceForm", true)) return;
             Loaded += (s, e) => PermissionGate.ApplyToButtons(this, "payroll", "EndOfServiceForm");
             try { if (!string.IsNullOrEmpty(App.dbConns)) _syncService = new SyncService(App.dbConns); } catch { }
             ApplyLanguage(); ApplyTheme(_isDarkMode); LoadEmployees();

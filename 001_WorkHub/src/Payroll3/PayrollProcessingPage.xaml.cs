@@ -9,11 +9,9 @@ using System.Text.Json.Serialization;
 using System.Windows;
 using System.Windows.Controls;
 using Work_Hub.Tools;
-using Work_Hub.Win;
 using Work_Hub.Data;
 using Work_Hub.Interfaces;
 using Work_Hub.Services;
-using Work_Hub.ViewModels;
 
 namespace Work_Hub.Payroll.Payroll3
 {
@@ -36,7 +34,9 @@ namespace Work_Hub.Payroll.Payroll3
         private const string PsSub = "COALESCE(NULLIF(CONVERT(NVARCHAR(50), ps.subsidiary_id), N''), CONVERT(NVARCHAR(50), e.subsidiary_id))";
         private bool _suspendPayFilter;
         private bool _hasLeaveInfo;
-        private const string AdvanceDueSql = "CASE WHEN ISNULL(installments,1) > 1 AND ISNULL(installment_amount,0) > 0 AND installment_amount < ISNULL(remaining_amount, amount) THEN installment_amount ELSE ISNULL(remaining_amount, amount) END";
+        // أعمدة محلية لا تُرسل مع الصف الكامل للمزامنة: المفتاح الذاتي وعلامات الجهاز
+        private static readonly HashSet<string> _localOnlyColumns = new(StringComparer.OrdinalIgnoreCase) { "Id", "Iding", "pc_nm" };
+        internal const string AdvanceDueSql = "CASE WHEN ISNULL(installments,1) > 1 AND ISNULL(installment_amount,0) > 0 AND installment_amount < ISNULL(remaining_amount, amount) THEN installment_amount ELSE ISNULL(remaining_amount, amount) END";
 
         public PayrollProcessingPage()
         {

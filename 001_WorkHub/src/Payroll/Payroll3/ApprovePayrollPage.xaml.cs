@@ -10,7 +10,6 @@ using System.Windows.Media;
 using System.Windows.Threading;
 using Work_Hub.Data;
 using Work_Hub.Interfaces;
-using Work_Hub.Lookups;
 using Work_Hub.Services;
 
 namespace Work_Hub.Payroll.Payroll3

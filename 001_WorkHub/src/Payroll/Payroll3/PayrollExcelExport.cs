@@ -147,7 +147,7 @@ internal static class PayrollExcelExport
             DatabaseHelper.ExecuteNonQuery(
                 $"INSERT INTO payroll_export_rows (export_code, emp_code, ee_no, emp_name, dept_name, {cols}, row_sig, is_deleted, company_id)\n" +
                 $"VALUES (N'{code}', N'{Q(r.Code)}', N'{Q(r.Ee)}', N'{Q(r.Name)}', N'{Q(r.Dept)}', {string.Join(", ", r.V.Select(PayrollExportSchema.Fmt))}, N'{r.Sig}', 0, {App.CompanyId})");
-            sync?.TrackInsert("payroll_export_rows", 0, code, r.Code);
+            sync?.TrackInsert("payroll_export_rows", 0, new { export_code = code, emp_code = r.Code });
         }
     }
 

@@ -45,6 +45,10 @@ namespace Work_Hub.Payroll.Payroll3
             return "";
         }
 
+        // للحارس قبل التشغيل (Payroll3Page._runGuard): الفترة المختارة وسبب رفض تواريخها إن وُجد
+        internal int RunPeriodId => GetPeriodId();
+        internal string PeriodDatesProblem() => CheckPeriodDates(GetPeriodId(), out _, out _);
+
         private void BtnLock_Click(object s, RoutedEventArgs e)
         {
             if (Services.UserProjectScope.BlockCompanyWide(App.Language)) return;

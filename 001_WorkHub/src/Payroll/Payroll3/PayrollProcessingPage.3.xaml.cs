@@ -12,17 +12,9 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Markup;
 using System.Windows.Threading;
-using Work_Hub.Assets.Calendar;
-using Work_Hub.Class;
-using Work_Hub.Class.Helpers;
-using Work_Hub.Class.Helpers.Export;
-using Work_Hub.Class.Ixverentions;
-using Work_Hub.Class.Layout;
 using Work_Hub.Data;
 using Work_Hub.Interfaces;
 using Work_Hub.Payroll;
-using Work_Hub.Model;
-using static Work_Hub.Model.ApplicationDataModel;
 using Row = System.Windows.Controls.Grid;
 
 namespace Work_Hub.Payroll.Payroll3;

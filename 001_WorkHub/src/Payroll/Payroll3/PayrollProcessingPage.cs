@@ -50,6 +50,13 @@ namespace Work_Hub.Payroll.Payroll3
             catch(Exception ex){UpdateStatus(ex.Message,false);}
         }
 
+        // اسم صالح للملف: يُستبدل كل حرف ممنوع فى أسماء الملفات بشرطة سفلية
+        private static string SanitizeFileName(string name)
+        {
+            var bad=System.IO.Path.GetInvalidFileNameChars();
+            return new string((name??"").Select(c=>bad.Contains(c)?'_':c).ToArray()).Trim();
+        }
+
         private void BtnExportCsv(object s,RoutedEventArgs e)
         {
             try

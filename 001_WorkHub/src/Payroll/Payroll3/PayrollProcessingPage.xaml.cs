@@ -6,16 +6,11 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Data;
 using System.Data.SqlClient;
-using Work_Hub.Payroll.Entities;
-using Work_Hub.Common;
 using System.Windows.Controls.Primitives;
 using Work_Hub.Data;
 using Work_Hub.Interfaces;
 using Work_Hub.Services;
 using Work_Hub.Helpers;
-using Work_Hub.Payroll.Services;
-using Work_Hub.Payroll.Reports;
-using Work_Hub.HR_Management;
 
 namespace Work_Hub.Payroll.Payroll3
 {
@@ -217,7 +212,7 @@ namespace Work_Hub.Payroll.Payroll3
         private async void BtnGenerate_Click(object s, RoutedEventArgs e)
         {
             // 🔴 #63: لو موقوف بصلاحيات صفحة الصرف — الأزرار محجوبة بالـtag وده حماية إضافية
-            if (!Work_Hub.AppPermissions.Can("Payroll", "PayrollProcessingPage", "Generate")) return;
+            if (!Services.PermissionGate.CanEditScreen("payroll", "ProcessPayrollForm")) return;
             if (!await Payroll3Page._attendanceGate.EnsureFreshAsync(this, _syncService))
             {
                 MessageBox.Show(_language == 0
@@ -311,7 +306,7 @@ namespace Work_Hub.Payroll.Payroll3
         /// <summary>
         /// 🔴 #61: سلفة مفتوحة في الفترة — المعتمدة بدون تاريخ طلب أو بتاريخ طلب داخل الفترة، ولها متبقٍ أكبر من صفر.
         /// </summary>
-        private static string AdvanceOpenWhere(string dateTo)
+        internal static string AdvanceOpenWhere(string dateTo)
             => "status=N'Approved' AND (request_date IS NULL OR request_date <= '" + dateTo + "') AND ISNULL(remaining_amount, amount) > 0";
     }
 }

@@ -36,7 +36,7 @@ namespace Work_Hub.Payroll.Payroll4
             InitializeComponent();
             _language = App.Language;
             _isDarkMode = App.IsDarkMode;
-            if (!Work_Hub.Services.PermissionGate.RequireReportAccess(this, "payroll", sensitive: true)) return;
+            if (!Work_Hub.Services.PermissionGate.RequireReportAccess(this, "payroll", true)) return;
             ApplyLanguage();
             ApplyTheme(_isDarkMode);
             LoadEmployees();

@@ -40,7 +40,7 @@ namespace Work_Hub.Payroll.Payroll5 {
             InitializeComponent();
             _language = App.Language;
             _isDarkMode = App.IsDarkMode;
-            if (!PermissionGate.RequireAccess(this, "payroll", allowUser: true)) return;
+            if (!PermissionGate.RequireAccess(this, "payroll", true)) return;
             Loaded += (_, __) => { PermissionGate.ApplyToButtons(this, "payroll"); };
 
             try { if (!string.IsNullOrEmpty(App.dbConns)) _syncService = new SyncService(App.dbConns); } catch { }

@@ -11,7 +11,6 @@ using Work_Hub.Tools;
 using Stimulsoft.Base;
 using Stimulsoft.Report;
 using Work_Hub.Windows;
-using Work_Hub.ViewModels;
 using Work_Hub.Interfaces;
 
 namespace Work_Hub.Payroll.Payroll4

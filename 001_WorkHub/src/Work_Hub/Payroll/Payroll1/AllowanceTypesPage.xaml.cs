@@ -169,7 +169,7 @@ namespace Work_Hub.Payroll.Payroll1
                             modified_by={App.UserCode}, modified_date=GETDATE(),
                             Iding={App.UserCode}, pc_nm=N'{Environment.MachineName}'
                         WHERE code='{_editCode}'");
-                    if (_syncService != null) _syncService.TrackUpdate("allowance_types", _editId, BuildSyncData(c, en, enn, cm, dv, mv, tax, attDep, act));
+                    if (_syncService != null) _syncService.TrackUpdate("allowance_types", _editId, null, BuildSyncData(c, en, enn, cm, dv, mv, tax, attDep, act));
                 }
                 else
                 {

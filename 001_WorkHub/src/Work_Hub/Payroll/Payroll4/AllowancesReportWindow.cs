@@ -1,6 +1,5 @@
 using System.Windows;
 using Work_Hub.Interfaces;
-using Work_Hub.Lifecycle;
 using Work_Hub.Models;
 using Work_Hub.Services;
 using Stimulsoft.Report;

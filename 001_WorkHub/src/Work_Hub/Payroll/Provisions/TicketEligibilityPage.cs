@@ -28,7 +28,7 @@ namespace Work_Hub.Payroll.Provisions
         {
             _isDarkMode = App.IsDarkMode;
             FlowDirection = ProvisionUi.Ar ? FlowDirection.RightToLeft : FlowDirection.LeftToRight;
-            if (!PermissionGate.RequireAccess(this, "payroll", Form, save: true)) return;
+            if (!PermissionGate.RequireAccess(this, "payroll", Form, true)) return;
             try { if (!string.IsNullOrEmpty(App.dbConns)) _sync = new SyncService(App.dbConns); } catch { }
 
             ProvisionService.EnsureLocal();

@@ -27,7 +27,7 @@ namespace Work_Hub.Payroll.Payroll2
         {
             InitializeComponent(); _loaded = true;
             _language = App.Language; _isDarkMode = App.IsDarkMode;
-            if (!Services.PermissionGate.RequireAccess(this, "payroll", allowView: true)) return;
+            if (!Services.PermissionGate.RequireAccess(this, "payroll", true)) return;
             Loaded += (s, e) => Services.PermissionGate.ApplyToButtons(this, "payroll");
             try { if (!string.IsNullOrEmpty(App.dbConns)) _syncService = new SyncService(App.dbConns); } catch { }
             ApplyLanguage(); ApplyTheme(_isDarkMode); LoadData();

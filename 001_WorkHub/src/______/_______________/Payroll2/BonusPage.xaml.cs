@@ -3,7 +3,6 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using Work_Hub.Components;
 using Work_Hub.Data;
 using Work_Hub.Helpers;
 using Work_Hub.Interfaces;

@@ -7,7 +7,6 @@ using System.Text;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using Work_Hub.Components;
 using Work_Hub.Data;
 using Work_Hub.Helpers;
 using Work_Hub.Interfaces;
@@ -41,7 +40,7 @@ namespace Work_Hub.Payroll.Payroll3
         {
             InitializeComponent();
             _language = App.Language; _loaded = true; _isDarkMode = App.IsDarkMode;
-            if (!PermissionGate.RequireAccess(this, "payroll", requireWrite: true)) return;
+            if (!PermissionGate.RequireAccess(this, "payroll", true)) return;
             Loaded += (_, __) => PermissionGate.ApplyToButtons(this, "payroll");
             try { if (!string.IsNullOrEmpty(App.dbConns)) _syncService = new SyncService(App.dbConns); } catch { }
             ApplyLanguage(); ApplyTheme(_isDarkMode); LoadPeriods();
