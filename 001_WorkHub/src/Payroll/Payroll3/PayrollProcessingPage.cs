@@ -229,6 +229,7 @@ namespace Work_Hub.Payroll.Payroll3
                 txtStatus.Text="Ready";
                 txtHint.Text="💡 Basic + Allow + OT + Bonus - Deduct - Loans - Advances - Penalty - Absence = Net";
             }
+            chkAutoSync.Content = _language==0 ? "مزامنة بعد التشغيل" : "Sync after run";
             btnQuickBooksExport.ToolTip = _language==0
                 ? "تصدير قيد رواتب الفترة المقفلة إلى QuickBooks (ملف لكل شركة)"
                 : "Export the locked period's payroll journal to QuickBooks (one file per company)";
