@@ -249,8 +249,9 @@ IF OBJECT_ID(N'air_ticket_claims') IS NULL
         var from = new DateTime(y, m, 1); var to = from.AddMonths(1).AddDays(-1);
         string fs = from.ToString("yyyy-MM-dd", Inv), ts = to.ToString("yyyy-MM-dd", Inv);
         var prev = from.AddMonths(-1);
-        var open = Rows($"prov_year = {prev.Year} AND prov_month = {prev.Month}").ToDictionary(r => r.Emp, StringComparer.OrdinalIgnoreCase);
-        var saved = new HashSet<string>(Rows($"prov_year = {y} AND prov_month = {m}").Select(r => r.Emp), StringComparer.OrdinalIgnoreCase);
+        var open = Rows($"p.prov_year = {prev.Year} AND p.prov_month = {prev.Month}").GroupBy(r => r.Emp, StringComparer.OrdinalIgnoreCase)
+            .ToDictionary(g => g.Key, g => g.Last(), StringComparer.OrdinalIgnoreCase);
+        var saved = new HashSet<string>(Rows($"p.prov_year = {y} AND p.prov_month = {m}").Select(r => r.Emp), StringComparer.OrdinalIgnoreCase);
         var leave = Used($@"SELECT emp_code, ISNULL(accrued_leave_days, 0), ISNULL(accrued_leave_amount, 0) FROM leave_settlements
                             WHERE {NotDel} AND status IN (N'Approved', N'Paid') AND settle_date BETWEEN '{fs}' AND '{ts}'");
         var enc = Used($@"SELECT emp_id, ISNULL(days_encashed, 0), ISNULL(total_amount, 0) FROM leave_encashment
