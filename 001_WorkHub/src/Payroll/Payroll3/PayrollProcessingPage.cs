@@ -50,6 +50,13 @@ namespace Work_Hub.Payroll.Payroll3
             catch(Exception ex){UpdateStatus(ex.Message,false);}
         }
 
+        // اسم صالح للملف: يُستبدل كل حرف ممنوع فى أسماء الملفات بشرطة سفلية
+        private static string SanitizeFileName(string name)
+        {
+            var bad=System.IO.Path.GetInvalidFileNameChars();
+            return new string((name??"").Select(c=>bad.Contains(c)?'_':c).ToArray()).Trim();
+        }
+
         private void BtnExportCsv(object s,RoutedEventArgs e)
         {
             try
@@ -222,6 +229,7 @@ namespace Work_Hub.Payroll.Payroll3
                 txtStatus.Text="Ready";
                 txtHint.Text="💡 Basic + Allow + OT + Bonus - Deduct - Loans - Advances - Penalty - Absence = Net";
             }
+            chkAutoSync.Content = _language==0 ? "مزامنة بعد التشغيل" : "Sync after run";
             btnQuickBooksExport.ToolTip = _language==0
                 ? "تصدير قيد رواتب الفترة المقفلة إلى QuickBooks (ملف لكل شركة)"
                 : "Export the locked period's payroll journal to QuickBooks (one file per company)";
