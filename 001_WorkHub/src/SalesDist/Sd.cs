@@ -123,7 +123,7 @@ SELECT c.code AS client_code,
         ///   approve  -> everyone
         /// Display is "employee number — name"; stored Id stays the raw emp_code.
         /// </summary>
-        public static List<LookupOption> Reps(int lang, string kind, bool withAll, string allText = "")
+        public static List<LookupOption> Reps(int lang, string kind = "", bool withAll = false, string allText = "")
         {
             var list = new List<LookupOption>();
             if (withAll) list.Add(new LookupOption { Id = "", Name = allText.Length > 0 ? allText : (lang == 0 ? "كل المندوبين" : "All reps") });
@@ -170,7 +170,7 @@ SELECT c.code AS client_code,
             return list;
         }
 
-        public static List<LookupOption> Clients(int lang, bool withAll)
+        public static List<LookupOption> Clients(int lang, bool withAll = false)
         {
             var list = new List<LookupOption>();
             if (withAll) list.Add(new LookupOption { Id = "", Name = lang == 0 ? "كل العملاء" : "All clients" });

@@ -144,7 +144,7 @@ namespace Work_Hub.SalesDist
                     decimal bal = 0;
                     DataTable rows = DatabaseHelper.ExecuteQuery(
                         $"SELECT {balCol} AS k, SUM(b.balance) AS bal\n" +
-                        $"                        FROM ({Sd.ClientBalanceSql}) b JOIN rep_clients c ON c.code = b.client_code GROUP BY {balCol}");
+                        $"                        FROM ({Sd.BalancesSql}) b JOIN rep_clients c ON c.code = b.client_code GROUP BY {balCol}");
                     foreach (DataRow r in rows.Rows)
                     {
                         bal = Sd.Dec(r["bal"]);
@@ -157,7 +157,7 @@ namespace Work_Hub.SalesDist
 
                 _rows = new List<Agg>(map.Values).OrderByDescending(a => a.Ordered).ThenBy(a => a.Name).ToList();
                 dgMain.ItemsSource = _rows;
-                dgReasons.ItemsSource = reasonCount.OrderByDescending(kv => kv.Value).Select(kv => new tq<string, int>(kv.Key, kv.Value)).ToList();
+                dgReasons.ItemsSource = reasonCount.OrderByDescending(kv => kv.Value).Select(kv => new Tuple<string, int>(kv.Key, kv.Value)).ToList();
                 colOutstanding.Visibility = mode == "dist" ? Visibility.Collapsed : Visibility.Visible;
 
                 int orders2 = _rows.Sum(a => a.Orders), delivered2 = _rows.Sum(a => a.DeliveredCount);
