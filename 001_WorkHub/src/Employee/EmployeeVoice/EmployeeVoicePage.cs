@@ -96,6 +96,9 @@ namespace Work_Hub.Employee.EmployeeVoice
                         System.IO.File.WriteAllText(dlg.FileName, Voice.ResultsCsv(sv, _res, _depts, Ar), new System.Text.UTF8Encoding(true));
                         Status(Ar ? "✅ حُفظ الملف" : "✅ File saved", true);
                     });
+                    if (AddonGate.IsActive(AddonGate.Keys.Ai))
+                        Act("btnAi", "🤖 تحليل الإجابات النصية", "🤖 Analyse text answers", "#7C3AED",
+                            () => Convert.ToString(pick.SelectedValue) is { Length: > 0 } sc ? Sentiment("survey:" + sc) : Task.CompletedTask);
                     Load = async () =>
                     {
                         if (_surveys == null)
@@ -146,6 +149,8 @@ namespace Work_Hub.Employee.EmployeeVoice
                         var (ok, msg) = await Voice.UpdateCaseAsync(c, f.S("st"), f.S("pri"), f.S("to"), f.S("note"), f.S("reply"));
                         await Done(ok ? (Ar ? "✅ حُدِّثت الحالة" : "✅ Case updated") : msg, ok);
                     });
+                    if (AddonGate.IsActive(AddonGate.Keys.Ai))
+                        Act("btnAi", "🤖 تحليل الملاحظات", "🤖 Analyse cases", "#7C3AED", () => Sentiment("cases"));
                     Load = async () =>
                     {
                         var (ok, cases, msg) = await Voice.CasesAsync(Convert.ToString(kind.SelectedValue) ?? "", Convert.ToString(st.SelectedValue) ?? "", Ar);
@@ -172,6 +177,19 @@ namespace Work_Hub.Employee.EmployeeVoice
         {
             "Open" => Ar ? "🟢 مفتوح" : "🟢 Open", "Closed" => Ar ? "⏹ مغلق" : "⏹ Closed", _ => Ar ? "📝 مسودة" : "📝 Draft"
         };
+
+        /// <summary>AI sentiment of the free texts (scope "cases" or "survey:CODE"): new texts analysed, then the insight shown.</summary>
+        private async Task Sentiment(string scope)
+        {
+            Status(Ar ? "⏳ جارٍ التحليل…" : "⏳ Analysing…", true);
+            var core = Voice.Sentiment(Ar);
+            var (done, _, err) = scope == "cases" ? await core.AnalyzeCasesAsync(true) : await core.AnalyzeSurveyAsync(scope.Substring(7), true);
+            var ins = await core.InsightAsync(scope);
+            if (ins == null) { Status(core.LastError, false); return; }
+            Status(err.Length > 0 ? err : (Ar ? $"✅ حُلِّل {done} نصاً جديداً" : $"✅ {done} new texts analysed"), err.Length == 0);
+            var title = Ar ? "تحليل الآراء" : "Sentiment";
+            System.Windows.MessageBox.Show(core.InsightText(ins, title), title);
+        }
 
         private async Task LoadSurveys()
         {
