@@ -38,6 +38,7 @@ namespace Work_Hub.Addons
         private readonly TextBlock _summary = new TextBlock { FontWeight = FontWeights.SemiBold, Margin = new Thickness(0, 0, 0, 6), TextWrapping = TextWrapping.Wrap };
         private readonly TextBlock _status = new TextBlock { Margin = new Thickness(0, 6, 0, 0), TextWrapping = TextWrapping.Wrap };
         private readonly TextBox _search = new TextBox { Width = 200, Height = 32, VerticalContentAlignment = VerticalAlignment.Center, Margin = new Thickness(3, 2, 3, 2) };
+        private readonly List<TextBlock> _labels = new List<TextBlock>();
         private DataTable _table = new DataTable();
         private string _module = "", _form = "";
         private bool _started;
@@ -70,7 +71,7 @@ namespace Work_Hub.Addons
             top.Children.Add(close); top.Children.Add(hb); top.Children.Add(_title);
 
             var search = new WrapPanel { Margin = new Thickness(0, 0, 0, 4) };
-            search.Children.Add(new TextBlock { Text = Ar ? "🔍 بحث:" : "🔍 Search:", VerticalAlignment = VerticalAlignment.Center, Margin = new Thickness(3, 0, 3, 0) });
+            search.Children.Add(Label(Ar ? "🔍 بحث:" : "🔍 Search:"));
             search.Children.Add(_search);
             var rb = Btn(Ar ? "🔄 تحديث" : "🔄 Refresh", "#2563EB", async (_, _) => await Refresh());
             rb.Name = "btnRefresh";
@@ -256,7 +257,7 @@ namespace Work_Hub.Addons
         /// <summary>A filter in the bar (period, site, status…) that reloads the grid.</summary>
         protected T Pick<T>(string ar, string en, T control, bool reload = true) where T : Control
         {
-            Bar.Children.Add(new TextBlock { Text = Ar ? ar : en, VerticalAlignment = VerticalAlignment.Center, Margin = new Thickness(6, 0, 3, 0) });
+            Bar.Children.Add(Label(Ar ? ar : en));
             control.Margin = new Thickness(3, 2, 3, 2);
             control.MinWidth = 120; control.Height = 32;
             control.VerticalContentAlignment = VerticalAlignment.Center;
@@ -264,6 +265,13 @@ namespace Work_Hub.Addons
             if (reload && control is ComboBox cb) cb.SelectionChanged += async (_, _) => { if (_started) await Refresh(); };
             Bar.Children.Add(control);
             return control;
+        }
+
+        private TextBlock Label(string text)
+        {
+            var t = new TextBlock { Text = text, VerticalAlignment = VerticalAlignment.Center, Margin = new Thickness(6, 0, 3, 0) };
+            _labels.Add(t);
+            return t;
         }
 
         protected static DatePicker DateBox(DateTime d) => new DatePicker { SelectedDate = d };
@@ -330,7 +338,7 @@ namespace Work_Hub.Addons
             _card.Background = B(isDarkMode ? "#1E293B" : "#FFFFFF");
             _title.Foreground = B(isDarkMode ? "#F1F5F9" : "#1E293B");
             _summary.Foreground = B(isDarkMode ? "#CBD5E1" : "#334155");
-            Bar.Resources[typeof(TextBlock)] = new Style(typeof(TextBlock)) { Setters = { new Setter(TextBlock.ForegroundProperty, _summary.Foreground) } };
+            foreach (var t in _labels) t.Foreground = _summary.Foreground;
         }
     }
 

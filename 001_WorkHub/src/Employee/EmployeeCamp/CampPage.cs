@@ -364,10 +364,11 @@ namespace Work_Hub.Employee.EmployeeCamp
 
         private async Task EditItem(string code)
         {
-            var f = new AddonForm(Ar ? "بند التفتيش" : "Inspection item", Ar).Text("ar", Ar ? "الاسم بالعربى" : "Arabic name", V("name_ar"))
-                .Text("en", Ar ? "الاسم بالإنجليزى" : "English name", V("name_en"))
-                .Pick("cat", Ar ? "التصنيف" : "Category", Opts(CampSchema.TicketCats, c => CampSchema.TicketCatLabel(c, Ar)), code.Length > 0 ? Cat(code) : "Other")
-                .Text("sort", Ar ? "الترتيب" : "Order", code.Length > 0 ? V("sort_order") : "").Check("active", Ar ? "نشط" : "Active", code.Length == 0 || V("is_active").Length > 0);
+            bool edit = code.Length > 0;
+            var f = new AddonForm(Ar ? "بند التفتيش" : "Inspection item", Ar).Text("ar", Ar ? "الاسم بالعربى" : "Arabic name", edit ? V("name_ar") : "")
+                .Text("en", Ar ? "الاسم بالإنجليزى" : "English name", edit ? V("name_en") : "")
+                .Pick("cat", Ar ? "التصنيف" : "Category", Opts(CampSchema.TicketCats, c => CampSchema.TicketCatLabel(c, Ar)), edit ? Cat(code) : "Other")
+                .Text("sort", Ar ? "الترتيب" : "Order", edit ? V("sort_order") : "").Check("active", Ar ? "نشط" : "Active", !edit || V("is_active").Length > 0);
             if (!f.Ask()) return;
             var (saved, err) = CampSchema.SaveItem(_sync, code, f.S("ar"), f.S("en"), f.S("cat"), f.I("sort"), f.B("active"), Ar);
             await Done(saved.Length > 0 ? (Ar ? "✅ حُفظ البند" : "✅ Item saved") : err, saved.Length > 0);
