@@ -339,7 +339,7 @@ WHERE ISNULL(LOWER(CONVERT(VARCHAR(10), is_deleted)), '0') NOT IN ('1','true')  
                 for (int i = 0; i < rows.Count; i += 200)
                 {
                     var values = rows.Skip(i).Take(200)
-                        .Select(r => $"('{SafePg(r["e"]?.ToString() ?? "")}', DATE '{r["d"]}', {kyx(r["s"])}, {kyx(r["b"])}, {kyx(r["a"])}, {kyx(r["i"])}, {kyx(r["n"])})");
+                        .Select(r => $"('{SafePg(r["e"]?.ToString() ?? "")}', DATE '{r["d"]}', {PgTextOrNull(r["s"])}, {PgTextOrNull(r["b"])}, {PgTextOrNull(r["a"])}, {PgTextOrNull(r["i"])}, {PgTextOrNull(r["n"])})");
                     var upd = await ServerSyncHelper.ExecuteOnServerAsync(
                         "UPDATE employee_salaries es SET " +
                         "salary_structure_id = COALESCE(NULLIF(es.salary_structure_id, ''), v.s), " +

@@ -5,10 +5,7 @@ namespace Work_Hub.Services;
 
 public partial class DatabaseCreator
 {
-    private const string SchemaVersionTable = "db_schema_version";
     private const string CreateTablesVersion = "n";
-
-    private SyncService _syncService;
 
     private const string cHRS = "NVARCHAR";
     private const string sints = "SMALLINT";

@@ -108,7 +108,7 @@ namespace Work_Hub.Services
                             n += 1;
                             if (sync != null)
                             {
-                                var row = new gv<string, string, string, string, bool>(emp, (dr["ttype"]?.ToString() ?? ""), (dr["termination_date"] == DBNull.Value ? "" : System.Convert.ToDateTime(dr["termination_date"]).ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture)), (dr["reason"]?.ToString() ?? ""), false);
+                                var row = new { emp_code = emp, emp_status = (dr["ttype"]?.ToString() ?? ""), termination_date = (dr["termination_date"] == DBNull.Value ? "" : System.Convert.ToDateTime(dr["termination_date"]).ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture)), termination_reason = (dr["reason"]?.ToString() ?? ""), is_active = false };
                                 sync.TrackUpdate("employees", 0, row, row);
                             }
                         }
@@ -139,7 +139,7 @@ namespace Work_Hub.Services
                     if (d > 0)
                     {
                         n += 1;
-                        PushRow(sync, "project_manpower_assign", $"Id = {id}", new nl<int>(id), id);
+                        PushRow(sync, "project_manpower_assign", $"Id = {id}", new { Id = id }, id);
                         plans.Add(dr["plan_code"]?.ToString()?.Trim() ?? "");
                     }
                 }
@@ -161,7 +161,7 @@ namespace Work_Hub.Services
                                                    AND ISNULL(is_deleted,0) = 0 AND status = N'Active') >= ISNULL(headcount, 0)
                                               THEN N'Filled' ELSE N'Open' END, modified_date = GETDATE()
                             WHERE position_code = N'{pe}' AND ISNULL(status, N'') <> N'Cancelled'");
-                    PushRow(sync, "project_manpower_plan", "position_code = N'" + pe + "'", new nn<string>(plan), 0);
+                    PushRow(sync, "project_manpower_plan", "position_code = N'" + pe + "'", new { position_code = plan }, 0);
                 }
                 catch { }
             }

@@ -22,7 +22,7 @@ namespace Work_Hub.Services
             string sql1, string sql2 = "", string sql3 = "", string sql4 = "")
         {
             // Whisper first; the legacy JSON endpoint below only when fallback is enabled.
-            var w = await Helpers.WhisperClient.ExecuteAsync(BaseUrl, sql1, sql2, sql3, sql4);
+            (bool handled, bool ok, string error) w = await Helpers.WhisperClient.ExecuteAsync(BaseUrl, sql1, sql2, sql3, sql4);
             if (w.handled) return (w.ok, w.error);
             if (!Helpers.WhisperClient.LegacyFallback)
                 return (false, "whisper: " + w.error);
@@ -68,7 +68,7 @@ namespace Work_Hub.Services
         public static async Task<(bool ok, List<Dictionary<string, string>> rows, string error)> QueryAsync(
             string sql, int fieldCount)
         {
-            var wq = await Helpers.WhisperClient.QueryAsync(BaseUrl, sql, fieldCount);
+            (bool handled, bool ok, List<Dictionary<string, string>> rows, string error) wq = await Helpers.WhisperClient.QueryAsync(BaseUrl, sql, fieldCount);
             if (wq.handled) return wq.ok ? (true, wq.rows ?? new List<Dictionary<string, string>>(), "") : (false, new List<Dictionary<string, string>>(), "whisper: " + wq.error);
             if (!Helpers.WhisperClient.LegacyFallback) return (false, new List<Dictionary<string, string>>(), "whisper: " + wq.error);
             var flat = sql.Replace("/", "sdate").Replace("+", "pdate").Replace("'", "qdate")

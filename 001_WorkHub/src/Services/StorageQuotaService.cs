@@ -39,7 +39,7 @@ namespace Work_Hub.Services
                 // احتياطي: لو DB غير متاح استخدم الـ Registry المحلي
                 if (dbMB == 0)
                 {
-                    long localMB = Work_Hub.Helpers.FileStorageRegistry.GetUsedStorageMB();
+                    long localMB = FileStorageRegistry.GetUsedStorageMB();
                     if (localMB > 0) dbMB = localMB;
                 }
 
@@ -52,7 +52,7 @@ namespace Work_Hub.Services
                 // في حالة فشل DB — استخدم الـ Registry المحلي كـ fallback
                 try
                 {
-                    long localMB = Work_Hub.Helpers.FileStorageRegistry.GetUsedStorageMB();
+                    long localMB = FileStorageRegistry.GetUsedStorageMB();
                     _cachedUsedMB = localMB;
                     _cacheTime    = DateTime.Now;
                     return _cachedUsedMB;

@@ -185,7 +185,7 @@ namespace Work_Hub.Helpers
                     }
                     else
                     {
-                        var r = await ServerSyncHelper.ExecuteOnServerAsync(sqls.Count > 0 ? sqls[0] : "", sqls.Count > 1 ? sqls[1] : "", sqls.Count > 2 ? sqls[2] : "", sqls.Count > 3 ? sqls[3] : "");
+                        (bool Success, string Error) r = await ServerSyncHelper.ExecuteOnServerAsync(sqls.Count > 0 ? sqls[0] : "", sqls.Count > 1 ? sqls[1] : "", sqls.Count > 2 ? sqls[2] : "", sqls.Count > 3 ? sqls[3] : "");
                         ok = r.Success; error = r.Error;
                     }
 
@@ -210,7 +210,7 @@ namespace Work_Hub.Helpers
                         bool anyServerOk = false;
                         for (int si = 0; si < sqls.Count; si++)
                         {
-                            var single = await ServerSyncHelper.ExecuteOnServerAsync(sqls[si], "", "", "");
+                            (bool Success, string Error) single = await ServerSyncHelper.ExecuteOnServerAsync(sqls[si], "", "", "");
                             if (!single.Success && IsRateLimited(single.Error)) { Throttle(single.Error); break; }
                             if (single.Success)
                             {
@@ -228,7 +228,7 @@ namespace Work_Hub.Helpers
                                     string rebuiltSql = si < sqlRebuild.Count ? sqlRebuild[si]() : null;
                                     if (!string.IsNullOrEmpty(rebuiltSql))
                                     {
-                                        var aloneRetry = await ServerSyncHelper.ExecuteOnServerAsync(rebuiltSql, "", "", "");
+                                        (bool Success, string Error) aloneRetry = await ServerSyncHelper.ExecuteOnServerAsync(rebuiltSql, "", "", "");
                                         if (aloneRetry.Success)
                                         {
                                             anyServerOk = true;

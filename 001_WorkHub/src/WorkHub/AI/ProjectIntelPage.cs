@@ -50,7 +50,7 @@ public class ProjectIntelPage : UserControl, IThemeable
         async Task<List<Dictionary<string, string>>?> SqlQuery(string sql, int n)
         {
             var r = await Helpers.ServerSyncHelper.QueryFromServerAsync(sql, n);
-            return !r.Success ? null : r.Data ?? new List<Dictionary<string, string>>();
+            return !r.ok ? null : r.rows ?? new List<Dictionary<string, string>>();
         }
         _core = new ProjectIntelCore(SqlQuery, App.CompanyId.ToString(Inv), Ar);
 
@@ -257,7 +257,7 @@ public class ProjectIntelPage : UserControl, IThemeable
             foreach (var c in Ar ? new[] { "الوظيفة", "الإجراء", "العدد", "السبب" } : new[] { "Position", "Action", "Count", "Reason" })
                 t3.Columns.Add(c);
             foreach (var x in a.Manpower)
-                t3.Rows.Add(x.Position, _core!.ActionName(x.Action), x.Count > 0 ? N(x.Count) : "", x.Reason);
+                t3.Rows.Add(x.position, _core!.ActionName(x.action), x.count > 0 ? N(x.count) : "", x.reason);
             _body.Children.Add(MakeGrid(t3));
         }
         foreach (var (title, list) in new[] {

@@ -224,7 +224,7 @@ namespace Work_Hub.Helpers
             catch (Exception ex) { LastError = ex.Message; return false; }
             finally { EnrollLock.Release(); }
         }
-        public static async Task<(bool ok, JsonElement data, string code, string message)> PostPublicAsync(string baseUrl, string path, object payload)
+        public static async Task<(bool Ok, JsonElement Data, string Code, string Error)> PostPublicAsync(string baseUrl, string path, object payload)
         {
             var b = Norm(baseUrl);
             if (string.IsNullOrWhiteSpace(b))

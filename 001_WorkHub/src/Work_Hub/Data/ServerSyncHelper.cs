@@ -219,14 +219,14 @@ public static class ServerSyncHelper
     ///   2. The result is written through SetServerUrls, which updates
     ///      App.ServerUrl/StorageUrl, the in-memory cache and the local row.
     ///
-    /// Returns (resolved, serverUrl, previousUrl, eventRequired, error):
-    ///   resolved      - true if a server_url was pulled from the master this round
+    /// Returns (ok, serverUrl, previousUrl, repaired, error):
+    ///   ok            - true if a server_url was pulled from the master this round
     ///   serverUrl     - the URL that is now in effect (empty on failure)
     ///   previousUrl   - what this machine had before (empty = first install)
-    ///   eventRequired - true when the URL changed or none was stored before
-    ///   error         - error text when resolved == false, "" otherwise
+    ///   repaired      - true when the URL changed or none was stored before
+    ///   error         - error text when ok == false, "" otherwise
     /// </summary>
-    public static async Task<(bool resolved, string serverUrl, string previousUrl, bool eventRequired, string error)>
+    public static async Task<(bool ok, string serverUrl, string previousUrl, bool repaired, string error)>
         VerifyServerFromMasterAsync()
     {
         string localUrl = TryReadServerUrlFromLocalDb();
@@ -242,7 +242,7 @@ public static class ServerSyncHelper
 
             // Whisper first (master gateway); legacy one-shot on failure.
             string json;
-            var wq = await WhisperClient.QueryRawAsync(MASTER_SERVER_URL, sql, 2);
+            (bool Served, bool Ok, string Json, string Error) wq = await WhisperClient.QueryRawAsync(MASTER_SERVER_URL, sql, 2);
             if (wq.Served && wq.Ok) json = wq.Json;
             else if (!wq.Served && WhisperClient.LegacyFallback)
             { using var http = new HttpClient { Timeout = TimeSpan.FromSeconds(15) }; json = await http.GetStringAsync(legacyUrl); }
@@ -304,7 +304,7 @@ public static class ServerSyncHelper
                              $"www.master-sync.example/{encodedSql}/2";
                 // Whisper first; legacy one-shot on failure.
                 string json;
-                var wq = await WhisperClient.QueryRawAsync(MASTER_SERVER_URL, sql, 2);
+                (bool Served, bool Ok, string Json, string Error) wq = await WhisperClient.QueryRawAsync(MASTER_SERVER_URL, sql, 2);
                 if (wq.Served && wq.Ok) json = wq.Json;
                 else if (!wq.Served && WhisperClient.LegacyFallback)
                 { using var http = new HttpClient { Timeout = TimeSpan.FromSeconds(15) }; json = await http.GetStringAsync(url); }
@@ -354,25 +354,26 @@ public static class ServerSyncHelper
 
     /// <summary>
     /// One-round-trip batch execute through the whisper gateway.
-    /// Returns (success, error, unreachable). When unreachable the caller must LEAVE THE
+    /// Returns (Ok, Error, Unsupported). When Unsupported (no extended batches, or the gateway
+    /// can't serve it) the caller drops to 4 commands a request and must LEAVE THE
     /// ROW UNMARKED (sync_status 0) so the next sync cycle retries it — nothing is marked
     /// "synced" without an actual successful round-trip.
     /// </summary>
-    public static async Task<(bool success, string error, bool unreachable)>
+    public static async Task<(bool Ok, string Error, bool Unsupported)>
         ExecuteBatchOnServerAsync(IReadOnlyList<string> sqls)
     {
         if (sqls == null || sqls.Count == 0) return (true, "", false);
         try
         {
             await EnsureServerUrlAsync();
-            var (served, ok, error, unreachable) = await WhisperClient.ExecuteBatchAsync(ServerBaseUrl, sqls);
-            if (unreachable) return (false, error, true);                  // gateway down → retry later
+            var (served, ok, error, legacyOnly) = await WhisperClient.ExecuteBatchAsync(ServerBaseUrl, sqls);
+            if (legacyOnly) return (false, error, true);                   // no extended batches → 4 per request
             return served ? (ok, error, false) : (false, error, true);
         }
         catch (Exception ex) { return (false, ex.Message, true); }
     }
 
-    public static async Task<(bool success, string error)> ExecuteOnServerAsync(
+    public static async Task<(bool ok, string err)> ExecuteOnServerAsync(
         string sql1, string sql2 = "", string sql3 = "", string sql4 = "")
     {
         try
@@ -383,7 +384,7 @@ public static class ServerSyncHelper
             // to the legacy execute API when the gateway isn't usable and fallback is allowed.
             if (!InLegacy)
             {
-                var r = await WhisperClient.ExecuteAsync(ServerBaseUrl, sql1, sql2, sql3, sql4);
+                (bool Served, bool Ok, string Error) r = await WhisperClient.ExecuteAsync(ServerBaseUrl, sql1, sql2, sql3, sql4);
                 if (r.Served) return (r.Ok, r.Error);
                 if (!WhisperClient.LegacyFallback)
                     return (false, "whisper: " + (string.IsNullOrWhiteSpace(r.Error) ? "البوابة الآمنة غير جاهزة" : r.Error));
@@ -466,16 +467,16 @@ public static class ServerSyncHelper
 
     // Core query helper — whisper gateway first; the legacy Query2 GET path is used
     // only when the whisper channel is unusable and the legacy fallback is allowed.
-    public static async Task<(bool success,
+    public static async Task<(bool ok,
                               List<Dictionary<string, string>>? rows,
-                              string error)> QueryFromServerAsync(string sql, int fieldCount)
+                              string err)> QueryFromServerAsync(string sql, int fieldCount)
     {
         try
         {
             await EnsureServerUrlAsync();
             if (!InLegacy)
             {
-                var w = await WhisperClient.QueryAsync(ServerBaseUrl, sql, fieldCount);
+                (bool Served, bool Ok, List<Dictionary<string, string>> Rows, string Error) w = await WhisperClient.QueryAsync(ServerBaseUrl, sql, fieldCount);
                 if (w.Served) return (w.Ok, w.Rows, w.Error);
                 if (!WhisperClient.LegacyFallback)
                     return (false, null, "whisper: " + (string.IsNullOrWhiteSpace(w.Error) ? "البوابة الآمنة غير جاهزة" : w.Error));

@@ -137,7 +137,8 @@ namespace Work_Hub.Helpers
         private static readonly HashSet<string> NotDateColumns =
             new(StringComparer.OrdinalIgnoreCase)
             {
-                "assigned_to", "salary_from", "salary_to", "reports_to", "delegated_to", "transferred_to"
+                "assigned_to", "salary_from", "salary_to", "reports_to", "delegated_to", "transferred_to",
+                "escalate_to", "escalated_to", "received_from"
             };
 
         #region Table Definitions
@@ -165,11 +166,11 @@ namespace Work_Hub.Helpers
             };
         }
 
-        public async Task InitialPullIfEmptyAsync()
+        public async Task RepairTaskAssigneesOnceAsync()
         {
             if (!IsInitialPullPending() && !Work_Hub.Data.ReadOnlyGate.Enabled && RawDb.ExecuteScalar<int>("SELECT COUNT(*) FROM sync_status WHERE table_name = N'__repair_task_assignee_v1'") == 0)
             {
-                var repair = await ServerSyncHelper.QueryFromServerAsync(
+                (bool Success, List<Dictionary<string, string>> Data, string Error) repair = await ServerSyncHelper.QueryFromServerAsync(
                     $"SELECT code, project_id FROM project_tasks\n                    WHERE company_code = '{CompanyId}'\n                      AND COALESCE(TRIM(assigned_to), '') = ''\n                      AND COALESCE(is_deleted, false) = false", 2);
                 if (repair.Success && repair.Data != null)
                 {
@@ -229,12 +230,12 @@ namespace Work_Hub.Helpers
             public string[] LocalColumns { get; set; }
             public string[] KeyColumns { get; set; }
 
-            public SyncTableDef(string tableName, string[] server, string[] local, string[] keys)
+            public SyncTableDef(string tableName, string[] SharedColumns, string[] InsertOnlyColumns, string[] LogicalKey)
             {
                 TableName = tableName;
-                ServerColumns = server;
-                LocalColumns = local;
-                KeyColumns = keys;
+                ServerColumns = SharedColumns;
+                LocalColumns = InsertOnlyColumns;
+                KeyColumns = LogicalKey;
             }
 
             public string TableName { get; set; }

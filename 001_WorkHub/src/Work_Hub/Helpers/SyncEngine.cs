@@ -92,7 +92,7 @@ namespace Work_Hub.Helpers
                     {
                         var sets = presentCols
                             .Where(c => r[c] != DBNull.Value && !(r[c] is string s && s.Trim().Length == 0))
-                            .Select(c => $"{c} = COALESCE(t.{c}, {kza(r[c])})")
+                            .Select(c => $"{c} = COALESCE(t.{c}, {PgLiteral(r[c])})")
                             .ToList();
                         if (sets.Count == 0) continue;
                         var whereKeys = string.Join(" AND ", t.Keys.Select(k =>

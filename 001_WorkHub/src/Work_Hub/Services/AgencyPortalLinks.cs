@@ -85,7 +85,7 @@ namespace Work_Hub.Services
 
         public static async Task<(bool Ok, string Error)> DisableAsync(string agency)
         {
-            var r = await ServerSyncHelper.ExecuteOnServerAsync(
+            (bool Ok, string Error) r = await ServerSyncHelper.ExecuteOnServerAsync(
                 "UPDATE rec_agency_links SET active = FALSE WHERE company_code = " + Q(Co) + " AND agency_code = " + Q(agency), "", "", "");
             return (r.Ok, r.Error);
         }

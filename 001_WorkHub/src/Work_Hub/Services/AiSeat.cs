@@ -40,6 +40,35 @@ namespace Work_Hub.Services
 
         private static int _limit = -1;
 
+        /// <summary>Seats purchased: the users of the company's live «ai» add-on tier on the master server
+        /// (0 = none live, -1 = could not be read).</summary>
+        public static async Task<int> LimitAsync()
+        {
+            var (ok, rows, _) = await MasterDb.QueryAsync(
+                "SELECT COALESCE(MAX(c.max_users), 0)::text FROM company_addons a LEFT JOIN addon_catalog c ON c.addon_key = a.addon_key AND c.tier_no = a.tier_no " +
+                $"WHERE a.company_code = {App.CompanyId} AND a.addon_key = 'ai' AND a.status IN ('Active','Trial') AND a.end_date >= CURRENT_DATE", 1);
+            _limit = ok && rows?.Count > 0 && int.TryParse(rows[0].GetValueOrDefault("f1"), NumberStyles.Integer, Inv, out var n) ? n : -1;
+            return _limit;
+        }
+
+        /// <summary>Give a user a seat, while the purchased seats are not all taken.</summary>
+        public static async Task<(bool Ok, string Error)> AssignAsync(UserRow u, bool ar)
+        {
+            int limit = await LimitAsync();
+            if (limit < 0) return (false, ar ? "تعذّر قراءة عدد المقاعد المشتراة — حاول لاحقاً." : "Could not read the purchased seats — try again later.");
+            var (ok, rows, err) = await ServerSyncHelper.QueryFromServerAsync($"SELECT COUNT(*)::text FROM ai_seats WHERE company_code = {Q(Co)}", 1);
+            if (!ok) return (false, err);
+            int used = int.TryParse(rows?.Count > 0 ? rows[0].GetValueOrDefault("f1") : "", NumberStyles.Integer, Inv, out var c) ? c : 0;
+            if (used >= limit)
+                return (false, ar ? $"كل المقاعد المشتراة ({limit}) مستخدمة. اسحب مقعداً أو اشترِ مقاعد أكثر من «بيانات الشركة» ← الإضافات."
+                                  : $"All purchased seats ({limit}) are assigned. Remove a seat or buy more from «Company Profile» ← Add-ons.");
+            var (done, e) = await ServerSyncHelper.ExecuteOnServerAsync(
+                $"INSERT INTO ai_seats (company_code, user_code, assigned_at, assigned_by) SELECT {Q(Co)}, {Q(u.Code)}, NOW(), {Q(Who)} " +
+                $"WHERE NOT EXISTS (SELECT 1 FROM ai_seats WHERE company_code = {Q(Co)} AND user_code = {Q(u.Code)})", "", "", "");
+            if (done && u.Code == App.UserCode.ToString(Inv)) _mine = true;
+            return (done, e);
+        }
+
         public sealed class UserRow
         {
             public string Code = "", Name = "", AssignedAt = "", AssignedBy = "";

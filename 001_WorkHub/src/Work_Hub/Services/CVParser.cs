@@ -1,4 +1,5 @@
 using DocumentFormat.OpenXml.Packaging;
+using System.IO;
 using System.Text;
 using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;

@@ -71,7 +71,7 @@ public static class CurrencyService
     {
         try
         {
-            var r = await ServerSyncHelper.QueryFromServerAsync(
+            (bool success, List<Dictionary<string, string>> data, string error) r = await ServerSyncHelper.QueryFromServerAsync(
                 "SELECT country_code, currency_code, symbol, rate, " +
                 "COALESCE(flag,''), COALESCE(decimals,0) FROM currency_rates", 6);
             if (!r.success || r.data == null || r.data.Count == 0) return;

@@ -53,7 +53,7 @@ namespace Work_Hub.Services.Devices
                 string en = ""; int vm = 0, io = 0, y = 0, mo = 0, d = 0, h = 0, mi = 0, s = 0, wc = 0;
                 while (safeS++ < 500_000 && _zk.SSR_GetGeneralLogData(_machineNumber, out en, out vm, out io, out y, out mo, out d, out h, out mi, out s, ref wc))
                 {
-                    csvRaw.Append($"\"{(en ?? "").Replace("\"", "'")}\",{y},{mo},{d},{h},{mi},{s},\"{DecodeTZRaw(y, mo, d, h, mi, s)}\",{io},{vm},{wc},SSR\r\n");
+                    csvRaw.Append($"\"{(en ?? "").Replace("\"", "'")}\",{y},{mo},{d},{h},{mi},{s},\"{BuildTs(y, mo, d, h, mi, s)}\",{io},{vm},{wc},SSR\r\n");
                     try { AddPunch(en, vm, io, wc, new DateTime(y, mo, d, h, mi, s)); } catch { }
                 }
                 return rawCount - b;
@@ -65,7 +65,7 @@ namespace Work_Hub.Services.Devices
                 int y = 0, mo = 0, d = 0, h = 0, mi = 0;
                 while (_zk.GetGeneralLogData(_machineNumber, out tMachine, out enroll, out eMachine, out verify, out ioRaw, out y, out mo, out d, out h, out mi))
                 {
-                    csvRaw.Append($"\"{enroll}\",{y},{mo},{d},{h},{mi},0,\"{DecodeTZRaw(y, mo, d, h, mi, 0)}\",{ioRaw},{verify},0,Legacy\r\n");
+                    csvRaw.Append($"\"{enroll}\",{y},{mo},{d},{h},{mi},0,\"{BuildTs(y, mo, d, h, mi, 0)}\",{ioRaw},{verify},0,Legacy\r\n");
                     try { AddPunch(enroll.ToString(), verify, ioRaw, 0, new DateTime(y, mo, d, h, mi, 0)); } catch { }
                 }
                 return rawCount - b;

@@ -40,7 +40,7 @@ namespace Work_Hub.Services.Devices
                     ConnectTimeout = 10,
                     TrustServerCertificate = true
                 };
-                if (string.IsNullOrWhiteSpace(username)) sb.IxverentedSecurity = true;
+                if (string.IsNullOrWhiteSpace(username)) sb.IntegratedSecurity = true;
                 else { sb.UserID = username; sb.Password = password ?? ""; }
                 _connStr = sb.ConnectionString;
                 using var conn = new SqlConnection(_connStr);
