@@ -340,7 +340,7 @@ public static class ApprovalFlow
         return string.Join(" / ", names) + (codes.Count > 3 ? $" +{codes.Count - 3}" : "");
     }
 
-    public enum Outcome { NotConfigured, Pending, Final, Rejected, Returned, Denied, Error }
+    public enum Outcome { NotConfigured, Pending, Final, Rejected, Returned, Denied, Error, NoFlow = NotConfigured, Skipped = NotConfigured }
 
     // ── start: create an instance + notify the first approver ───────
     /// <summary>Begin a request's approval. Returns (outcome, requestCode, stepName).</summary>
@@ -452,7 +452,7 @@ public static class ApprovalFlow
 
     /// <summary>refCode → (requestCode, stepName, approvers,current step) for every pending
     /// instance of a category — one bounded query so list screens can show the status line.</summary>
-    public static Dictionary<string, (string RequestCode, string StepName, string Approvers, int CurrentStep, string PathApprovers)> PendingMap(string category)
+    public static Dictionary<string, (string ReqCode, string Step, string Approver, int CurrentStep, string Path)> PendingMap(string category)
     {
         var d = new Dictionary<string, (string, string, string, int, string)>(StringComparer.OrdinalIgnoreCase);
         try

@@ -121,7 +121,7 @@ public static class EmployeeImportAI
     // (الجنسيات، المدن، الجنس/الحالة الاجتماعية...) — مفيدة لما العميل ما عنده قائمة من عنده بالعربي
     // كـ {"Sales":("المبيعات","Sales")}
     // ═══════════════════════════════════════════════════════
-    public static async Task<Dictionary<string, (string Ar, string En)>> TranslateLookupsBilingualAsync(
+    public static async Task<Dictionary<string, (string ar, string en)>> TranslateLookupsBilingualAsync(
         string lookupType, List<string> values)
     {
         var result = new Dictionary<string, (string Ar, string En)>(StringComparer.OrdinalIgnoreCase);
