@@ -106,15 +106,21 @@ namespace Work_Hub.Helpers
             return v;
         }
 
-        /// <summary>
-        /// Writes one pulled row (f1..fN in ServerColumns order) into its local table: UPDATE on the key
-        /// columns, INSERT when no row matches; a row deleted on the server goes when the table has no is_deleted.
-        /// Only the columns the local table has are written.
-        /// </summary>
+        /// <summary>Writes one pulled row into its local table (see LocalUpsertSql).</summary>
         private void UpsertLocal(SyncTableDef def, Dictionary<string, string> row)
         {
+            var (sql, p) = LocalUpsertSql(def, row, LocalColumnsOf(def.TableName));
+            RawDb.ExecuteNonQuery(sql, p);
+        }
+
+        /// <summary>
+        /// The local statement for one pulled row (f1..fN in ServerColumns order): UPDATE on the key columns,
+        /// INSERT when no row matches; a row deleted on the server is deleted when the table has no is_deleted.
+        /// Only the columns the local table has are written.
+        /// </summary>
+        private static (string Sql, Dictionary<string, object> Params) LocalUpsertSql(SyncTableDef def, Dictionary<string, string> row, HashSet<string> local)
+        {
             string t = def.TableName;
-            var local = LocalColumnsOf(t);
             var names = new List<string>();
             var p = new Dictionary<string, object>();
             for (int i = 0; i < def.ServerColumns.Length; i++)
@@ -131,14 +137,10 @@ namespace Work_Hub.Helpers
             string where = string.Join(" AND ", keys.Select(k => $"[{k}] = {P(k)}"));
             int di = Array.FindIndex(def.ServerColumns, c => c.Equals("is_deleted", StringComparison.OrdinalIgnoreCase));
             if (di >= 0 && !local.Contains("is_deleted") && row.TryGetValue("f" + (di + 1), out var del) && (del == "true" || del == "1"))
-            {
-                RawDb.ExecuteNonQuery($"DELETE FROM [{t}] WHERE {where}", p);
-                return;
-            }
+                return ($"DELETE FROM [{t}] WHERE {where}", p);
             var sets = names.Where(n => !keys.Contains(n, StringComparer.OrdinalIgnoreCase)).Select(n => $"[{n}] = {P(n)}").ToList();
-            string sql = $"IF NOT EXISTS (SELECT 1 FROM [{t}] WHERE {where}) INSERT INTO [{t}] ({string.Join(", ", names.Select(n => "[" + n + "]"))}) VALUES ({string.Join(", ", p.Keys)})"
-                + (sets.Count > 0 ? $" ELSE UPDATE [{t}] SET {string.Join(", ", sets)} WHERE {where}" : "");
-            RawDb.ExecuteNonQuery(sql, p);
+            return ($"IF NOT EXISTS (SELECT 1 FROM [{t}] WHERE {where}) INSERT INTO [{t}] ({string.Join(", ", names.Select(n => "[" + n + "]"))}) VALUES ({string.Join(", ", p.Keys)})"
+                + (sets.Count > 0 ? $" ELSE UPDATE [{t}] SET {string.Join(", ", sets)} WHERE {where}" : ""), p);
         }
 
         /// <summary>
