@@ -125,8 +125,8 @@ namespace Work_Hub.Employee.Employee2
                 var res = await Work_Hub.Services.FileUploadHelper.PickAndUploadAsync(
                     Work_Hub.Services.FileUploadHelper.ImagesFilter(),
                     Work_Hub.Services.FileUploadHelper.PickerTitle("اختر صورة الموظف", "Select Employee Photo"),
-                    subFolder: "employee_photo",
-                    recordKey: txtEmpCode.Text?.Trim() ?? "");
+                    category: "employee_photo",
+                    entityId: txtEmpCode.Text?.Trim() ?? "");
                 if (res.Cancelled || !res.Success) return;
 
                 _photoPath = res.ServerPath;

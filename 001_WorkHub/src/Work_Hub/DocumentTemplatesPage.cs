@@ -233,7 +233,7 @@ namespace Work_Hub.Employee.Employee2
             // للنص الإنجليزي نُدرج الشكل الإنجليزي للرمز
             if (tb == txtBodyEn)
                 foreach (var p in DeclarationHelper.Placeholders)
-                    if (p.Token == token) { token = p.EnToken; break; }
+                    if (p.ar == token) { token = p.en; break; }
 
             // حجم/عريضة الحقل المُدرَج: {اسم_الشركة:16:b}
             string size = (cmbFieldSize.SelectedItem as ComboBoxItem)?.Tag?.ToString() ?? "";
@@ -338,7 +338,7 @@ namespace Work_Hub.Employee.Employee2
                             (@code, N'{DatabaseHelper.SafeString(ar)}', N'{DatabaseHelper.SafeString(en)}',
                              N'{DatabaseHelper.SafeString(bodyAr)}', N'{DatabaseHelper.SafeString(bodyEn)}',
                              {fSize}, N'{DatabaseHelper.SafeString(fColor)}', {MarginSql()},
-                             {active}, 0, {App.CompanyId}, {App.UserCode}, GETDATE(), {App.UserCode}, N'{Environment.MachineName}')", company: $"company_id={App.CompanyId}");
+                             {active}, 0, {App.CompanyId}, {App.UserCode}, GETDATE(), {App.UserCode}, N'{Environment.MachineName}')", scopeFilter: $"company_id={App.CompanyId}");
                     if (_syncService != null)
                     {
                         int nid = DatabaseHelper.ExecuteScalar<int>($"SELECT Id FROM {TABLE_NAME} WHERE code = N'{DatabaseHelper.SafeString(code)}' AND company_id={App.CompanyId}");
@@ -398,7 +398,7 @@ namespace Work_Hub.Employee.Employee2
                         VALUES
                             (@code, N'{DatabaseHelper.SafeString(t.Ar)}', N'{DatabaseHelper.SafeString(t.En)}',
                              N'{DatabaseHelper.SafeString(t.BodyAr)}', N'{DatabaseHelper.SafeString(t.BodyEn)}',
-                             13, N'#1F2937', 1, 0, {App.CompanyId}, {App.UserCode}, GETDATE(), {App.UserCode}, N'{Environment.MachineName}')", company: $"company_id={App.CompanyId}");
+                             13, N'#1F2937', 1, 0, {App.CompanyId}, {App.UserCode}, GETDATE(), {App.UserCode}, N'{Environment.MachineName}')", scopeFilter: $"company_id={App.CompanyId}");
                     if (_syncService != null)
                     {
                         int nid = DatabaseHelper.ExecuteScalar<int>($"SELECT Id FROM {TABLE_NAME} WHERE code = N'{DatabaseHelper.SafeString(code)}' AND company_id={App.CompanyId}");

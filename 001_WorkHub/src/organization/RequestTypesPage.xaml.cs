@@ -14,20 +14,6 @@ namespace Work_Hub.Organization
     /// <summary>
     /// نوع طلب + ربطه بمسار موافقة (workflows) + إجراء عند الاعتماد النهائي.
     /// </summary>
-    public class RequestTypeItem
-    {
-        public int DbId { get; set; }
-        public string Code { get; set; } = "";
-        public string NameAr { get; set; } = "";
-        public string NameEn { get; set; } = "";
-        public string Category { get; set; } = "";
-        public string WorkflowCode { get; set; } = "";
-        public string OnApproveAction { get; set; } = "";
-        public bool IsActive { get; set; }
-        public string DisplayName { get; set; } = "";
-        public string CategoryDisplay { get; set; } = "";
-    }
-
     public partial class RequestTypesPage : UserControl, IThemeable
     {
         private const string TBL = "request_types";

@@ -41,7 +41,7 @@ namespace Work_Hub.Employee.Employee1
             _isDarkMode = App.IsDarkMode;
 
             // فحص الصلاحية
-            if (!Services.PermissionGate.RequireAccess(this, "employees", exitOnDeny: true))
+            if (!Services.PermissionGate.RequireAccess(this, "employees", autoClose: true))
                 return;
 
             try

@@ -113,7 +113,7 @@ namespace Work_Hub.Employee.Employee2
                 {
                     cmbCountry.SelectedValue = Convert.ToInt32(row["country"]);
                     // Ensure cities load
-                    Dispatcher.BeginInvoke(new Action(() => { LoadCities(); }), System.Windows.Threading.DispatcherPriority.Background);
+                    Dispatcher.BeginInvoke(new Action(() => { LoadCities(); SelectCity(row); }), System.Windows.Threading.DispatcherPriority.Background);
                 }
                 if (row.Table.Columns.Contains("law_country") && row["law_country"] != DBNull.Value)
                     SetComboByTag(cmbLawCountry, row["law_country"].ToString() ?? "");

@@ -7,7 +7,6 @@ using Work_Hub.Controls;
 using Work_Hub.Data;
 using Work_Hub.Tools;
 using Work_Hub.Interfaces;
-using Work_Hub.Localization;
 
 namespace Work_Hub.Employee.Employee2
 {

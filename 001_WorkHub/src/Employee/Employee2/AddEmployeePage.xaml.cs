@@ -71,6 +71,26 @@ namespace Work_Hub.Employee.Employee2
             catch { txtEmpCode.Text = "EMP-00001"; }
         }
 
+        private void ApplyLanguage()
+        {
+            bool ar = _language == 0;
+            FlowDirection = ar ? FlowDirection.RightToLeft : FlowDirection.LeftToRight;
+            Localize(mainGrid, ar);
+            txtPageTitle.Text = ar ? "إضافة موظف جديد" : "Add New Employee";
+            txtPageSubtitle.Text = ar ? "أدخل بيانات الموظف ثم اضغط حفظ" : "Enter the employee's data, then press Save";
+            btnToggleSalary.Content = ar ? "👁 إظهار المرتب" : "👁 Show Salary";
+            txtStatus.Text = ar ? "جاهز" : "Ready";
+        }
+
+        // Texts of the view are written "عربي|English": keep the side of the current language.
+        private static void Localize(object node, bool ar)
+        {
+            if (node is TextBlock tb && tb.Text.Contains('|')) tb.Text = tb.Text.Split('|')[ar ? 0 : 1];
+            else if (node is ContentControl cc && cc.Content is string s && s.Contains('|')) cc.Content = s.Split('|')[ar ? 0 : 1];
+            if (node is DependencyObject d)
+                foreach (var child in LogicalTreeHelper.GetChildren(d)) Localize(child, ar);
+        }
+
         private void SetDefaults()
         {
             cmbGender.SelectedIndex       = 0;  

@@ -256,7 +256,7 @@ namespace Work_Hub.Employee.Employee2
 
         // نوع التوظيف → فئة الدفع المعروضة (تشغيلي/موظفون)
         string PayCategoryText(string? raw) =>
-            Work_Hub.EmployeeHousing.NormalizeEmploymentType(raw) switch
+            EmployeeHousing.NormalizeEmploymentType(raw) switch
             {
                 "Operative" => _language == 0 ? "عمالة تشغيلية" : "Operative",
                 "Staff" => _language == 0 ? "موظفون" : "Staff",

@@ -11,7 +11,6 @@ using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Spreadsheet;
 using Work_Hub.Data;
 using Work_Hub.Interfaces;
-using Work_Hub.Language;
 using Work_Hub.Services;
 
 namespace Work_Hub.Employee.Employee2

@@ -64,7 +64,7 @@ namespace Work_Hub.Employee.Employee4
             _isDarkMode = App.IsDarkMode;
 
             // حوكمة: تقارير الموظفين — employees
-            if (!Services.PermissionGate.RequireReportAccess(this, "employees", normalUserReadOnly: true)) return;
+            if (!Services.PermissionGate.RequireReportAccess(this, "employees", autoClose: true)) return;
 
             ApplyLanguage();
             ApplyTheme(_isDarkMode);

@@ -28,7 +28,7 @@ namespace Work_Hub.Employee.Employee3
             InitializeComponent();
             _language = App.Language;
             _isDarkMode = App.IsDarkMode;
-            if (!Services.PermissionGate.RequireAccess(this, "employees", writeNeeded: true)) return;   // ⚡ «إنهاء خدمات الموظفين» مقيّد بـ employees.write
+            if (!Services.PermissionGate.RequireAccess(this, "employees", autoClose: true)) return;   // ⚡ «إنهاء خدمات الموظفين» مقيّد بـ employees.write
             try { if (!string.IsNullOrEmpty(App.dbConns)) _syncService = new SyncService(App.dbConns); } catch { }
             ApplyLanguage(); ApplyTheme(_isDarkMode); LoadData();
             Loaded += (s, e) => Services.PermissionGate.ApplyToButtons(this, "employees");

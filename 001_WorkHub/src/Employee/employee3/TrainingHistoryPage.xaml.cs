@@ -11,7 +11,6 @@ using Work_Hub.Data;
 using Work_Hub.Employee.Employee2;
 using Work_Hub.Helpers;
 using Work_Hub.Interfaces;
-using Work_Hub.Reports.Designer;
 using Work_Hub.Services;
 using Work_Hub.Tools;
 

@@ -26,7 +26,7 @@ namespace Work_Hub.Organization
         public ApprovalsInboxPage()
         {
             InitializeComponent();
-            if (!PermissionGate.RequireAccess(this, "organization", writeRequired: true)) return;
+            if (!PermissionGate.RequireAccess(this, "organization", autoClose: true)) return;
             Loaded += (s, e) => PermissionGate.ApplyToButtons(this, "organization");
             _language = App.Language;
             _isDarkMode = App.IsDarkMode;

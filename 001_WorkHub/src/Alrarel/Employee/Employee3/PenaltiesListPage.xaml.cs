@@ -7,7 +7,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using Work_Hub;
 using Work_Hub.Data;
-using Work_Hub.Forms.Employee;
 using Work_Hub.Helpers;
 using Work_Hub.Interfaces;
 using Work_Hub.Services;
@@ -363,7 +362,7 @@ namespace Work_Hub.Employee.Employee3
         private void BtnHelp_Click(object s, RoutedEventArgs e)
         {
             // darkMode: false — حوار المساعدة يتبع المظهر الفاتح دائماً.
-            var w = new Windows.PenaltyHelpWindow(_language, darkMode: false) { Owner = Window.GetWindow(this) }; w.ShowDialog();
+            var w = new Windows.PenaltyHelpWindow(_language, isAddMode: false) { Owner = Window.GetWindow(this) }; w.ShowDialog();
         }
         private void BtnMinimize_Click(object s, RoutedEventArgs e) { Visibility = Visibility.Collapsed; }
         private void BtnClose_Click(object s, RoutedEventArgs e)

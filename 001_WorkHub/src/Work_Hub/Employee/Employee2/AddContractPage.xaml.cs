@@ -6,7 +6,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
-using Work_Hub.Colors;
 using Work_Hub.Data;
 using Work_Hub.Services;
 

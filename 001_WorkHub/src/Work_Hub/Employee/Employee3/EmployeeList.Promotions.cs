@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using System.Windows.Media;
 using Work_Hub;
-using Work_Hub.Reports.Employee_Prints;
 using Work_Hub.Reports;
 
 namespace Work_Hub.Employee.Employee3

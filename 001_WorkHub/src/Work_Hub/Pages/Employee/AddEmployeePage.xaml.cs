@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using Work_Hub.Data;
 using Work_Hub.Services;
-using Work_Hub.Settings;
 
 namespace Work_Hub.Employee.Employee2
 {

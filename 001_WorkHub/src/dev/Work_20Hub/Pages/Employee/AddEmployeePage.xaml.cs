@@ -102,14 +102,14 @@ namespace Work_Hub.Employee.Employee2
                 int newId = DatabaseHelper.ExecuteScalar<int>($"SELECT TOP 1 Id FROM project_manpower_assign WHERE plan_code = N'{pl}' AND emp_code = N'{e}' ORDER BY Id DESC");
                 bool asNew = newId <= 0;
                 if (!asNew)
-                    DatabaseHelper.ExecuteNonQuery($@"UPDATE project_manpower_assign SET project_code = N'{sp}', actual_salary = {lil(salary)}, actual_allowances = {lil(allowances)}, actual_total = {lil(salary + allowances)},
+                    DatabaseHelper.ExecuteNonQuery($@"UPDATE project_manpower_assign SET project_code = N'{sp}', actual_salary = {FormatInvariant(salary)}, actual_allowances = {FormatInvariant(allowances)}, actual_total = {FormatInvariant(salary + allowances)},
                         start_date = {sd}, end_date = NULL, status = N'Active', transfer_to_project = NULL, transfer_date = NULL, notes = N'{notes}', is_deleted = 0,
                         modified_by = {App.UserCode}, modified_date = GETDATE() WHERE Id = {newId}");
                 else
                 {
                     DatabaseHelper.ExecuteNonQuery($@"INSERT INTO project_manpower_assign (plan_code, project_code, emp_code, actual_salary, actual_allowances, actual_total,
                         start_date, status, notes, is_deleted, company_id, created_by, created_date, Iding, pc_nm)
-                        VALUES (N'{pl}', N'{sp}', N'{e}', {lil(salary)}, {lil(allowances)}, {lil(salary + allowances)}, {sd}, N'Active', N'{notes}', 0,
+                        VALUES (N'{pl}', N'{sp}', N'{e}', {FormatInvariant(salary)}, {FormatInvariant(allowances)}, {FormatInvariant(salary + allowances)}, {sd}, N'Active', N'{notes}', 0,
                         {App.CompanyId}, {App.UserCode}, GETDATE(), {App.UserCode}, N'{S(Environment.MachineName)}')");
                     newId = DatabaseHelper.ExecuteScalar<int>($"SELECT TOP 1 Id FROM project_manpower_assign WHERE plan_code = N'{pl}' AND emp_code = N'{e}' ORDER BY Id DESC");
                 }
@@ -207,6 +207,8 @@ namespace Work_Hub.Employee.Employee2
                 cmbCity.ItemsSource = null;
             }
         }
+
+        private void LoadCities() => CmbCountry_Changed(cmbCountry, null);
 
         private void CmbLawCountry_Changed(object sender, SelectionChangedEventArgs e)
         {

@@ -32,7 +32,7 @@ namespace Work_Hub.Employee.Employee3
             _root = new Grid();
             _language = App.Language;
             FlowDirection = Ar ? FlowDirection.RightToLeft : FlowDirection.LeftToRight;
-            if (!Work_Hub.Services.PermissionGate.RequireAccess(this, "employees", edit: true)) return;
+            if (!Work_Hub.Services.PermissionGate.RequireAccess(this, "employees", autoClose: true)) return;
             _canDecide = Work_Hub.Services.PermissionGate.CanEdit("employees");
             try { if (!string.IsNullOrEmpty(App.dbConns)) _sync = new Work_Hub.Services.SyncService(App.dbConns); } catch { }
             Work_Hub.Services.WorkflowSchema.EnsureLocal();
