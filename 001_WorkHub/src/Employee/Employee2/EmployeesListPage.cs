@@ -720,7 +720,7 @@ namespace Work_Hub.Employee.Employee2
         }
 
         // عناوين ثنائية اللغة للأعمدة المعروفة، وإلا اسم العمود
-        private static string ExportHeader(string col, bool ar)
+        internal static string ExportHeader(string col, bool ar)
         {
             var names = new Dictionary<string, (string ar, string en)>(StringComparer.OrdinalIgnoreCase)
             {
