@@ -135,7 +135,7 @@ namespace Work_Hub.Employee.EmployeePro
                 dgStages.Columns.Add(new DataGridTextColumn { Header = h, Binding = new System.Windows.Data.Binding(col) });
             dgStages.Columns.Add(new DataGridCheckBoxColumn { Header = Ar ? "مرفق مطلوب" : "File required", Binding = new System.Windows.Data.Binding("file") });
 
-            var form = new UniformGrid { Columns = 3 };
+            var form = new System.Windows.Controls.Primitives.UniformGrid { Columns = 3 };
             foreach (var (lbl, ctl) in new (string, UIElement)[]
             {
                 (Ar ? "الاسم بالعربي" : "Arabic name", txtAr), (Ar ? "الاسم بالإنجليزي" : "English name", txtEn), (Ar ? "الفئة" : "Category", cmbCat),
