@@ -87,12 +87,12 @@ namespace Work_Hub.Employee.Employee2
             {
                 var dlg = new SaveFileDialog { Filter = "Excel (*.xlsx)|*.xlsx", FileName = "WorkHub_Accommodation_JobTitle_Template.xlsx" };
                 if (dlg.ShowDialog() != true) return;
-                ExcelImportHelper.WriteTemplate(dlg.FileName, ("Housing",
+                ExcelImportHelper.WriteTemplate(dlg.FileName, new[] { ("Housing",
                     new[] { "Employee No.", "Employee Name", "Job Title", "Pay Category", "Accommodation", "Accommodation Location" },
-                    new() {
+                    new List<string[]> {
                         new[] { "DW0001", "Employee name", "Cleaner - Male", "Operatives", "Company", "Barwa Al Baraha" },
                         new[] { "DS0001", "Employee name", "Project Manager", "Staff", "Self", "" },
-                    }));
+                    }) });
                 Status(Ar ? "✅ تم إنشاء القالب" : "✅ Template created", true);
             }
             catch (System.Exception ex) { Status(ex.Message, false); }
