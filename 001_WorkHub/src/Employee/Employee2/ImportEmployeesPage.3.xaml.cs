@@ -332,10 +332,10 @@ public partial class ImportEmployeesPage : UserControl, IThemeable
             foreach (var n in ns)
             {
                 if (ts != null && ts.TryGetValue(n, out var pair)
-                    && (!string.IsNullOrWhiteSpace(pair.Ar) || !string.IsNullOrWhiteSpace(pair.En)))
+                    && (!string.IsNullOrWhiteSpace(pair.ar) || !string.IsNullOrWhiteSpace(pair.en)))
                     _bilingualCache[lookupType + ":" + n] = (
-                        string.IsNullOrWhiteSpace(pair.Ar) ? n : pair.Ar,
-                        string.IsNullOrWhiteSpace(pair.En) ? n : pair.En);
+                        string.IsNullOrWhiteSpace(pair.ar) ? n : pair.ar,
+                        string.IsNullOrWhiteSpace(pair.en) ? n : pair.en);
                 else
                     _bilingualCache[lookupType + ":" + n] = (n, n);
             }

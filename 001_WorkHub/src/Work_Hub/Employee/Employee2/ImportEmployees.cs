@@ -353,8 +353,8 @@ namespace Work_Hub.Employee.Employee2
                     foreach (var kv in bilingual)
                     {
                         _bilingualCache[col + ":" + kv.Key] = kv.Value;
-                        if (!string.Equals(kv.Value.Ar, kv.Value.En, StringComparison.Ordinal))
-                            AppendLog($"  🌐 {col}: \"{kv.Key}\" → ar=\"{kv.Value.Ar}\" / en=\"{kv.Value.En}\"");
+                        if (!string.Equals(kv.Value.ar, kv.Value.en, StringComparison.Ordinal))
+                            AppendLog($"  🌐 {col}: \"{kv.Key}\" → ar=\"{kv.Value.ar}\" / en=\"{kv.Value.en}\"");
                     }
                 }
                 catch (Exception) { }
