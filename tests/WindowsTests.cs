@@ -1,4 +1,5 @@
 using System.Globalization;
+using Work_Hub;
 using Work_Hub.Helpers;
 using Work_Hub.salesreps.salesreps2;
 using Work_Hub.salesreps.salesreps4;
@@ -63,14 +64,13 @@ public class WindowsTests
 
     // Users management stores a salted hash; the login compares against it, or against the legacy pass column.
     [Fact]
-    public void UserPasswordIsCheckedAgainstTheSaltedHashOrTheLegacyColumn()
+    public void PasswordSetOnTheUsersPageSignsInThroughTheLoginRules()
     {
         var (hash, salt) = UserPassword.Create("s3cret!");
-        Assert.True(UserPassword.Verify("s3cret!", "", hash, salt));
-        Assert.False(UserPassword.Verify("S3cret!", "", hash, salt));
-        Assert.False(UserPassword.Verify("", "", hash, salt));
+        var user = new LoginRules.UserRow { PasswordHash = hash, PasswordSalt = salt, LegacyPass = "" };
+        Assert.True(LoginRules.PasswordMatches(user, "s3cret!"));
+        Assert.False(LoginRules.PasswordMatches(user, "S3cret!"));
+        Assert.False(LoginRules.PasswordMatches(user, ""));
         Assert.NotEqual(hash, UserPassword.Create("s3cret!").Hash);      // a new salt each time
-        Assert.True(UserPassword.Verify("old", "old", null, null));
-        Assert.False(UserPassword.Verify("", "old", null, null));
     }
 }

@@ -340,7 +340,7 @@ public static class ApprovalFlow
         return string.Join(" / ", names) + (codes.Count > 3 ? $" +{codes.Count - 3}" : "");
     }
 
-    public enum Outcome { NotConfigured, Pending, Final, Rejected, Returned, Denied, Error, NoFlow = NotConfigured, Skipped = NotConfigured }
+    public enum Outcome { NotConfigured, Pending, Final, Rejected, Returned, Denied, Error }
 
     // ── start: create an instance + notify the first approver ───────
     /// <summary>Begin a request's approval. Returns (outcome, requestCode, stepName).</summary>

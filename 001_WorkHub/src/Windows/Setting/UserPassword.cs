@@ -1,6 +1,5 @@
 using System;
 using System.Security.Cryptography;
-using System.Text;
 
 namespace Work_Hub.Windows.Setting
 {
@@ -10,22 +9,11 @@ namespace Work_Hub.Windows.Setting
     /// </summary>
     public static class UserPassword
     {
+        /// <summary>بصمة جديدة بملح عشوائى، بنفس طريقة شاشة الدخول (LoginRules.HashPassword)</summary>
         public static (string Hash, string Salt) Create(string password)
         {
             string salt = Convert.ToBase64String(RandomNumberGenerator.GetBytes(16));
-            return (Hash(password, salt), salt);
-        }
-
-        public static string Hash(string password, string salt)
-            => Convert.ToBase64String(SHA256.HashData(Encoding.UTF8.GetBytes((salt ?? "") + (password ?? ""))));
-
-        /// <summary>هل تطابق كلمة المرور المُدخلة ما هو محفوظ للمستخدم؟</summary>
-        public static bool Verify(string input, string storedPass, string storedHash, string storedSalt)
-        {
-            if (!string.IsNullOrEmpty(storedHash))
-                return CryptographicOperations.FixedTimeEquals(
-                    Encoding.ASCII.GetBytes(Hash(input, storedSalt)), Encoding.ASCII.GetBytes(storedHash));
-            return string.Equals(input ?? "", storedPass ?? "", StringComparison.Ordinal);
+            return (LoginRules.HashPassword(password, salt), salt);
         }
     }
 }

@@ -67,7 +67,7 @@ namespace Work_Hub.Attendance.Attendance1
             _language = App.Language;
             _isDarkMode = App.IsDarkMode;
 
-            if (!PermissionGate.RequireAccess(this, "attendance", requireEdit: true)) return;
+            if (!PermissionGate.RequireAccess(this, "attendance", autoClose: true)) return;
 
             try { if (!string.IsNullOrEmpty(App.dbConns)) _sync = new SyncService(App.dbConns); } catch { }
 

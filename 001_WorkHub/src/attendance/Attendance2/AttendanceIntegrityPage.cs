@@ -109,7 +109,7 @@ namespace Work_Hub.Attendance.Attendance2
                                     GridLinesVisibility = DataGridGridLinesVisibility.Horizontal };
 
             _lang = App.Language;
-            if (!PermissionGate.RequireAccess(this, MODULE, SCREEN, adminBypass: true)) return;
+            if (!PermissionGate.RequireAccess(this, MODULE, SCREEN, autoClose: true)) return;
             try { if (!string.IsNullOrEmpty(App.dbConns)) _sync = new SyncService(App.dbConns!); } catch { }
             FlowDirection = Ar ? FlowDirection.RightToLeft : FlowDirection.LeftToRight;
 

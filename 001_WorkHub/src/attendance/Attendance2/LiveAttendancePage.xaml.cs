@@ -54,7 +54,7 @@ namespace Work_Hub.Attendance.Attendance2
             _isDarkMode = App.IsDarkMode;
 
             // ★ تحقق من صلاحية الوصول للصفحة
-            if (!Services.PermissionGate.RequireAccess(this, "attendance", enforceScope: true))
+            if (!Services.PermissionGate.RequireAccess(this, "attendance", autoClose: true))
                 return; // تم رفض الوصول - الصفحة لم تتحمل
 
             // بعد تحميل الصفحة، طبّق الصلاحيات على الأزرار

@@ -30,7 +30,7 @@ namespace Work_Hub.Attendance.Attendance2
             _language = App.Language;
             _isDarkMode = App.IsDarkMode;
 
-            if (!Services.PermissionGate.RequireAccess(this, "attendance", requireEdit: true))
+            if (!Services.PermissionGate.RequireAccess(this, "attendance", autoClose: true))
                 return;
             Loaded += (s, e) => Services.PermissionGate.ApplyToButtons(this, "attendance");
 

@@ -30,7 +30,7 @@ namespace Work_Hub.Attendance.Attendance1
             _language = App.Language;
             _isDarkMode = App.IsDarkMode;
 
-            if (!Services.PermissionGate.RequireAccess(this, "attendance", isReadOnly: true)) return;
+            if (!Services.PermissionGate.RequireAccess(this, "attendance", autoClose: true)) return;
             try { if (!string.IsNullOrEmpty(App.dbConns)) _syncService = new SyncService(App.dbConns); } catch { }
 
             ApplyLanguage();

@@ -228,7 +228,7 @@ namespace Work_Hub.Leaves.Leaves2
             {
                 var m = ApprovalFlow.PendingMap("Leave");
                 var resolved = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-                foreach (var role in m.Values.Select(v => v.Approvers).Where(a => a.Length > 0).Distinct(StringComparer.OrdinalIgnoreCase))
+                foreach (var role in m.Values.Select(v => v.Approver).Where(a => a.Length > 0).Distinct(StringComparer.OrdinalIgnoreCase))
                     resolved[role] = ApprovalFlow.ApproverNames(role, language);
                 return (m, resolved);
             });
@@ -237,10 +237,10 @@ namespace Work_Hub.Leaves.Leaves2
                 if (r.Status != "Pending") continue;
                 if (map.TryGetValue(r.RequestCode, out var t))
                 {
-                    r.WfCode = t.RequestCode;
-                    r.WfStep = t.StepName;
-                    r.WfApprover = t.Approvers;
-                    r.WfApproverName = approverNames.TryGetValue(t.Approvers, out var nm) ? nm : t.Approvers;
+                    r.WfCode = t.ReqCode;
+                    r.WfStep = t.Step;
+                    r.WfApprover = t.Approver;
+                    r.WfApproverName = approverNames.TryGetValue(t.Approver, out var nm) ? nm : t.Approver;
                 }
                 else
                 {

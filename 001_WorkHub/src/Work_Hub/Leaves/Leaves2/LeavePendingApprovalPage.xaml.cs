@@ -217,11 +217,11 @@ namespace Work_Hub.Leaves.Leaves2
             foreach (var item in _allItems)
             {
                 if (!map.TryGetValue(item.RequestCode, out var wf)) continue;
-                item.WfCode = wf.RequestCode;
-                item.WfStep = wf.StepName;
-                item.WfApprover = wf.Approvers;
-                item.WfPath = wf.PathApprovers;
-                item.WfApproverName = Services.ApprovalFlow.ApproverNames(wf.Approvers, _language);
+                item.WfCode = wf.ReqCode;
+                item.WfStep = wf.Step;
+                item.WfApprover = wf.Approver;
+                item.WfPath = wf.Path;
+                item.WfApproverName = Services.ApprovalFlow.ApproverNames(wf.Approver, _language);
             }
         }
 
@@ -524,7 +524,7 @@ namespace Work_Hub.Leaves.Leaves2
                 // طلب ما زال خارج السير: نحاول إدخاله أول مرة (موظف جديد بلا مدير سابقاً مثلاً)
                 if (item.WfCode.Length == 0 && _wfOn && Services.ApprovalFlow.EnsureLeaveStarted() > 0
                     && Services.ApprovalFlow.PendingMap("Leave").TryGetValue(item.RequestCode, out var newWf))
-                { UpdateStatus((_language == 0 ? "دخل الطلب سير الموافقات — الخطوة: " : "The request entered the approval workflow — step: ") + newWf.StepName, true); LoadData(); return; }
+                { UpdateStatus((_language == 0 ? "دخل الطلب سير الموافقات — الخطوة: " : "The request entered the approval workflow — step: ") + newWf.Step, true); LoadData(); return; }
                 if (item.WfCode.Length > 0 && !Services.ApprovalFlow.CanAct(item.WfApprover))
                 { msgs.Show((_language == 0 ? "هذه الخطوة بانتظار: " : "This step is awaiting: ") + item.WfApproverName); return; }
                 // طلب فى سير موافقات: الاعتماد ينقل الخطوة الحالية للتالية

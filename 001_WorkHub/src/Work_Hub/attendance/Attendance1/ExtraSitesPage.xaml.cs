@@ -30,7 +30,7 @@ public partial class ExtraSitesPage : UserControl, IThemeable
         InitializeComponent();
         _language = App.Language;
         _isDarkMode = App.IsDarkMode;
-        if (!PermissionGate.RequireAccess(this, "attendance", quietIfNoLogin: true)) return;
+        if (!PermissionGate.RequireAccess(this, "attendance", autoClose: true)) return;
         try { if (!string.IsNullOrEmpty(App.dbConns)) _sync = new SyncService(App.dbConns); } catch { }
         ApplyLanguage();
         ApplyTheme(_isDarkMode);

@@ -34,7 +34,7 @@ namespace Work_Hub.Attendance.Attendance1
             _isDarkMode = App.IsDarkMode;
 
             // Page-access gate — this is a report page.
-            if (!PermissionGate.RequireReportAccess(this, "attendance", allowDirectEmployee: true)) return;
+            if (!PermissionGate.RequireReportAccess(this, "attendance", autoClose: true)) return;
 
             dpDateFrom.Text = new DateTime(DateTime.Today.Year, DateTime.Today.Month, 1).ToString("yyyy-MM-dd");
             dpDateTo.Text = DateTime.Today.ToString("yyyy-MM-dd");

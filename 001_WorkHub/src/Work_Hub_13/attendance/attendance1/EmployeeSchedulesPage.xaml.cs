@@ -39,7 +39,7 @@ namespace Work_Hub.Attendance.Attendance1
             _language = App.Language;
             _isDarkMode = App.IsDarkMode;
 
-            if (!PermissionGate.RequireAccess(this, "attendance", requirePermitted: true)) return;
+            if (!PermissionGate.RequireAccess(this, "attendance", autoClose: true)) return;
 
             try
             {
