@@ -31,7 +31,7 @@ namespace Work_Hub.Training.Training2
         public TrainingAttendancePage()
         {
             InitializeComponent();
-            if (!PermissionGate.RequireAccess(this, "training", write: true)) return;
+            if (!PermissionGate.RequireAccess(this, "training", autoClose: true)) return;
             Loaded += (s, e) => Work_Hub.Services.PermissionGate.ApplyToButtons(this, "training");
             _language = App.Language;
             _isDarkMode = App.IsDarkMode;

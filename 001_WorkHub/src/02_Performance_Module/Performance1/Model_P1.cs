@@ -43,4 +43,15 @@ namespace Work_Hub.Performance.Performance1
         public string OrderText => $"#{Order}";
         public string WeightText => $"{Weight}%";
     }
+
+    public class KPIItem
+    {
+        public string Code { get; set; } = "";
+        public string AName { get; set; } = "";
+        public string EName { get; set; } = "";
+        public string Unit { get; set; } = "";
+        public bool IsActive { get; set; } = true;
+        public string DisplayName { get; set; } = "";
+        public string UnitText { get; set; } = "";
+    }
 }

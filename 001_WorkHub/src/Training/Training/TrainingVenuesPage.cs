@@ -26,7 +26,7 @@ namespace Work_Hub.Training.Training1
         public TrainingVenuesPage()
         {
             InitializeComponent();
-            if (!Work_Hub.Services.PermissionGate.RequireAccess(this, "training", canEdit: true)) return;
+            if (!Work_Hub.Services.PermissionGate.RequireAccess(this, "training", autoClose: true)) return;
             Loaded += (s, e) => Work_Hub.Services.PermissionGate.ApplyToButtons(this, "training");
             _language = App.Language; _isDarkMode = App.IsDarkMode;
             try { if (!string.IsNullOrEmpty(App.dbConns)) _syncService = new Services.SyncService(App.dbConns); } catch { }

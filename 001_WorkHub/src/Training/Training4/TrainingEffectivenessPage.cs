@@ -24,7 +24,7 @@ namespace Work_Hub.Training.Training4
         public TrainingEffectivenessPage()
         {
             InitializeComponent();
-            if (!Services.PermissionGate.RequireReportAccess(this, "training", embeddable: true)) return;
+            if (!Services.PermissionGate.RequireReportAccess(this, "training", autoClose: true)) return;
             this.Loaded += (s, e) => Services.PermissionGate.ApplyToButtons(this, "training");
             _language = App.Language;
             _isDarkMode = App.IsDarkMode;

@@ -27,7 +27,7 @@ namespace Work_Hub.Recruitment.Recruitment4
         public InterviewCalendarPage()
         {
             InitializeComponent();
-            if (!PermissionGate.RequireAccess(this, "recruitment", viewOnly: true)) return;
+            if (!PermissionGate.RequireAccess(this, "recruitment", autoClose: true)) return;
             Loaded += (s, e) => PermissionGate.ApplyToButtons(this, "recruitment");
             _language = App.Language;
             _isDarkMode = App.IsDarkMode;

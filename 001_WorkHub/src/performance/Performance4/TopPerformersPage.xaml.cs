@@ -8,7 +8,6 @@ using System.Windows.Data;
 using System.Windows.Media;
 using Work_Hub.Data;
 using Work_Hub.Interfaces;
-using Work_Hub.Lifecycle;
 
 namespace Work_Hub.Performance.Performance4
 {

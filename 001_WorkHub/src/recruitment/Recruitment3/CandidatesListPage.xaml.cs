@@ -316,7 +316,7 @@ namespace Work_Hub.Recruitment.Recruitment3
                 string code = row.candidate_code.Replace("'", "''");
                 DatabaseHelper.ExecuteNonQuery(
                     $"DELETE FROM candidates WHERE candidate_code = N'{code}'");
-                _syncService?.TrackDelete("candidates", 0, [row.candidate_code]);
+                _syncService?.TrackDelete("candidates", 0, new { candidate_code = row.candidate_code });
                 LoadData();
                 UpdateStatus(_language == 0 ? "تم الحذف" : "Deleted", true);
             }

@@ -36,7 +36,7 @@ namespace Work_Hub.Recruitment.Recruitment4
         {
             InitializeComponent();
             // ── Permission gate ─────────────────────────────────────────────
-            if (!PermissionGate.RequireAccess(this, "recruitment", hideIfDenied: true)) return;
+            if (!PermissionGate.RequireAccess(this, "recruitment", autoClose: true)) return;
             this.Loaded += (s, e) => PermissionGate.ApplyToButtons(this, "recruitment");
 
             _language = App.Language;

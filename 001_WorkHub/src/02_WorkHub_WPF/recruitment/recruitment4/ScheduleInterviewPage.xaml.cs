@@ -424,7 +424,7 @@ namespace Work_Hub.Recruitment.Recruitment4
                             pc_nm          = N'{Environment.MachineName}'
                         WHERE interview_code = N'{oldCode}'  ");
                     _syncService?.TrackUpdate("interviews", 0,
-                        oldValues: interviewData, newValues: interviewData);
+                        oldData: interviewData, newData: interviewData);
                     PromoteCandidate(safeCand);
                 }
                 else
@@ -515,8 +515,8 @@ namespace Work_Hub.Recruitment.Recruitment4
                 if (rows > 0)
                 {
                     _syncService?.TrackUpdate("candidates", 0,
-                        oldValues: new { CandidateCode = safeCand.Replace("''","'") },
-                        newValues: new { CandidateCode = safeCand.Replace("''","'"), Status = "Interview" });
+                        oldData: new { CandidateCode = safeCand.Replace("''","'") },
+                        newData: new { CandidateCode = safeCand.Replace("''","'"), Status = "Interview" });
                 }
             }
             catch (Exception ex) { UpdateStatus(ex.Message, false); }

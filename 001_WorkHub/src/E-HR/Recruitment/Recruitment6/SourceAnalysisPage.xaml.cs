@@ -8,8 +8,6 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using Work_Hub.Data;
 using Work_Hub.Interfaces;
-using Work_Hub.Lang;
-using Work_Hub.ReportsWindows;
 namespace Work_Hub.Recruitment.Recruitment6
 {
     public partial class SourceAnalysisPage : UserControl, IThemeable

@@ -27,7 +27,7 @@ namespace Work_Hub.Performance.Performance1
         public KPILibraryPage()
         {
             InitializeComponent();
-            if (!PermissionGate.RequireAccess(this, "performance", showDialog: true)) return;
+            if (!PermissionGate.RequireAccess(this, "performance", autoClose: true)) return;
             this.Loaded += (_, _) => PermissionGate.ApplyToButtons(this, "performance");
             _language = App.Language;
             _isDarkMode = App.IsDarkMode;

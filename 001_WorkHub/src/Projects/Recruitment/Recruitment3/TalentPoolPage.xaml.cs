@@ -30,7 +30,7 @@ namespace Work_Hub.Recruitment.Recruitment3
             _language = App.Language;
             _isDarkMode = App.IsDarkMode;
             // صلاحيات الجزء الفرعي — بوابة نظام التوظيف إلزامية (الصفحة)
-            if (!Work_Hub.Services.PermissionGate.RequireAccess(this, "recruitment", required: true)) return;
+            if (!Work_Hub.Services.PermissionGate.RequireAccess(this, "recruitment", autoClose: true)) return;
 
             // إخفاء أزرار لا صلاحية للمستخدم عليها
             Loaded += (s, e) => Work_Hub.Services.PermissionGate.ApplyToButtons(this, "recruitment");

@@ -29,7 +29,7 @@ namespace Work_Hub.Training.Training4
         public CostAnalysisPage()
         {
             InitializeComponent();
-            if (!Services.PermissionGate.RequireReportAccess(this, "training", enforceSubvariant: true))
+            if (!Services.PermissionGate.RequireReportAccess(this, "training", autoClose: true))
                 return;
             Loaded += (s, e) => Services.PermissionGate.ApplyToButtons(this, "training");
             _language = App.Language;

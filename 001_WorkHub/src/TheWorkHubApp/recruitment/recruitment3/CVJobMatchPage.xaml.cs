@@ -9,7 +9,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Threading;
-using LookupOption = Work_Hub.Models.LookupOption;
+using LookupOption = Work_Hub.LookupOption;
 using Work_Hub.Data;
 using Work_Hub.Helpers;
 using Work_Hub.Interfaces;

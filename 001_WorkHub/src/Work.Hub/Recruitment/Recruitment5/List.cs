@@ -20,4 +20,16 @@ namespace Work_Hub.Recruitment.Recruitment5
         public string expiry_date { get; set; } = "";
         public string start_date { get; set; } = "";
     }
+
+    /// <summary>Candidate card on the hiring pipeline board</summary>
+    public class PipelineCandidate
+    {
+        public string candidate_code { get; set; } = "";
+        public string name { get; set; } = "";
+        public string status { get; set; } = "";
+        public int rating { get; set; }
+        public int experience { get; set; }
+        public string source { get; set; } = "";
+        public string posting_code { get; set; } = "";
+    }
 }

@@ -39,4 +39,15 @@ namespace Work_Hub.Training.Training2
             set { _sel = value; PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(is_selected))); }
         }
     }
+
+    /// <summary>Course on the training calendar</summary>
+    public class CalCourse
+    {
+        public string CourseCode { get; set; } = "";
+        public string Name { get; set; } = "";
+        public DateTime Start { get; set; }
+        public DateTime? End { get; set; }
+        public string Status { get; set; } = "Planned";
+        public int Enrolled { get; set; }
+    }
 }

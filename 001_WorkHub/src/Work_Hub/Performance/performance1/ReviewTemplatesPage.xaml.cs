@@ -9,7 +9,6 @@ using System.Linq;
 using Work_Hub.Services;
 using Work_Hub.Data;
 using Work_Hub.Interfaces;
-using Work_Hub.Parameters;
 using Work_Hub.Tools;
 
 namespace Work_Hub.Performance.Performance1
@@ -28,7 +27,7 @@ namespace Work_Hub.Performance.Performance1
         public ReviewTemplatesPage()
         {
             InitializeComponent();
-            if (!Work_Hub.Services.PermissionGate.RequireAccess(this, "performance", viewRequired: true)) return;
+            if (!Work_Hub.Services.PermissionGate.RequireAccess(this, "performance", autoClose: true)) return;
             Loaded += (s, e) => Work_Hub.Services.PermissionGate.ApplyToButtons(this, "performance");
 
             _language = App.Language;

@@ -49,7 +49,7 @@ namespace Work_Hub.Recruitment.Recruitment1
             _language   = App.Language;
             _isDarkMode = App.IsDarkMode;
 
-            if (!PermissionGate.RequireAccess(this, "recruitment", requireAdd: true)) return;
+            if (!PermissionGate.RequireAccess(this, "recruitment", autoClose: true)) return;
             Loaded += (s, e) => PermissionGate.ApplyToButtons(this, "recruitment");
 
             try

@@ -2,8 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
-using Data;
-using Work_Hub.Recruitment.Dialogs;
 
 namespace Work_Hub.Recruitment.Recruitment4
 {

@@ -14,7 +14,6 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Threading;
 using Work_Hub.Attendance;
-using Work_Hub.Service;
 using Work_Hub.Training.Training1;
 
 namespace Work_Hub.Training.Training3

@@ -216,19 +216,3 @@ public class TrainingBudgetAllocWindow : Window
         catch (Exception ex) { Msg(ex.Message, false); }
     }
 }
-
-public class BudgetDeptRow
-{
-    public string dept_name { get; set; } = "";
-    public int course_count { get; set; }
-    public int emp_count { get; set; }
-    public decimal allocated { get; set; }
-    public decimal spent { get; set; }
-    public decimal remaining { get; set; }
-    public string allocated_display { get; set; } = "";
-    public string spent_display { get; set; } = "";
-    public string remaining_display { get; set; } = "";
-    public string util_pct { get; set; } = "";
-    public double bar_width { get; set; }
-    public SolidColorBrush bar_color { get; set; } = Brushes.Gray;
-}

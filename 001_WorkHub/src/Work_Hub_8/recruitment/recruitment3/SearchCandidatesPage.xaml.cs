@@ -23,7 +23,7 @@ namespace Work_Hub.Recruitment.Recruitment3
             InitializeComponent();
             _language = App.Language;
             _isDarkMode = App.IsDarkMode;
-            if (!Services.PermissionGate.RequireAccess(this, "recruitment", interactive: true)) return;
+            if (!Services.PermissionGate.RequireAccess(this, "recruitment", autoClose: true)) return;
             Loaded += (s, e) => Services.PermissionGate.ApplyToButtons(this, "recruitment");
 
             ApplyLanguage();

@@ -22,7 +22,7 @@ namespace Work_Hub.Training.Training1
         public TrainingProvidersPage()
         {
             InitializeComponent();
-            if (!Services.PermissionGate.RequireAccess(this, "training", writeAccess: true)) return;
+            if (!Services.PermissionGate.RequireAccess(this, "training", autoClose: true)) return;
             Loaded += (s, e) => Services.PermissionGate.ApplyToButtons(this, "training");
             _language = App.Language;
             _isDarkMode = App.IsDarkMode;

@@ -4,8 +4,6 @@ using System.Security.Cryptography;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using Work_Hub.Model;
-using Work_Hub.Repositories;
 
 namespace Work_Hub.Recruitment.Recruitment1
 {

@@ -26,7 +26,7 @@ namespace Work_Hub.Training.Training2
         {
             InitializeComponent();
             // نظام الصلاحيات
-            if (!Services.PermissionGate.RequireAccess(this, "training", requireEdit: true)) return;
+            if (!Services.PermissionGate.RequireAccess(this, "training", autoClose: true)) return;
             this.Loaded += (s, e) =>
                 Services.PermissionGate.ApplyToButtons(this, "training");
 
@@ -146,7 +146,7 @@ namespace Work_Hub.Training.Training2
                 string code = row.course_code.Replace("'", "''");
                 int cid = App.CompanyId;
 
-                DatabaseHelper.ExecuteParameterizedNonQuery(
+                DatabaseHelper.ExecuteNonQuery(
                     "UPDATE training_courses SET rating=@Rating WHERE course_code=@Code AND company_id=@CompanyId",
                     new Dictionary<string, object> { { "@Rating", newVal > 0 ? (object)newVal : DBNull.Value }, { "@Code", row.course_code }, { "@CompanyId", cid } });
 
@@ -234,7 +234,7 @@ namespace Work_Hub.Training.Training2
             try
             {
                 string code = row.course_code.Replace("'", "''");
-                DatabaseHelper.ExecuteParameterizedNonQuery(
+                DatabaseHelper.ExecuteNonQuery(
                     "DELETE FROM training_courses WHERE course_code=@Code",
                     new Dictionary<string, object> { { "@Code", row.course_code } });
                 if (_syncService != null)

@@ -13,7 +13,6 @@ using Work_Hub.Helpers;
 using Work_Hub.Interfaces;
 using Work_Hub.Tools;
 
-using Work_Hub.Resources;
 namespace Work_Hub.Training.Training4;
 
 public partial class TrainingSummaryPage : UserControl, IThemeable

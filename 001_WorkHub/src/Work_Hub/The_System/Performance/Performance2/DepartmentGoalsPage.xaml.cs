@@ -27,7 +27,7 @@ namespace Work_Hub.Performance.Performance2
         public DepartmentGoalsPage()
         {
             InitializeComponent();
-            if (!PermissionGate.RequireAccess(this, "performance", required: true)) return;
+            if (!PermissionGate.RequireAccess(this, "performance", autoClose: true)) return;
             Loaded += (s, e) => PermissionGate.ApplyToButtons(this, "performance");
             _language = App.Language;
             _isDarkMode = App.IsDarkMode;

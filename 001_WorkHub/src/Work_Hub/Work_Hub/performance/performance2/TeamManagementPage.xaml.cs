@@ -27,7 +27,7 @@ namespace Work_Hub.Performance.Performance2
         public TeamManagementPage()
         {
             InitializeComponent();
-            if (!PermissionGate.RequireAccess(this, "performance", defaultAllow: true)) return;
+            if (!PermissionGate.RequireAccess(this, "performance", autoClose: true)) return;
             Loaded += (_, _) => PermissionGate.ApplyToButtons(this, "performance");
             _language = App.Language;
             _isDarkMode = App.IsDarkMode;

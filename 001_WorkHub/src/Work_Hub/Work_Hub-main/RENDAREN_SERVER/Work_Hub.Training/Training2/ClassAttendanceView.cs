@@ -1,9 +1,6 @@
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows;
-using Work_Hub.Lib.DevExtreme;
-using Work_Hub.Lib.Compatibility;
-using Work_Hub.Lib.SQL_Help_Class;
 
 namespace Work_Hub.Training.Training2
 {

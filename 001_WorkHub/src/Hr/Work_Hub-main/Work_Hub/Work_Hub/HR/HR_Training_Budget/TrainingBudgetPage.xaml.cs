@@ -23,7 +23,7 @@ namespace Work_Hub.Training.Training3
         public TrainingBudgetPage()
         {
             InitializeComponent();
-            if (!Services.PermissionGate.RequireAccess(this, "training", trialMode: true)) return;
+            if (!Services.PermissionGate.RequireAccess(this, "training", autoClose: true)) return;
             Loaded += (s, e) => Services.PermissionGate.ApplyToButtons(this, "training");
             _language = App.Language;
             _isDarkMode = App.IsDarkMode;

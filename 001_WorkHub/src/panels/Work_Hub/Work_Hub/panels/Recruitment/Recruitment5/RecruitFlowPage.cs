@@ -12,7 +12,6 @@ using Microsoft.Win32;
 using Work_Hub.Data;
 using Work_Hub.Employee.EmployeePro;
 using Work_Hub.Interfaces;
-using Work_Hub.Model;
 using Work_Hub.Services;
 using Work_Hub.Tools;
 using Work_Hub.Windows;
