@@ -98,14 +98,11 @@ namespace Work_Hub.Services
         /// <summary>
         /// Track UPDATE operation
         /// </summary>
-        public void TrackUpdate(string tableName, int recordId, object oldValues, object newValues)
+        public void TrackUpdate(string tableName, int recordId, object oldData, object newData)
         {
-            TrackChange(tableName, recordId, "UPDATE", oldValues, newValues);
+            TrackChange(tableName, recordId, "UPDATE", oldData, newData);
             SchedulePush();
         }
-
-        /// <summary>Track UPDATE operation with the new values only</summary>
-        public void TrackUpdate(string tableName, int recordId, object newData) => TrackUpdate(tableName, recordId, newData, newData);
 
         /// <summary>
         /// Track DELETE operation
