@@ -42,13 +42,25 @@ namespace Stimulsoft.Report.Components
         public StiPage Page { get; set; }
         public StiContainer Parent { get; set; }
         public object Interaction { get; set; }
+
+        /// <summary>The copy of the component that StiReport.Render puts on a rendered page.</summary>
+        internal virtual StiComponent CloneForRender() => (StiComponent)MemberwiseClone();
     }
 
     public class StiComponentsCollection : List<StiComponent> { }
 
     public class StiContainer : StiComponent
     {
-        public StiComponentsCollection Components { get; } = new StiComponentsCollection();
+        private StiComponentsCollection components = new StiComponentsCollection();
+
+        public StiComponentsCollection Components => components;
+
+        internal override StiComponent CloneForRender()
+        {
+            var copy = (StiContainer)base.CloneForRender();
+            copy.components = new StiComponentsCollection();
+            return copy;
+        }
     }
 
     public class StiBand : StiContainer { }
@@ -63,7 +75,12 @@ namespace Stimulsoft.Report.Components
 
     public class StiChildBand : StiBand { }
 
-    public class StiDataBand : StiBand { }
+    /// <summary>Repeated by StiReport.Render once per row of the data source or business object it names.</summary>
+    public class StiDataBand : StiBand
+    {
+        public string DataSourceName { get; set; } = "";
+        public string BusinessObjectGuid { get; set; } = "";
+    }
 
     public class StiHierarchicalBand : StiDataBand { }
 
@@ -88,19 +105,9 @@ namespace Stimulsoft.Report.Components
         public StiWatermark Watermark { get; set; }
     }
 
-    public class StiText : StiComponent
+    public class StiSimpleText : StiComponent
     {
         public string Text { get; set; } = "";
-        public Font Font { get; set; }
-        public StiTextHorAlignment HorAlignment { get; set; }
-        public StiVertAlignment VertAlignment { get; set; }
-        public StiMargins Margins { get; set; } = new StiMargins(0, 0, 0, 0);
-        public StiBrush TextBrush { get; set; }
-        public StiTextOptions TextOptions { get; set; }
-        public StiTextQuality TextQuality { get; set; }
-        public bool WordWrap { get; set; }
-        public bool ShrinkFontToFit { get; set; }
-        public object Indicator { get; set; }
 
         /// <summary>Raised by StiReport.Render to get the text's value.</summary>
         public event StiGetValueEventHandler GetValue;
@@ -111,6 +118,25 @@ namespace Stimulsoft.Report.Components
         public void SetText(StiGetValue getValue) => EndValue = getValue;
 
         internal void InvokeGetValue(StiGetValueEventArgs e) => GetValue?.Invoke(this, e);
+    }
+
+    public class StiText : StiSimpleText
+    {
+        public Font Font { get; set; }
+        public StiTextHorAlignment HorAlignment { get; set; }
+        public StiVertAlignment VertAlignment { get; set; }
+        public StiMargins Margins { get; set; } = new StiMargins(0, 0, 0, 0);
+        public StiBrush TextBrush { get; set; }
+        public StiTextOptions TextOptions { get; set; }
+        public StiTextQuality TextQuality { get; set; }
+        public bool WordWrap { get; set; }
+        public bool ShrinkFontToFit { get; set; }
+        public object Indicator { get; set; }
+    }
+
+    public class StiRichText : StiSimpleText
+    {
+        public string RtfText { get; set; } = "";
     }
 
     public class StiImage : StiComponent

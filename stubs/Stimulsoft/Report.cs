@@ -2,6 +2,8 @@
 // StiReport keeps the pages, data sources and business objects that the project's report classes set up;
 // Render() evaluates the GetValue events of the texts page by page (it lays out and draws nothing), and
 // Print, Show and ExportDocument need the real engine, so they say so.
+// Render binds the data registered by name (RegData, RegBusinessObject) to the dictionary's data sources
+// and business objects, repeats each data band once per row, and puts copies on RenderedPages.
 using System.Collections;
 using System.Globalization;
 using System.Reflection;
@@ -27,10 +29,12 @@ namespace Stimulsoft.Report
     public class StiReport
     {
         private readonly Dictionary<string, object> _businessObjects = new(StringComparer.OrdinalIgnoreCase);
+        private readonly Dictionary<string, object> _data = new(StringComparer.OrdinalIgnoreCase);
 
         public StiPagesCollection Pages { get; } = new StiPagesCollection();
         public StiPagesCollection RenderedPages { get; } = new StiPagesCollection();
-        public StiDataCollection DataSources { get; } = new StiDataCollection();
+        public StiDictionary Dictionary { get; } = new StiDictionary();
+        public StiDataCollection DataSources => Dictionary.DataSources;
         public StiPrinterSettings PrinterSettings { get; set; } = new StiPrinterSettings();
         public StiEngineVersion EngineVersion { get; set; } = StiEngineVersion.EngineV2;
         public StiReportUnitType ReportUnit { get; set; } = StiReportUnitType.Centimeters;
@@ -56,39 +60,104 @@ namespace Stimulsoft.Report
         public object GetBusinessObject(string name) =>
             _businessObjects.TryGetValue(name, out var value) ? value : null;
 
-        /// <summary>Evaluates every text of every page; the pages themselves are the rendered pages.</summary>
+        /// <summary>Registers the rows (a DataTable or a list) of the data source with this name.</summary>
+        public void RegData(string name, object data)
+        {
+            _data[name] = data;
+        }
+
+        /// <summary>Evaluates every text of every page into copies on RenderedPages; a data band is
+        /// repeated once per row of its data source or business object.</summary>
         public void Render()
         {
+            BindData();
             RenderedPages.Clear();
             TotalPageCount = Pages.Count;
-            var deferred = new List<(StiText text, StiGetValue getValue)>();
+            var printed = new List<(StiSimpleText text, StiSimpleText copy, int page)>();
             for (int i = 0; i < Pages.Count; i++)
             {
                 PageNumber = i + 1;
-                Evaluate(Pages[i], deferred);
-                RenderedPages.Add(Pages[i]);
+                var page = (StiPage)Pages[i].CloneForRender();
+                RenderInto(Pages[i], page, printed);
+                RenderedPages.Add(page);
             }
-            foreach (var (text, getValue) in deferred)
-                text.Text = getValue(text);
             IsRendered = true;
             EndRender?.Invoke(this, EventArgs.Empty);
+            foreach (var (text, copy, page) in printed)
+            {
+                if (text.EndValue == null) continue;
+                PageNumber = page;
+                copy.Text = text.EndValue(copy);
+            }
         }
 
-        private static void Evaluate(StiContainer container, List<(StiText, StiGetValue)> deferred)
+        private void BindData()
         {
-            foreach (var component in container.Components)
+            foreach (var source in DataSources)
+                if (_data.TryGetValue(source.Name, out var data)) { source.Data = data; source.Position = 0; }
+            foreach (var businessObject in Dictionary.BusinessObjects)
+                if (_businessObjects.TryGetValue(businessObject.Name, out var value)) Bind(businessObject, value);
+        }
+
+        private static void Bind(StiBusinessObject businessObject, object value)
+        {
+            businessObject.BusinessObjectValue = value;
+            businessObject.Position = 0;
+            foreach (var child in businessObject.BusinessObjects)
+                Bind(child, StiMemberReader.Read(StiMemberReader.Current(value, 0), child.Name));
+        }
+
+        private static StiBusinessObject FindBusinessObject(IEnumerable<StiBusinessObject> businessObjects, string key)
+        {
+            foreach (var businessObject in businessObjects)
             {
-                if (component is StiText text)
+                if (businessObject.Key == key) return businessObject;
+                var inner = FindBusinessObject(businessObject.BusinessObjects, key);
+                if (inner != null) return inner;
+            }
+            return null;
+        }
+
+        private void RenderInto(StiContainer template, StiContainer target, List<(StiSimpleText, StiSimpleText, int)> printed)
+        {
+            foreach (var component in template.Components)
+            {
+                if (component is not StiDataBand band)
                 {
-                    var e = new StiGetValueEventArgs { Value = text.Text };
-                    text.InvokeGetValue(e);
-                    text.Text = e.Value;
-                    if (e.StoreToPrinted && text.EndValue != null) deferred.Add((text, text.EndValue));
+                    RenderComponent(component, target, printed);
+                    continue;
                 }
-                else if (component is StiContainer inner)
-                {
-                    Evaluate(inner, deferred);
-                }
+                var source = DataSources.FirstOrDefault(d => string.Equals(d.Name, band.DataSourceName, StringComparison.OrdinalIgnoreCase));
+                var businessObject = string.IsNullOrEmpty(band.BusinessObjectGuid) ? null : FindBusinessObject(Dictionary.BusinessObjects, band.BusinessObjectGuid);
+                if (source != null)
+                    for (source.Position = 0; source.Position < source.Count; source.Position++) RenderComponent(band, target, printed);
+                else if (businessObject != null)
+                    for (businessObject.Position = 0; businessObject.Position < businessObject.Count; businessObject.Position++) RenderComponent(band, target, printed);
+                else
+                    RenderComponent(band, target, printed);
+            }
+        }
+
+        private void RenderComponent(StiComponent component, StiContainer target, List<(StiSimpleText, StiSimpleText, int)> printed)
+        {
+            if (component is StiSimpleText text)
+            {
+                var e = new StiGetValueEventArgs { Value = text.Text };
+                text.InvokeGetValue(e);
+                var copy = (StiSimpleText)text.CloneForRender();
+                copy.Text = e.Value;
+                if (e.StoreToPrinted) printed.Add((text, copy, PageNumber));
+                target.Components.Add(copy);
+            }
+            else if (component is StiContainer container)
+            {
+                var copy = (StiContainer)container.CloneForRender();
+                RenderInto(container, copy, printed);
+                target.Components.Add(copy);
+            }
+            else
+            {
+                target.Components.Add(component.CloneForRender());
             }
         }
 
@@ -189,6 +258,7 @@ namespace Stimulsoft.Report.Dictionary
         /// <summary>The rows (a DataTable, or any list of objects) and the current one.</summary>
         public object Data { get; set; }
         public int Position { get; set; }
+        public int Count => StiMemberReader.Count(Data);
 
         public object this[string column] => StiMemberReader.Read(StiMemberReader.Current(Data, Position), column);
     }
@@ -218,12 +288,19 @@ namespace Stimulsoft.Report.Dictionary
         /// <summary>The object (or list of objects) that this business object reads; Position picks the current one.</summary>
         public object BusinessObjectValue { get; set; }
         public int Position { get; set; }
+        public int Count => StiMemberReader.Count(BusinessObjectValue);
 
         public object this[string column] =>
             StiMemberReader.Read(StiMemberReader.Current(BusinessObjectValue, Position), column);
     }
 
     public class StiBusinessObjectsCollection : List<StiBusinessObject> { }
+
+    public class StiDictionary
+    {
+        public StiDataCollection DataSources { get; } = new StiDataCollection();
+        public StiBusinessObjectsCollection BusinessObjects { get; } = new StiBusinessObjectsCollection();
+    }
 
     /// <summary>Reads a column by name from a DataRow, a dictionary or an object's property or field.</summary>
     internal static class StiMemberReader
@@ -236,6 +313,14 @@ namespace Stimulsoft.Report.Dictionary
                 return position >= 0 && position < list.Count ? list[position] : null;
             return data;
         }
+
+        public static int Count(object data) => data switch
+        {
+            null => 0,
+            System.Data.DataTable table => table.Rows.Count,
+            IList list when data is not string => list.Count,
+            _ => 1
+        };
 
         public static object Read(object item, string column)
         {

@@ -3,10 +3,13 @@
 namespace Reports {
     
     using System;
+    using System.Drawing;
     using System.Linq;
+    using Stimulsoft.Base.Drawing;
     using Stimulsoft.Report;
     using Stimulsoft.Report.Dictionary;
     using Stimulsoft.Report.Components;
+    using Stimulsoft.Report.Events;
     
     /// <summary>
     /// نموذج تسوية نهاية الخدمة (Settlement Forms):
@@ -267,6 +270,140 @@ namespace Reports {
         public SettlementForms() {
             this.InitializeComponent();
         }
+        
+        #region StiReport Designer generated code - do not modify
+        // The first part of the set-up: report, page, title band, header and employee/salary blocks up to SalLbl7;
+        // InitializeComponent2 and InitializeComponent3 hold the rest.
+        private void InitializeComponent() {
+            this.NeedsCompiling = false;
+            this.EngineVersion = Stimulsoft.Report.Engine.StiEngineVersion.EngineV2;
+            this.ReportAlias = "SettlementForms";
+            this.ReportName = "SettlementForms";
+            this.ReportUnit = Stimulsoft.Report.StiReportUnitType.Inches;
+            this.ScriptLanguage = Stimulsoft.Report.StiReportLanguageType.CSharp;
+            // 
+            // Page1
+            // 
+            this.Page1 = new StiPage();
+            this.Page1.Guid = "settlementforms_page1";
+            this.Page1.Name = "Page1";
+            this.Page1.PageHeight = 11.69D;
+            this.Page1.PageWidth = 8.27D;
+            this.Page1.PaperSize = System.Drawing.Printing.PaperKind.A4;
+            this.Page1.Border = new StiBorder(StiBorderSides.None, System.Drawing.Color.Black, 2, StiPenStyle.Solid, false, 4, new StiSolidBrush(System.Drawing.Color.Black), false);
+            this.Page1.Brush = new StiSolidBrush(System.Drawing.Color.Transparent);
+            // 
+            // ReportTitle1
+            // 
+            this.ReportTitle1 = new StiReportTitleBand();
+            this.ReportTitle1.ClientRectangle = new RectangleD(0D, 0.2D, 7.67D, 10.45D);
+            this.ReportTitle1.Name = "ReportTitle1";
+            this.ReportTitle1.Border = new StiBorder(StiBorderSides.None, System.Drawing.Color.Black, 1, StiPenStyle.Solid, false, 4, new StiSolidBrush(System.Drawing.Color.Black), false);
+            this.ReportTitle1.Brush = new StiEmptyBrush();
+            // 
+            // LogoImage
+            // 
+            this.LogoImage = new StiImage();
+            this.LogoImage.AspectRatio = true;
+            this.LogoImage.Stretch = true;
+            this.LogoImage.ClientRectangle = new RectangleD(0.1D, 0D, 1.2D, 0.8D);
+            this.LogoImage.Name = "LogoImage";
+            this.LogoImage.Image = StiImageConverter.BytesToImage(logo_bytes ?? CompanyLogo());
+            this.LogoImage.Border = new StiBorder(StiBorderSides.None, System.Drawing.Color.Black, 1, StiPenStyle.Solid, false, 4, new StiSolidBrush(System.Drawing.Color.Black), false);
+            this.LogoImage.Brush = new StiEmptyBrush();
+            // 
+            // Header: company lines, date, form title and the three settlement kinds
+            // 
+            this.CompanyName = this.Cell("CompanyName", 1.4, 0, 4.6, 0.4, this.CompanyName__GetValue, new Font("Arial", 14F, FontStyle.Bold), null, StiBorderSides.None, StiTextHorAlignment.Center);
+            this.CompanyTagline = this.Cell("CompanyTagline", 1.4, 0.4, 4.6, 0.25, this.CompanyTagline__GetValue, new Font("Arial", 8F, FontStyle.Italic), null, StiBorderSides.None, StiTextHorAlignment.Center);
+            this.DateLabel = this.Cell("DateLabel", 6, 0, 1.48, 0.25, this.DateLabel__GetValue, new Font("Arial", 8F), null, StiBorderSides.None, StiTextHorAlignment.Right);
+            this.FormTitle = this.Cell("FormTitle", 0.1, 0.9, 7.38, 0.3, this.FormTitle__GetValue, new Font("Arial", 12F, FontStyle.Bold), new StiSolidBrush(Color.Gainsboro), StiBorderSides.All, StiTextHorAlignment.Center);
+            this.ChkLeaveBox = this.Cell("ChkLeaveBox", 0.6, 1.35, 0.22, 0.22, this.ChkLeaveBox__GetValue, new Font("Arial", 9F, FontStyle.Bold), null, StiBorderSides.All, StiTextHorAlignment.Center);
+            this.LblLeave = this.Cell("LblLeave", 0.87, 1.35, 1.8, 0.22, this.LblLeave__GetValue, new Font("Arial", 9F), null, StiBorderSides.None, StiTextHorAlignment.Left);
+            this.ChkSalaryBox = this.Cell("ChkSalaryBox", 3, 1.35, 0.22, 0.22, this.ChkSalaryBox__GetValue, new Font("Arial", 9F, FontStyle.Bold), null, StiBorderSides.All, StiTextHorAlignment.Center);
+            this.LblSalary = this.Cell("LblSalary", 3.27, 1.35, 1.8, 0.22, this.LblSalary__GetValue, new Font("Arial", 9F), null, StiBorderSides.None, StiTextHorAlignment.Left);
+            this.ChkFinalBox = this.Cell("ChkFinalBox", 5.2, 1.35, 0.22, 0.22, this.ChkFinalBox__GetValue, new Font("Arial", 9F, FontStyle.Bold), null, StiBorderSides.All, StiTextHorAlignment.Center);
+            this.LblFinal = this.Cell("LblFinal", 5.47, 1.35, 2.01, 0.22, this.LblFinal__GetValue, new Font("Arial", 9F), null, StiBorderSides.None, StiTextHorAlignment.Left);
+            // 
+            // Employee information (left) and salary (right), one 0.228" row each
+            // 
+            this.EmpInfoHeader = this.Cell("EmpInfoHeader", 0.1, 2.0045, 3.64, 0.228, this.EmpInfoHeader__GetValue, new Font("Arial", 10F, FontStyle.Bold), new StiSolidBrush(Color.Gainsboro), StiBorderSides.All, StiTextHorAlignment.Center);
+            this.SalaryHeader = this.Cell("SalaryHeader", 3.84, 2.0045, 3.64, 0.228, this.SalaryHeader__GetValue, new Font("Arial", 10F, FontStyle.Bold), new StiSolidBrush(Color.Gainsboro), StiBorderSides.All, StiTextHorAlignment.Center);
+            this.EmpLbl1 = this.Cell("EmpLbl1", 0.1, 2.2325, 1.5, 0.228, this.EmpLbl1__GetValue, new Font("Arial", 8F));
+            this.EmpVal1 = this.Cell("EmpVal1", 1.6, 2.2325, 2.14, 0.228, this.EmpVal1__GetValue, new Font("Arial", 8F, FontStyle.Bold));
+            this.EmpLbl2 = this.Cell("EmpLbl2", 0.1, 2.4605, 1.5, 0.228, this.EmpLbl2__GetValue, new Font("Arial", 8F));
+            this.EmpVal2 = this.Cell("EmpVal2", 1.6, 2.4605, 2.14, 0.228, this.EmpVal2__GetValue, new Font("Arial", 8F, FontStyle.Bold));
+            this.EmpLbl3 = this.Cell("EmpLbl3", 0.1, 2.6885, 1.5, 0.228, this.EmpLbl3__GetValue, new Font("Arial", 8F));
+            this.EmpVal3 = this.Cell("EmpVal3", 1.6, 2.6885, 2.14, 0.228, this.EmpVal3__GetValue, new Font("Arial", 8F, FontStyle.Bold));
+            this.EmpLbl4 = this.Cell("EmpLbl4", 0.1, 2.9165, 1.5, 0.228, this.EmpLbl4__GetValue, new Font("Arial", 8F));
+            this.EmpVal4 = this.Cell("EmpVal4", 1.6, 2.9165, 2.14, 0.228, this.EmpVal4__GetValue, new Font("Arial", 8F, FontStyle.Bold));
+            this.EmpLbl5 = this.Cell("EmpLbl5", 0.1, 3.1445, 1.5, 0.228, this.EmpLbl5__GetValue, new Font("Arial", 8F));
+            this.EmpVal5 = this.Cell("EmpVal5", 1.6, 3.1445, 2.14, 0.228, this.EmpVal5__GetValue, new Font("Arial", 8F, FontStyle.Bold));
+            this.EmpLbl6 = this.Cell("EmpLbl6", 0.1, 3.3725, 1.5, 0.228, this.EmpLbl6__GetValue, new Font("Arial", 8F));
+            this.EmpVal6 = this.Cell("EmpVal6", 1.6, 3.3725, 2.14, 0.228, this.EmpVal6__GetValue, new Font("Arial", 8F, FontStyle.Bold));
+            this.EmpLbl7 = this.Cell("EmpLbl7", 0.1, 3.6005, 1.5, 0.228, this.EmpLbl7__GetValue, new Font("Arial", 8F));
+            this.EmpVal7 = this.Cell("EmpVal7", 1.6, 3.6005, 2.14, 0.228, this.EmpVal7__GetValue, new Font("Arial", 8F, FontStyle.Bold));
+            this.EmpLbl8 = this.Cell("EmpLbl8", 0.1, 3.8285, 1.5, 0.228, this.EmpLbl8__GetValue, new Font("Arial", 8F));
+            this.EmpVal8 = this.Cell("EmpVal8", 1.6, 3.8285, 2.14, 0.228, this.EmpVal8__GetValue, new Font("Arial", 8F, FontStyle.Bold));
+            this.EmpLbl9 = this.Cell("EmpLbl9", 0.1, 4.0518, 1.5, 0.228, this.EmpLbl9__GetValue, new Font("Arial", 8F));
+            this.EmpVal9 = this.Cell("EmpVal9", 1.6, 4.0518, 2.14, 0.228, this.EmpVal9__GetValue, new Font("Arial", 8F, FontStyle.Bold));
+            this.EmpLbl10 = this.Cell("EmpLbl10", 0.1, 4.275, 1.5, 0.228, this.EmpLbl10__GetValue, new Font("Arial", 8F));
+            this.EmpVal10 = this.Cell("EmpVal10", 1.6, 4.275, 2.14, 0.228, this.EmpVal10__GetValue, new Font("Arial", 8F, FontStyle.Bold));
+            this.EmpLbl11 = this.Cell("EmpLbl11", 0.1, 4.503, 1.5, 0.228, this.EmpLbl11__GetValue, new Font("Arial", 8F));
+            this.EmpVal11 = this.Cell("EmpVal11", 1.6, 4.503, 2.14, 0.228, this.EmpVal11__GetValue, new Font("Arial", 8F, FontStyle.Bold));
+            this.EmpLbl12 = this.Cell("EmpLbl12", 0.1, 4.731, 1.5, 0.228, this.EmpLbl12__GetValue, new Font("Arial", 8F));
+            this.EmpVal12 = this.Cell("EmpVal12", 1.6, 4.731, 2.14, 0.228, this.EmpVal12__GetValue, new Font("Arial", 8F, FontStyle.Bold));
+            this.SalLbl1 = this.Cell("SalLbl1", 3.84, 2.2325, 2.17, 0.228, this.SalLbl1__GetValue, new Font("Arial", 8F));
+            this.SalVal1 = this.Cell("SalVal1", 6, 2.2325, 1.48, 0.228, this.SalVal1__GetValue, new Font("Arial", 8F, FontStyle.Bold), null, StiBorderSides.All, StiTextHorAlignment.Center);
+            this.SalLbl2 = this.Cell("SalLbl2", 3.84, 2.4605, 2.17, 0.228, this.SalLbl2__GetValue, new Font("Arial", 8F));
+            this.SalVal2 = this.Cell("SalVal2", 6, 2.4605, 1.48, 0.228, this.SalVal2__GetValue, new Font("Arial", 8F, FontStyle.Bold), null, StiBorderSides.All, StiTextHorAlignment.Center);
+            this.SalLbl3 = this.Cell("SalLbl3", 3.84, 2.6885, 2.17, 0.228, this.SalLbl3__GetValue, new Font("Arial", 8F));
+            this.SalVal3 = this.Cell("SalVal3", 6, 2.6885, 1.48, 0.228, this.SalVal3__GetValue, new Font("Arial", 8F, FontStyle.Bold), null, StiBorderSides.All, StiTextHorAlignment.Center);
+            this.SalLbl4 = this.Cell("SalLbl4", 3.84, 2.9165, 2.17, 0.228, this.SalLbl4__GetValue, new Font("Arial", 8F));
+            this.SalVal4 = this.Cell("SalVal4", 6, 2.9165, 1.48, 0.228, this.SalVal4__GetValue, new Font("Arial", 8F, FontStyle.Bold), null, StiBorderSides.All, StiTextHorAlignment.Center);
+            this.SalLbl5 = this.Cell("SalLbl5", 3.84, 3.1445, 2.17, 0.228, this.SalLbl5__GetValue, new Font("Arial", 8F));
+            this.SalVal5 = this.Cell("SalVal5", 6, 3.1445, 1.48, 0.228, this.SalVal5__GetValue, new Font("Arial", 8F, FontStyle.Bold), null, StiBorderSides.All, StiTextHorAlignment.Center);
+            this.SalLbl6 = this.Cell("SalLbl6", 3.84, 3.3725, 2.17, 0.228, this.SalLbl6__GetValue, new Font("Arial", 8F));
+            this.SalVal6 = this.Cell("SalVal6", 6, 3.3725, 1.48, 0.228, this.SalVal6__GetValue, new Font("Arial", 8F, FontStyle.Bold), null, StiBorderSides.All, StiTextHorAlignment.Center);
+            // 
+            // SalLbl7 (its other properties are set in InitializeComponent2)
+            // 
+            this.SalLbl7 = new StiText();
+            this.SalLbl7.CanGrow = false;
+            this.SalLbl7.CanShrink = false;
+            this.SalLbl7.ClientRectangle = new RectangleD(3.84D, 3.6005D, 2.17D, 0.228D);
+            this.InitializeComponent2();
+            this.InitializeComponent3();
+        }
+        
+        /// <summary>A bordered cell text as the form's cells are set up in InitializeComponent2.</summary>
+        private StiText Cell(string name, double x, double y, double w, double h, StiGetValueEventHandler getValue, Font font,
+            StiBrush brush = null, StiBorderSides sides = StiBorderSides.All, StiTextHorAlignment align = StiTextHorAlignment.Left) {
+            var text = new StiText();
+            text.Border = new StiBorder(sides, Color.Black, 1, StiPenStyle.Solid, false, 4, new StiSolidBrush(Color.Black), false);
+            text.Brush = brush ?? new StiEmptyBrush();
+            text.CanGrow = false;
+            text.CanShrink = false;
+            text.ClientRectangle = new RectangleD(x, y, w, h);
+            text.Font = font;
+            text.HorAlignment = align;
+            text.Indicator = null;
+            text.Interaction = null;
+            text.Margins = new StiMargins(0, 0, 0, 0);
+            text.Name = name;
+            text.ShiftMode = StiShiftMode.None;
+            text.GetValue += getValue;
+            text.TextBrush = new StiSolidBrush(Color.Black);
+            text.TextOptions = new StiTextOptions(false, false, true, 0, System.Drawing.Text.HotkeyPrefix.None, StringTrimming.None);
+            text.VertAlignment = StiVertAlignment.Center;
+            return text;
+        }
+        
+        /// <summary>The company logo: printed when the header is not the sponsor's (logo_bytes null).</summary>
+        private static byte[] CompanyLogo() {
+            return Work_Hub.App.logofile;
+        }
+        #endregion
         
         public void CompanyName__GetValue(object sender, Stimulsoft.Report.Events.StiGetValueEventArgs e) {
             e.Value = comp_name;
