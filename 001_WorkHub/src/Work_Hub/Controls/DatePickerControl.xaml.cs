@@ -108,6 +108,12 @@ namespace Work_Hub.Controls
         /// <summary>
         /// Gets or sets whether this is a start date
         /// </summary>
+        public bool IsDarkMode
+        {
+            get => _isDarkMode;
+            set => ApplyTheme(value);
+        }
+
         public bool IsStartDate
         {
             get => _isStartDate;
