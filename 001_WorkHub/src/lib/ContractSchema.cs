@@ -152,7 +152,7 @@ IF OBJECT_ID(N'project_claim_lines') IS NULL
         public static decimal Num(string t) => TenderFormula.TryEval(t) ?? 0m;
 
         /// <summary>Pushes one row, identified by its code, to the server.</summary>
-        public static void Push(SyncService sync, string table, string code, bool isNew = false)
+        public static void Push(SyncService sync, string table, string code, bool isNew)
         {
             if (sync == null || string.IsNullOrEmpty(code)) return;
             ExcelImportHelper.PushRow(sync, table, "code = N'" + S(code) + "'", isNew,
@@ -171,7 +171,7 @@ IF OBJECT_ID(N'project_claim_lines') IS NULL
             catch { return 0; }
         }
 
-        public static string Code(string prefix, int n, int width = 5) => prefix + n.ToString("D" + width, Inv);
+        public static string Code(string prefix, int n, int width) => prefix + n.ToString("D" + width, Inv);
 
         /// <summary>
         /// Creates a pending entry in the receivables register and pushes it to the server; returns its code.
