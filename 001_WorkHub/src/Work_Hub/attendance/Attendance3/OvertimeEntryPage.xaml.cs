@@ -742,7 +742,7 @@ END CATCH";
         // ===== Events =====
         private void BtnNewEntry_Click(object s, RoutedEventArgs e)
         {
-            var win = new OvertimeNewEntryWindow(_language, "");
+            var win = new OvertimeNewEntryWindow(_language, "") { HourlyRateOf = GetEmployeeHourlyRate };
             win.ApplyTheme(_isDarkMode);
             win.Owner = Window.GetWindow(this);
             win.ShowDialog();
@@ -762,7 +762,7 @@ END CATCH";
                 return;
             }
 
-            var win = new OvertimeNewEntryWindow(_language, item.OTCode);
+            var win = new OvertimeNewEntryWindow(_language, item.OTCode) { HourlyRateOf = GetEmployeeHourlyRate };
             win.ApplyTheme(_isDarkMode);
             win.Owner = Window.GetWindow(this);
             win.ShowDialog();
