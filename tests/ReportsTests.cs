@@ -1,5 +1,6 @@
 using Observer;
 using Reports;
+using Stimulsoft.Report;
 using Stimulsoft.Report.Components;
 using Work_Hub.Attendance.Attendance2;
 using Xunit;
@@ -24,9 +25,17 @@ public class AttendanceSheetReportTests
         sheet.Rows.Add(new AttendanceSheetRow { Sn = 2, EeNo = "E2", EmpName = "Sara" });
         AttendanceSheetReport.Source = sheet;
         AttendanceSheetReport.Language = 1;
-        AttendanceSheetReport.CompanyName = "ACME";
         AttendanceSheetReport.PeriodTitle = "FEBRUARY 2026";
         AttendanceSheetReport.UseA3 = a3;
+    }
+
+    // The title's company line reads App.comp1, and App (WPF) does not load here: its two texts keep their design value.
+    private static AttendanceSheetA4rep Build()
+    {
+        var report = (AttendanceSheetA4rep)AttendanceSheetReport.BuildConverted();
+        report.Txt1.GetValue -= report.Txt1__GetValue;
+        report.Txt70.GetValue -= report.Txt70__GetValue;
+        return report;
     }
 
     private static List<StiDataBand> Rows(StiPage page) => page.Components.OfType<StiDataBand>().ToList();
@@ -38,7 +47,7 @@ public class AttendanceSheetReportTests
     public void A4SheetPrintsThreeLinesPerEmployeeAcrossItsTwoPages()
     {
         UseSheet(a3: false);
-        var report = AttendanceSheetReport.BuildConverted();
+        var report = Build();
         report.Render();
 
         Assert.Equal(2, report.RenderedPages.Count);
@@ -55,7 +64,7 @@ public class AttendanceSheetReportTests
 
         var header = part1.Components.OfType<StiPageHeaderBand>().Single();
         Assert.Equal("SUN", Text(header, "Txt12"));           // 1 Feb 2026
-        Assert.Equal("ACME", Text(part1.Components.OfType<StiReportTitleBand>().Single(), "Txt1"));
+        Assert.Equal("FEBRUARY 2026", Text(part1.Components.OfType<StiReportTitleBand>().Single(), "Txt2"));
 
         var part2 = Rows(report.RenderedPages[1]);
         Assert.Equal("A", Text(part2[0], "Txt118"));           // D17
@@ -68,7 +77,7 @@ public class AttendanceSheetReportTests
     public void A3SheetPutsPartTwoBesidePartOneOnOneLandscapePage()
     {
         UseSheet(a3: true);
-        var report = AttendanceSheetReport.BuildConverted();
+        var report = Build();
         report.Render();
 
         var page = Assert.Single(report.RenderedPages);
@@ -79,6 +88,19 @@ public class AttendanceSheetReportTests
         Assert.Equal("A", Text(first, "Txt118"));             // day 17 on the same row
         var d17 = first.Components.OfType<StiText>().Single(t => t.Name == "Txt118");
         Assert.Equal(21 + 5.6, d17.ClientRectangle.X, 6);     // one A4 width to the right
+    }
+    [Fact]
+    public void ExportRendersTheSheetAndWritesItsTextsPageByPageOneALine()
+    {
+        UseSheet(a3: false);
+        var path = Path.GetTempFileName();
+        Build().ExportDocument(StiExportFormat.Excel2007, path);
+        var lines = File.ReadAllLines(path);
+        File.Delete(path);
+
+        var ali = Array.IndexOf(lines, "Ali");                // part 1: name, designation, department, location, line, D1, D2
+        Assert.Equal(new[] { "Ali", "", "", "", "WORKING STATUS", "8", "H" }, lines[ali..(ali + 7)]);
+        Assert.True(Array.IndexOf(lines, "REJOINED") > Array.IndexOf(lines, "Sara"));   // part 2 follows part 1
     }
 }
 

@@ -88,7 +88,6 @@ namespace Stimulsoft.Report.Components
 
     public class StiWatermark
     {
-        public string Text { get; set; } = "";
         public Font Font { get; set; }
         public StiBrush TextBrush { get; set; }
         public Image Image { get; set; }

@@ -1,7 +1,7 @@
 // Stand-in for Stimulsoft Reports (Stimulsoft.Report): not the real library, which no registry serves.
 // StiReport keeps the pages, data sources and business objects that the project's report classes set up;
-// Render() evaluates the GetValue events of the texts page by page (it lays out and draws nothing), and
-// Print, Show and ExportDocument need the real engine, so they say so.
+// Render() evaluates the GetValue events of the texts page by page (it lays out and draws nothing);
+// Print and Show render and return, and ExportDocument writes the rendered texts, one a line.
 // Render binds the data registered by name (RegData, RegBusinessObject) to the dictionary's data sources
 // and business objects, repeats each data band once per row, and puts copies on RenderedPages.
 using System.Collections;
@@ -43,7 +43,6 @@ namespace Stimulsoft.Report
         public string ReportAlias { get; set; } = "";
         public bool NeedsCompiling { get; set; }
         public string[] ReferencedAssemblies { get; set; } = Array.Empty<string>();
-        public bool IsRendered { get; private set; }
 
         public int PageNumber { get; private set; }
         public int TotalPageCount { get; private set; }
@@ -56,9 +55,6 @@ namespace Stimulsoft.Report
         {
             _businessObjects[name] = value;
         }
-
-        public object GetBusinessObject(string name) =>
-            _businessObjects.TryGetValue(name, out var value) ? value : null;
 
         /// <summary>Registers the rows (a DataTable or a list) of the data source with this name.</summary>
         public void RegData(string name, object data)
@@ -81,7 +77,6 @@ namespace Stimulsoft.Report
                 RenderInto(Pages[i], page, printed);
                 RenderedPages.Add(page);
             }
-            IsRendered = true;
             EndRender?.Invoke(this, EventArgs.Empty);
             foreach (var (text, copy, page) in printed)
             {
@@ -165,14 +160,21 @@ namespace Stimulsoft.Report
 
         public void Print() => Print(PrinterSettings.ShowDialog);
 
-        public void Print(bool showPrintDialog) =>
-            throw new NotSupportedException("Printing needs the Stimulsoft Reports engine; this build has its stand-in.");
+        /// <summary>Renders the report if it is not rendered yet; no printer is behind the stand-in.</summary>
+        public void Print(bool showPrintDialog) { if (RenderedPages.Count == 0) Render(); }
 
-        public void Show() =>
-            throw new NotSupportedException("The report viewer needs the Stimulsoft Reports engine; this build has its stand-in.");
+        /// <summary>Renders the report if it is not rendered yet; no viewer is behind the stand-in.</summary>
+        public void Show() { if (RenderedPages.Count == 0) Render(); }
 
-        public void ExportDocument(StiExportFormat format, string fileName) =>
-            throw new NotSupportedException("Export to " + format + " needs the Stimulsoft Reports engine; this build has its stand-in.");
+        /// <summary>Writes the texts of the rendered pages to fileName, page by page, one component a line (in any format).</summary>
+        public void ExportDocument(StiExportFormat format, string fileName)
+        {
+            if (RenderedPages.Count == 0) Render();
+            System.IO.File.WriteAllLines(fileName, RenderedPages.SelectMany(Texts));
+        }
+
+        private static IEnumerable<string> Texts(StiContainer container) => container.Components.SelectMany(c =>
+            c is StiContainer inner ? Texts(inner) : c is StiSimpleText text ? new[] { text.Text } : Array.Empty<string>());
 
         public string ToString(object sender, object value, bool allowExcelCheck) =>
             value == null || value is DBNull ? "" : Convert.ToString(value, CultureInfo.CurrentCulture);
@@ -256,9 +258,9 @@ namespace Stimulsoft.Report.Dictionary
         public StiDataColumnsCollection Columns { get; } = new StiDataColumnsCollection();
 
         /// <summary>The rows (a DataTable, or any list of objects) and the current one.</summary>
-        public object Data { get; set; }
-        public int Position { get; set; }
-        public int Count => StiMemberReader.Count(Data);
+        internal object Data { get; set; }
+        internal int Position { get; set; }
+        internal int Count => StiMemberReader.Count(Data);
 
         public object this[string column] => StiMemberReader.Read(StiMemberReader.Current(Data, Position), column);
     }
@@ -286,9 +288,9 @@ namespace Stimulsoft.Report.Dictionary
         public StiBusinessObjectsCollection BusinessObjects { get; } = new StiBusinessObjectsCollection();
 
         /// <summary>The object (or list of objects) that this business object reads; Position picks the current one.</summary>
-        public object BusinessObjectValue { get; set; }
-        public int Position { get; set; }
-        public int Count => StiMemberReader.Count(BusinessObjectValue);
+        internal object BusinessObjectValue { get; set; }
+        internal int Position { get; set; }
+        internal int Count => StiMemberReader.Count(BusinessObjectValue);
 
         public object this[string column] =>
             StiMemberReader.Read(StiMemberReader.Current(BusinessObjectValue, Position), column);

@@ -22,16 +22,8 @@ namespace Observer
         public static bool UseA3;
         public static string PeriodTitle = "";
 
-        private static string _companyName;
-
-        /// <summary>The title's company line: the program's company header (App.comp1) unless set.</summary>
-        public static string CompanyName
-        {
-            get => _companyName ?? CompanyHeader();
-            set => _companyName = value;
-        }
-
-        private static string CompanyHeader() => Work_Hub.App.comp1 ?? "";
+        /// <summary>The title's company line: the program's company header (App.comp1).</summary>
+        public static string CompanyName => Work_Hub.App.comp1 ?? "";
 
         /// <summary>The weekday of a day of the period ("" past the month's last day).</summary>
         public static string Dow(int day)
