@@ -171,7 +171,7 @@ namespace Work_Hub.Leaves.Leaves3
             catch(Exception ex){UpdateStatus(ex.Message,false);}
         }
 
-        private void BtnHelp_Click(object s,RoutedEventArgs e){var h=new Work_Hub.Windows.EncashHelpWindow(_language);h.ApplyTheme(_isDarkMode);h.Owner=Application.Current.MainWindow;h.ShowDialog();}
+        private void BtnHelp_Click(object s,RoutedEventArgs e){var h=new Work_Hub.Windows.LeaveEncHelpWindow(_language);h.ApplyTheme(_isDarkMode);h.Owner=Application.Current.MainWindow;h.ShowDialog();}
         private void BtnMinimize_Click(object s, RoutedEventArgs e) => Visibility = Visibility.Collapsed;
         private void BtnClose_Click(object s, RoutedEventArgs e) { if (Window.GetWindow(this) is desktop d) d.CloseCurrentPage(); else if (Parent is ContentControl cc) cc.Content=null; }
         private void UpdateStatus(string msg, bool ok) { try { Work_Hub.Helpers.Toast.Status(this, msg, ok); } catch {}; txtStatus.Text=msg;statusIndicator.Fill=TB(ok?"#22C55E":"#EF4444"); }

@@ -17,7 +17,7 @@ namespace Work_Hub.Attendance.Attendance3
 {
     public partial class AbsencesPage : UserControl, IThemeable
     {
-        private const string TABLE_NAME = "employee_absences";
+        private const string TABLE_NAME = "absences";
         private int _language;
         private bool _isDarkMode;
         private bool _isLoaded;
@@ -220,7 +220,7 @@ namespace Work_Hub.Attendance.Attendance3
                 {
                     _items.Add(new AbsenceItem
                     {
-                        Code = Convert.ToInt32(r["code"]),
+                        Code = Convert.ToInt32(r["code"].ToString().Replace("ABS-", "")),
                         EmpId = r["emp_id"] != DBNull.Value && int.TryParse(r["emp_id"].ToString(), out var ei) ? ei : 0,
                         EmpCode = r["emp_code"]?.ToString()?.Trim() ?? "",
                         EmpName = r["emp_name"]?.ToString()?.Trim() ?? "",
@@ -257,7 +257,7 @@ namespace Work_Hub.Attendance.Attendance3
         {
             try
             {
-                return Work_Hub.Data.DatabaseHelper.ExecuteScalar<int>("SELECT ISNULL(MAX(code), 0) + 1 FROM employee_absences");
+                return Work_Hub.Data.DatabaseHelper.ExecuteScalar<int>("SELECT ISNULL(MAX(CAST(REPLACE(code,'ABS-','') AS INT)), 0) + 1 FROM absences");
             }
             catch { return 1; }
         }
@@ -271,13 +271,13 @@ namespace Work_Hub.Attendance.Attendance3
                 var oldItem = GetExisting(item);
                 bool isUpdate = oldItem != null;
 
-                Work_Hub.Data.DatabaseHelper.ExecuteNonQuery($@"DELETE FROM {TABLE_NAME} WHERE code = {item.Code}");
+                Work_Hub.Data.DatabaseHelper.ExecuteNonQuery($@"DELETE FROM {TABLE_NAME} WHERE code = N'ABS-{item.Code:D5}'");
 
                 Work_Hub.Data.DatabaseHelper.ExecuteNonQuery($@"INSERT INTO {TABLE_NAME}
                     (code, emp_id, absence_date, absence_type, days_count, is_excused, reason, deduction_amount,
                      company_id, created_by, created_date, Iding, pc_nm)
                     VALUES (
-                        {item.Code}, {item.EmpId}, '{item.AbsenceDate:yyyy-MM-dd}',
+                        N'ABS-{item.Code:D5}', {item.EmpId}, '{item.AbsenceDate:yyyy-MM-dd}',
                         N'{Work_Hub.Data.DatabaseHelper.SafeString(item.AbsenceTypeKey)}', {item.DaysCount},
                         {(item.IsExcused ? 1 : 0)},
                         N'{Work_Hub.Data.DatabaseHelper.SafeString(item.Reason)}',
@@ -311,7 +311,7 @@ namespace Work_Hub.Attendance.Attendance3
                     var oldData = GetExisting(item);
                     if (oldData == null) { msgs.Show(_language == 0 ? "السجل غير موجود" : "Record not found"); return; }
 
-                    Work_Hub.Data.DatabaseHelper.ExecuteNonQuery($"DELETE FROM {TABLE_NAME} WHERE code = {item.Code}");
+                    Work_Hub.Data.DatabaseHelper.ExecuteNonQuery($"DELETE FROM {TABLE_NAME} WHERE code = N'ABS-{item.Code:D5}'");
                     _syncService?.TrackDelete(TABLE_NAME, item.Code, oldData);
 
                     // إعادة تحميل للحفاظ على الترتيب الصحيح
@@ -327,7 +327,7 @@ namespace Work_Hub.Attendance.Attendance3
         {
             return new
             {
-                code = i.Code,
+                code = $"ABS-{i.Code:D5}",
                 emp_id = i.EmpId,
                 absence_date = i.AbsenceDate.ToString("yyyy-MM-dd"),
                 absence_type = i.AbsenceTypeKey,
@@ -343,11 +343,11 @@ namespace Work_Hub.Attendance.Attendance3
             try
             {
                 var dt = Work_Hub.Data.DatabaseHelper.ExecuteQuery($@"SELECT code, emp_id, absence_date, absence_type, days_count,
-                    is_excused, reason, deduction_amount FROM {TABLE_NAME} WHERE code = {item.Code}");
+                    is_excused, reason, deduction_amount FROM {TABLE_NAME} WHERE code = N'ABS-{item.Code:D5}'");
                 if (dt.Rows.Count > 0)
                 {
                     var r = dt.Rows[0];
-                    int code = Convert.ToInt32(r["code"]);
+                    string code = r["code"].ToString();
                     int empId = Convert.ToInt32(r["emp_id"]);
                     var date = Convert.ToDateTime(r["absence_date"]);
 
