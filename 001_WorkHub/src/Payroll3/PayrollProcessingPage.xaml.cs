@@ -56,6 +56,7 @@ namespace Work_Hub.Payroll.Payroll3
             RefreshQuickBooksButton();
             Loaded += (s, e) => RefreshQuickBooksButton();
             _loaded = true;
+            LoadPayrollData();
         }
 
         // إظهار الزر حسب تفعيل QuickBooks.

@@ -37,6 +37,7 @@ namespace Work_Hub.Payroll.Payroll5
         public decimal   ot_not_amount      { get; set; }
         public decimal   ot_fri_hours       { get; set; }
         public decimal   ot_fri_amount      { get; set; }
+        public decimal   ot_total_amount    => ot_not_amount + ot_fri_amount;
         public decimal   adjustment_amount  { get; set; }
         public string    adjustment_reason  { get; set; } = "";
         public decimal   accrued_leave_days { get; set; }

@@ -78,7 +78,7 @@ namespace Work_Hub.Payroll.Payroll3
                         ISNULL({nameCol}, ISNULL(e.full_name_ar,'')) AS emp_name,
                         ISNULL(ps.basic_salary, 0) AS basic_salary,
                         ISNULL(si.employee_share_pct, 5) AS emp_pct,
-                        ISNULL(si.employer_share_pct, 12) AS comp_pct
+                        ISNULL(si.company_share_pct, 12) AS comp_pct
                     FROM payslips ps
                     INNER JOIN employees e ON ps.emp_id = e.emp_code
                     LEFT JOIN social_insurance si ON si.emp_id = e.emp_code
