@@ -93,7 +93,7 @@ namespace Work_Hub.Employee.Employee2
         }
 
         // ✅ دالة مركزية للتحقق من الباقة
-        private static bool IsImportAllowed() =>
+        internal static bool IsImportAllowed() =>
             App.SubscriptionPlan == Models.SubscriptionPlan.Business ||
             App.SubscriptionPlan == Models.SubscriptionPlan.Professional ||
             App.SubscriptionPlan == Models.SubscriptionPlan.Enterprise ||
