@@ -73,7 +73,7 @@ namespace Work_Hub.Employee.EmployeeCamp
                     {
                         int beds = dt.Rows.Cast<DataRow>().Sum(r => CampSchema.I(r["beds"])), occ = dt.Rows.Cast<DataRow>().Sum(r => CampSchema.I(r["occupied"]));
                         string p = beds > 0 ? Math.Round(occ * 100m / beds, 1).ToString(Inv) : "0";
-                        return Ar ? $"الأسرّة: {beds} · المشغول: {occ} · الشاغر: {beds - occ} · الإشغال: {p}%" : $"Beds: {beds} · occupied: {occ} · free: {beds - occ} · occupancy: {p}%";
+                        return Ar ? $"الأسرّة: {beds} · المشغول: {occ} · الشاغر: {beds - occ} · الإشغال: {p}% · المحسوبة فى الترخيص: {CampSchema.CountedBeds()}" : $"Beds: {beds} · occupied: {occ} · free: {beds - occ} · occupancy: {p}% · counted: {CampSchema.CountedBeds()}";
                     };
                     break;
 

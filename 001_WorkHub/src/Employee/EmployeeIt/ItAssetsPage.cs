@@ -178,7 +178,7 @@ namespace Work_Hub.Employee.EmployeeIt
                         }
                         await Done(res.Item1, res.Item2);
                     });
-                    Act("btnDeleteCancel", "✗ إلغاء الطلب", "✗ Cancel request", "#DC2626", async () =>
+                    Act("btnDeleteRequest", "✗ إلغاء الطلب", "✗ Cancel request", "#DC2626", async () =>
                     {
                         if (!Picked("code", out var c)) return;
                         var f = new AddonForm(Ar ? "إلغاء الطلب" : "Cancel the request", Ar).Text("why", Ar ? "السبب" : "Reason");

@@ -28,6 +28,7 @@ namespace Work_Hub.Employee.EmployeeVoice
         private List<Voice.QResult> _res = new List<Voice.QResult>();
         private List<Voice.DeptRow> _depts = new List<Voice.DeptRow>();
         private bool _filling;
+        private Voice.Kpi? _kpi;
 
         public EmployeeVoicePage(EmployeeVoiceSection section)
         {
@@ -54,7 +55,7 @@ namespace Work_Hub.Employee.EmployeeVoice
                         var (ok, msg) = await Voice.OpenAsync(sv);
                         await Done(ok ? (Ar ? "✅ فُتح الاستبيان" : "✅ Survey opened") : msg, ok);
                     });
-                    Act("btnUpdateClose", "⏹ إغلاق", "⏹ Close", "#B45309", async () =>
+                    Act("btnUpdateEnd", "⏹ إغلاق", "⏹ Close", "#B45309", async () =>
                     {
                         if (Sel() is not { } sv || !Confirm("إغلاق الاستبيان؟", "Close the survey?")) return;
                         var (ok, msg) = await Voice.CloseAsync(sv);
@@ -151,11 +152,23 @@ namespace Work_Hub.Employee.EmployeeVoice
                     });
                     if (AddonGate.IsActive(AddonGate.Keys.Ai))
                         Act("btnAi", "🤖 تحليل الملاحظات", "🤖 Analyse cases", "#7C3AED", () => Sentiment("cases"));
+                    Act("btnLink", "🔗 الرابط العام", "🔗 Public link", "#0F766E", async () => Link(await Voice.WebLinkAsync()));
+                    Act("btnUpdateRenew", "🔄 رابط جديد", "🔄 New link", "#0D9488", async () =>
+                    {
+                        if (Confirm("إنشاء رابط جديد وإيقاف الرابط الحالى؟", "Create a new link and disable the current one?")) Link(await Voice.NewWebLinkAsync());
+                    });
+                    Act("btnUpdateDisable", "⛔ إيقاف الرابط", "⛔ Disable link", "#DC2626", async () =>
+                    {
+                        if (!Confirm("إيقاف الرابط العام؟", "Disable the public link?")) return;
+                        var (ok, msg) = await Voice.DisableWebLinkAsync();
+                        Status(ok ? (Ar ? "✅ أُوقف الرابط" : "✅ Link disabled") : msg, ok);
+                    });
                     Load = async () =>
                     {
                         var (ok, cases, msg) = await Voice.CasesAsync(Convert.ToString(kind.SelectedValue) ?? "", Convert.ToString(st.SelectedValue) ?? "", Ar);
                         if (!ok) throw new Exception(msg);
                         _cases = cases;
+                        _kpi = await Voice.KpisAsync();
                         var dt = Cap(new DataTable(), "code", "created|التاريخ|Date", "kind|النوع|Kind", "cat|التصنيف|Category", "subject|الموضوع|Subject", "body|النص|Text",
                             "from|المرسل|From", "dept|القسم|Department", "status|الحالة|Status", "pri|الأولوية|Priority", "to|مُسندة إلى|Assigned to", "reply|الرد|Reply", "channel|القناة|Channel");
                         foreach (var c in cases)
@@ -164,12 +177,22 @@ namespace Work_Hub.Employee.EmployeeVoice
                                 c.Priority, c.AssignedTo, c.Reply, c.Channel);
                         return dt;
                     };
+                    Summary = _ => _kpi == null ? "" : Ar
+                        ? $"استبيانات مفتوحة: {_kpi.OpenSurveys} · حالات مفتوحة: {_kpi.OpenCases} · جديدة: {_kpi.NewCases} · آخر 30 يوماً: {_kpi.Complaints30} شكوى، {_kpi.Suggestions30} اقتراح"
+                        : $"Open surveys: {_kpi.OpenSurveys} · open cases: {_kpi.OpenCases} · new: {_kpi.NewCases} · last 30 days: {_kpi.Complaints30} complaints, {_kpi.Suggestions30} suggestions";
                     break;
             }
             Start();
         }
 
         private string Kind(string k) => k == "Complaint" ? (Ar ? "📣 شكوى" : "📣 Complaint") : k == "Suggestion" ? (Ar ? "💡 اقتراح" : "💡 Suggestion") : k.Length == 0 ? (Ar ? "الكل" : "All") : k;
+
+        /// <summary>The public link for suggestions and complaints, shown so it can be copied (Ctrl+C).</summary>
+        private void Link((bool ok, string url, string msg) r)
+        {
+            if (!r.ok || r.url.Length == 0) { Status(r.ok ? (Ar ? "لا يوجد رابط مفعّل." : "No active link.") : r.msg, false); return; }
+            System.Windows.MessageBox.Show(r.url, Ar ? "الرابط العام" : "Public link");
+        }
 
         private string Title(Voice.Survey s) => Ar ? (s.TitleAr.Length > 0 ? s.TitleAr : s.TitleEn) : (s.TitleEn.Length > 0 ? s.TitleEn : s.TitleAr);
 

@@ -163,7 +163,7 @@ namespace Work_Hub.Projects.Fleet
                             Date = f.D("date") ?? DateTime.Today, Odometer = f.I("odo"), Condition = f.S("cond"), Purpose = f.S("purpose") }, Ar);
                         await Done(m, ok);
                     });
-                    Act("btnEnd", "🏁 إنهاء التخصيص", "🏁 End allocation", "#B45309", async () =>
+                    Act("btnUpdateEnd", "🏁 إنهاء التخصيص", "🏁 End allocation", "#B45309", async () =>
                     {
                         if (!Picked("vehicle_code", out var veh)) return;
                         var f = new AddonForm(Ar ? "استلام المركبة" : "Vehicle return", Ar).Date("date", Ar ? "تاريخ الاستلام" : "Return date", DateTime.Today)
