@@ -143,7 +143,7 @@ namespace Work_Hub
             int co = App.CompanyId;
             var query = MasterDb.QueryAsync(
                 "SELECT COALESCE(subscription_plan,'Free'), COALESCE(TO_CHAR(subscription_end,'YYYY-MM-DD'),''), " +
-                $"TO_CHAR(CURRENT_DATE,'YYYY-MM-DD'), COALESCE(addons,'') FROM companies WHERE company_code = {co}", 4);
+                $"TO_CHAR(CURRENT_DATE,'YYYY-MM-DD'), COALESCE(addons,''), COALESCE(max_employees::text,'') FROM companies WHERE company_code = {co}", 5);
             bool answered = await Task.WhenAny(query, Task.Delay(TimeSpan.FromSeconds(10))) == query;
             var (ok, rows, _) = answered ? await query : (false, null, "");
 
@@ -159,6 +159,7 @@ namespace Work_Hub
                 LicenseCache.Write(co, plan, end ?? DateTime.MaxValue.Date, LicenseCache.DefaultGraceDays, today);
                 OfflineTracker.ResetCounter();
                 AddonGate.SetFromServer(co, await AddonGate.ResolveActiveAsync(co, row.GetValueOrDefault("f4")));
+                SubscriptionHelper.ApplyServerEmployeeLimit(row.GetValueOrDefault("f5"));
                 App.AnnualOnly = false;
                 verdict = LoginRules.DecideLicense(true, plan, end, LicenseCache.DefaultGraceDays, today, true);
             }
@@ -167,6 +168,7 @@ namespace Work_Hub
                 var snap = LicenseCache.Read(co);
                 var offline = OfflineTracker.RegisterOfflineStart();
                 AddonGate.LoadCached(co);
+                SubscriptionHelper.LoadEmployeeLimitFromLocal();
                 App.AnnualOnly = snap.Valid && snap.AnnualOnly;
                 verdict = snap.Valid
                     ? LoginRules.DecideLicense(true, snap.Plan, snap.SubscriptionEnd == DateTime.MaxValue.Date ? null : snap.SubscriptionEnd,
@@ -175,7 +177,6 @@ namespace Work_Hub
             }
 
             App.SubscriptionPlan = verdict.Plan;
-            SubscriptionHelper.LoadEmployeeLimitFromLocal();
             if (verdict.ReadOnly)
             {
                 ReadOnlyGate.Enable(T(verdict.ReasonAr, verdict.ReasonEn));

@@ -297,6 +297,12 @@ namespace Work_Hub
             // System name
             navControl.Title = App.Language == 0 ? "ورك هب" : "Work Hub";
             UpdateTaskbarPinToolTip();
+            btnHome.ToolTip = App.Language == 0 ? "الرئيسية" : "Home";
+            btnWhatsNew.ToolTip = App.Language == 0 ? "ما الجديد" : "What's New";
+            btnAsk.ToolTip = App.Language == 0 ? "اسألنا" : "Ask us";
+            btnAskProgrammer.ToolTip = App.Language == 0 ? "طلب تعديل / سؤال" : "Change request / question";
+            btnMyRequests.ToolTip = App.Language == 0 ? "طلباتي" : "My requests";
+            btnFeedback.ToolTip = App.Language == 0 ? "الإبلاغ عن مشكلة (Ctrl+F12)" : "Report a problem (Ctrl+F12)";
 
             // ── Dashboard stat labels ──
             if (App.Language == 0)

@@ -88,13 +88,20 @@ namespace Work_Hub.Tools
                 var cols = DatabaseHelper.ExecuteQuery(
                     "SELECT TABLE_NAME, COLUMN_NAME FROM INFORMATION_SCHEMA.COLUMNS WHERE COLUMN_NAME IN ('" +
                     string.Join("','", DeptColumns) + "') AND TABLE_NAME IN (SELECT TABLE_NAME FROM INFORMATION_SCHEMA.TABLES WHERE TABLE_TYPE = 'BASE TABLE')");
+                var moved = new List<(string Table, Dictionary<string, object> Row)>();
                 foreach (DataRow c in cols.Rows)
-                    sqls.Add($"UPDATE [{c["TABLE_NAME"]}] SET [{c["COLUMN_NAME"]}] = {to} WHERE CONVERT(NVARCHAR(50), [{c["COLUMN_NAME"]}]) = N'{from}'");
+                {
+                    string tbl = c["TABLE_NAME"].ToString(), col = c["COLUMN_NAME"].ToString(), where = $" WHERE CONVERT(NVARCHAR(50), [{col}]) = N'{from}'";
+                    sqls.Add($"UPDATE [{tbl}] SET [{col}] = {to}" + where);
+                    foreach (DataRow r in DatabaseHelper.ExecuteQuery($"SELECT * FROM [{tbl}]" + where).Rows)
+                        moved.Add((tbl, r.Table.Columns.Cast<DataColumn>().ToDictionary(k => k.ColumnName, k => k.ColumnName == col ? to : r[k] == DBNull.Value ? null : r[k])));
+                }
                 var old = DatabaseHelper.ExecuteQuery($"SELECT code, aname, ename FROM departments WHERE code = {from}");
                 sqls.Add($"DELETE FROM departments WHERE code = {from}");
                 DatabaseHelper.ExecuteTransaction(sqls.ToArray());
                 if (old.Rows.Count > 0)
                     _sync?.TrackDelete("departments", from, new { code = from, aname = old.Rows[0]["aname"]?.ToString(), ename = old.Rows[0]["ename"]?.ToString() });
+                foreach (var (tbl, row) in moved) _sync?.TrackUpdate(tbl, 0, row, row);
                 Merged = true;
                 msgs.Show(T("✅ تم الدمج", "✅ Merged"));
                 Close();
