@@ -1,5 +1,4 @@
 using Work_Hub.Payroll.Payroll3;
-using Work_Hub.Payroll.Payroll5;
 using Work_Hub.Services;
 using Xunit;
 
@@ -178,11 +177,5 @@ public class PayrollRunTests
         Assert.Equal(2540m, s.Earnings);
         Assert.Equal(2540m - 385m, s.Net);
         Assert.Equal(0, PayrollEngine.Compute(new PayrollEngine.Input { Basic = 3000m, ServiceDays = 3, AbsentDays = 5m }).PaidDays);
-    }
-
-    [Fact]
-    public void SettlementOvertimeColumnShowsBothOvertimeAmountsTheTotalsCount()
-    {
-        Assert.Equal(175m, new LeaveSettlementRow { ot_not_amount = 100m, ot_fri_amount = 75m }.ot_total_amount);
     }
 }

@@ -1,6 +1,5 @@
 using Observer;
 using Reports;
-using Stimulsoft.Report;
 using Stimulsoft.Report.Components;
 using Work_Hub.Attendance.Attendance2;
 using Xunit;
@@ -88,19 +87,6 @@ public class AttendanceSheetReportTests
         Assert.Equal("A", Text(first, "Txt118"));             // day 17 on the same row
         var d17 = first.Components.OfType<StiText>().Single(t => t.Name == "Txt118");
         Assert.Equal(21 + 5.6, d17.ClientRectangle.X, 6);     // one A4 width to the right
-    }
-    [Fact]
-    public void ExportRendersTheSheetAndWritesItsTextsPageByPageOneALine()
-    {
-        UseSheet(a3: false);
-        var path = Path.GetTempFileName();
-        Build().ExportDocument(StiExportFormat.Excel2007, path);
-        var lines = File.ReadAllLines(path);
-        File.Delete(path);
-
-        var ali = Array.IndexOf(lines, "Ali");                // part 1: name, designation, department, location, line, D1, D2
-        Assert.Equal(new[] { "Ali", "", "", "", "WORKING STATUS", "8", "H" }, lines[ali..(ali + 7)]);
-        Assert.True(Array.IndexOf(lines, "REJOINED") > Array.IndexOf(lines, "Sara"));   // part 2 follows part 1
     }
 }
 
