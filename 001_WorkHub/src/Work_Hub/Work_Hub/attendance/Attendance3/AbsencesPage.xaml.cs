@@ -262,6 +262,9 @@ namespace Work_Hub.Attendance.Attendance3
             catch { return 1; }
         }
 
+        // كود الغياب النصي كما يكتبه الإدخال اليدوي (ABS-00001)
+        private static string CodeText(int code) => $"ABS-{code:D5}";
+
         private void SaveItem(AbsenceItem item)
         {
             if (item.EmpId <= 0) return; // لا نحفظ سطر فارغ
@@ -271,13 +274,13 @@ namespace Work_Hub.Attendance.Attendance3
                 var oldItem = GetExisting(item);
                 bool isUpdate = oldItem != null;
 
-                Work_Hub.Data.DatabaseHelper.ExecuteNonQuery($@"DELETE FROM {TABLE_NAME} WHERE code = N'ABS-{item.Code:D5}'");
+                Work_Hub.Data.DatabaseHelper.ExecuteNonQuery($@"DELETE FROM {TABLE_NAME} WHERE code = N'{CodeText(item.Code)}'");
 
                 Work_Hub.Data.DatabaseHelper.ExecuteNonQuery($@"INSERT INTO {TABLE_NAME}
                     (code, emp_id, absence_date, absence_type, days_count, is_excused, reason, deduction_amount,
                      company_id, created_by, created_date, Iding, pc_nm)
                     VALUES (
-                        N'ABS-{item.Code:D5}', {item.EmpId}, '{item.AbsenceDate:yyyy-MM-dd}',
+                        N'{CodeText(item.Code)}', {item.EmpId}, '{item.AbsenceDate:yyyy-MM-dd}',
                         N'{Work_Hub.Data.DatabaseHelper.SafeString(item.AbsenceTypeKey)}', {item.DaysCount},
                         {(item.IsExcused ? 1 : 0)},
                         N'{Work_Hub.Data.DatabaseHelper.SafeString(item.Reason)}',
@@ -311,7 +314,7 @@ namespace Work_Hub.Attendance.Attendance3
                     var oldData = GetExisting(item);
                     if (oldData == null) { msgs.Show(_language == 0 ? "السجل غير موجود" : "Record not found"); return; }
 
-                    Work_Hub.Data.DatabaseHelper.ExecuteNonQuery($"DELETE FROM {TABLE_NAME} WHERE code = N'ABS-{item.Code:D5}'");
+                    Work_Hub.Data.DatabaseHelper.ExecuteNonQuery($"DELETE FROM {TABLE_NAME} WHERE code = N'{CodeText(item.Code)}'");
                     _syncService?.TrackDelete(TABLE_NAME, item.Code, oldData);
 
                     // إعادة تحميل للحفاظ على الترتيب الصحيح
@@ -327,7 +330,7 @@ namespace Work_Hub.Attendance.Attendance3
         {
             return new
             {
-                code = $"ABS-{i.Code:D5}",
+                code = CodeText(i.Code),
                 emp_id = i.EmpId,
                 absence_date = i.AbsenceDate.ToString("yyyy-MM-dd"),
                 absence_type = i.AbsenceTypeKey,
@@ -343,7 +346,7 @@ namespace Work_Hub.Attendance.Attendance3
             try
             {
                 var dt = Work_Hub.Data.DatabaseHelper.ExecuteQuery($@"SELECT code, emp_id, absence_date, absence_type, days_count,
-                    is_excused, reason, deduction_amount FROM {TABLE_NAME} WHERE code = N'ABS-{item.Code:D5}'");
+                    is_excused, reason, deduction_amount FROM {TABLE_NAME} WHERE code = N'{CodeText(item.Code)}'");
                 if (dt.Rows.Count > 0)
                 {
                     var r = dt.Rows[0];
