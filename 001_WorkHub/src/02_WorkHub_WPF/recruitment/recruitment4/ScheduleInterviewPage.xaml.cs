@@ -252,10 +252,10 @@ namespace Work_Hub.Recruitment.Recruitment4
 
                 var row = dt.Rows[0];
                 txtCode.Text = row["interview_code"]?.ToString() ?? "";
-                cmbCandidate.SelectedValue = row["candidate_id"]?.ToString() ?? "";
-                cmbPosting.SelectedValue = row["posting_id"]?.ToString() ?? "";
-                cmbInterviewer.SelectedValue = row["interviewer_id"]?.ToString() ?? "";
-                cmbTemplate.SelectedValue = row["template_id"]?.ToString() ?? "";
+                SelectOrAdd(cmbCandidate, row["candidate_id"]?.ToString() ?? "");
+                SelectOrAdd(cmbPosting, row["posting_id"]?.ToString() ?? "");
+                SelectOrAdd(cmbInterviewer, row["interviewer_id"]?.ToString() ?? "");
+                SelectOrAdd(cmbTemplate, row["template_id"]?.ToString() ?? "");
                 cmbStatus.SelectedValue = row["status"]?.ToString() ?? "Scheduled";
                 cmbType.SelectedValue = row["interview_type"]?.ToString() ?? "InPerson";
                 cmbRound.SelectedValue = row["round_number"] != DBNull.Value
@@ -466,6 +466,19 @@ namespace Work_Hub.Recruitment.Recruitment4
                 }
             }
             catch (Exception ex) { UpdateStatus(ex.Message, false); }
+        }
+
+        // يختار القيمة المحفوظة، ويضيفها للقائمة إن لم تكن ضمن العناصر المعروضة
+        private static void SelectOrAdd(ComboBox cmb, string code)
+        {
+            cmb.SelectedValue = code;
+            if (string.IsNullOrEmpty(code) || cmb.SelectedValue as string == code) return;
+            if (!(cmb.ItemsSource is List<object> items)) return;
+            items.Add(cmb.SelectedValuePath == "emp_code"
+                ? new { emp_code = code, Name = code }
+                : (object)new LookupOption { Code = code, Name = code });
+            cmb.Items.Refresh();
+            cmb.SelectedValue = code;
         }
 
         private string ComboVal(ComboBox cmb)
