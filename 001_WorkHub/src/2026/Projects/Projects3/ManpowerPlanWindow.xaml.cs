@@ -138,7 +138,7 @@ namespace Work_Hub.Projects.Projects3
                 if (_editId > 0)
                 {
                     DatabaseHelper.ExecuteNonQuery($@"UPDATE project_manpower_plan SET position_desc=N'{descEsc}', job_title_id={jtId}, headcount={hc},
-                        budgeted_salary={salary}, budgeted_allowances={allow}, budgeted_total={total}, priority=N'{priEsc}', notes=N'{notes}',
+                        budgeted_salary={salary.ToString(System.Globalization.CultureInfo.InvariantCulture)}, budgeted_allowances={allow.ToString(System.Globalization.CultureInfo.InvariantCulture)}, budgeted_total={total.ToString(System.Globalization.CultureInfo.InvariantCulture)}, priority=N'{priEsc}', notes=N'{notes}',
                         contract_daily_hours={contractHoursSql}, contract_work_days={contractDaysSql}, budgeted_normal_ot={normalOtSql}, budgeted_holiday_ot={holidayOtSql},
                         modified_by={App.UserCode}, modified_date=GETDATE() WHERE position_code = N'{posCodeEsc}'");
 
@@ -160,7 +160,7 @@ namespace Work_Hub.Projects.Projects3
                     string newPosCode = DatabaseHelper.GenerateSequentialCode("project_manpower_plan", "position_code", "PMP-", 4, $@"
                         INSERT INTO project_manpower_plan (project_code, position_code, job_title_id, position_desc, headcount,
                             budgeted_salary, budgeted_allowances, budgeted_total, priority, status, notes, contract_daily_hours, contract_work_days, budgeted_normal_ot, budgeted_holiday_ot, company_id, created_by, created_date, Iding, pc_nm)
-                        VALUES (N'{projectCodeEsc}', @code, {jtId}, N'{descEsc}', {hc}, {salary}, {allow}, {total}, N'{priEsc}', N'Open', N'{notes}', {contractHoursSql}, {contractDaysSql}, {normalOtSql}, {holidayOtSql},
+                        VALUES (N'{projectCodeEsc}', @code, {jtId}, N'{descEsc}', {hc}, {salary.ToString(System.Globalization.CultureInfo.InvariantCulture)}, {allow.ToString(System.Globalization.CultureInfo.InvariantCulture)}, {total.ToString(System.Globalization.CultureInfo.InvariantCulture)}, N'{priEsc}', N'Open', N'{notes}', {contractHoursSql}, {contractDaysSql}, {normalOtSql}, {holidayOtSql},
                             {_cmpId}, {App.UserCode}, GETDATE(), {App.UserCode}, N'{Environment.MachineName}')");
 
                     if (_syncService != null)
