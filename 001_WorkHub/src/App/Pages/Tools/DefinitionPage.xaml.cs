@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
+using System.Globalization;
 using System.Linq;
 using System.Text.Json;
 using System.Windows;
@@ -518,7 +519,7 @@ namespace Work_Hub.Tools
 
                 case "Tender_Eval_Criteria":
                     fields = ", max_score, criteria_type";
-                    values = $", {item.max_score}, {item.criteria_type}";
+                    values = $", {item.max_score.ToString(CultureInfo.InvariantCulture)}, {item.criteria_type}";
                     break;
 
                 case "Proposal_Templates":
@@ -539,7 +540,7 @@ namespace Work_Hub.Tools
 
                 case "job_grades":
                     fields = ", min_salary, max_salary";
-                    values = $", {item.MinSalary}, {item.MaxSalary}";
+                    values = $", {item.MinSalary.ToString(CultureInfo.InvariantCulture)}, {item.MaxSalary.ToString(CultureInfo.InvariantCulture)}";
                     break;
 
                 case "qualifications":
@@ -564,17 +565,17 @@ namespace Work_Hub.Tools
 
                 case "allowance_types":
                     fields = ", calculation_type, default_amount, default_percentage, is_taxable, is_insurable";
-                    values = $", N'{DatabaseHelper.SafeString(item.Category)}', {item.DefaultAmount}, {item.DefaultPercentage}, {(item.ExtraBool1 ? 1 : 0)}, {(item.ExtraBool2 ? 1 : 0)}";
+                    values = $", N'{DatabaseHelper.SafeString(item.Category)}', {item.DefaultAmount.ToString(CultureInfo.InvariantCulture)}, {item.DefaultPercentage.ToString(CultureInfo.InvariantCulture)}, {(item.ExtraBool1 ? 1 : 0)}, {(item.ExtraBool2 ? 1 : 0)}";
                     break;
 
                 case "deduction_types":
                     fields = ", calculation_type, default_amount, default_percentage, max_percentage, is_mandatory";
-                    values = $", N'{DatabaseHelper.SafeString(item.Category)}', {item.DefaultAmount}, {item.DefaultPercentage}, {item.MaxPercentage}, {(item.ExtraBool1 ? 1 : 0)}";
+                    values = $", N'{DatabaseHelper.SafeString(item.Category)}', {item.DefaultAmount.ToString(CultureInfo.InvariantCulture)}, {item.DefaultPercentage.ToString(CultureInfo.InvariantCulture)}, {item.MaxPercentage.ToString(CultureInfo.InvariantCulture)}, {(item.ExtraBool1 ? 1 : 0)}";
                     break;
 
                 case "evaluation_criteria":
                     fields = ", max_score, weight";
-                    values = $", {item.max_score}, {item.Weight}";
+                    values = $", {item.max_score.ToString(CultureInfo.InvariantCulture)}, {item.Weight.ToString(CultureInfo.InvariantCulture)}";
                     break;
 
                 case "training_types":
