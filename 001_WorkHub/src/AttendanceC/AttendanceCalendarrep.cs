@@ -363,7 +363,13 @@ namespace Observer
 
         public void txtPage__GetValue(object sender, Stimulsoft.Report.Events.StiGetValueEventArgs e)
         {
-            e.Value = "صفحة [Page] من [TotalPages]";
+            e.Value = "#%#صفحة {PageNumber} من {TotalPageCount}";
+            e.StoreToPrinted = true;
+        }
+
+        private string txtPage_GetValue_End(StiComponent sender)
+        {
+            return "صفحة " + this.ToString(sender, this.PageNumber, true) + " من " + this.ToString(sender, this.TotalPageCount, true);
         }
 
         public void txtFootDate__GetValue(object sender, Stimulsoft.Report.Events.StiGetValueEventArgs e)
@@ -793,6 +799,7 @@ namespace Observer
 
         public void CheckEndRenderRuntimes__EndRender(object sender, EventArgs e)
         {
+            this.txtPage.SetText(new StiGetValue(this.txtPage_GetValue_End));
         }
     }
 }
