@@ -1,4 +1,5 @@
 using System.Collections.ObjectModel;
+using System.Globalization;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
@@ -349,9 +350,12 @@ public partial class DateComboControl : UserControl, IThemeable
             DateTime result;
             if (input.Length == 8)
             {
-                int day = int.Parse(Convert.ToDateTime(cmbDate.Text).Day.ToString());
-                int month = int.Parse(Convert.ToDateTime(cmbDate.Text).Month.ToString());
-                int year = int.Parse(Convert.ToDateTime(cmbDate.Text).Year.ToString());
+                DateTime parsed = input == cmbDate.Text
+                    ? DateTime.ParseExact(input, new[] { "ddMMyyyy", "yyyyMMdd" }, CultureInfo.InvariantCulture, DateTimeStyles.None)
+                    : Convert.ToDateTime(cmbDate.Text);
+                int day = parsed.Day;
+                int month = parsed.Month;
+                int year = parsed.Year;
                 
                 if (year > 2074)
                     year = 2074;
@@ -360,7 +364,7 @@ public partial class DateComboControl : UserControl, IThemeable
                 
                 result = new DateTime(year, month, day);
             }
-            else if (input.Length == 6)
+            else if (input.Length == 6 && cmbDate.Text.Split('/', '-', '.').All(p => p.Length == 2 || p.Length == 6))
             {
                 int day = int.Parse(input.Substring(0, 2));
                 int month = int.Parse(input.Substring(2, 2));
