@@ -165,14 +165,16 @@ namespace Work_Hub.salesreps.salesreps4
                 App.doc_orin="1";
                 App.rep_cols_w[1]=6;App.rep_cols_w[2]=3;
                 App.rep_cols_w[3]=1.5;App.rep_cols_w[4]=1.5;App.rep_cols_w[5]=1.5;
-                App.rep_cols_w[6]=1.5;App.rep_cols_w[7]=1.5;App.rep_cols_w[8]=1.5;App.rep_cols_w[9]=2;
+                App.rep_cols_w[6]=1.5;App.rep_cols_w[7]=1.5;App.rep_cols_w[8]=1.5;App.rep_cols_w[9]=1.5;
+                App.rep_cols_w[10]=2;App.rep_cols_h[10]=0;
 
                 App.rep_cols[1]=colRepName.Header?.ToString()??"";
                 App.rep_cols[2]=colPeriod.Header?.ToString()??"";
                 App.rep_cols[3]="الالتزام"; App.rep_cols[4]="الزيارات"; App.rep_cols[5]="الإنجاز";
                 App.rep_cols[6]="التواصل"; App.rep_cols[7]="المظهر";
-                App.rep_cols[8]=colTotal.Header?.ToString()??"";
-                App.rep_cols[9]=colGrade.Header?.ToString()??"";
+                App.rep_cols[8]="المعرفة";
+                App.rep_cols[9]=colTotal.Header?.ToString()??"";
+                App.rep_cols[10]=colGrade.Header?.ToString()??"";
 
                 int N = _items.Count+1;
                 App.data1=new string[N];App.data2=new string[N];App.data3=new string[N];App.data4=new string[N];
@@ -202,8 +204,9 @@ namespace Work_Hub.salesreps.salesreps4
                     App.data5[i]=_items[i].AchievementScore.ToString();
                     App.data6[i]=_items[i].Communication.ToString();
                     App.data7[i]=_items[i].Appearance.ToString();
-                    App.data8[i]=_items[i].TotalDisplay;
-                    App.data9[i]=_items[i].GradeDisplay;
+                    App.data8[i]=_items[i].Knowledge.ToString();
+                    App.data9[i]=_items[i].TotalDisplay;
+                    App.data10[i]=_items[i].GradeDisplay;
                 }
 
                 App.ReportName = txtPageTitle.Text;
