@@ -29,6 +29,7 @@ namespace Work_Hub.Services.Devices
         private CancellationTokenSource? _cts;
         private bool _isRunning;
         private readonly object _lockObj = new();
+        private int _refreshing;
 
         private const int RECONNECT_INTERVAL_SECONDS = 120;
         private const int DEVICE_REFRESH_INTERVAL_SECONDS = 60;
@@ -81,6 +82,7 @@ namespace Work_Hub.Services.Devices
         private async Task RefreshDeviceConnectionsAsync()
         {
             if (_cts?.IsCancellationRequested == true) return;
+            if (Interlocked.CompareExchange(ref _refreshing, 1, 0) != 0) return;
             try
             {
                 var devices = DatabaseHelper.ExecuteQuery(@"
@@ -116,6 +118,7 @@ namespace Work_Hub.Services.Devices
                 }
             }
             catch (Exception ex) { Error("RefreshDeviceConnections: " + ex.Message); }
+            finally { Interlocked.Exchange(ref _refreshing, 0); }
         }
 
         private async Task TryConnectDeviceAsync(int deviceId, DataRow row)
