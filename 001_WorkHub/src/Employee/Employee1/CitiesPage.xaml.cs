@@ -223,10 +223,9 @@ namespace Work_Hub.Employee.Employee1
                 bool isUpdate = existing != null;
 
                 string deleteSql = $"DELETE FROM {TABLE_NAME} WHERE code = {item.Code}";
-                DatabaseHelper.ExecuteNonQuery(deleteSql);
 
-                string sql = $@"INSERT INTO {TABLE_NAME} (code, aname, ename, country_code) 
-                               VALUES ({item.Code}, N'{DatabaseHelper.SafeString(item.ArabicName)}', N'{DatabaseHelper.SafeString(item.EnglishName)}', {item.CountryCode})";
+                string sql = $@"SET XACT_ABORT ON; BEGIN TRAN; {deleteSql}; INSERT INTO {TABLE_NAME} (code, aname, ename, country_code) 
+                               VALUES ({item.Code}, N'{DatabaseHelper.SafeString(item.ArabicName)}', N'{DatabaseHelper.SafeString(item.EnglishName)}', {item.CountryCode}); COMMIT TRAN;";
                 DatabaseHelper.ExecuteNonQuery(sql);
 
                 var newData = new { code = item.Code, aname = item.ArabicName, ename = item.EnglishName, country_code = item.CountryCode };
