@@ -304,7 +304,7 @@ namespace Work_Hub.Employee.Employee2
                     int code = _isEditMode ? _editId!.Value : DatabaseHelper.ExecuteScalar<int>("SELECT MAX(Id) FROM employee_documents  ");
                     var data = new
                     {
-                        DocCode = nextCode,
+                        DocCode = _isEditMode ? _editId!.Value : nextCode,
                         EmpId = _selectedEmpId,
                         DocType = _selectedDocType,
                         DocName = txtDocName.Text,
@@ -321,7 +321,7 @@ namespace Work_Hub.Employee.Employee2
                 }
 
                 UpdateStatus(_language == 0 ? "تم الحفظ بنجاح ✓" : "Saved ✓", true);
-                if (closeAfterSave) ClosePage(); else ClearForm(true);
+                if (closeAfterSave) ClosePage(); else { _isEditMode = false; _editId = null; ClearForm(true); }
             }
             catch (Exception ex) { UpdateStatus(ex.Message, false); }
         }
