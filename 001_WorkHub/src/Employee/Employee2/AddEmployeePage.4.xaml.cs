@@ -110,7 +110,7 @@ namespace Work_Hub.Employee.Employee2
             DateTime? approvedEnd = null;
             try
             {
-                string today = DateTime.Today.ToString("yyyy-MM-dd");
+                string today = DateTime.Today.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
                 // الإجازة المُعتمدة الجارية حالياً (لم تُسجَّل رجوع): أقدم تاريخ بداية = أين بدأت، وأبعد تاريخ نهاية إن وُجد
                 DataTable dt = DatabaseHelper.ExecuteQuery(
                     $@"SELECT MIN(CAST(start_date AS DATE)) AS s, MAX(CAST(end_date AS DATE)) AS e
@@ -183,7 +183,7 @@ namespace Work_Hub.Employee.Employee2
         {
             try
             {
-                string today = DateTime.Today.ToString("yyyy-MM-dd");
+                string today = DateTime.Today.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
                 if (DatabaseHelper.ExecuteScalar<int>(
                     $@"SELECT COUNT(*) FROM leave_requests
                     WHERE emp_id = N'{S(empCode)}' AND status = 'Approved'
@@ -195,7 +195,7 @@ namespace Work_Hub.Employee.Employee2
                 if (w.ShowDialog() != true) return; // أُلغي → لا يسجّل
 
                 // لا تسجّل إجازة جديدة إذا كان الموظف في رصيد إجازة مُعتمدة تغطي تاريخ إبتدائها
-                string startIso = w.StartDate.ToString("yyyy-MM-dd");
+                string startIso = w.StartDate.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
                 DataTable overlap = DatabaseHelper.ExecuteQuery(
                     $@"SELECT TOP 1 request_code FROM leave_requests
                     WHERE emp_id = N'{S(empCode)}' AND status = 'Approved' AND start_date IS NOT NULL
@@ -222,8 +222,8 @@ namespace Work_Hub.Employee.Employee2
                 catch { }
                 string code = $"LR{yr}{next:D5}";
 
-                string start = w.StartDate.ToString("yyyy-MM-dd");
-                string end   = w.EndDate.HasValue ? $"'{w.EndDate.Value:yyyy-MM-dd}'" : "NULL";
+                string start = w.StartDate.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
+                string end   = w.EndDate.HasValue ? "'" + w.EndDate.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture) + "'" : "NULL";
                 decimal days = w.EndDate.HasValue ? (decimal)((w.EndDate.Value.Date - w.StartDate.Date).TotalDays + 1) : 0;
                 string reason = string.IsNullOrWhiteSpace(w.Reason)
                     ? (_language == 0 ? "تغيير حالة الموظف يدوياً إلى في إجازة" : "Manual status change to On Leave")
@@ -285,6 +285,15 @@ namespace Work_Hub.Employee.Employee2
             txtNotes.Text = ""; cmbSubsidiary.SelectedIndex = -1;
             txtProfLicenseNo.Text = ""; dpProfLicenseExpiry.SelectedDate = null;
             dpVisaCancelDate.SelectedDate = null;
+            txtEeNo.Text = ""; dpPassportIssueDate.SelectedDate = null;
+            txtVisaNo.Text = ""; cmbSponsor.SelectedIndex = -1;
+            txtEidWps.Text = ""; txtProfessionQid.Text = ""; cmbLaborContractType.SelectedIndex = -1;
+            txtExitPermit.Text = ""; chkRequiresExitPermit.IsChecked = false;
+            txtHealthCardNo.Text = ""; dpHealthCardExpiry.SelectedDate = null; txtInsurance.Text = "";
+            chkPassportReceived.IsChecked = false; chkStampHolder.IsChecked = false;
+            chkReceiptBook.IsChecked = false; chkAnySite.IsChecked = false;
+            txtPassportReleaseReason.Text = ""; dpPassportReleaseDate.SelectedDate = null; txtPassportActionRemark.Text = "";
+            ApplyExitPermitPolicy(); UpdatePassportReleaseVisibility();
             imgPhoto.Source = null;
             txtPhotoPlaceholder.Visibility = Visibility.Visible;
             btnRemovePhoto.Visibility = Visibility.Collapsed;
@@ -303,8 +312,8 @@ namespace Work_Hub.Employee.Employee2
                 return $"N'{S(cmbManager.SelectedValue.ToString()!)}'";
             return "NULL";
         }
-        private string DateSql(DateTime? date) => date.HasValue ? $"'{date.Value:yyyy-MM-dd}'" : "NULL";
-        private string ToDecimal(string text) => decimal.TryParse(text, out decimal v) ? v.ToString() : "0";
+        private string DateSql(DateTime? date) => date.HasValue ? "'" + date.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture) + "'" : "NULL";
+        private string ToDecimal(string text) => decimal.TryParse(text, out decimal v) ? v.ToString(System.Globalization.CultureInfo.InvariantCulture) : "0";
 
         private string GetTag(System.Windows.Controls.ComboBox cmb) =>
             (cmb.SelectedItem as System.Windows.Controls.ComboBoxItem)?.Tag?.ToString() ?? "";
