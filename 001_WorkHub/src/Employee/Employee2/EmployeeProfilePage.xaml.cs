@@ -104,6 +104,9 @@ namespace Work_Hub.Employee.Employee2
                 LoadCareerTimeline();
                 LoadDocuments();
                 LoadEmergencyContacts();
+                if (pnlLeaveHistory.Visibility == Visibility.Visible) LoadLeaveHistory();
+                if (pnlIncrements.Visibility == Visibility.Visible) { LoadAllowances(); LoadIncrements(); }
+                if (pnlRequests.Visibility == Visibility.Visible) LoadTemplates();
                 UpdateStatus(_language == 0 ? "تم تحميل الملف الشخصي" : "Profile loaded", true);
             }
             catch (Exception ex) { UpdateStatus(ex.Message, false); }
@@ -240,6 +243,7 @@ namespace Work_Hub.Employee.Employee2
                 if (bd.Date > DateTime.Today.AddYears(-age)) age--;
                 txtAge.Text = $"({age} {(_language == 0 ? "سنة" : "yrs")})";
             }
+            else { txtBirthDate.Text = "—"; txtAge.Text = ""; }
 
             txtMaritalStatus.Text = Val("marital_name", "—");
             txtNationality.Text = Val("nationality_name", "—");
@@ -284,6 +288,7 @@ namespace Work_Hub.Employee.Employee2
                 int months = (int)((svc.TotalDays % 365.25) / 30.44);
                 txtServiceYears.Text = _language == 0 ? $"({years} سنة و {months} شهر)" : $"({years}y {months}m)";
             }
+            else { txtHireDate.Text = "—"; txtServiceYears.Text = ""; }
 
             txtProbation.Text = DateVal("probation_end_date");
             txtContractType.Text = GetContractTypeDisplay(Val("contract_type", ""));
