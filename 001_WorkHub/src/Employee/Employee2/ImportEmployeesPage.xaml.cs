@@ -386,7 +386,7 @@ namespace Work_Hub.Employee.Employee2
                         empCount = DatabaseHelper.ExecuteScalar<int>("SELECT COUNT(*) FROM employees");
                     }
                 }
-                catch (Exception) { }
+                catch (Exception) { throw; }
 
                 // امسح جداول الموظفين مباشرة
                 //    allowances/leaves/increments → employees → sponsors/lookups (لازم بعد الموظفين)
