@@ -148,7 +148,7 @@ namespace Work_Hub.Employee.Employee4
                              WHERE ISNULL(LTRIM(RTRIM(e.emp_code)), '') <> ''
                                AND ISNULL(LOWER(CONVERT(VARCHAR(10), e.is_deleted)), '0') NOT IN ('1','true'){subWhere}");
             if (rawEmps.Columns.Count == 0)
-                rawEmps = Q("SELECT e.*, t.term_date, t.term_type FROM employees e " + termRow + " WHERE ISNULL(LTRIM(RTRIM(e.emp_code)), '') <> ''" + subWhere);
+                rawEmps = Q("SELECT e.*, t.term_date, t.term_type FROM employees e " + termRow + " WHERE ISNULL(LTRIM(RTRIM(e.emp_code)), '') <> ''" + NotDeleted("employees", "e") + subWhere);
             var emps = new List<Emp>();
             foreach (DataRow r in rawEmps.Rows)
             {
@@ -570,7 +570,7 @@ namespace Work_Hub.Employee.Employee4
                     var filledCodes = new HashSet<string>(emps.Where(e => e.CandidateCode != "").Select(e => e.CandidateCode), StringComparer.OrdinalIgnoreCase);
                     var selByDept = new Dictionary<int, int>();
                     var offRows = Q($@"SELECT o.candidate_id, o.department_id FROM job_offers o
-                                       WHERE o.status = N'Accepted' AND ISNULL(o.offer_date, o.response_date) >= '{ts}'{NotDeleted("job_offers","o")}");
+                                       WHERE o.status = N'Accepted' AND ISNULL(o.offer_date, o.response_date) >= '{ts}' AND ISNULL(o.offer_date, o.response_date) < '{te}'{NotDeleted("job_offers","o")}");
                     foreach (DataRow r in offRows.Rows)
                     {
                         if (filledCodes.Contains(Str(r, "candidate_id"))) continue;
