@@ -248,7 +248,7 @@ namespace Work_Hub.Employee.EmployeeVoice
                 bool typed = Voice.QTypes.Any(t => t.code == p[0]);
                 var q = new Voice.Question { Type = typed ? p[0] : "Rating" };
                 string text = typed ? (p.Length > 1 ? p[1] : "") : line;
-                var prev = qs.Count < old.Count ? old[qs.Count] : null;
+                var prev = old.FirstOrDefault(o => (Ar && o.TextAr.Length > 0 || o.TextEn.Length == 0 ? o.TextAr : o.TextEn).Trim() == text);
                 q.TextAr = Ar ? text : prev?.TextAr ?? ""; q.TextEn = Ar ? prev?.TextEn ?? "" : text;
                 q.Options = typed && p.Length > 2 ? p[2] : "";
                 qs.Add(q);
