@@ -287,7 +287,12 @@ namespace Work_Hub.Employee.Employee3
                 UpdateStatus(_language == 0 ? "تم الحفظ بنجاح ✓" : "Saved ✓", true);
 
                 if (closeAfterSave) ClosePage();
-                else ClearForm();
+                else
+                {
+                    _isEditMode = false;
+                    _editId = null;
+                    ClearForm();
+                }
             }
             catch (Exception ex)
             {
@@ -303,8 +308,7 @@ namespace Work_Hub.Employee.Employee3
 
         private string BuildUpdateSql(string empCode)
         {
-            var docPart = !string.IsNullOrEmpty(_documentPath)
-                ? ", document_path=N'" + Safe(_documentPath) + "'" : "";
+            var docPart = ", document_path=N'" + Safe(_documentPath ?? "") + "'";
             return $"UPDATE awards SET emp_id=N'{Safe(empCode)}', award_date={DateSql(dpAwardDate.SelectedDate)}, award_type=N'{GetTag(cmbAwardType)}', award_name=N'{Safe(txtAwardName.Text)}', amount={ToDec(txtAmount.Text)}, reason=N'{Safe(txtReason.Text)}', notes=N'{Safe(txtNotes.Text)}' {docPart} WHERE award_code='{Safe(_editId)}'";
         }
 
