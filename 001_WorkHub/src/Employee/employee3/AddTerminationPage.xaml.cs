@@ -383,7 +383,7 @@ namespace Work_Hub.Employee.Employee3
 
         private string BuildUpdateSql()
         {
-            string attachSql = !string.IsNullOrEmpty(_documentPath) ? ",document_path=N'" + Safe(_documentPath) + "'" : "";
+            string attachSql = ",document_path=N'" + Safe(_documentPath ?? "") + "'";
             return $@"UPDATE terminations SET emp_id='{Safe(_selectedEmpId)}',termination_date={DateSql(dpTermDate.SelectedDate)},last_working_day={DateSql(dpLastDay.SelectedDate)},termination_type=N'{GetTag(cmbTermType)}',reason=N'{Safe(txtReason.Text)}',notice_given={(chkNotice.IsChecked == true ? 1 : 0)},notice_date={DateSql(dpNoticeDate.SelectedDate)},notice_period_days={ToInt(txtNoticeDays.Text)},eos_amount={ToDec(txtEOS.Text)},leave_balance_days={ToDec(txtLeaveDays.Text)},leave_encashment={ToDec(txtLeaveEnc.Text)},total_settlement={ToDec(txtTotalSettle.Text)},clearance_completed={(chkClearance.IsChecked == true ? 1 : 0)},approval_date={DateSql(dpApprovalDate.SelectedDate)},notes=N'{Safe(txtNotes.Text)}'{attachSql} WHERE term_code=N'{Safe(_editId ?? "")}'";
         }
 
@@ -413,7 +413,7 @@ namespace Work_Hub.Employee.Employee3
 
         private string Safe(string t) => DatabaseHelper.SafeString(t ?? "");
         private string DateSql(DateTime? d) => d.HasValue ? $"'{d.Value:yyyy-MM-dd}'" : "NULL";
-        private string ToDec(string t) => decimal.TryParse(t, out var n) ? n.ToString() : "0";
+        private string ToDec(string t) => decimal.TryParse(t, out var n) ? n.ToString(System.Globalization.CultureInfo.InvariantCulture) : "0";
         private string ToInt(string t) => int.TryParse(t, out var n) ? n.ToString() : "0";
         private string GetTag(ComboBox c) => (c.SelectedItem as ComboBoxItem)?.Tag?.ToString() ?? "";
 
