@@ -214,7 +214,7 @@ namespace Work_Hub.Employee.Employee3
                 UpdateStatus(applied
                      ? (_language == 0 ? "تم الحفظ وتحديث قسم الموظف ✓" : "Saved — employee department updated ✓")
                      : (_language == 0 ? "تم الحفظ بنجاح ✓" : "Saved ✓"), true);
-                if (closeAfterSave) ClosePage(); else ClearForm();
+                if (closeAfterSave) ClosePage(); else { _isEditMode = false; _editId = null; ClearForm(); }
             }
             catch (Exception ex) { UpdateStatus(ex.Message, false); }
         }
