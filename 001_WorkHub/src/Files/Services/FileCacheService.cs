@@ -24,7 +24,23 @@ namespace Work_Hub.Services
             => Path.Combine(CacheDir, Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(serverPath ?? ""))) + ".bin");
 
         // The key binds the copies to this Windows user on this machine.
-        private static byte[] Key => SHA256.HashData(Encoding.UTF8.GetBytes($"WorkHub.FileCache|{Environment.MachineName}|{Environment.UserName}"));
+        private static readonly Lazy<byte[]> _key = new Lazy<byte[]>(LoadOrCreateKey);
+        private static byte[] Key => _key.Value;
+
+        private static byte[] LoadOrCreateKey()
+        {
+            string path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "WorkHub", "FileCache", "key.bin");
+            try { return ProtectedData.Unprotect(File.ReadAllBytes(path), null, DataProtectionScope.CurrentUser); }
+            catch (Exception) { }
+            var key = RandomNumberGenerator.GetBytes(32);
+            try
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(path));
+                File.WriteAllBytes(path, ProtectedData.Protect(key, null, DataProtectionScope.CurrentUser));
+            }
+            catch (Exception) { }
+            return key;
+        }
 
         public bool ExistsInCache(string serverPath) => !string.IsNullOrEmpty(serverPath) && File.Exists(CachePath(serverPath));
 
