@@ -187,17 +187,20 @@ namespace Work_Hub.Services
              21, 30, 10.0, 1.0, 30, 30, 10.0, 'Basic', 'DaysPerYear',
              0, 5, 1.0, 10, 1.0, 1.0,
              'Egypt Labor Law 12/2003 + Art.47');
+
+            EXEC('UPDATE country_law_rules SET exit_permit_policy = ''Selective'' WHERE country_code = ''QA''');
+            EXEC('UPDATE country_law_rules SET exit_permit_policy = ''All''       WHERE country_code = ''SA''');
         END";
             ExecuteNonQuery(conn, createTableSql);
 
             // ✅ ALTER لو الجدول موجود بدون الأعمدة الجديدة
             string alterSql = @"
-        IF COL_LENGTH('country_law_rules','worker_category')        IS NULL ALTER TABLE country_law_rules ADD worker_category   NVARCHAR(50) DEFAULT 'Default';
-        IF COL_LENGTH('country_law_rules','eos_base_wage')          IS NULL ALTER TABLE country_law_rules ADD eos_base_wage     NVARCHAR(20) DEFAULT 'Basic';
-        IF COL_LENGTH('country_law_rules','eos_calc_method')        IS NULL ALTER TABLE country_law_rules ADD eos_calc_method   NVARCHAR(30) DEFAULT 'DaysPerYear';
+        IF COL_LENGTH('country_law_rules','worker_category')        IS NULL ALTER TABLE country_law_rules ADD worker_category   NVARCHAR(50) DEFAULT 'Default' WITH VALUES;
+        IF COL_LENGTH('country_law_rules','eos_base_wage')          IS NULL ALTER TABLE country_law_rules ADD eos_base_wage     NVARCHAR(20) DEFAULT 'Basic' WITH VALUES;
+        IF COL_LENGTH('country_law_rules','eos_calc_method')        IS NULL ALTER TABLE country_law_rules ADD eos_calc_method   NVARCHAR(30) DEFAULT 'DaysPerYear' WITH VALUES;
         IF COL_LENGTH('country_law_rules','eos_max_months')         IS NULL ALTER TABLE country_law_rules ADD eos_max_months    DECIMAL(5,2) NULL;
-        IF COL_LENGTH('country_law_rules','resign_tier1_mult')      IS NULL ALTER TABLE country_law_rules ADD resign_tier1_mult DECIMAL(7,4) DEFAULT 1.0;
-        IF COL_LENGTH('country_law_rules','sick_total_days')        IS NULL ALTER TABLE country_law_rules ADD sick_total_days   INT DEFAULT 120;
+        IF COL_LENGTH('country_law_rules','resign_tier1_mult')      IS NULL ALTER TABLE country_law_rules ADD resign_tier1_mult DECIMAL(7,4) DEFAULT 1.0 WITH VALUES;
+        IF COL_LENGTH('country_law_rules','sick_total_days')        IS NULL ALTER TABLE country_law_rules ADD sick_total_days   INT DEFAULT 120 WITH VALUES;
         IF COL_LENGTH('country_law_rules','source_url')             IS NULL ALTER TABLE country_law_rules ADD source_url        NVARCHAR(500) NULL;
         IF COL_LENGTH('country_law_rules','exit_permit_policy')     IS NULL ALTER TABLE country_law_rules ADD exit_permit_policy NVARCHAR(20) DEFAULT 'None';
             ";
@@ -205,8 +208,8 @@ namespace Work_Hub.Services
 
             // ✅ Backfill exit_permit_policy للسجلات الموجودة حسب الدولة
             string backfillExitSql = @"
-        UPDATE country_law_rules SET exit_permit_policy = 'Selective' WHERE country_code = 'QA' AND ISNULL(exit_permit_policy,'None') = 'None';
-        UPDATE country_law_rules SET exit_permit_policy = 'All'       WHERE country_code = 'SA' AND ISNULL(exit_permit_policy,'None') = 'None';
+        UPDATE country_law_rules SET exit_permit_policy = 'Selective' WHERE country_code = 'QA' AND exit_permit_policy IS NULL;
+        UPDATE country_law_rules SET exit_permit_policy = 'All'       WHERE country_code = 'SA' AND exit_permit_policy IS NULL;
         UPDATE country_law_rules SET exit_permit_policy = 'None'      WHERE country_code IN ('AE','KW','OM','BH','EG') AND ISNULL(exit_permit_policy,'') = '';
             ";
             ExecuteNonQuery(conn, backfillExitSql);
