@@ -68,7 +68,7 @@ public static class ClearanceCheck
                 result.AssetsCount++;
             }
         }
-        catch { }
+        catch { throw; }
 
         // ── السلف المالية النشطة (الرصيد > 0 و الحالة ليست Closed) ──
         try
@@ -101,7 +101,7 @@ public static class ClearanceCheck
                 result.TotalOutstandingAmount += remaining;
             }
         }
-        catch { }
+        catch { throw; }
 
         // ── سلف الراتب النشطة (الرصيد > 0 و الحالة ليست Paid) ──
         try
@@ -132,7 +132,7 @@ public static class ClearanceCheck
                 result.TotalOutstandingAmount += remaining;
             }
         }
-        catch { }
+        catch { throw; }
 
         return result;
     }
