@@ -63,7 +63,7 @@ namespace Work_Hub.Helpers
                         l.Add(tbl);
                     }
                 }
-                catch { }
+                catch { _colTables = null; return new List<string>(); }
             }
             return _colTables.TryGetValue(col, out var x) ? x : new List<string>();
         }
