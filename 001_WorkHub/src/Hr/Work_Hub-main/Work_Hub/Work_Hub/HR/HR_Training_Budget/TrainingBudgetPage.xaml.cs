@@ -65,9 +65,10 @@ namespace Work_Hub.Training.Training3
                            COUNT(DISTINCT c.Id) as courses,
                            COUNT(DISTINCT en.emp_id) as emps,
                            SUM(CASE WHEN c.status IN ('Completed','InProgress')
-                               THEN ISNULL(c.total_cost,0) ELSE 0 END) as spent,
-                           SUM(ISNULL(c.total_cost,0)) as total_budget
+                               THEN ISNULL(c.total_cost,0) * 1.0 / ISNULL(cnt.n,1) ELSE 0 END) as spent,
+                           SUM(ISNULL(c.total_cost,0) * 1.0 / ISNULL(cnt.n,1)) as total_budget
                     FROM training_courses c
+                    LEFT JOIN (SELECT course_id, COUNT(*) as n FROM training_enrollments GROUP BY course_id) cnt ON c.course_code=cnt.course_id
                     LEFT JOIN training_enrollments en ON c.course_code=en.course_id
                     LEFT JOIN employees e ON en.emp_id=e.emp_code
                     LEFT JOIN departments d ON e.dept_id=d.code
