@@ -125,9 +125,9 @@ namespace Work_Hub.Leaves.Leaves1
                 var existing = GetExistingRecord(item);
                 bool isNew = existing == null;
 
-                DatabaseHelper.ExecuteNonQuery($"DELETE FROM {TABLE_NAME} WHERE code = {item.Code}");
-
-                DatabaseHelper.ExecuteNonQuery($@"INSERT INTO {TABLE_NAME} 
+                DatabaseHelper.ExecuteNonQuery(FormattableString.Invariant($@"SET XACT_ABORT ON; BEGIN TRAN;
+                    DELETE FROM {TABLE_NAME} WHERE code = {item.Code};
+                    INSERT INTO {TABLE_NAME} 
                     (code, aname, ename, default_days, is_paid, is_carry_forward, max_carry_days,
                      requires_attachment, min_days_per_request, max_days_per_request,
                      advance_notice_days, gender_specific, deduct_from_salary)
@@ -138,7 +138,7 @@ namespace Work_Hub.Leaves.Leaves1
                         {item.DefaultDays}, {B(item.IsPaid)}, {B(item.IsCarryForward)}, {item.MaxCarryDays},
                         {B(item.RequiresAttachment)}, {item.MinDaysPerRequest}, {item.MaxDaysPerRequest},
                         {item.AdvanceNoticeDays}, N'{DatabaseHelper.SafeString(item.GenderSpecific)}', {B(item.DeductFromSalary)}
-                    )");
+                    ); COMMIT TRAN;"));
 
                 dynamic currentData = BuildSync(item);
 
@@ -305,7 +305,7 @@ namespace Work_Hub.Leaves.Leaves1
 
         private void DgItems_CellEditEnding(object s, DataGridCellEditEndingEventArgs e)
         {
-            if (!PermissionGate.CanEdit("leaves")) { e.Cancel = true; return; }
+            if (e.EditAction == DataGridEditAction.Commit && !PermissionGate.CanEdit("leaves")) { e.Cancel = true; return; }
             if (e.EditAction == DataGridEditAction.Commit)
             {
                 Dispatcher.BeginInvoke(new Action(() =>
