@@ -37,7 +37,7 @@ namespace Work_Hub.Leaves.Leaves2
             InitializeComponent();
             _language = App.Language;
             _isDarkMode = App.IsDarkMode;
-            _editRequestId = editRequestId;
+            _editRequestId = editRequestId == "0" ? "" : editRequestId;
 
             // صلاحية سابقة قبل فتح الصفحة
             bool isEdit0 = !string.IsNullOrEmpty(_editRequestId) && _editRequestId != "0";
