@@ -354,6 +354,16 @@ namespace Work_Hub.Leaves.Leaves3 {
                     break;
                 }
             }
+            if (!(this.cmbYear.SelectedItem is ComboBoxItem selectedYearItem && selectedYearItem.Tag is int selectedYear && selectedYear == r.year))
+            {
+                ComboBoxItem extraYearItem = new ComboBoxItem()
+                {
+                    Content = r.year.ToString(),
+                    Tag = ((object)r.year)
+                };
+                this.cmbYear.Items.Add((object)extraYearItem);
+                this.cmbYear.SelectedItem = ((object)extraYearItem);
+            }
             this.cmbAction.SelectedValue = ((object)r.action);
             this.txtDays.Text = r.days > 0.0M ? r.days.ToString("N1") : "";
             this.dpAdjDate.SelectedDate = r.adj_date;
