@@ -20,6 +20,7 @@ namespace Work_Hub.Employee.Employee2
         private string _selectedEmpId = "";
         private readonly Dictionary<string, string> _empNames = new Dictionary<string, string>();
         private SyncService _syncService;
+        private bool _loadFailed;
 
         public ManagerWindow(string editId = "", int language = 0)
         {
@@ -97,13 +98,14 @@ namespace Work_Hub.Employee.Employee2
                 chkExecOwnOnly.IsChecked = r.Table.Columns.Contains("exec_report_own_only") && r["exec_report_own_only"] != DBNull.Value && Convert.ToBoolean(r["exec_report_own_only"]);
                 chkBioQr.IsChecked = r.Table.Columns.Contains("can_issue_bio_qr") && r["can_issue_bio_qr"] != DBNull.Value && Convert.ToBoolean(r["can_issue_bio_qr"]);
             }
-            catch { }
+            catch (Exception ex) { _loadFailed = true; msgs.Show(ex.Message); }
         }
 
         private void BtnSave_Click(object s, RoutedEventArgs e)
         {
             if (!(_editId != "" ? PermissionGate.CanEdit("employees") : PermissionGate.CanAdd("employees")))
             { msgs.Show(_language == 0 ? "❌ ليس لديك صلاحية" : "❌ You don't have permission"); return; }
+            if (_loadFailed) { msgs.Show(_language == 0 ? "تعذّر تحميل بيانات المدير" : "Could not load manager data"); return; }
             try
             {
                 string empId = _selectedEmpId.Trim();
