@@ -180,7 +180,7 @@ namespace Work_Hub.Attendance.Attendance1
                     WHERE da.attendance_date BETWEEN '{dateFrom}' AND '{dateTo}'{subFilterE} GROUP BY e.dept_id, da.status");
 
                 var attMap = new Dictionary<int, Dictionary<string, (int cnt, decimal hrs, decimal ot, int lat, int ear)>>();
-                foreach (DataRow r in attStatsDt.Rows) { int did = Convert.ToInt32(r["dept_id"]); string stat = r["status"]?.ToString()?.Trim() ?? ""; if (!attMap.ContainsKey(did)) attMap[did] = new(); attMap[did][stat] = (Convert.ToInt32(r["cnt"]), Convert.ToDecimal(r["hrs"]), Convert.ToDecimal(r["ot"]), Convert.ToInt32(r["lat"]), Convert.ToInt32(r["ear"])); }
+                foreach (DataRow r in attStatsDt.Rows) { if (r["dept_id"] == DBNull.Value) continue; int did = Convert.ToInt32(r["dept_id"]); string stat = r["status"]?.ToString()?.Trim() ?? ""; if (!attMap.ContainsKey(did)) attMap[did] = new(); attMap[did][stat] = (Convert.ToInt32(r["cnt"]), Convert.ToDecimal(r["hrs"]), Convert.ToDecimal(r["ot"]), Convert.ToInt32(r["lat"]), Convert.ToInt32(r["ear"])); }
 
                 // Leave stats
                 var leaveMap = new Dictionary<int, int>();
@@ -191,7 +191,7 @@ namespace Work_Hub.Attendance.Attendance1
                         WHERE lr.start_date<='{dateTo}' AND lr.end_date>='{dateFrom}' 
                         AND (lr.status='Approved' OR lr.actual_return IS NOT NULL){subFilterE} 
                         GROUP BY e.dept_id");
-                    foreach (DataRow r in lvDt.Rows) { int did = Convert.ToInt32(r["dept_id"]); leaveMap[did] = Convert.ToInt32(r["td"]); }
+                    foreach (DataRow r in lvDt.Rows) { if (r["dept_id"] == DBNull.Value) continue; int did = Convert.ToInt32(r["dept_id"]); leaveMap[did] = Convert.ToInt32(r["td"]); }
                 }
                 catch { }
 
@@ -200,13 +200,13 @@ namespace Work_Hub.Attendance.Attendance1
                 try
                 {
                     var lateDt = await DatabaseHelper.ExecuteQueryBg($"SELECT e.dept_id, SUM(la.deduction_minutes) AS v FROM late_arrivals la JOIN employees e ON la.emp_id=e.emp_code WHERE la.late_date BETWEEN '{dateFrom}' AND '{dateTo}'{subFilterE} GROUP BY e.dept_id");
-                    foreach (DataRow r in lateDt.Rows) dedMap[Convert.ToInt32(r["dept_id"])] = Convert.ToInt32(r["v"]);
+                    foreach (DataRow r in lateDt.Rows) if (r["dept_id"] != DBNull.Value) dedMap[Convert.ToInt32(r["dept_id"])] = Convert.ToInt32(r["v"]);
                 }
                 catch { }
                 try
                 {
                     var earlyDt = await DatabaseHelper.ExecuteQueryBg($"SELECT e.dept_id, SUM(ed.deduction_minutes) AS v FROM early_departures ed JOIN employees e ON ed.emp_id=e.emp_code WHERE ed.early_date BETWEEN '{dateFrom}' AND '{dateTo}'{subFilterE} GROUP BY e.dept_id");
-                    foreach (DataRow r in earlyDt.Rows) { int did = Convert.ToInt32(r["dept_id"]); int v = Convert.ToInt32(r["v"]); dedMap[did] = dedMap.ContainsKey(did) ? dedMap[did] + v : v; }
+                    foreach (DataRow r in earlyDt.Rows) { if (r["dept_id"] == DBNull.Value) continue; int did = Convert.ToInt32(r["dept_id"]); int v = Convert.ToInt32(r["v"]); dedMap[did] = dedMap.ContainsKey(did) ? dedMap[did] + v : v; }
                 }
                 catch { }
 
@@ -297,7 +297,8 @@ namespace Work_Hub.Attendance.Attendance1
                 try
                 {
                     string emcol = _language == 0 ? "ar" : "en";
-                    string topSubFilter = useSubFilter ? " AND e.subsidiary_id = '" + _filterSubsidiaryId.Replace("'", "''") + "'" : "";
+                    string topSubFilter = (useSubFilter ? " AND e.subsidiary_id = '" + _filterSubsidiaryId.Replace("'", "''") + "'" : "")
+                                        + ProjLocFilter.Cond(cmbProjectF, cmbLocationF, dateFrom, dateTo, "e");
                     var bestDt = await DatabaseHelper.ExecuteQueryBg($@"SELECT TOP 1 e.emp_code, ISNULL(e.full_name_{emcol},e.full_name_en) AS nm, COUNT(*) AS cnt FROM daily_attendance da JOIN employees e ON da.emp_id=e.emp_code WHERE da.attendance_date BETWEEN '{dateFrom}' AND '{dateTo}' AND da.status IN ('Present','Late','HalfDay','Holiday') AND e.is_active=1{topSubFilter} GROUP BY e.emp_code,e.full_name_{emcol},e.full_name_en ORDER BY cnt DESC");
                     txtBestAtt.Text = bestDt.Rows.Count > 0 ? $"{bestDt.Rows[0]["nm"]?.ToString()?.Trim()} ({bestDt.Rows[0]["cnt"]}{(_language == 0 ? "ي" : "d")})" : "—";
                     var worstDt = await DatabaseHelper.ExecuteQueryBg($@"SELECT TOP 1 e.emp_code, ISNULL(e.full_name_{emcol},e.full_name_en) AS nm, COUNT(*) AS cnt FROM daily_attendance da JOIN employees e ON da.emp_id=e.emp_code WHERE da.attendance_date BETWEEN '{dateFrom}' AND '{dateTo}' AND da.status IN ('Present','Late','HalfDay','Holiday') AND e.is_active=1{topSubFilter} GROUP BY e.emp_code,e.full_name_{emcol},e.full_name_en ORDER BY cnt ASC");
