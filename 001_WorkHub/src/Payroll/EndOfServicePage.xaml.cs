@@ -384,7 +384,9 @@ namespace Work_Hub.Payroll.Payroll5
                     SetLastDayBox(_allRows[0].end_date);
 
                 UpdateStats();
-                UpdateStatus(_language == 0 ? $"تم حساب {_allRows.Count} موظف" : $"Calculated {_allRows.Count} employees", true);
+                UpdateStatus(C.DedFailed
+                    ? (_language == 0 ? "⚠️ تعذر تحميل الخصومات — الصافي لا يشمل الخصومات" : "⚠️ Deductions could not be loaded — net excludes deductions")
+                    : (_language == 0 ? $"تم حساب {_allRows.Count} موظف" : $"Calculated {_allRows.Count} employees"), !C.DedFailed);
             }
             catch (Exception ex) { UpdateStatus(ex.Message, false); }
         }
@@ -615,7 +617,7 @@ namespace Work_Hub.Payroll.Payroll5
 
                 if (_syncService != null)
                 {
-                    int savedId = DatabaseHelper.ExecuteScalar<int>("SELECT MAX(Id) FROM eos_calculations");
+                    int savedId = DatabaseHelper.ExecuteScalar<int>($"SELECT TOP 1 Id FROM eos_calculations WHERE calc_code = N'{$"{calcCode}".Replace("'", "''")}' ORDER BY Id DESC");
                     _syncService.TrackInsert("eos_calculations", savedId, new
                     {
                         calc_code = calcCode,
@@ -1242,6 +1244,7 @@ namespace Work_Hub.Payroll.Payroll5
             public readonly Dictionary<string, (decimal nh, decimal na, decimal fh, decimal fa)> Ot = new(Cmp);
             public readonly Dictionary<string, DateTime> ResignLastDay = new(Cmp);
             private readonly Dictionary<string, List<DedItem>> _ded = new(Cmp);
+            public bool DedFailed;
 
             private static string K(object o) => (o?.ToString() ?? "").Trim();
 
@@ -1432,7 +1435,7 @@ namespace Work_Hub.Payroll.Payroll5
                     foreach (var kv in QueryDeductions(null))
                         c._ded[kv.Key] = kv.Value;
                 }
-                catch { }
+                catch { c.DedFailed = true; }
 
                 // approved overtime per employee / year / month
                 try
