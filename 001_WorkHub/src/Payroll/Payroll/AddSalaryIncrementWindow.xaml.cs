@@ -184,7 +184,12 @@ namespace Work_Hub.Windows
                     decimal pct = r["increment_pct"] != DBNull.Value
                         ? Convert.ToDecimal(r["increment_pct"])
                         : 0;
-                    if (pct > 0)
+                    decimal oldSal = r["old_basic_salary"] != DBNull.Value
+                        ? Convert.ToDecimal(r["old_basic_salary"]) : 0;
+                    decimal amt = r["increment_amount"] != DBNull.Value
+                        ? Convert.ToDecimal(r["increment_amount"]) : 0;
+                    if (pct > 0 && pct == Math.Round(pct, 2)
+                        && Math.Round(oldSal * pct / 100, 2) == Math.Round(amt, 2))
                     {
                         cmbMethod.SelectedIndex = 1;
                         txtValue.Text = pct.ToString("N2");
@@ -279,18 +284,18 @@ namespace Work_Hub.Windows
 
                 if (_editId != "")
                 {
-                    DatabaseHelper.ExecuteNonQuery($@"UPDATE salary_increments SET
+                    DatabaseHelper.ExecuteNonQuery(FormattableString.Invariant($@"UPDATE salary_increments SET
                         old_basic_salary={oldSalary}, increment_amount={incAmount},
                         increment_pct={incPct}, new_basic_salary={newSalary},
                         increment_type=N'{incType}',
                         effective_date='{effDate}', reason=N'{Esc(reason)}', reason_en=N'{Esc(reasonEn)}',
                         Iding={App.UserCode}, pc_nm=N'{Environment.MachineName}'
-                        WHERE increment_code='{Esc(_editId)}'");
+                        WHERE increment_code='{Esc(_editId)}'"));
                     if (_syncService != null) { var _d = new { _editId, empCode, effDate, oldSalary, newSalary, incAmount, incPct, incType, reason, reasonEn }; _syncService.TrackUpdate("salary_increments", 0, _d, _d); }
                 }
                 else
                 {
-                    DatabaseHelper.ExecuteNonQuery($@"INSERT INTO salary_increments
+                    DatabaseHelper.ExecuteNonQuery(FormattableString.Invariant($@"INSERT INTO salary_increments
                         (increment_code, emp_id, effective_date,
                          old_basic_salary, new_basic_salary, increment_amount, increment_pct,
                          increment_type, reason, reason_en,
@@ -299,7 +304,7 @@ namespace Work_Hub.Windows
                         {oldSalary}, {newSalary}, {incAmount}, {incPct},
                         N'{incType}', N'{Esc(reason)}', N'{Esc(reasonEn)}',
                         {App.CompanyId}, {App.UserCode}, GETDATE(),
-                        {App.UserCode}, N'{Environment.MachineName}')");
+                        {App.UserCode}, N'{Environment.MachineName}')"));
 
                     int id = DatabaseHelper.ExecuteScalar<int>(
                         "SELECT MAX(Id) FROM salary_increments");
