@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -111,7 +112,7 @@ namespace Work_Hub.Payroll.Payroll1
             txtAName.Text = row.aname;
             txtEName.Text = row.ename;
             txtSymbol.Text = row.symbol;
-            txtExchangeRate.Text = row.exchange_rate.ToString();
+            txtExchangeRate.Text = row.exchange_rate.ToString(CultureInfo.InvariantCulture);
             txtDecimalPlaces.Text = row.decimal_places.ToString();
             chkDefault.IsChecked = row.is_default;
             chkActive.IsChecked = row.is_active;
@@ -157,10 +158,10 @@ namespace Work_Hub.Payroll.Payroll1
                 if (string.IsNullOrEmpty(an) && string.IsNullOrEmpty(en)) { UpdateStatus(_language == 0 ? "أدخل الاسم" : "Enter name", false); return; }
 
                 string symbol = txtSymbol.Text?.Trim().Replace("'", "''") ?? "";
-                decimal.TryParse(txtExchangeRate.Text, out decimal rate);
+                decimal.TryParse((txtExchangeRate.Text ?? "").Replace('٫', '.'), NumberStyles.Number, CultureInfo.InvariantCulture, out decimal rate);
                 if (rate == 0) rate = 1;
-                int.TryParse(txtDecimalPlaces.Text, out int decimals);
-                if (decimals == 0) decimals = 2;
+                bool decOk = int.TryParse(txtDecimalPlaces.Text, out int decimals);
+                if (!decOk) decimals = 2;
                 bool def = chkDefault.IsChecked ?? false;
                 bool act = chkActive.IsChecked ?? false;
 
@@ -185,7 +186,7 @@ namespace Work_Hub.Payroll.Payroll1
                 if (_editId > 0)
                 {
                     DatabaseHelper.ExecuteNonQuery($@"UPDATE currencies SET currency_code=N'{code}', aname=N'{an}', ename=N'{en}',
-                        symbol=N'{symbol}', exchange_rate={rate}, decimal_places={decimals},
+                        symbol=N'{symbol}', exchange_rate={rate.ToString(CultureInfo.InvariantCulture)}, decimal_places={decimals},
                         is_default={(def ? 1 : 0)}, is_active={(act ? 1 : 0)},
                         modified_by={App.UserCode}, modified_date=GETDATE(),
                         Iding={App.UserCode}, pc_nm=N'{Environment.MachineName}' WHERE currency_code='{_editCurrencyCode.Replace("'", "''")}'");
@@ -199,7 +200,7 @@ namespace Work_Hub.Payroll.Payroll1
                 {
                     DatabaseHelper.ExecuteNonQuery($@"INSERT INTO currencies(currency_code, aname, ename, symbol, exchange_rate,
                         decimal_places, is_default, is_active, company_id, created_by, created_date, Iding, pc_nm)
-                    VALUES(N'{code}', N'{an}', N'{en}', N'{symbol}', {rate}, {decimals},
+                    VALUES(N'{code}', N'{an}', N'{en}', N'{symbol}', {rate.ToString(CultureInfo.InvariantCulture)}, {decimals},
                         {(def ? 1 : 0)}, {(act ? 1 : 0)}, {App.CompanyId},
                         {App.UserCode}, GETDATE(), {App.UserCode}, N'{Environment.MachineName}')");
                     if (_syncService != null)
