@@ -160,7 +160,7 @@ namespace Work_Hub.Payroll.Payroll1
             {
                 DatabaseHelper.ExecuteNonQuery($@"
                         UPDATE deduction_types SET code=N'{code?.Replace("'", "''")}', aname=N'{aName}', ename=N'{eName}',
-                            calc_method=N'{cm.Replace("'", "''")}', default_value={dv}, max_value={mv},
+                            calc_method=N'{cm.Replace("'", "''")}', default_value={dv.ToString(System.Globalization.CultureInfo.InvariantCulture)}, max_value={mv.ToString(System.Globalization.CultureInfo.InvariantCulture)},
                             is_mandatory={(mand ? 1 : 0)}, is_pre_tax={(pt ? 1 : 0)}, is_active={(act ? 1 : 0)},
                             modified_by={App.UserCode}, modified_date=GETDATE(),
                             Iding={App.UserCode}, pc_nm=N'{Environment.MachineName}' WHERE code='{_editCode?.Replace("'", "''")}'");
@@ -175,7 +175,7 @@ namespace Work_Hub.Payroll.Payroll1
                 DatabaseHelper.ExecuteNonQuery($@"
                         INSERT INTO deduction_types(code, aname, ename, calc_method, default_value, max_value,
                             is_mandatory, is_pre_tax, is_active, company_id, created_by, created_date, Iding, pc_nm)
-                        VALUES({code}, N'{aName}', N'{eName}', N'{cm.Replace("'", "''")}', {dv}, {mv},
+                        VALUES({code}, N'{aName}', N'{eName}', N'{cm.Replace("'", "''")}', {dv.ToString(System.Globalization.CultureInfo.InvariantCulture)}, {mv.ToString(System.Globalization.CultureInfo.InvariantCulture)},
                             {(mand ? 1 : 0)}, {(pt ? 1 : 0)}, {(act ? 1 : 0)}, {App.CompanyId},
                             {App.UserCode}, GETDATE(), {App.UserCode}, N'{Environment.MachineName}')");
                 if (_syncService != null)
