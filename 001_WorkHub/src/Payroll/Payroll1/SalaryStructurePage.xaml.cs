@@ -171,8 +171,8 @@ namespace Work_Hub.Payroll.Payroll1
                     DatabaseHelper.ExecuteNonQuery($@"
                         UPDATE salary_structure SET
                             code=N'{(code ?? "").Replace("'", "''")}', aname=N'{an}', ename=N'{en}',
-                            basic_percent={bp}, housing_percent={hp},
-                            transport_percent={tp}, food_percent={fp}, other_percent={op},
+                            basic_percent={bp.ToString(System.Globalization.CultureInfo.InvariantCulture)}, housing_percent={hp.ToString(System.Globalization.CultureInfo.InvariantCulture)},
+                            transport_percent={tp.ToString(System.Globalization.CultureInfo.InvariantCulture)}, food_percent={fp.ToString(System.Globalization.CultureInfo.InvariantCulture)}, other_percent={op.ToString(System.Globalization.CultureInfo.InvariantCulture)},
                             description=N'{desc}', is_active={(active ? 1 : 0)},
                             modified_by={App.UserCode}, modified_date=GETDATE(),
                             Iding={App.UserCode}, pc_nm=N'{Environment.MachineName}'
@@ -191,8 +191,8 @@ namespace Work_Hub.Payroll.Payroll1
                             transport_percent, food_percent, other_percent, description,
                             is_active, company_id, created_by, created_date, Iding, pc_nm)
                         VALUES(
-                            {code}, N'{an}', N'{en}', {bp}, {hp},
-                            {tp}, {fp}, {op}, N'{desc}',
+                            {code}, N'{an}', N'{en}', {bp.ToString(System.Globalization.CultureInfo.InvariantCulture)}, {hp.ToString(System.Globalization.CultureInfo.InvariantCulture)},
+                            {tp.ToString(System.Globalization.CultureInfo.InvariantCulture)}, {fp.ToString(System.Globalization.CultureInfo.InvariantCulture)}, {op.ToString(System.Globalization.CultureInfo.InvariantCulture)}, N'{desc}',
                             {(active ? 1 : 0)}, {App.CompanyId}, {App.UserCode}, GETDATE(),
                             {App.UserCode}, N'{Environment.MachineName}')");
                     if (_syncService != null)
