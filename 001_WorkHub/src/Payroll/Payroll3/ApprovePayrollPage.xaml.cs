@@ -77,7 +77,7 @@ namespace Work_Hub.Payroll.Payroll3
                     SELECT pp.code, ISNULL(pp.{nameCol}, pp.aname) AS pname, pp.period_status
                     FROM pay_periods pp
                    
-                    ORDER BY pp.pay_year  , pp.pay_month DESC ");
+                    ORDER BY pp.pay_year DESC, pp.pay_month DESC ");
 
                 foreach (DataRow row in dt.Rows)
                 {
