@@ -238,6 +238,14 @@ namespace Work_Hub.Payroll.Payroll3
                 UpdateStatus(_language == 0 ? "اختر فترة أولاً" : "Select a period", false);
                 return;
             }
+            string unlockStatus;
+            try { unlockStatus = DatabaseHelper.ExecuteScalar<string>($"SELECT period_status FROM pay_periods WHERE code={periodId}") ?? ""; }
+            catch (Exception ex) { UpdateStatus(ex.Message, false); return; }
+            if (unlockStatus != "Closed")
+            {
+                UpdateStatus(_language == 0 ? "الفترة غير مقفلة" : "The period is not locked", false);
+                return;
+            }
             if (!Tools.msk_ask.Show(_language == 0
                 ? "⚠️ فك الترحيل سيرجّع كل حركات الفترة:\n• الإضافي / العقوبات: غير مرحّل\n• المكافآت / إيداع الإجازات / السلف: معتمد بدل مدفوع\n• القروض: عكس آخر قسط\n• الفترة: مفتوحة للتعديل\n\nمتأكد؟"
                 : "⚠️ Unlock will reverse all period actions:\n• Overtime / Penalties: not applied\n• Bonuses / Leave-encashment / Advances: back to Approved\n• Loans: reverse last installment\n• Period: reopened\n\nConfirm?")) return;
