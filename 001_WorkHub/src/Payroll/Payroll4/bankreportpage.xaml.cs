@@ -175,7 +175,7 @@ namespace Work_Hub.Payroll.Payroll4
             txtStat0.Text = _allRows.Count.ToString();
             txtStat1.Text = _allRows.Sum(r => r.emp_count).ToString();
             txtStat2.Text = totalSum.ToString("N0");
-            txtStat3.Text = (_allRows.Any() ? _allRows.Average(r => r.avg_amount) : 0).ToString("N0");
+            txtStat3.Text = (_allRows.Sum(r => r.emp_count) > 0 ? totalSum / _allRows.Sum(r => r.emp_count) : 0).ToString("N0");
             txtRecordsCount.Text = _language == 0 ? $"{_allRows.Count} بنك" : $"{_allRows.Count} banks";
         }
 
