@@ -112,7 +112,7 @@ namespace Work_Hub.Payroll.Payroll4
             txtTotalCount.Text = _allRows.Count.ToString();
             txtStat0.Text = _allRows.Count.ToString();
             txtStat1.Text = _allRows.Sum(r => r.emp_count).ToString();
-            txtStat2.Text = (_allRows.Any() ? _allRows.Average(r => r.avg_salary) : 0).ToString("N0");
+            txtStat2.Text = (_allRows.Sum(r => r.emp_count) > 0 ? _allRows.Sum(r => r.total_salary) / _allRows.Sum(r => r.emp_count) : 0).ToString("N0");
             txtStat3.Text = _allRows.Sum(r => r.total_salary).ToString("N0");
             txtStat4.Text = _allRows.Any() ? (_allRows.Max(r => r.max_salary) - _allRows.Min(r => r.min_salary)).ToString("N0") : "0";
             txtRecordsCount.Text = _language == 0 ? $"{_allRows.Count} قسم" : $"{_allRows.Count} departments";
