@@ -111,7 +111,7 @@ public class ProvisionReportPage : UserControl, IThemeable
         try
         {
             ProvisionUi.Export(this, "Provision_Report.xlsx", ProvisionUi.Ar ? "تقرير المخصصات" : "Provision Report", new() { _range },
-                Cols, Filtered().Select(r => (Func<string, object>)(k => ProvisionCalcPage.Val(r, k))).ToList());
+                Cols, Filtered().Select(r => (Func<string, object>)(k => k == "days" ? r.ServiceDays : ProvisionCalcPage.Val(r, k))).ToList());
         }
         catch (Exception ex) { ProvisionUi.Status(_lblStatus, ex.Message, false); }
     }
