@@ -169,6 +169,7 @@ namespace Work_Hub.Payroll.Payroll2
         {
             if (dgMain.SelectedItem is BonusRow row)
             {
+                if (row.status == "Paid") { UpdateStatus(_language == 0 ? "لا يمكن تعديل مكافأة مدفوعة" : "Cannot edit paid bonus", false); return; }
                 var w = new AddBonusWindow(_language, row.bonus_code);
                 w.ApplyTheme(_isDarkMode);
                 w.Owner = Window.GetWindow(this);
