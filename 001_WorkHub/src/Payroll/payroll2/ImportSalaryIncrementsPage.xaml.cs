@@ -237,6 +237,7 @@ namespace Work_Hub.Payroll.Payroll2
             decimal inc = DecV(amount);
             decimal incPct = DecV(pct);
             decimal newB = DecV(newBasic);
+            if (inc == 0 && newB == 0 && incPct != 0 && oldB != 0) inc = Math.Round(oldB * incPct / 100, 2); // amount = old×pct/100
             if (newB == 0 && (inc != 0 || oldB != 0)) newB = oldB + inc;       // new = old + amount
             if (inc == 0 && newB != 0) inc = newB - oldB;                      // amount = new - old
             if (incPct == 0 && oldB != 0) incPct = Math.Round(inc / oldB * 100, 2); // pct = amount/old×100
@@ -257,7 +258,7 @@ namespace Work_Hub.Payroll.Payroll2
             {
                 try
                 {
-                    int newId = DatabaseHelper.ExecuteScalar<int>($"SELECT Id FROM salary_increments WHERE increment_code=N'{S(incCode)}'");
+                    int newId = DatabaseHelper.ExecuteScalar<int>($"SELECT Id FROM salary_increments WHERE increment_code=N'{S(incCode)}' AND company_id={App.CompanyId}");
                     string effTrack = DateSqlOrNull(effDate).Trim('\'');
                     var vals = new
                     {
