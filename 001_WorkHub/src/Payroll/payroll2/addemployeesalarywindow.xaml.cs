@@ -5,6 +5,7 @@ using System.Windows.Media;
 using System;
 using System.Collections.Generic;  // Dictionary
 using System.Data;                 // DataTable
+using System.Globalization;
 using Work_Hub.Data;
 using Work_Hub.Services;
 using Work_Hub.Controls;
@@ -267,9 +268,9 @@ namespace Work_Hub.Windows
                     DatabaseHelper.ExecuteNonQuery($@"UPDATE employee_salaries SET
                         effective_date='{effDate}',
                         salary_structure_id={structId},
-                        basic_salary={basic}, housing_allowance={housing},
-                        transport_allowance={trans}, phone_allowance={phone},
-                        other_allowance={other}, total_salary={total},
+                        basic_salary={basic.ToString(CultureInfo.InvariantCulture)}, housing_allowance={housing.ToString(CultureInfo.InvariantCulture)},
+                        transport_allowance={trans.ToString(CultureInfo.InvariantCulture)}, phone_allowance={phone.ToString(CultureInfo.InvariantCulture)},
+                        other_allowance={other.ToString(CultureInfo.InvariantCulture)}, total_salary={total.ToString(CultureInfo.InvariantCulture)},
                         payment_method=N'{Esc(payMeth)}', bank_id={bankId},
                         bank_account_no=N'{Esc(bankAcc)}', iban=N'{Esc(iban)}',
                         notes=N'{Esc(notes)}',
@@ -331,7 +332,7 @@ namespace Work_Hub.Windows
                          currency_code, payment_method, bank_id, bank_account_no, iban,
                          notes, company_id, created_by, created_date, Iding, pc_nm)
                         VALUES (N'{Esc(empId)}', '{effDate}', {structId},
-                        {basic}, {housing}, {trans}, {phone}, {other}, {total},
+                        {basic.ToString(CultureInfo.InvariantCulture)}, {housing.ToString(CultureInfo.InvariantCulture)}, {trans.ToString(CultureInfo.InvariantCulture)}, {phone.ToString(CultureInfo.InvariantCulture)}, {other.ToString(CultureInfo.InvariantCulture)}, {total.ToString(CultureInfo.InvariantCulture)},
                         N'{Esc(addCurrency)}', N'{Esc(payMeth)}', {bankId}, N'{Esc(bankAcc)}', N'{Esc(iban)}',
                         N'{Esc(notes)}', {App.CompanyId}, {App.UserCode}, GETDATE(),
                         {App.UserCode}, N'{Environment.MachineName}')");
