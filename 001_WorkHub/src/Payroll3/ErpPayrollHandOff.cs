@@ -64,7 +64,7 @@ internal static class ErpPayrollHandoff
         var payMonth = hdr.Rows[0]["pay_month"] != DBNull.Value ? Convert.ToInt32(hdr.Rows[0]["pay_month"]).ToString(Inv) : "NULL";
         var defCur   = DefaultCurrency();
 
-        // One live slip per (employee, subsidiary), the latest by payslip_code / Id.
+        // One live slip per employee, the latest by payslip_code / Id.
         // "Other fixed allowance" is the remainder of total_allowances after the named parts.
         var src = DatabaseHelper.ExecuteQuery($@"
                 SELECT ps.emp_id,
@@ -87,7 +87,7 @@ internal static class ErpPayrollHandoff
                        ISNULL(ps.advance_deduction, 0)   AS adv_ded,
                        ISNULL(ps.penalty_deduction, 0)   AS pen_ded,
                        ISNULL(ps.net_salary, 0)          AS net
-                  FROM (SELECT p.*, ROW_NUMBER() OVER (PARTITION BY p.emp_id, ISNULL(CONVERT(NVARCHAR(50), p.subsidiary_id), N'') ORDER BY p.payslip_code DESC, p.Id DESC) AS rn
+                  FROM (SELECT p.*, ROW_NUMBER() OVER (PARTITION BY p.emp_id ORDER BY p.payslip_code DESC, p.Id DESC) AS rn
                           FROM payslips p
                          WHERE p.pay_period_id = {periodId} AND ISNULL(p.is_deleted, 0) = 0) ps
                   LEFT JOIN employees e ON e.emp_code = ps.emp_id
