@@ -111,7 +111,7 @@ namespace Work_Hub.Payroll.Payroll3
                 var dt = DatabaseHelper.ExecuteQuery($@"
                     SELECT code, ISNULL({nameCol}, aname) AS pname, period_status
                     FROM pay_periods
-                    ORDER BY pay_year DESC, pay_month  ");
+                    ORDER BY pay_year DESC, pay_month DESC");
 
                 foreach (DataRow row in dt.Rows)
                 {
