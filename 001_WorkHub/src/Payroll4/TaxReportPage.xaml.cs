@@ -103,8 +103,8 @@ namespace Work_Hub.Payroll.Payroll4
                 if (taxSlabs.Count == 0)
                 {
                     taxSlabs.Add((0, 5000, 5, 0));
-                    taxSlabs.Add((5001, 10000, 10, 0));
-                    taxSlabs.Add((10001, decimal.MaxValue, 15, 0));
+                    taxSlabs.Add((5000, 10000, 10, 0));
+                    taxSlabs.Add((10000, decimal.MaxValue, 15, 0));
                 }
 
                 dgMain.ItemsSource = null; _allRows.Clear();
@@ -120,17 +120,19 @@ namespace Work_Hub.Payroll.Payroll4
                     // ===== حساب الضريبة حسب الشرائح الحقيقية =====
                     decimal tax = 0;
                     decimal appliedRate = 0;
+                    bool matched = false;
                     foreach (var slab in taxSlabs)
                     {
                         if (gross >= slab.from && (gross <= slab.to || slab.to == 0))
                         {
                             appliedRate = slab.rate;
+                            matched = true;
                             tax = slab.@fixed + ((gross - slab.from) * (slab.rate / 100));
                             break;
                         }
                     }
                     // لو مالقاش شريحة — نستخدم آخر شريحة
-                    if (appliedRate == 0 && gross > 0 && taxSlabs.Any())
+                    if (!matched && gross > 0 && taxSlabs.Any())
                     {
                         var lastSlab = taxSlabs.Last();
                         appliedRate = lastSlab.rate;
