@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Data;
+using System.Globalization;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -148,7 +149,7 @@ namespace Work_Hub.Performance.Performance1
                         UPDATE kpi_library SET
                             aname = N'{aname}', ename = N'{ename}', category_id = {catCode},
                             description = N'{desc}', measurement_unit = N'{unit}', target_type = N'{targetType}',
-                            default_target = {dt}, default_weight = {dw}, is_active = {active}
+                            default_target = {dt.ToString(CultureInfo.InvariantCulture)}, default_weight = {dw.ToString(CultureInfo.InvariantCulture)}, is_active = {active}
                         WHERE kpi_code = N'{Safe(_editingCode)}'");
                     if (_syncService != null) { int _i = DatabaseHelper.ExecuteScalar<int>($"SELECT Id FROM kpi_library WHERE kpi_code = N'{Safe(_editingCode)}'"); var _n = new { kpi_code = _editingCode, aname, ename, category_id = catCode, description = desc, measurement_unit = unit, target_type = targetType, default_target = dt, default_weight = dw, is_active = active == "1" }; _syncService.TrackUpdate("kpi_library", _i, _n, _n); }
                     UpdateStatus(_language == 0 ? "✅ تم التحديث" : "✅ Updated", true);
@@ -162,7 +163,7 @@ namespace Work_Hub.Performance.Performance1
                              target_type, default_target, default_weight, is_active, company_id, Iding, pc_nm)
                         VALUES
                             (@code, N'{aname}', N'{ename}', {catCode}, N'{desc}', N'{unit}',
-                             N'{targetType}', {dt}, {dw}, {active},
+                             N'{targetType}', {dt.ToString(CultureInfo.InvariantCulture)}, {dw.ToString(CultureInfo.InvariantCulture)}, {active},
                              {App.CompanyId}, {App.UserCode}, N'{Safe(Environment.MachineName)}')");
                     if (_syncService != null) { int _i = DatabaseHelper.ExecuteScalar<int>($"SELECT Id FROM kpi_library WHERE kpi_code = N'{code}'"); var _n = new { kpi_code = code, aname, ename, category_id = catCode, description = desc, measurement_unit = unit, target_type = targetType, default_target = dt, default_weight = dw, is_active = active == "1" }; _syncService.TrackInsert("kpi_library", _i, _n); }
                     UpdateStatus(_language == 0 ? $"✅ تم الإضافة ({code})" : $"✅ Added ({code})", true);
@@ -180,8 +181,9 @@ namespace Work_Hub.Performance.Performance1
                 ar ? "تأكيد" : "Confirm", MessageBoxButton.YesNo, MessageBoxImage.Warning) != MessageBoxResult.Yes) return;
             try
             {
-                if (_syncService != null) { int _i = DatabaseHelper.ExecuteScalar<int>($"SELECT Id FROM kpi_library WHERE kpi_code = N'{Safe(_editingCode)}'"); var _n = new { kpi_code = _editingCode }; _syncService.TrackDelete("kpi_library", _i, _n); }
+                int _i = _syncService != null ? DatabaseHelper.ExecuteScalar<int>($"SELECT Id FROM kpi_library WHERE kpi_code = N'{Safe(_editingCode)}'") : 0;
                 DatabaseHelper.ExecuteNonQuery($"DELETE FROM kpi_library WHERE kpi_code = N'{Safe(_editingCode)}'");
+                if (_syncService != null) { var _n = new { kpi_code = _editingCode }; _syncService.TrackDelete("kpi_library", _i, _n); }
                 UpdateStatus(_language == 0 ? "✅ تم الحذف" : "✅ Deleted", true);
                 ClearForm(); LoadData();
             }
