@@ -510,6 +510,7 @@ namespace Work_Hub.Projects.Projects11
                 // حفظ سطور الأمر في معاملة واحدة
                 var sb = new StringBuilder("SET XACT_ABORT ON; BEGIN TRAN;\n");
                 var pushLines = new List<(string, bool)>();
+                var newLines = new List<(VoLineRow, string)>();
                 foreach (var l in _lines)
                 {
                     string fields = $@"vo_code=N'{Esc(vc)}', contract_code=N'{Esc(_c.Code)}', item_code=N'{Esc(l.ChangeType == "add" ? "" : l.ItemCode)}', change_type=N'{Esc(l.ChangeType)}',
@@ -517,19 +518,21 @@ namespace Work_Hub.Projects.Projects11
                         old_qty={Nz(l.ChangeType == "add" ? 0 : l.OldQty)}, new_qty={Nz(l.NewQty)}, delta_amount={Nz(l.Delta)}";
                     if (l.Code.Length == 0)
                     {
-                        l.Code = ContractSchema.Code("VOL-", ++n, 5);
+                        string lc = ContractSchema.Code("VOL-", ++n, 5);
                         sb.AppendLine($@"INSERT INTO contract_vo_lines (code, vo_code, contract_code, item_code, change_type, section_name, item_desc, unit_text, unit_rate, old_qty, new_qty, delta_amount, notes,
                             is_deleted, company_id, created_by, created_date, Iding, pc_nm)
-                            VALUES (N'{l.Code}', N'{Esc(vc)}', N'{Esc(_c.Code)}', N'{Esc(l.ChangeType == "add" ? "" : l.ItemCode)}', N'{Esc(l.ChangeType)}', N'{Esc(l.Section.Trim())}', N'{Esc(l.Desc.Trim())}',
+                            VALUES (N'{lc}', N'{Esc(vc)}', N'{Esc(_c.Code)}', N'{Esc(l.ChangeType == "add" ? "" : l.ItemCode)}', N'{Esc(l.ChangeType)}', N'{Esc(l.Section.Trim())}', N'{Esc(l.Desc.Trim())}',
                             N'{Esc(l.Unit.Trim())}', {Nz(l.Rate)}, {Nz(l.ChangeType == "add" ? 0 : l.OldQty)}, {Nz(l.NewQty)}, {Nz(l.Delta)}, N'',
                             0, {App.CompanyId}, {App.UserCode}, GETDATE(), {App.UserCode}, N'{Esc(Environment.MachineName)}');");
-                        pushLines.Add((l.Code, true));
+                        pushLines.Add((lc, true));
+                        newLines.Add((l, lc));
                     }
                     else { sb.AppendLine($"UPDATE contract_vo_lines SET {fields}, modified_by={App.UserCode}, modified_date=GETDATE() WHERE code=N'{Esc(l.Code)}';"); pushLines.Add((l.Code, false)); }
                 }
                 foreach (string c in _deletedLines) { sb.AppendLine($"UPDATE contract_vo_lines SET is_deleted=1, modified_by={App.UserCode}, modified_date=GETDATE() WHERE code=N'{Esc(c)}';"); pushLines.Add((c, false)); }
                 sb.AppendLine("COMMIT;");
                 DatabaseHelper.ExecuteNonQuery(sb.ToString());
+                foreach (var (nl, nc) in newLines) nl.Code = nc;
                 foreach (var (c, isNew2) in pushLines) ContractSchema.Push(_syncService, "contract_vo_lines", c, isNew2);
                 _deletedLines.Clear();
                 LoadVos(vc);
