@@ -608,7 +608,11 @@ namespace Work_Hub.Projects.Projects11
                     push.Add((c, false));
                 }
                 sql.AppendLine("COMMIT;");
-                if (push.Count > 0) DatabaseHelper.ExecuteNonQuery(sql.ToString());
+                if (push.Count > 0)
+                {
+                    try { DatabaseHelper.ExecuteNonQuery(sql.ToString()); }
+                    catch { foreach (var r in _rows) if (push.Contains((r.Code, true))) r.Code = ""; throw; }
+                }
                 foreach (var x in push) ContractSchema.Push(_syncService, "pricing_boq", x.code, x.isNew);
                 _deleted.Clear();
                 foreach (var r in _rows) r.Dirty = false;
@@ -721,7 +725,13 @@ namespace Work_Hub.Projects.Projects11
                 sql.AppendLine($@"UPDATE pricing_header SET contract_code=N'{Esc(contractCode)}', quote_status=N'Won', project_code=N'{Esc(dlg.Project)}', modified_by={App.UserCode}, modified_date=GETDATE()
                     WHERE code = N'{Esc(_quoteCode)}';");
                 sql.AppendLine("COMMIT;");
-                DatabaseHelper.ExecuteNonQuery(sql.ToString());
+                try { DatabaseHelper.ExecuteNonQuery(sql.ToString()); }
+                catch
+                {
+                    DatabaseHelper.ExecuteNonQuery($"UPDATE project_contracts SET is_deleted=1 WHERE code=N'{Esc(contractCode)}'");
+                    ContractSchema.Push(_syncService, "project_contracts", contractCode, false);
+                    throw;
+                }
                 foreach (string c in push) ContractSchema.Push(_syncService, "contract_boq_items", c, true);
                 ContractSchema.Push(_syncService, "pricing_header", _quoteCode, false);
 
