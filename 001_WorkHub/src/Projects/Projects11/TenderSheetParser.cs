@@ -132,13 +132,16 @@ public static class TenderSheetParser
             decimal? qty = Num(Get(cells, "qty")), rate = Num(Get(cells, "rate")), total = Num(Get(cells, "total"));
 
             // footer: a text label ("Total", "Discount", "Net"), a value and no quantity
-            string label = ExcelImportHelper.Key(string.Join(" ", cells.OrderBy(x => x.Key).Select(x => x.Value.Text).Where(t => Num(t) == null)));
+            string labelText = string.Join(" ", cells.OrderBy(x => x.Key).Select(x => x.Value.Text).Where(t => Num(t) == null));
+            string label = ExcelImportHelper.Key(labelText);
+            string word = labelText.Split(new[] { ' ', '\t', '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries)
+                .Select(t => ExcelImportHelper.Key(t)).LastOrDefault(k => k.Length > 0) ?? "";
             decimal? footerValue = total ?? rate;
             if (qty == null && footerValue != null && label.Length > 0)
             {
-                if (label.EndsWith("discount") || label.EndsWith("الخصم")) { sheet.Discount = Math.Abs(footerValue.Value); continue; }
-                if (label.EndsWith("net") || label.EndsWith("الصافي")) { sheet.SheetNet = footerValue; continue; }
-                if (label.EndsWith("total") || label.EndsWith("grandtotal") || label.EndsWith("الإجمالي") || label.EndsWith("الاجمالي")) { sheet.SheetTotal = footerValue; continue; }
+                if (word == "discount" || word == "الخصم") { sheet.Discount = Math.Abs(footerValue.Value); continue; }
+                if (word == "net" || word == "الصافي") { sheet.SheetNet = footerValue; continue; }
+                if (word.EndsWith("total") || word == "الإجمالي" || word == "الاجمالي") { sheet.SheetTotal = footerValue; continue; }
             }
 
             // a section: its own column, or a titled row with no numbers
