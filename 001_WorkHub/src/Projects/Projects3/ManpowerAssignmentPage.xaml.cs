@@ -810,7 +810,12 @@ namespace Work_Hub.Projects.Projects3
         {
             if (e.Key == Key.Delete && Keyboard.Modifiers == ModifierKeys.Shift)
                 if (dgMain.CurrentItem is ManpowerAssignRow row && row.Id > 0)
-                {   EndAssignment(row.Id); e.Handled = true; }
+                {
+                    e.Handled = true;
+                    if (UserProjectScope.BlockManpowerEdit(App.Language)) return;
+                    if (!PermissionGate.CanEdit("projects")) return;
+                    EndAssignment(row.Id);
+                }
         }
 
         private void SaveRow(ManpowerAssignRow row)
