@@ -85,7 +85,7 @@ public partial class EmpTasksPerformanceReportPage:UserControl, Work_Hub.Interfa
                     TasksOverdue = Convert.ToInt32(r["tasks_overdue"]),
                     EstHours = Convert.ToDecimal(r["est_hours"]),
                     ActHours = Convert.ToDecimal(r["act_hours"]),
-                    AvgCompletion = Convert.ToInt32(r["avg_completion"])
+                    AvgCompletion = r.IsNull("avg_completion") ? 0 : Convert.ToInt32(r["avg_completion"])
                 });
 
             UpdateDashboard();
