@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Data;
+using System.Globalization;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -159,7 +160,7 @@ LEFT JOIN projects p ON LTRIM(RTRIM(f.project_code)) = LTRIM(RTRIM(p.code))
                 if (isEdit)
                 {
                     DatabaseHelper.ExecuteNonQuery($@"UPDATE {TABLE_NAME} SET project_code=N'{DatabaseHelper.SafeString(prj)}', request_date={rDt}, request_type=N'{type}',
-                        supplier=N'{sup}', statement=N'{stmt}', amount={amt}, need_date={nDt}, priority=N'{pri}',
+                        supplier=N'{sup}', statement=N'{stmt}', amount={amt.ToString(CultureInfo.InvariantCulture)}, need_date={nDt}, priority=N'{pri}',
                         justification=N'{just}', payment_source=N'{pay}', approval_status=N'{stat}', approved_by=N'{appBy}', approval_date={aDt},
                         modified_by={App.UserCode}, modified_date=GETDATE() WHERE code='{_editId}'");
                     if (_syncService != null) { var upd = new { code = _editId, project_code = prj, request_type = type, supplier = sup, statement = stmt, amount = amt, priority = pri, justification = just, payment_source = pay, approval_status = stat, approved_by = appBy }; _syncService.TrackUpdate(TABLE_NAME, 0, upd, upd); }
@@ -169,7 +170,7 @@ LEFT JOIN projects p ON LTRIM(RTRIM(f.project_code)) = LTRIM(RTRIM(p.code))
                 {
                     string code = DatabaseHelper.GenerateSequentialCode(TABLE_NAME, "code", "FR-", 4, $@"INSERT INTO {TABLE_NAME}
                         (code, request_date, project_code, request_type, supplier, statement, amount, need_date, priority, justification, payment_source, approval_status, approved_by, approval_date, created_by_emp, notes, is_deleted, company_id, created_by, created_date, Iding, pc_nm)
-                        VALUES (@code, {rDt}, N'{DatabaseHelper.SafeString(prj)}', N'{type}', N'{sup}', N'{stmt}', {amt}, {nDt}, N'{pri}', N'{just}', N'{pay}', N'{stat}', N'{appBy}', {aDt}, N'{DatabaseHelper.SafeString(App.UserName ?? "")}', N'', 0, {App.CompanyId}, {App.UserCode}, GETDATE(), {App.UserCode}, N'{Environment.MachineName}')");
+                        VALUES (@code, {rDt}, N'{DatabaseHelper.SafeString(prj)}', N'{type}', N'{sup}', N'{stmt}', {amt.ToString(CultureInfo.InvariantCulture)}, {nDt}, N'{pri}', N'{just}', N'{pay}', N'{stat}', N'{appBy}', {aDt}, N'{DatabaseHelper.SafeString(App.UserName ?? "")}', N'', 0, {App.CompanyId}, {App.UserCode}, GETDATE(), {App.UserCode}, N'{Environment.MachineName}')");
                     if (_syncService != null) _syncService.TrackInsert(TABLE_NAME, 0, new { code, project_code = prj, request_type = type, supplier = sup, statement = stmt, amount = amt, priority = pri, justification = just, payment_source = pay, approval_status = stat, is_deleted = false });
                     UpdateStatus(_language == 0 ? "✅ تم الحفظ: " + code : "✅ Saved: " + code, true);
                 }
@@ -213,7 +214,7 @@ LEFT JOIN projects p ON LTRIM(RTRIM(f.project_code)) = LTRIM(RTRIM(p.code))
                 cmbProject.SelectedValue = item.ProjectCode; cmbType.SelectedValue = item.RequestType;
                 txtSupplier.Text = item.Supplier; txtStatement.Text = item.Statement; txtJustification.Text = item.Justification;
                 txtPaymentSource.Text = item.PaymentSource; txtApprovedBy.Text = item.ApprovedBy;
-                txtAmount.Text = item.Amount.ToString("F0");
+                txtAmount.Text = item.Amount.ToString();
                 cmbPriority.SelectedValue = item.Priority; cmbStatus.SelectedValue = item.Status;
                 dpRequestDate.Text = item.RequestDate?.ToString("yyyy-MM-dd") ?? "";
                 dpNeedDate.Text = item.NeedDate?.ToString("yyyy-MM-dd") ?? "";
