@@ -208,11 +208,11 @@ LEFT JOIN task_priorities r ON LTRIM(RTRIM(m.priority_code)) = LTRIM(RTRIM(r.cod
                 string visitDate = DateTime.TryParse(dpVisitDate.Text, out DateTime vd) ? $"'{vd:yyyy-MM-dd}'" : "NULL";
                 string vdText = DateTime.TryParse(dpVisitDate.Text, out DateTime vd2) ? vd2.ToString("yyyy-MM-dd") : "";
                 string firm = txtFirm.Text?.Trim() ?? "";
-                string obs = DatabaseHelper.SafeString(txtObservation.Text?.Trim() ?? "");
-                string visitor = DatabaseHelper.SafeString(txtVisitor.Text?.Trim() ?? "");
-                string vrole = DatabaseHelper.SafeString(txtVisitorRole.Text?.Trim() ?? "");
-                string scope = DatabaseHelper.SafeString(txtScope.Text?.Trim() ?? "");
-                string action = DatabaseHelper.SafeString(txtAction.Text?.Trim() ?? "");
+                string obs = txtObservation.Text?.Trim() ?? "";
+                string visitor = txtVisitor.Text?.Trim() ?? "";
+                string vrole = txtVisitorRole.Text?.Trim() ?? "";
+                string scope = txtScope.Text?.Trim() ?? "";
+                string action = txtAction.Text?.Trim() ?? "";
                 string resp = cmbResponsible.SelectedValue?.ToString()?.Trim() ?? "";
                 string pri = cmbPriority.SelectedValue?.ToString()?.Trim() ?? "";
                 string due = DateTime.TryParse(dpDueDate.Text, out DateTime dd) ? dd.ToString("yyyy-MM-dd") : "";
@@ -222,17 +222,17 @@ LEFT JOIN task_priorities r ON LTRIM(RTRIM(m.priority_code)) = LTRIM(RTRIM(r.cod
                 string status = cmbStatus.SelectedValue?.ToString()?.Trim() ?? "Open";
                 int delay = NumI(txtDelayDays.Text);
                 decimal pct = Num(txtPct.Text); if (pct < 0) pct = 0; if (pct > 100) pct = 100;
-                string reference = DatabaseHelper.SafeString(txtReference.Text?.Trim() ?? "");
-                string notes = DatabaseHelper.SafeString(txtNotes.Text?.Trim() ?? "");
+                string reference = txtReference.Text?.Trim() ?? "";
+                string notes = txtNotes.Text?.Trim() ?? "";
 
                 if (!string.IsNullOrEmpty(_editId))
                 {
                     DatabaseHelper.ExecuteNonQuery($@"UPDATE {TABLE_NAME} SET visit_date={visitDate}, project_code=N'{DatabaseHelper.SafeString(project)}',
-                        consultant_firm=N'{DatabaseHelper.SafeString(firm)}', observation=N'{obs}',
-                        visitor_name=N'{visitor}', visitor_role=N'{vrole}', visit_scope=N'{scope}', required_action=N'{action}',
+                        consultant_firm=N'{DatabaseHelper.SafeString(firm)}', observation=N'{DatabaseHelper.SafeString(obs)}',
+                        visitor_name=N'{DatabaseHelper.SafeString(visitor)}', visitor_role=N'{DatabaseHelper.SafeString(vrole)}', visit_scope=N'{DatabaseHelper.SafeString(scope)}', required_action=N'{DatabaseHelper.SafeString(action)}',
                         responsible=N'{DatabaseHelper.SafeString(resp)}', priority_code=N'{DatabaseHelper.SafeString(pri)}',
                         due_date={dueDb}, close_date={cdDb}, visit_status=N'{DatabaseHelper.SafeString(status)}',
-                        delay_days={delay}, completion_pct={Inv(pct)}, reference=N'{reference}', notes=N'{notes}',
+                        delay_days={delay}, completion_pct={Inv(pct)}, reference=N'{DatabaseHelper.SafeString(reference)}', notes=N'{DatabaseHelper.SafeString(notes)}',
                         modified_by={App.UserCode}, modified_date=GETDATE() WHERE code='{DatabaseHelper.SafeString(_editId)}'");
                     _syncService?.TrackUpdate(TABLE_NAME, 0, new { Id = _editId, visitDate = vdText, due, cd, projectCode = project, consultantFirm = firm, visitorName = visitor, visitorRole = vrole, visitScope = scope, observation = obs, requiredAction = action, responsible = resp, priorityCode = pri, status, delayDays = delay, completionPct = pct, reference, notes },
                         new { Id = _editId, visitDate = vdText, due, cd, projectCode = project, consultantFirm = firm, visitorName = visitor, visitorRole = vrole, visitScope = scope, observation = obs, requiredAction = action, responsible = resp, priorityCode = pri, status, delayDays = delay, completionPct = pct, reference, notes });
@@ -245,8 +245,8 @@ LEFT JOIN task_priorities r ON LTRIM(RTRIM(m.priority_code)) = LTRIM(RTRIM(r.cod
                         (code, visit_date, project_code, consultant_firm, visitor_name, visitor_role, visit_scope, observation, required_action, responsible, priority_code,
                          due_date, close_date, visit_status, delay_days, completion_pct, reference, notes,
                          is_deleted, company_id, created_by, created_date, Iding, pc_nm)
-                        VALUES (@code, {visitDate}, N'{DatabaseHelper.SafeString(project)}', N'{DatabaseHelper.SafeString(firm)}', N'{visitor}', N'{vrole}', N'{scope}', N'{obs}', N'{action}', N'{DatabaseHelper.SafeString(resp)}', N'{DatabaseHelper.SafeString(pri)}',
-                         {dueDb}, {cdDb}, N'{DatabaseHelper.SafeString(status)}', {delay}, {Inv(pct)}, N'{reference}', N'{notes}',
+                        VALUES (@code, {visitDate}, N'{DatabaseHelper.SafeString(project)}', N'{DatabaseHelper.SafeString(firm)}', N'{DatabaseHelper.SafeString(visitor)}', N'{DatabaseHelper.SafeString(vrole)}', N'{DatabaseHelper.SafeString(scope)}', N'{DatabaseHelper.SafeString(obs)}', N'{DatabaseHelper.SafeString(action)}', N'{DatabaseHelper.SafeString(resp)}', N'{DatabaseHelper.SafeString(pri)}',
+                         {dueDb}, {cdDb}, N'{DatabaseHelper.SafeString(status)}', {delay}, {Inv(pct)}, N'{DatabaseHelper.SafeString(reference)}', N'{DatabaseHelper.SafeString(notes)}',
                          0, {App.CompanyId}, {App.UserCode}, GETDATE(), {App.UserCode}, N'{Environment.MachineName}')");
                     _syncService?.TrackInsert(TABLE_NAME, 0, new { Id = newId, visitDate = vdText, due, cd, projectCode = project, consultantFirm = firm, visitorName = visitor, visitorRole = vrole, visitScope = scope, observation = obs, requiredAction = action, responsible = resp, priorityCode = pri, status, delayDays = delay, completionPct = pct, reference, notes, isDeleted = false });
                     UpdateStatus(_language == 0 ? "✅ تم الحفظ: " + newId : "✅ Saved: " + newId, true);
