@@ -212,7 +212,7 @@ LEFT JOIN employees e ON LTRIM(RTRIM(q.responsible)) = LTRIM(RTRIM(e.emp_code))
                 {
                     DatabaseHelper.ExecuteNonQuery($@"UPDATE {TABLE_NAME} SET entry_date={dateSql}, project_code=N'{DatabaseHelper.SafeString(prjCode)}',
                         equipment_code=N'{equipCode}', equipment_name=N'{equipName}', status_code=N'{DatabaseHelper.SafeString(statusCode)}',
-                        operator_name=N'{opName}', working_hours={hrs}, idle_hours={idle}, hourly_rate={rate}, operating_cost={cost},
+                        operator_name=N'{opName}', working_hours={hrs.ToString(System.Globalization.CultureInfo.InvariantCulture)}, idle_hours={idle.ToString(System.Globalization.CultureInfo.InvariantCulture)}, hourly_rate={rate.ToString(System.Globalization.CultureInfo.InvariantCulture)}, operating_cost={cost.ToString(System.Globalization.CultureInfo.InvariantCulture)},
                         breakdown_reason=N'{breakdown}', action_taken=N'{action}', responsible=N'{DatabaseHelper.SafeString(responsible)}',
                         notes=N'{notes}',
                         modified_by={App.UserCode}, modified_date=GETDATE() WHERE code='{DatabaseHelper.SafeString(_editId)}'");
@@ -228,7 +228,7 @@ LEFT JOIN employees e ON LTRIM(RTRIM(q.responsible)) = LTRIM(RTRIM(e.emp_code))
                          working_hours, idle_hours, hourly_rate, operating_cost, breakdown_reason, action_taken, responsible,
                          notes, is_deleted, company_id, created_by, created_date, Iding, pc_nm)
                         VALUES (@code, {dateSql}, N'{DatabaseHelper.SafeString(prjCode)}', N'', N'{equipCode}', N'{equipName}', N'{DatabaseHelper.SafeString(statusCode)}', N'{opName}',
-                         {hrs}, {idle}, {rate}, {cost}, N'{breakdown}', N'{action}', N'{DatabaseHelper.SafeString(responsible)}',
+                         {hrs.ToString(System.Globalization.CultureInfo.InvariantCulture)}, {idle.ToString(System.Globalization.CultureInfo.InvariantCulture)}, {rate.ToString(System.Globalization.CultureInfo.InvariantCulture)}, {cost.ToString(System.Globalization.CultureInfo.InvariantCulture)}, N'{breakdown}', N'{action}', N'{DatabaseHelper.SafeString(responsible)}',
                          N'{notes}', 0, {App.CompanyId}, {App.UserCode}, GETDATE(), {App.UserCode}, N'{Environment.MachineName}')");
                     if (_syncService != null) _syncService.TrackInsert(TABLE_NAME, 0,
                         new { code = newCode, project_code = prjCode, equipment_code = equipCode, equipment_name = equipName, status_code = statusCode, operator_name = opName, working_hours = hrs, idle_hours = idle, hourly_rate = rate, operating_cost = cost, breakdown_reason = breakdown, action_taken = action, responsible, notes, is_deleted = false });
