@@ -220,12 +220,12 @@ LEFT JOIN site_weather_types w ON LTRIM(RTRIM(r.weather_code)) = LTRIM(RTRIM(w.c
                 if (isEdit)
                 {
                     DatabaseHelper.ExecuteNonQuery($@"UPDATE {TABLE_NAME} SET report_date={dateVal}, project_code=N'{DatabaseHelper.SafeString(prjCode)}',
-                        site_engineer=N'{DatabaseHelper.SafeString(engCode)}', weather_code=N'{DatabaseHelper.SafeString(wcode)}', temperature={temp},
+                        site_engineer=N'{DatabaseHelper.SafeString(engCode)}', weather_code=N'{DatabaseHelper.SafeString(wcode)}', temperature={temp.ToString(System.Globalization.CultureInfo.InvariantCulture)},
                         works_done=N'{done}', works_planned=N'{planned}',
                         workers_count={workers}, equipment_count={equip},
                         materials_received=N'{mats}', obstacles=N'{obst}',
                         consultant_notes=N'{cons}', safety_incidents=N'{safety}',
-                        daily_progress_pct={progress}, report_status=N'{DatabaseHelper.SafeString(status)}',
+                        daily_progress_pct={progress.ToString(System.Globalization.CultureInfo.InvariantCulture)}, report_status=N'{DatabaseHelper.SafeString(status)}',
                         modified_by={App.UserCode}, modified_date=GETDATE() WHERE code='{DatabaseHelper.SafeString(_editId)}'");
                     if (_syncService != null)
                         _syncService.TrackUpdate(TABLE_NAME, 0, new
@@ -272,9 +272,9 @@ LEFT JOIN site_weather_types w ON LTRIM(RTRIM(r.weather_code)) = LTRIM(RTRIM(w.c
                         (code, report_date, project_code, site_engineer, weather_code, temperature, works_done, works_planned,
                          workers_count, equipment_count, materials_received, obstacles, consultant_notes, safety_incidents,
                          daily_progress_pct, report_status, notes, is_deleted, company_id, created_by, created_date, Iding, pc_nm)
-                        VALUES (@code, {dateVal}, N'{DatabaseHelper.SafeString(prjCode)}', N'{DatabaseHelper.SafeString(engCode)}', N'{DatabaseHelper.SafeString(wcode)}', {temp}, N'{done}', N'{planned}',
+                        VALUES (@code, {dateVal}, N'{DatabaseHelper.SafeString(prjCode)}', N'{DatabaseHelper.SafeString(engCode)}', N'{DatabaseHelper.SafeString(wcode)}', {temp.ToString(System.Globalization.CultureInfo.InvariantCulture)}, N'{done}', N'{planned}',
                          {workers}, {equip}, N'{mats}', N'{obst}', N'{cons}', N'{safety}',
-                         {progress}, N'{DatabaseHelper.SafeString(status)}', N'', 0, {App.CompanyId}, {App.UserCode}, GETDATE(), {App.UserCode}, N'{Environment.MachineName}')");
+                         {progress.ToString(System.Globalization.CultureInfo.InvariantCulture)}, N'{DatabaseHelper.SafeString(status)}', N'', 0, {App.CompanyId}, {App.UserCode}, GETDATE(), {App.UserCode}, N'{Environment.MachineName}')");
                     if (_syncService != null)
                         _syncService.TrackInsert(TABLE_NAME, 0, new
                         {
