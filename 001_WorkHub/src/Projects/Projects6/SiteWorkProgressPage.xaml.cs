@@ -117,7 +117,7 @@ namespace Work_Hub.Projects.Projects6
             if ((cmbProject.SelectedValue?.ToString() ?? "").Length == 0 && ci.Project.Length > 0)
                 cmbProject.SelectedValue = ci.Project;
             txtItemDesc.Text = ci.Desc;
-            txtTotalQty.Text = ci.Qty.ToString("F3", System.Globalization.CultureInfo.InvariantCulture);
+            txtTotalQty.Text = ci.Qty.ToString("F3");
             // المنفذ السابق تلقائياً = مجموع today_qty لهذا البند في سجلات سابقة
             try
             {
@@ -125,7 +125,7 @@ namespace Work_Hub.Projects.Projects6
                 var prev = Convert.ToDecimal(DatabaseHelper.ExecuteScalar(
                     $"SELECT ISNULL(SUM(ISNULL(today_qty,0)),0) FROM site_work_progress\n" +
                     $"                    WHERE ISNULL(is_deleted,0)=0 AND contract_item_code = N'{DatabaseHelper.SafeString(code)}' AND code <> N'{DatabaseHelper.SafeString(_editId)}'{beforeSql}") ?? 0);
-                txtPrevQty.Text = prev.ToString("F3", System.Globalization.CultureInfo.InvariantCulture);
+                txtPrevQty.Text = prev.ToString("F3");
             }
             catch { }
         }
@@ -349,14 +349,14 @@ LEFT JOIN employees e ON LTRIM(RTRIM(w.responsible)) = LTRIM(RTRIM(e.emp_code))
                 if (isUpdate)
                 {
                     DatabaseHelper.ExecuteNonQuery(
-                        $@"UPDATE {TABLE_NAME} SET entry_date={dateSql}, project_code=N'{DatabaseHelper.SafeString(prj)}',
+                        FormattableString.Invariant($@"UPDATE {TABLE_NAME} SET entry_date={dateSql}, project_code=N'{DatabaseHelper.SafeString(prj)}',
                         activity_code=N'{activity}', item_desc=N'{itemDesc}', location=N'{location}',
                         unit_code=N'{DatabaseHelper.SafeString(unit)}', total_qty={total}, planned_to_date={planned},
                         prev_qty={prev}, today_qty={today}, cumulative_qty={cumulative},
                         actual_pct={actual}, planned_pct={planPct}, deviation_pct={deviation},
                         responsible=N'{DatabaseHelper.SafeString(resp)}', progress_status=N'{DatabaseHelper.SafeString(status)}', notes=N'{notes}',
                         contract_item_code={ContractItemSql()}, qty_approved={((chkQtyApproved.IsChecked ?? false) ? 1 : 0)},
-                        modified_by={App.UserCode}, modified_date=GETDATE() WHERE code='{DatabaseHelper.SafeString(_editId)}'");
+                        modified_by={App.UserCode}, modified_date=GETDATE() WHERE code='{DatabaseHelper.SafeString(_editId)}'"));
                     // ========== سحابي: رفع UPDATE لصف موجود ==========
                     if (_syncService != null)
                     {
@@ -372,7 +372,7 @@ LEFT JOIN employees e ON LTRIM(RTRIM(w.responsible)) = LTRIM(RTRIM(e.emp_code))
                 else
                 {
                     var code = DatabaseHelper.GenerateSequentialCode(TABLE_NAME, "code", "WP-", 4,
-                        $@"INSERT INTO {TABLE_NAME}
+                        FormattableString.Invariant($@"INSERT INTO {TABLE_NAME}
                         (code, entry_date, project_code, activity_code, item_desc, location, unit_code,
                          total_qty, planned_to_date, prev_qty, today_qty, cumulative_qty,
                          actual_pct, planned_pct, deviation_pct, responsible, progress_status, notes, contract_item_code, qty_approved,
@@ -380,7 +380,7 @@ LEFT JOIN employees e ON LTRIM(RTRIM(w.responsible)) = LTRIM(RTRIM(e.emp_code))
                         VALUES (@code, {dateSql}, N'{DatabaseHelper.SafeString(prj)}', N'{activity}', N'{itemDesc}', N'{location}', N'{DatabaseHelper.SafeString(unit)}',
                          {total}, {planned}, {prev}, {today}, {cumulative},
                          {actual}, {planPct}, {deviation}, N'{DatabaseHelper.SafeString(resp)}', N'{DatabaseHelper.SafeString(status)}', N'{notes}', {ContractItemSql()}, {((chkQtyApproved.IsChecked ?? false) ? 1 : 0)},
-                         0, {App.CompanyId}, {App.UserCode}, GETDATE(), {App.UserCode}, N'{System.Environment.MachineName}')", 0, null);
+                         0, {App.CompanyId}, {App.UserCode}, GETDATE(), {App.UserCode}, N'{System.Environment.MachineName}')"), 0, null);
                     // ========== سحابي: رفع INSERT لصف جديد ==========
                     if (_syncService != null)
                     {
