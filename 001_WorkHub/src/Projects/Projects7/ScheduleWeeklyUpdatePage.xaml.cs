@@ -278,7 +278,7 @@ LEFT JOIN employees e ON LTRIM(RTRIM(w.responsible)) = LTRIM(RTRIM(e.emp_code))
                         modified_by={App.UserCode}, modified_date=GETDATE() WHERE code='{DatabaseHelper.SafeString(_editId)}'");
                     if (_syncService != null)
                     {
-                        var upd = new { code = _editId, project_code = pc, week_no = weekNo, activity_code = act, activity_name = actName, responsible = resp, planned_pct = planned, actual_pct = actual, deviation_pct = deviation, done_this_week = done, planned_next_week = next, obstacle = obs, mgmt_support = mgmt, corrective_action = corr, update_status = status, notes = notes };
+                        var upd = new { code = _editId, project_code = pc, week_no = weekNo, activity_code = GetActivityCode(), activity_name = txtActivityName.Text?.Trim() ?? "", responsible = resp, planned_pct = planned, actual_pct = actual, deviation_pct = deviation, done_this_week = txtDoneWeek.Text?.Trim() ?? "", planned_next_week = txtNextWeek.Text?.Trim() ?? "", obstacle = txtObstacle.Text?.Trim() ?? "", mgmt_support = txtMgmtSupport.Text?.Trim() ?? "", corrective_action = txtCorrective.Text?.Trim() ?? "", update_status = status, notes = txtNotes.Text?.Trim() ?? "" };
                         _syncService.TrackUpdate(TABLE_NAME, 0, upd, upd);
                     }
                     UpdateStatus(_language == 0 ? "✅ تم التحديث" : "✅ Updated", true);
@@ -294,7 +294,7 @@ LEFT JOIN employees e ON LTRIM(RTRIM(w.responsible)) = LTRIM(RTRIM(e.emp_code))
                          {Inv(planned)}, {Inv(actual)}, {Inv(deviation)}, N'{done}', N'{next}', N'{obs}',
                          N'{mgmt}', N'{corr}', {closeVal}, N'{DatabaseHelper.SafeString(status)}', N'{notes}',
                          0, {App.CompanyId}, {App.UserCode}, GETDATE(), {App.UserCode}, N'{Environment.MachineName}')", 0);
-                    if (_syncService != null) _syncService.TrackInsert(TABLE_NAME, 0, new { code = newCode, project_code = pc, week_no = weekNo, activity_code = act, activity_name = actName, responsible = resp, planned_pct = planned, actual_pct = actual, deviation_pct = deviation, done_this_week = done, planned_next_week = next, obstacle = obs, mgmt_support = mgmt, corrective_action = corr, update_status = status, notes = notes, is_deleted = false });
+                    if (_syncService != null) _syncService.TrackInsert(TABLE_NAME, 0, new { code = newCode, project_code = pc, week_no = weekNo, activity_code = GetActivityCode(), activity_name = txtActivityName.Text?.Trim() ?? "", responsible = resp, planned_pct = planned, actual_pct = actual, deviation_pct = deviation, done_this_week = txtDoneWeek.Text?.Trim() ?? "", planned_next_week = txtNextWeek.Text?.Trim() ?? "", obstacle = txtObstacle.Text?.Trim() ?? "", mgmt_support = txtMgmtSupport.Text?.Trim() ?? "", corrective_action = txtCorrective.Text?.Trim() ?? "", update_status = status, notes = txtNotes.Text?.Trim() ?? "", is_deleted = false });
                     UpdateStatus(_language == 0 ? "✅ تم الحفظ: " + newCode : "✅ Saved: " + newCode, true);
                 }
                 LoadData();
