@@ -311,7 +311,7 @@ LEFT JOIN cost_categories c ON LTRIM(RTRIM(m.category_code)) = LTRIM(RTRIM(c.cod
                         modified_by={App.UserCode}, modified_date=GETDATE() WHERE code='{DatabaseHelper.SafeString(_editId)}'");
                     if (_syncService != null)
                     {
-                        var updated = new { code = _editId, po_number = po, po_date = poDateS, project_code = projectCode, cost_code = cost, category_code = categoryCode, supplier = supp, item_desc = desc, committed_amount = committed, received_amount = received, invoiced_amount = invoiced, remaining_amount = remaining, expected_date = expDateS, delivery_date = delDateS, delay_days = delay, po_status = status, notes = notes };
+                        var updated = new { code = _editId, po_number = txtPoNumber.Text?.Trim() ?? "", po_date = poDateS, project_code = projectCode, cost_code = txtCostCode.Text?.Trim() ?? "", category_code = cmbCategory.SelectedValue?.ToString()?.Trim() ?? "", supplier = txtSupplier.Text?.Trim() ?? "", item_desc = txtItemDesc.Text?.Trim() ?? "", committed_amount = committed, received_amount = received, invoiced_amount = invoiced, remaining_amount = remaining, expected_date = expDateS, delivery_date = delDateS, delay_days = delay, po_status = status, notes = txtNotes.Text?.Trim() ?? "" };
                         _syncService.TrackUpdate(TABLE_NAME, 0, updated, updated);
                     }
                     UpdateStatus(_language == 0 ? "✅ تم التحديث" : "✅ Updated", true);
@@ -327,7 +327,7 @@ LEFT JOIN cost_categories c ON LTRIM(RTRIM(m.category_code)) = LTRIM(RTRIM(c.cod
                          {Inv(committed)}, {Inv(received)}, {Inv(invoiced)}, {Inv(remaining)}, {expDate}, {delDate},
                          {delay}, N'{status}', N'{notes}', 0, {App.CompanyId}, {App.UserCode}, GETDATE(), {App.UserCode}, N'{Environment.MachineName}')");
                     if (_syncService != null) _syncService.TrackInsert(TABLE_NAME, 0,
-                        new { code = newCode, po_number = po, po_date = poDateS, project_code = projectCode, cost_code = cost, category_code = categoryCode, supplier = supp, item_desc = desc, committed_amount = committed, received_amount = received, invoiced_amount = invoiced, remaining_amount = remaining, expected_date = expDateS, delivery_date = delDateS, delay_days = delay, po_status = status, notes = notes, is_deleted = false });
+                        new { code = newCode, po_number = txtPoNumber.Text?.Trim() ?? "", po_date = poDateS, project_code = projectCode, cost_code = txtCostCode.Text?.Trim() ?? "", category_code = cmbCategory.SelectedValue?.ToString()?.Trim() ?? "", supplier = txtSupplier.Text?.Trim() ?? "", item_desc = txtItemDesc.Text?.Trim() ?? "", committed_amount = committed, received_amount = received, invoiced_amount = invoiced, remaining_amount = remaining, expected_date = expDateS, delivery_date = delDateS, delay_days = delay, po_status = status, notes = txtNotes.Text?.Trim() ?? "", is_deleted = false });
                     UpdateStatus(_language == 0 ? "✅ تم الحفظ: " + newCode : "✅ Saved: " + newCode, true);
                 }
                 LoadData();
