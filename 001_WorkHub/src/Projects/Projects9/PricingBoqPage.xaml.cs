@@ -428,12 +428,12 @@ LEFT JOIN measurement_units u ON LTRIM(RTRIM(b.unit_code)) = LTRIM(RTRIM(u.code)
                 cmbQuote.SelectedValue = row.QuoteCode; cmbCategory.SelectedValue = row.CategoryCode;
                 cmbUnit.SelectedValue = row.UnitCode; cmbStatus.SelectedValue = row.ItemStatus;
                 txtWbs.Text = row.Wbs; txtItemCode.Text = row.ItemCode; txtItemDesc.Text = row.ItemDesc; txtNotes.Text = row.Notes;
-                txtQty.Text = row.Quantity.ToString("F2", CultureInfo.InvariantCulture);
-                txtMaterialRate.Text = row.MaterialRate.ToString("F2", CultureInfo.InvariantCulture);
-                txtLaborRate.Text = row.LaborRate.ToString("F2", CultureInfo.InvariantCulture);
-                txtEquipRate.Text = row.EquipmentRate.ToString("F2", CultureInfo.InvariantCulture);
-                txtSubRate.Text = row.SubcontractRate.ToString("F2", CultureInfo.InvariantCulture);
-                txtWaste.Text = (row.WastePct * 100m).ToString("F2", CultureInfo.InvariantCulture);
+                txtQty.Text = row.Quantity.ToString(CultureInfo.InvariantCulture);
+                txtMaterialRate.Text = row.MaterialRate.ToString(CultureInfo.InvariantCulture);
+                txtLaborRate.Text = row.LaborRate.ToString(CultureInfo.InvariantCulture);
+                txtEquipRate.Text = row.EquipmentRate.ToString(CultureInfo.InvariantCulture);
+                txtSubRate.Text = row.SubcontractRate.ToString(CultureInfo.InvariantCulture);
+                txtWaste.Text = (row.WastePct * 100m).ToString(CultureInfo.InvariantCulture);
                 Calc_Changed(null, null);
             }
         }
