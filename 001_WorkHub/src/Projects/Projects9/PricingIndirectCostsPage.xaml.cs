@@ -138,7 +138,7 @@ LEFT JOIN pricing_header h ON LTRIM(RTRIM(c.quote_code)) = LTRIM(RTRIM(h.code))
         private static decimal Num(string? t)
         {
             string s = (t ?? "").Trim();
-            if (decimal.TryParse(s, NumberStyles.Any, CultureInfo.InvariantCulture, out var d)) return d;
+            if (decimal.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out var d)) return d;
             if (decimal.TryParse(s, out var d2)) return d2;
             return 0m;
         }
