@@ -144,7 +144,7 @@ SELECT l.* FROM {TABLE_NAME} l
         private static decimal Num(string t)
         {
             string s = (t ?? "").Trim();
-            if (decimal.TryParse(s, NumberStyles.Any, CultureInfo.InvariantCulture, out var d)) return d;
+            if (decimal.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out var d)) return d;
             return decimal.TryParse(s, out d) ? d : 0;
         }
         private static int NumI(string t) { string s = (t ?? "").Trim(); return int.TryParse(s, NumberStyles.Any, CultureInfo.InvariantCulture, out var d) ? d : (int.TryParse(s, out d) ? d : 0); }
