@@ -214,7 +214,7 @@ LEFT JOIN projects p ON LTRIM(RTRIM(h.project_code)) = LTRIM(RTRIM(p.code))
                     "SELECT ISNULL(SUM(direct_cost),0) FROM pricing_boq " +
                     "WHERE LTRIM(RTRIM(quote_code)) = LTRIM(RTRIM(N'" + DatabaseHelper.SafeString(quoteCode) + "')) AND is_deleted=0");
             }
-            catch { return 0m; }
+            catch { throw; }
         }
 
         /// <summary>التكلفة الغير مباشرة = إجمالي التكاليف العامة المغلفة بتاعة العرض</summary>
@@ -227,7 +227,7 @@ LEFT JOIN projects p ON LTRIM(RTRIM(h.project_code)) = LTRIM(RTRIM(p.code))
                     "SELECT ISNULL(SUM(total_amount),0) FROM pricing_indirect_costs " +
                     "WHERE LTRIM(RTRIM(quote_code)) = LTRIM(RTRIM(N'" + DatabaseHelper.SafeString(quoteCode) + "')) AND is_deleted=0");
             }
-            catch { return 0m; }
+            catch { throw; }
         }
 
         private void Recompute()
@@ -291,8 +291,8 @@ LEFT JOIN projects p ON LTRIM(RTRIM(h.project_code)) = LTRIM(RTRIM(p.code))
             // الرجوع للوضع التلقائي = نسحب التكاليف من الجداول تاني
             if (!_manualCost)
             {
-                _directCost = GetDirectFromBoq(_editId);
-                _indirectCost = GetIndirectFromCosts(_editId);
+                try { _directCost = GetDirectFromBoq(_editId); } catch { _directCost = 0m; }
+                try { _indirectCost = GetIndirectFromCosts(_editId); } catch { _indirectCost = 0m; }
             }
             Recompute();
         }
@@ -555,8 +555,8 @@ LEFT JOIN projects p ON LTRIM(RTRIM(h.project_code)) = LTRIM(RTRIM(p.code))
                 }
                 else
                 {
-                    _directCost = GetDirectFromBoq(item.Code);
-                    _indirectCost = GetIndirectFromCosts(item.Code);
+                    try { _directCost = GetDirectFromBoq(item.Code); } catch { _directCost = 0m; }
+                    try { _indirectCost = GetIndirectFromCosts(item.Code); } catch { _indirectCost = 0m; }
                 }
                 _loadingRow = false;
                 Recompute();
