@@ -340,7 +340,7 @@ LEFT JOIN task_priorities pr ON LTRIM(RTRIM(a.priority_code)) = LTRIM(RTRIM(pr.c
                         modified_by={App.UserCode}, modified_date=GETDATE() WHERE code='{DatabaseHelper.SafeString(_editId)}'");
                     if (_syncService != null)
                     {
-                        var data = new { code = _editId, project_code = project, wbs, activity_code = actCode, work_group = workGrp, activity_name = activityName, activity_type = actType, planned_duration = duration, predecessor_code = predC, relation_type = relType, lag_days = lag, responsible = respC, priority_code = priC, activity_weight = weight, planned_pct = plannedPct, actual_pct = actualPct, deviation_pct = deviation, activity_status = status, notes = notes };
+                        var data = new { code = _editId, project_code = project, wbs, activity_code = actCode, work_group = workGrp, activity_name = activityName, activity_type = actType, planned_duration = duration, planned_start = ps == "NULL" ? (DateTime?)null : dPs, planned_finish = pf == "NULL" ? (DateTime?)null : dPf, actual_start = rs == "NULL" ? (DateTime?)null : dRs, actual_finish = rf == "NULL" ? (DateTime?)null : dRf, predecessor_code = predC, relation_type = relType, lag_days = lag, responsible = respC, priority_code = priC, activity_weight = weight, planned_pct = plannedPct, actual_pct = actualPct, deviation_pct = deviation, activity_status = status, notes = notes };
                         _syncService.TrackUpdate(TABLE_NAME, 0, data, data);
                     }
                     UpdateStatus(_language == 0 ? "✅ تم التحديث" : "✅ Updated", true);
@@ -361,7 +361,7 @@ LEFT JOIN task_priorities pr ON LTRIM(RTRIM(a.priority_code)) = LTRIM(RTRIM(pr.c
                     string newCode = DatabaseHelper.GenerateSequentialCode(TABLE_NAME, "code", "SA-", 4, sql, 0, null);
                     if (_syncService != null)
                     {
-                        var data = new { code = newCode, project_code = project, wbs, activity_code = actCode, work_group = workGrp, activity_name = activityName, activity_type = actType, planned_duration = duration, predecessor_code = predC, relation_type = relType, lag_days = lag, responsible = respC, priority_code = priC, activity_weight = weight, planned_pct = plannedPct, actual_pct = actualPct, deviation_pct = deviation, activity_status = status, notes = notes, is_deleted = false };
+                        var data = new { code = newCode, project_code = project, wbs, activity_code = actCode, work_group = workGrp, activity_name = activityName, activity_type = actType, planned_duration = duration, planned_start = ps == "NULL" ? (DateTime?)null : dPs, planned_finish = pf == "NULL" ? (DateTime?)null : dPf, actual_start = rs == "NULL" ? (DateTime?)null : dRs, actual_finish = rf == "NULL" ? (DateTime?)null : dRf, predecessor_code = predC, relation_type = relType, lag_days = lag, responsible = respC, priority_code = priC, activity_weight = weight, planned_pct = plannedPct, actual_pct = actualPct, deviation_pct = deviation, activity_status = status, notes = notes, is_deleted = false };
                         _syncService.TrackInsert(TABLE_NAME, 0, data);
                     }
                     UpdateStatus(_language == 0 ? "✅ تم الحفظ: " + newCode : "✅ Saved: " + newCode, true);
