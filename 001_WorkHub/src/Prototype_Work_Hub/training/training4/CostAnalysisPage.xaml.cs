@@ -114,9 +114,10 @@ namespace Work_Hub.Training.Training4
                 $@"SELECT ISNULL(d.{jn},'—') as dname,
                     COUNT(DISTINCT c.course_code) as courses,
                     COUNT(DISTINCT en.emp_id) as emps,
-                    SUM(ISNULL(c.total_cost,0)) as cost
+                    SUM(ISNULL(c.total_cost,0) * 1.0 / ISNULL(ec.n,1)) as cost
                 FROM training_courses c
                 LEFT JOIN training_enrollments en ON c.course_code =en.course_id
+                LEFT JOIN (SELECT course_id, COUNT(*) as n FROM training_enrollments GROUP BY course_id) ec ON ec.course_id=c.course_code
                 LEFT JOIN employees e ON en.emp_id=e.emp_code
                 LEFT JOIN departments d ON e.dept_id=d.code
                 WHERE   YEAR(c.start_date)={yr}
