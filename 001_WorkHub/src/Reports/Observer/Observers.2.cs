@@ -50,6 +50,7 @@ namespace Work_Hub.Reports.Observer
                             new Stimulsoft.Report.Dictionary.StiDataColumn("d21", "d21", "d21", typeof(string)),
                             new Stimulsoft.Report.Dictionary.StiDataColumn("d22", "d22", "d22", typeof(string)),
                             new Stimulsoft.Report.Dictionary.StiDataColumn("d23", "d23", "d23", typeof(string)),
+                            new Stimulsoft.Report.Dictionary.StiDataColumn("d24", "d24", "d24", typeof(string)),
                             new Stimulsoft.Report.Dictionary.StiDataColumn("back_color", "back_color", "back_color", typeof(System.Drawing.Color)),
                             new Stimulsoft.Report.Dictionary.StiDataColumn("fore_color", "fore_color", "fore_color", typeof(System.Drawing.Color))});
                 this.BusinessObjects.Add(this.Customers);
@@ -259,6 +260,14 @@ namespace Work_Hub.Reports.Observer
                     get
                     {
                         return ((string)(System.Convert.ToString(Stimulsoft.Report.StiReport.ChangeType(this["d23"], typeof(string), true))));
+                    }
+                }
+                
+                public virtual string d24
+                {
+                    get
+                    {
+                        return ((string)(System.Convert.ToString(Stimulsoft.Report.StiReport.ChangeType(this["d24"], typeof(string), true))));
                     }
                 }
                 

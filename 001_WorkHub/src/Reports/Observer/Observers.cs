@@ -516,7 +516,7 @@ namespace Work_Hub.Reports.Observer
 
         public void hText83__GetValue(object sender, StiGetValueEventArgs e)
         {
-            e.Value = ToString(sender, Data.Customers.d23, true);
+            e.Value = ToString(sender, Data.Customers.d24, true);
         }
 
         public void Text81__GetValue(object sender, StiGetValueEventArgs e)
