@@ -183,7 +183,7 @@ LEFT JOIN projects p ON LTRIM(RTRIM(v.project_code)) = LTRIM(RTRIM(p.code))
         {
             string s = (t ?? "").Trim();
             if (string.IsNullOrEmpty(s)) return 0;
-            if (decimal.TryParse(s, NumberStyles.Any, CultureInfo.InvariantCulture, out decimal d)) return d;
+            if (decimal.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out decimal d)) return d;
             return decimal.TryParse(s, out d) ? d : 0;
         }
 
@@ -214,10 +214,10 @@ LEFT JOIN projects p ON LTRIM(RTRIM(v.project_code)) = LTRIM(RTRIM(p.code))
                 { msgs.Show(_language == 0 ? "يرجى اختيار المشروع" : "Select a project"); return; }
 
                 string status = DatabaseHelper.SafeString(cmbStatus.SelectedValue?.ToString()?.Trim() ?? "Draft");
-                string voNum = DatabaseHelper.SafeString(txtVoNumber.Text?.Trim() ?? "");
-                string desc = DatabaseHelper.SafeString(txtDescription.Text?.Trim() ?? "");
-                string client = DatabaseHelper.SafeString(txtClient.Text?.Trim() ?? "");
-                string notes = DatabaseHelper.SafeString(txtNotes.Text?.Trim() ?? "");
+                string voNum = txtVoNumber.Text?.Trim() ?? "";
+                string desc = txtDescription.Text?.Trim() ?? "";
+                string client = txtClient.Text?.Trim() ?? "";
+                string notes = txtNotes.Text?.Trim() ?? "";
                 decimal amount = Num(txtVoAmount.Text);
                 decimal costImp = Num(txtCostImpact.Text);
                 int timeImp = NumI(txtTimeImpact.Text);
@@ -230,10 +230,10 @@ LEFT JOIN projects p ON LTRIM(RTRIM(v.project_code)) = LTRIM(RTRIM(p.code))
                 if (isEdit)
                 {
                     DatabaseHelper.ExecuteNonQuery(
-                        $@"UPDATE {TABLE_NAME} SET vo_number=N'{voNum}', vo_date={voDate},
-                        project_code=N'{DatabaseHelper.SafeString(prj)}', description=N'{desc}', client_name=N'{client}',
+                        $@"UPDATE {TABLE_NAME} SET vo_number=N'{DatabaseHelper.SafeString(voNum)}', vo_date={voDate},
+                        project_code=N'{DatabaseHelper.SafeString(prj)}', description=N'{DatabaseHelper.SafeString(desc)}', client_name=N'{DatabaseHelper.SafeString(client)}',
                         vo_amount={Inv(amount)}, cost_impact={Inv(costImp)}, time_impact_days={timeImp},
-                        vo_status=N'{status}', approval_date={apprDate}, notes=N'{notes}',
+                        vo_status=N'{status}', approval_date={apprDate}, notes=N'{DatabaseHelper.SafeString(notes)}',
                         modified_by={App.UserCode}, modified_date=GETDATE() WHERE code='{DatabaseHelper.SafeString(_editId)}'");
                     _syncService?.TrackUpdate(TABLE_NAME, 0,
                         new { code = _editId, vo_number = voNum, vo_date = voDateRaw, approval_date = apprRaw, project_code = prj, description = desc,
@@ -250,8 +250,8 @@ LEFT JOIN projects p ON LTRIM(RTRIM(v.project_code)) = LTRIM(RTRIM(p.code))
                         $@"INSERT INTO {TABLE_NAME}
                         (code, vo_number, vo_date, project_code, description, client_name, vo_amount, cost_impact,
                          time_impact_days, vo_status, approval_date, notes, is_deleted, company_id, created_by, created_date, Iding, pc_nm)
-                        VALUES (@code, N'{voNum}', {voDate}, N'{DatabaseHelper.SafeString(prj)}', N'{desc}', N'{client}', {Inv(amount)}, {Inv(costImp)},
-                         {timeImp}, N'{status}', {apprDate}, N'{notes}', 0, {App.CompanyId}, {App.UserCode}, GETDATE(), {App.UserCode}, N'{Environment.MachineName}')", 0, null);
+                        VALUES (@code, N'{DatabaseHelper.SafeString(voNum)}', {voDate}, N'{DatabaseHelper.SafeString(prj)}', N'{DatabaseHelper.SafeString(desc)}', N'{DatabaseHelper.SafeString(client)}', {Inv(amount)}, {Inv(costImp)},
+                         {timeImp}, N'{status}', {apprDate}, N'{DatabaseHelper.SafeString(notes)}', 0, {App.CompanyId}, {App.UserCode}, GETDATE(), {App.UserCode}, N'{Environment.MachineName}')", 0, null);
                     _syncService?.TrackInsert(TABLE_NAME, 0,
                         new { code, vo_number = voNum, vo_date = voDateRaw, approval_date = apprRaw, project_code = prj, description = desc,
                               client_name = client, vo_amount = amount, cost_impact = costImp, time_impact_days = timeImp,
