@@ -313,6 +313,22 @@ public static class ApprovalFlow
 
     private static string First(string? csv) => Csv(csv).FirstOrDefault() ?? "";
 
+    private static readonly object _codeLock = new();
+    private static DateTime _lastCodeTime;
+
+    /// <summary>A millisecond timestamp that is never handed out twice within this process.</summary>
+    private static DateTime NextCodeTime()
+    {
+        lock (_codeLock)
+        {
+            var n = DateTime.Now;
+            n = new DateTime(n.Ticks - n.Ticks % TimeSpan.TicksPerMillisecond, n.Kind);
+            if (n <= _lastCodeTime) n = _lastCodeTime.AddMilliseconds(1);
+            _lastCodeTime = n;
+            return n;
+        }
+    }
+
     /// <summary>Display names for an approver set: "Name 1 / Name 2 +N". Bounded (first 3) and
     /// cached per run, since this renders on every request line item.</summary>
     private static readonly Dictionary<string, string> _nameCache = new(StringComparer.OrdinalIgnoreCase);
@@ -368,7 +384,7 @@ public static class ApprovalFlow
             // no applicable step with an approver: the request is recorded as already approved
             var status = first == null ? "Approved" : Outcome.Pending.ToString();
 
-            var reqCode = $"REQ-D{DateTime.Now:yyMMddHHmmssfff}";
+            var reqCode = $"REQ-D{NextCodeTime():yyMMddHHmmssfff}";
             var approver = First(approvers);
             var path = PathApprovers(wf, category == CatOvertime ? "" : empId, category == CatOvertime ? null : route, projectCode);
             Work_Hub.Data.DatabaseHelper.ExecuteNonQuery(
