@@ -303,7 +303,7 @@ public static class BudgetCompareReport
         foreach (var g in lines.GroupBy(l => l.Plan.Project, StringComparer.OrdinalIgnoreCase).OrderBy(g => g.Key, StringComparer.OrdinalIgnoreCase))
         {
             var back = g.Where(l => !l.Vacant).ToList();                  // filled slots only
-            var bud = g.Sum(l => l.Plan.Total);
+            var bud = g.Select(l => l.Plan).Distinct().Sum(p => p.Headcount * p.Total);
             var gross = back.Where(l => l.HasGross).Sum(l => l.GTotal);
             var net = back.Where(l => l.HasNet).Sum(l => l.NTotal);
             var grossBud = back.Where(l => l.HasGross).Sum(l => l.Plan.Total);
