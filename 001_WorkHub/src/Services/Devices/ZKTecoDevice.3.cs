@@ -15,6 +15,8 @@ public partial class ZKTecoDevice : IBiometricDevice, IDisposable
             var employees = GetEmployees();
             foreach (var emp in employees)
             {
+                string name, password; int privilege; bool enabled;
+                if (!(bool)_zk.SSR_GetUserInfo(_machineNumber, emp.EmpCode, out name, out password, out privilege, out enabled)) continue;
                 var cardNumber = "";
                 var success = (bool)_zk.GetStrCardNumber(out cardNumber);
                 if (success && !string.IsNullOrEmpty(cardNumber) && cardNumber != "0")
@@ -41,8 +43,13 @@ public partial class ZKTecoDevice : IBiometricDevice, IDisposable
         try
         {
             _zk.DisableDevice(_machineNumber, true);
+            string name, password; int privilege; bool enabled;
+            if (!(bool)_zk.SSR_GetUserInfo(_machineNumber, empCode, out name, out password, out privilege, out enabled))
+            {
+                name = ""; password = ""; privilege = 0; enabled = true;
+            }
             _zk.SetStrCardNumber(cardNumber);
-            var success = (bool)_zk.SSR_SetUserInfo(_machineNumber, empCode, "", "", 0, true);
+            var success = (bool)_zk.SSR_SetUserInfo(_machineNumber, empCode, name, password, privilege, enabled);
             _zk.RefreshData(_machineNumber);
             _zk.EnableDevice(_machineNumber, true);
             return success;
