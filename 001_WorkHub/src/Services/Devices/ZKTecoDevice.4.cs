@@ -29,10 +29,10 @@ namespace Work_Hub.Services.Devices
                 _zk.GetDeviceStatus(_machineNumber, 9, ref cardCount);
                 _zk.GetDeviceStatus(_machineNumber, 6, ref attCount);
                 _zk.GetDeviceStatus(_machineNumber, 1, ref adminCount);
-                _zk.GetDeviceStatus(_machineNumber, 4, ref maxUsers);
-                _zk.GetDeviceStatus(_machineNumber, 5, ref maxFp);
+                _zk.GetDeviceStatus(_machineNumber, 8, ref maxUsers);
+                _zk.GetDeviceStatus(_machineNumber, 7, ref maxFp);
                 _zk.GetDeviceStatus(_machineNumber, 22, ref maxFace);
-                _zk.GetDeviceStatus(_machineNumber, 7, ref maxAtt);
+                _zk.GetDeviceStatus(_machineNumber, 9, ref maxAtt);
 
                 info.SerialNumber = serial?.Trim() ?? "";
                 info.FirmwareVersion = firmware?.Trim() ?? "";
