@@ -82,7 +82,7 @@ IF OBJECT_ID(N'fleet_assignments') IS NULL
     public static decimal D(object? o) { if (o == null || o == DBNull.Value) return 0m; try { return Convert.ToDecimal(o, Inv); } catch { return 0m; } }
     public static int I(object? o) { if (o == null || o == DBNull.Value) return 0; try { return Convert.ToInt32(o, Inv); } catch { return 0; } }
     public static DateTime? Dt(object? o) { if (o == null || o == DBNull.Value) return null; try { return Convert.ToDateTime(o); } catch { return null; } }
-    public static string DS(DateTime? d) => d.HasValue ? $"'{d.Value:yyyy-MM-dd}'" : "NULL";
+    public static string DS(DateTime? d) => d.HasValue ? "'" + d.Value.ToString("yyyy-MM-dd", Inv) + "'" : "NULL";
     public static string NotDel(string a = "") => "ISNULL(LOWER(CONVERT(VARCHAR(10), " + a + "is_deleted)), '0') NOT IN ('1','true')";
 
     public sealed class Vehicle
