@@ -84,7 +84,7 @@ namespace Work_Hub.Services
                 int periodYear = periodStart.Year;
 
                 // filter employee code as well, otherwise two employees could collide on year+type
-                string scope = $"emp_id = N'{emp}' AND leave_type_id = N'{lt}' AND balance_year = {periodYear}";
+                string scope = $"emp_id = N'{emp}' AND leave_type_id = N'{lt}' AND balance_year = {periodYear} AND ISNULL(is_active_period, 1) = 1";
                 var existRaw = DatabaseHelper.ExecuteScalar<object>(
                     "SELECT MAX(Id) FROM leave_balances WHERE " + scope);
                 int existingId = existRaw != null && existRaw != DBNull.Value ? Convert.ToInt32(existRaw) : 0;
@@ -96,7 +96,7 @@ namespace Work_Hub.Services
                     DatabaseHelper.ExecuteNonQuery($@"
                         UPDATE leave_balances SET entitled_days = {inv(entitledDays)}, carried_forward = {inv(carryForward)}, adjustment_days = 0, taken_days = 0, pending_days = 0,
                                remaining_days = {inv(remaining)}, period_start_date = '{periodStart:yyyy-MM-dd}', period_end_date = '{periodEnd:yyyy-MM-dd}',
-                               is_active_period = 1, previous_period_id = NULL,
+                               is_active_period = 1, previous_period_id = {(previousPeriodId > 0 ? previousPeriodId.ToString() : "NULL")},
                                modified_by = {App.UserCode}, modified_date = GETDATE(), Iding = {App.UserCode}, pc_nm = N'{Environment.MachineName}'
                         WHERE Id = {existingId}");
                     if (syncSvc != null) PushFullBalance(existingId, syncSvc);
