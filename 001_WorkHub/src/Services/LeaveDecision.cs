@@ -438,8 +438,8 @@ public static class LeaveDecision
         decimal over = isEmergency || isUnpaid ? splitDays : 0m;
         string newCode = "LH-" + item.EmployeeId + "-REQ-" + item.RequestCode;
         string series = "REQ-" + item.RequestCode;
-        string fromSql = item.StartDate.HasValue ? $"'{item.StartDate:yyyy-MM-dd}'" : "NULL";
-        string toSql = item.EndDate.HasValue ? $"'{item.EndDate:yyyy-MM-dd}'" : "NULL";
+        string fromSql = item.StartDate.HasValue ? $"'{item.StartDate.Value.ToString("yyyy-MM-dd", Inv)}'" : "NULL";
+        string toSql = item.EndDate.HasValue ? $"'{item.EndDate.Value.ToString("yyyy-MM-dd", Inv)}'" : "NULL";
         string days = splitDays.ToString(Inv), ovr = over.ToString(Inv);
 
         int existingId = 0; string existingCode = newCode;
