@@ -111,6 +111,7 @@ namespace Work_Hub.Helpers
                                 bool keysMissing = false;
                                 foreach (string key in timDef.KeyColumns)
                                 {
+                                    if (key.Equals("company_code", StringComparison.OrdinalIgnoreCase)) continue;
                                     if (g.Data.TryGetValue(key, out JsonElement kv)) whereParts.Add($"{key}::text = '{SafePg(kv.ValueKind == JsonValueKind.String ? kv.GetString() ?? "" : kv.GetRawText())}'");
                                     else keysMissing = true;
                                 }
