@@ -383,7 +383,7 @@ namespace Work_Hub.Payroll.Payroll1
                 }
                 else
                 {
-                    code = $"{year}{month}";
+                    if (pType == "Monthly") code = $"{year}{month}";
                     DatabaseHelper.ExecuteNonQuery($@"
                         INSERT INTO pay_periods(code, aname, ename, period_type, pay_year, pay_month,
                             start_date, end_date, pay_date, period_status, company_id, created_by, created_date, Iding, pc_nm)
