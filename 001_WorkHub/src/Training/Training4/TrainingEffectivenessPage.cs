@@ -373,12 +373,14 @@ namespace Work_Hub.Training.Training4
                     SELECT ISNULL(d.{jn},'—') as dname,
                         COUNT(DISTINCT c.course_code) as courses,
                         COUNT(DISTINCT en.emp_id) as emps,
-                        SUM(CASE WHEN c.status='Completed' THEN 1 ELSE 0 END)*100.0/NULLIF(COUNT(DISTINCT c.course_code),0) as comp_pct,
+                        COUNT(DISTINCT CASE WHEN c.status='Completed' THEN c.course_code END)*100.0/NULLIF(COUNT(DISTINCT c.course_code),0) as comp_pct,
                         AVG(CASE WHEN c.rating IS NOT NULL THEN CAST(c.rating AS FLOAT) END) as mgr_r,
                         AVG(CASE WHEN en.rating IS NOT NULL AND en.rating>0 THEN CAST(en.rating AS FLOAT) END) as emp_r,
-                        SUM(ISNULL(c.total_cost,0))/NULLIF(COUNT(DISTINCT en.emp_id),0) as cost_per
+                        SUM(ISNULL(c.total_cost,0)*1.0/NULLIF(ec.n,0))/NULLIF(COUNT(DISTINCT en.emp_id),0) as cost_per
                     FROM training_courses c
                     LEFT JOIN training_enrollments en ON c.course_code=en.course_id
+                    LEFT JOIN (SELECT course_id, COUNT(*) as n
+                               FROM training_enrollments GROUP BY course_id) ec ON ec.course_id=c.course_code
                     LEFT JOIN employees e ON en.emp_id=e.emp_code
                     LEFT JOIN departments d ON e.dept_id=d.Id
                     WHERE   YEAR(c.start_date)={yr}
