@@ -102,7 +102,7 @@ namespace Work_Hub.Training.Training3
                 var dt = DatabaseHelper.ExecuteQuery($@"
                     SELECT r.Id, r.request_code, r.course_name, r.estimated_cost,
                            r.priority, r.request_date,
-                           ISNULL(e.{empNameCol},'') as emp_name, ISNULL(d.{deptNameCol},'') as dept_name, e.dept_id
+                           ISNULL(e.{empNameCol},'') as emp_name, ISNULL(d.{deptNameCol},'') as dept_name, d.Id as dept_id
                     FROM training_requests r
                     LEFT JOIN employees e ON r.emp_id=e.emp_code
                     LEFT JOIN departments d ON e.dept_id=d.code
@@ -283,7 +283,8 @@ namespace Work_Hub.Training.Training3
                 if (_syncService != null)
                 {
                     var change = new { request_code = reqCode, status = newStatus };
-                    _syncService.TrackUpdate("training_requests", 0, change, change);
+                    int recId = _allRows.FirstOrDefault(r => r.request_code == reqCode)?.Id ?? 0;
+                    _syncService.TrackUpdate("training_requests", recId, change, change);
                 }
                 LoadData();
                 UpdateStatus(_language == 0 ? $"تم {label}" : $"{label} done", true);
