@@ -196,8 +196,9 @@ LEFT JOIN employees e ON LTRIM(RTRIM(p.manager_code)) = LTRIM(RTRIM(e.emp_code))
                     decimal earned = contract * actualPct / 100m;                 // القيمة المنجزة
                     decimal cpi = actual > 0 ? earned / actual : 0;               // أداء التكلفة
 
-                    string status = (cpi < 0.9m || spi < 0.9m) ? "Risk"
-                                   : (cpi < 1.0m || spi < 1.0m) ? "Watch" : "Good";
+                    bool hasSpi = planned > 0, hasCpi = actual > 0;
+                    string status = ((hasCpi && cpi < 0.9m) || (hasSpi && spi < 0.9m)) ? "Risk"
+                                   : ((hasCpi && cpi < 1.0m) || (hasSpi && spi < 1.0m)) ? "Watch" : "Good";
 
                     _items.Add(new ExecProjectRow {
                         Code = r["code"]?.ToString()?.Trim() ?? "",
