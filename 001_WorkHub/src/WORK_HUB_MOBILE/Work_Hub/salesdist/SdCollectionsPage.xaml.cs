@@ -141,6 +141,13 @@ SELECT x.code, x.coll_date, x.client_code, {nameCol} AS client_name, x.order_cod
             _editCode = r.Code;
             cmbClient.SelectedValue = r.ClientCode;
             cmbOrder.SelectedValue = r.OrderCode;
+            if (cmbOrder.SelectedValue == null && r.OrderCode.Length > 0)
+            {
+                var ol = (cmbOrder.ItemsSource as IEnumerable<LookupOption>)?.ToList() ?? new List<LookupOption>();
+                ol.Add(new LookupOption { Id = r.OrderCode, Name = r.OrderCode });
+                cmbOrder.ItemsSource = ol;
+                cmbOrder.SelectedValue = r.OrderCode;
+            }
             cmbRepE.SelectedValue = r.RepCode;
             dpDate.SelectedDate = r.Date;
             txtAmount.Text = r.Amount.ToString("0.##", Inv);
