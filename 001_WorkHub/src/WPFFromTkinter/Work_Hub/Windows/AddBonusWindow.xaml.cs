@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -228,7 +229,7 @@ namespace Work_Hub.Windows
                 if (_editId != "")
                 {
                     DatabaseHelper.ExecuteNonQuery($@"UPDATE bonuses SET
-                        bonus_type=N'{bonusType}', amount={amount},
+                        bonus_type=N'{bonusType}', amount={amount.ToString(CultureInfo.InvariantCulture)},
                         bonus_date='{bonusDate}', payroll_month={payMSql},
                         reason=N'{reason.Replace("'", "''")}', is_taxable={(isTaxable ? 1 : 0)},
                         Iding={App.UserCode}, pc_nm=N'{Environment.MachineName}'
@@ -250,7 +251,7 @@ namespace Work_Hub.Windows
                         (bonus_code, emp_id, bonus_type, bonus_date, amount,
                          reason, is_taxable, status, applied_to_payroll,
                          payroll_month, company_id, created_by, created_date, Iding, pc_nm)
-                        VALUES (N'{code}', '{empId.Replace("'", "''")}', N'{bonusType}', '{bonusDate}', {amount},
+                        VALUES (N'{code}', '{empId.Replace("'", "''")}', N'{bonusType}', '{bonusDate}', {amount.ToString(CultureInfo.InvariantCulture)},
                         N'{reason.Replace("'", "''")}', {(isTaxable ? 1 : 0)}, N'Pending', 0,
                         {payMSql}, {App.CompanyId}, {App.UserCode}, GETDATE(),
                         {App.UserCode}, N'{Environment.MachineName}')");
