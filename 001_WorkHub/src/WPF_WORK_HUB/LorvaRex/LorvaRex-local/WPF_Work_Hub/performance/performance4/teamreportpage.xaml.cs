@@ -134,7 +134,8 @@ namespace Work_Hub.Performance.Performance4
                         AND manager_id = N'{Safe(_selectedMgrCode)}'
                         AND emp_code != N'{Safe(_selectedMgrCode)}'");
                 }
-                catch
+                catch { dt = new DataTable(); }
+                if (dt.Rows.Count == 0)
                 {
                     // Fallback: via dept manager
                     dt = DatabaseHelper.ExecuteQuery($@"
