@@ -735,7 +735,7 @@ namespace Work_Hub.Windows
                 txtLoading.Text = "جاري الاتصال...";
                 itemQA.Content = "قطر"; itemAE.Content = "الإمارات"; itemSA.Content = "السعودية";
                 itemKW.Content = "الكويت"; itemBH.Content = "البحرين"; itemOM.Content = "عمان";
-                itemOM.Content = "مصر";
+                itemEG.Content = "مصر";
                 itemTech.Content = "تقنية"; itemTrade.Content = "تجارة"; itemService.Content = "خدمات";
                 itemConst.Content = "مقاولات"; itemHealth.Content = "صحة"; itemEdu.Content = "تعليم";
                 itemFood.Content = "أغذية"; itemOther.Content = "أخرى";
@@ -773,7 +773,7 @@ namespace Work_Hub.Windows
                 txtLoading.Text = "Connecting...";
                 itemQA.Content = "Qatar"; itemAE.Content = "UAE"; itemSA.Content = "Saudi Arabia";
                 itemKW.Content = "Kuwait"; itemBH.Content = "Bahrain"; itemOM.Content = "Oman";
-                itemOM.Content = "Egypt";
+                itemEG.Content = "Egypt";
                 itemTech.Content = "Technology"; itemTrade.Content = "Trading"; itemService.Content = "Services";
                 itemConst.Content = "Construction"; itemHealth.Content = "Healthcare"; itemEdu.Content = "Education";
                 itemFood.Content = "Food & Beverage"; itemOther.Content = "Other";
