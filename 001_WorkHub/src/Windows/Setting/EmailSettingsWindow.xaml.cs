@@ -278,13 +278,18 @@ namespace Work_Hub.Windows
             {
                 var pass = _showPassword ? txtPasswordVisible.Text : txtPassword.Password;
                 var port = short.TryParse(txtPort.Text, out var p) ? p : 587;
+                var host = txtHost.Text.Trim();
+                var user = txtUsername.Text.Trim();
+                var ssl = chkSSL.IsChecked ?? false;
+                var senderEmail = txtSenderEmail.Text.Trim();
+                var senderName = txtSenderName.Text.Trim();
 
                 await System.Threading.Tasks.Task.Run(() =>
                 {
-                    using var client = new SmtpClient(txtHost.Text.Trim(), port)
+                    using var client = new SmtpClient(host, port)
                     {
-                        Credentials = new NetworkCredential(txtUsername.Text.Trim(), pass),
-                        EnableSsl = chkSSL.IsChecked ?? false,
+                        Credentials = new NetworkCredential(user, pass),
+                        EnableSsl = ssl,
                         Timeout = 15000
                     };
 
@@ -294,8 +299,8 @@ namespace Work_Hub.Windows
                         : "هذه رسالة تجريبية من نظام Work_Hub HR. إعدادات البريد تعمل بشكل صحيح! ✅";
 
                     var mailMessage = new MailMessage(
-                        new MailAddress(txtSenderEmail.Text.Trim(), txtSenderName.Text.Trim()),
-                        new MailAddress(txtSenderEmail.Text.Trim()))
+                        new MailAddress(senderEmail, senderName),
+                        new MailAddress(senderEmail))
                     {
                         Subject = subject,
                         Body = body,
