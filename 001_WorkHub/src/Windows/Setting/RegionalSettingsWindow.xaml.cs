@@ -607,7 +607,7 @@ SELECT TOP 1 CASE WHEN ISNULL(LOWER(CONVERT(VARCHAR(10), bio_qr_override)), '0')
                 // OT settings
                 string otRateMethod = cmbOTRateMethod.SelectedIndex == 1 ? "fixed" : "calculated";
                 decimal otFixed = 0;
-                if (!decimal.TryParse(txtOTFixedRate.Text, System.Globalization.NumberStyles.Any,
+                if (!decimal.TryParse(txtOTFixedRate.Text, System.Globalization.NumberStyles.Float,
                         CultureInfo.InvariantCulture, out otFixed))
                     if (!decimal.TryParse(txtOTFixedRate.Text, System.Globalization.NumberStyles.Any,
                             CultureInfo.CurrentCulture, out otFixed)) otFixed = 0;
@@ -623,7 +623,7 @@ SELECT TOP 1 CASE WHEN ISNULL(LOWER(CONVERT(VARCHAR(10), bio_qr_override)), '0')
                 }
 
                 decimal stdHours = 0;
-                if (!decimal.TryParse(txtStdHours.Text, System.Globalization.NumberStyles.Any,
+                if (!decimal.TryParse(txtStdHours.Text, System.Globalization.NumberStyles.Float,
                         CultureInfo.InvariantCulture, out stdHours))
                     if (!decimal.TryParse(txtStdHours.Text, System.Globalization.NumberStyles.Any,
                             CultureInfo.CurrentCulture, out stdHours)) stdHours = 0;
@@ -673,6 +673,7 @@ SELECT TOP 1 CASE WHEN ISNULL(LOWER(CONVERT(VARCHAR(10), bio_qr_override)), '0')
                     return;
                 }
 
+                bool isNew = _recordId <= 0;
                 if (_recordId > 0)
                 {
                     using var cmd = new SqlCommand(
@@ -903,7 +904,7 @@ SELECT TOP 1 CASE WHEN ISNULL(LOWER(CONVERT(VARCHAR(10), bio_qr_override)), '0')
                         WfLeave = wfLeave0, WfOvertime = wfOt0, WfTransfer = wfTr0, WfResignation = wfRs0, WfRejoin = wfRj0, BioQrOverride = bioQr0,
                         ClaimDiscountMode = claimDisc0, ClaimApprovalStages = claimStages0
                     };
-                    if (_recordId > 0) _syncService.TrackUpdate("regional_settings", _recordId, snap, snap);
+                    if (!isNew) _syncService.TrackUpdate("regional_settings", _recordId, snap, snap);
                     else _syncService.TrackInsert("regional_settings", _recordId, snap);
                 }
                 ShowStatus(_language == 1 ? "✅ Settings saved! Restart for language changes."
