@@ -151,7 +151,7 @@ namespace Work_Hub.Windows
                     txtNotes.Text = row["notes"]?.ToString() ?? "";
                 }
             }
-            catch { }
+            catch (Exception ex) { msgs.Show(ex.Message); Loaded += (s, e) => Close(); }
         }
 
         private void SelectByTag(System.Windows.Controls.ComboBox cmb, string tag)
@@ -189,9 +189,9 @@ namespace Work_Hub.Windows
                 decimal.TryParse(txtPercentage.Text?.Replace(",", ""), out decimal percentage);
 
                 var effFrom = dpStartDate.SelectedDate.HasValue
-                    ? $"'{dpStartDate.SelectedDate.Value:yyyy-MM-dd}'" : "NULL";
+                    ? $"'{dpStartDate.SelectedDate.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture)}'" : "NULL";
                 var effTo = dpEndDate.SelectedDate.HasValue
-                    ? $"'{dpEndDate.SelectedDate.Value:yyyy-MM-dd}'" : "NULL";
+                    ? $"'{dpEndDate.SelectedDate.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture)}'" : "NULL";
                 var recurring = chkRecurring.IsChecked ?? false;
                 var active = chkActive.IsChecked ?? false;
                 var notes = txtNotes.Text?.Trim() ?? "";
