@@ -17,7 +17,7 @@ public partial class desktop
             new NavCategory { Code = 1, Icon = "👥", Image = "employees.png", NameEn = "Employees", NameAr = "الموظفين", Color = "#3B82F6", ModuleCode = "employees",
                 SubCategories =
                 [
-                    new NavSubCategory { Code = MAX_LIVE_FEED_ITEMS, Icon = "⚙️", Image = "settings.png", NameEn = "Settings", NameAr = "الإعدادات", Items =
+                    new NavSubCategory { Code = 10, Icon = "⚙️", Image = "settings.png", NameEn = "Settings", NameAr = "الإعدادات", Items =
                     [
                         new NavMenuItem { Code = 101, Icon = "🏢", NameEn = "Departments", NameAr = "الأقسام", Form = "DepartmentsForm" },
                         new NavMenuItem { Code = 101, Icon = "🏢", NameEn = "Subsidiaries", NameAr = "الشركات الفرعية", Form = "SubsidiariesForm" },
