@@ -18,7 +18,6 @@ namespace Work_Hub.Services.Devices
                 _zk.DisableDevice(_machineNumber, true);
                 bool clearGLogSuccess = _zk.ClearGLog(_machineNumber);
                 _zk.RefreshData(_machineNumber);
-                _zk.EnableDevice(_machineNumber, true);
 
                 return clearGLogSuccess;
             }
@@ -26,6 +25,10 @@ namespace Work_Hub.Services.Devices
             {
                 _lastError = ex.Message;
                 return false;
+            }
+            finally
+            {
+                try { _zk.EnableDevice(_machineNumber, true); } catch { }
             }
         }
 
