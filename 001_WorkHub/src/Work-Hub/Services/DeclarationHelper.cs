@@ -261,8 +261,7 @@ namespace Work_Hub.Services
                 rtf.Append("\\par");
             }
             rtf.Append('}');
-            return rtf.ToString()
-                .Replace("{", "__LP__").Replace("}", "__RP__");
+            return rtf.ToString();
         }
 
         /// <summary>يكتب نصاً في RTF مع escapes وترجمة علامات تنسيق المقطع إلى {\fsN\b ...}.</summary>
