@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Data;
+using System.Globalization;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -259,6 +260,7 @@ namespace Work_Hub.Performance.Performance2
                 var startDate = dpStartDate.SelectedDate.HasValue ? $"'{dpStartDate.SelectedDate:yyyy-MM-dd}'" : "NULL";
                 var targetDate = dpTargetDate.SelectedDate.HasValue ? $"'{dpTargetDate.SelectedDate:yyyy-MM-dd}'" : "NULL";
                 var completionDate = status == "Completed" ? $"'{DateTime.Now:yyyy-MM-dd}'" : "NULL";
+                var completionSql = status == "Completed" ? $"ISNULL(completion_date, {completionDate})" : "NULL";
                 var kpiSql = kpiId != "0" ? $"N'{Safe(kpiId)}'" : "NULL";
 
                 if (_isEditing)
@@ -267,16 +269,16 @@ namespace Work_Hub.Performance.Performance2
                         UPDATE employee_goals SET
                             employee_id = N'{Safe(empId)}', goal_title = N'{title}', description = N'{desc}',
                             category = N'{cat}', priority = N'{priority}', goal_status = N'{status}',
-                            start_date = {startDate}, target_date = {targetDate}, completion_date = {completionDate},
-                            progress_percent = {progress}, target_value = {targetValue}, kpi_id = {kpiSql}
+                            start_date = {startDate}, target_date = {targetDate}, completion_date = {completionSql},
+                            progress_percent = {progress.ToString(CultureInfo.InvariantCulture)}, target_value = {targetValue.ToString(CultureInfo.InvariantCulture)}, kpi_id = {kpiSql}
                         WHERE goal_code = '{Safe(_editingGoalCode)}'");
 
                     if (_syncService != null)
                     {
                         var goalId = DatabaseHelper.ExecuteScalar<int>($"SELECT Id FROM employee_goals WHERE goal_code = '{Safe(_editingGoalCode)}'");
-                        var upd = new { GoalCode = _editingGoalCode, EmpId = empId, GoalTitle = title, Description = desc, Category = cat, Priority = priority,
-                                       GoalStatus = status, StartDate = startDate, TargetDate = targetDate,
-                                       CompletionDate = completionDate, ProgressPercent = progress, TargetValue = targetValue,
+                        var upd = new { GoalCode = _editingGoalCode, EmpId = empId, GoalTitle = (txtGoalTitle.Text ?? "").Trim(), Description = (txtDescription.Text ?? "").Trim(), Category = cat, Priority = priority,
+                                       GoalStatus = status, StartDate = dpStartDate.SelectedDate, TargetDate = dpTargetDate.SelectedDate,
+                                       CompletionDate = status == "Completed" ? DateTime.Now.Date : (DateTime?)null, ProgressPercent = progress, TargetValue = targetValue,
                                        KpiId = kpiId, IsActive = true };
                         _syncService.TrackUpdate("employee_goals", goalId, upd, upd);
                     }
@@ -293,15 +295,15 @@ namespace Work_Hub.Performance.Performance2
                              company_id, created_by, Iding, pc_nm)
                         VALUES
                             (@code, N'{Safe(empId)}', N'{title}', N'{desc}', N'{cat}', N'{priority}',
-                             N'{status}', {startDate}, {targetDate}, {completionDate}, {progress}, {targetValue}, {kpiSql}, 1,
+                             N'{status}', {startDate}, {targetDate}, {completionDate}, {progress.ToString(CultureInfo.InvariantCulture)}, {targetValue.ToString(CultureInfo.InvariantCulture)}, {kpiSql}, 1,
                              {App.CompanyId}, {App.UserCode}, {App.UserCode}, N'{Safe(Environment.MachineName)}')");
 
                     if (_syncService != null)
                     {
                         var goalId = DatabaseHelper.ExecuteScalar<int>($"SELECT Id FROM employee_goals WHERE goal_code = '{Safe(goalCode)}'");
-                        var ins = new { GoalCode = goalCode, EmpId = empId, GoalTitle = title, Description = desc, Category = cat, Priority = priority,
-                                       GoalStatus = status, StartDate = startDate, TargetDate = targetDate,
-                                       CompletionDate = completionDate, ProgressPercent = progress, TargetValue = targetValue,
+                        var ins = new { GoalCode = goalCode, EmpId = empId, GoalTitle = (txtGoalTitle.Text ?? "").Trim(), Description = (txtDescription.Text ?? "").Trim(), Category = cat, Priority = priority,
+                                       GoalStatus = status, StartDate = dpStartDate.SelectedDate, TargetDate = dpTargetDate.SelectedDate,
+                                       CompletionDate = status == "Completed" ? DateTime.Now.Date : (DateTime?)null, ProgressPercent = progress, TargetValue = targetValue,
                                        KpiId = kpiId, IsActive = true };
                         _syncService.TrackInsert("employee_goals", goalId, ins);
                     }
