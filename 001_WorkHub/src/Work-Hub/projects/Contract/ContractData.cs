@@ -91,7 +91,7 @@ public static class ContractData
                 if (Work_Hub.Services.ContractSchema.T(r["claim_type"]) == "Final") a.HasFinal = true;
             }
         }
-        catch { }
+        catch { throw; }
         return a;
     }
 
@@ -192,7 +192,8 @@ public static class ContractData
             }
         }
         catch { }
-        decimal chg = c.RevisedGross - c.Gross;
+        decimal chg = c.RevisedGross != 0 ? c.RevisedGross - c.Gross : 0;
+        decimal baseGross = c.RevisedGross != 0 ? c.RevisedGross : c.Gross;
         decimal profit = a.CumGross - a.Disc;
         return new()
         {
@@ -203,7 +204,7 @@ public static class ContractData
             ("قيمة العقد المعدّلة (الصافي)", "Revised contract value (net)", c.RevisedValue, "#1D4ED8"),
             ("قيمة المنفّذ (تقدم الأعمال)", "Executed value (work progress)", exec, "#14B8A6"),
             ("المستخلص تراكمياً (معتمد)", "Certified to date (approved)", a.CumGross, "#16A34A"),
-            ("نسبة المستخلص من العقد %", "Certified % of contract", c.RevisedGross != 0 ? System.Math.Round(a.CumGross / c.RevisedGross * 100, 1) : 0, "#16A34A"),
+            ("نسبة المستخلص من العقد %", "Certified % of contract", baseGross != 0 ? System.Math.Round(a.CumGross / baseGross * 100, 1) : 0, "#16A34A"),
             ("الدفعة المقدمة", "Advance payment", c.Advance, "#6366F1"),
             ("المسترد من الدفعة المقدمة", "Advance recovered", a.Adv, "#6366F1"),
             ("المحتجز المحبوس", "Retention held", c.RetRcv.Length > 0 ? 0 : a.Ret, "#B45309"),
