@@ -347,9 +347,9 @@ LEFT JOIN measurement_units u ON LTRIM(RTRIM(l.unit_code)) = LTRIM(RTRIM(u.code)
                     DatabaseHelper.ExecuteNonQuery($@"UPDATE {TABLE_NAME} SET entry_date={datePart}, project_code=N'{DatabaseHelper.SafeString(prj)}',
                         emp_code=N'{DatabaseHelper.SafeString(empCode)}', labor_category=N'{category}', trade=N'{trade}',
                         supervisor=N'{DatabaseHelper.SafeString(sup)}', workers_count={workers},
-                        regular_hours={rh}, overtime_hours={ot}, hourly_rate={rate}, daily_cost={cost},
-                        activity_code=N'{activity}', qty_done={qty}, unit_code=N'{DatabaseHelper.SafeString(unit)}',
-                        productivity={prod}, notes=N'{notes}',
+                        regular_hours={rh.ToString(System.Globalization.CultureInfo.InvariantCulture)}, overtime_hours={ot.ToString(System.Globalization.CultureInfo.InvariantCulture)}, hourly_rate={rate.ToString(System.Globalization.CultureInfo.InvariantCulture)}, daily_cost={cost.ToString(System.Globalization.CultureInfo.InvariantCulture)},
+                        activity_code=N'{activity}', qty_done={qty.ToString(System.Globalization.CultureInfo.InvariantCulture)}, unit_code=N'{DatabaseHelper.SafeString(unit)}',
+                        productivity={prod.ToString(System.Globalization.CultureInfo.InvariantCulture)}, notes=N'{notes}',
                         modified_by={App.UserCode}, modified_date=GETDATE() WHERE code='{DatabaseHelper.SafeString(_editId)}'");
                     if (_syncService != null)
                     { var old = new { code = _editId, project_code = prj, emp_code = empCode, labor_category = category, trade = trade, supervisor = sup, workers_count = workers, regular_hours = rh, overtime_hours = ot, hourly_rate = rate, daily_cost = cost, activity_code = activity, qty_done = qty, unit_code = unit, productivity = prod, notes = notes };
@@ -364,8 +364,8 @@ LEFT JOIN measurement_units u ON LTRIM(RTRIM(l.unit_code)) = LTRIM(RTRIM(u.code)
                          workers_count, regular_hours, overtime_hours, hourly_rate, daily_cost, activity_code,
                          qty_done, unit_code, productivity, notes, is_deleted, company_id, created_by, created_date, Iding, pc_nm)
                         VALUES (@code, {datePart}, N'{DatabaseHelper.SafeString(prj)}', N'', N'{DatabaseHelper.SafeString(empCode)}', N'{category}', N'{trade}', N'{DatabaseHelper.SafeString(sup)}',
-                         {workers}, {rh}, {ot}, {rate}, {cost}, N'{activity}',
-                         {qty}, N'{DatabaseHelper.SafeString(unit)}', {prod}, N'{notes}', 0, {App.CompanyId}, {App.UserCode}, GETDATE(), {App.UserCode}, N'{Environment.MachineName}')");
+                         {workers}, {rh.ToString(System.Globalization.CultureInfo.InvariantCulture)}, {ot.ToString(System.Globalization.CultureInfo.InvariantCulture)}, {rate.ToString(System.Globalization.CultureInfo.InvariantCulture)}, {cost.ToString(System.Globalization.CultureInfo.InvariantCulture)}, N'{activity}',
+                         {qty.ToString(System.Globalization.CultureInfo.InvariantCulture)}, N'{DatabaseHelper.SafeString(unit)}', {prod.ToString(System.Globalization.CultureInfo.InvariantCulture)}, N'{notes}', 0, {App.CompanyId}, {App.UserCode}, GETDATE(), {App.UserCode}, N'{Environment.MachineName}')");
                     if (_syncService != null)
                     { var nw = new { code = cd, project_code = prj, emp_code = empCode, labor_category = category, trade = trade, supervisor = sup, workers_count = workers, regular_hours = rh, overtime_hours = ot, hourly_rate = rate, daily_cost = cost, activity_code = activity, qty_done = qty, unit_code = unit, productivity = prod, notes = notes, is_deleted = false };
                       _syncService.TrackInsert(TABLE_NAME, 0, nw); }
