@@ -30,8 +30,8 @@ namespace Work_Hub.Attendance.Attendance2
             res.DaysInMonth = dim;
             res.PeriodStart = new DateTime(o.Year, o.Month, 1);
             res.PeriodEnd = new DateTime(o.Year, o.Month, dim);
-            string ds = res.PeriodStart.ToString("yyyy-MM-dd");
-            string de = res.PeriodEnd.ToString("yyyy-MM-dd");
+            string ds = res.PeriodStart.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
+            string de = res.PeriodEnd.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
             bool ar = o.Language == 0;
 
             if (!o.SkipAutoOvertime)
