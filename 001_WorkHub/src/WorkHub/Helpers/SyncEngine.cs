@@ -364,7 +364,7 @@ namespace Work_Hub.Helpers
                 string wm = GetLastPullTimestamp("__sync_signal__");
                 string q = $"SELECT table_name, modified_at FROM sync_signal WHERE company_code = '{c}'";
                 if (!string.IsNullOrEmpty(wm) && DateTime.TryParse(wm, CultureInfo.InvariantCulture, DateTimeStyles.None, out var sinceParsed))
-                    q += $" AND modified_at > '{sinceParsed.AddMinutes(-2):yyyy-MM-dd HH:mm:ss}'";
+                    q += $" AND modified_at > '{sinceParsed.AddMinutes(-2).ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture)}'";
                 // The new high-water mark is computed on the CLIENT from the returned rows instead of MAX() on the server.
                 q += " ORDER BY modified_at ASC";
 
