@@ -224,7 +224,7 @@ LEFT JOIN employees e ON LTRIM(RTRIM(m.responsible)) = LTRIM(RTRIM(e.emp_code))
                         modified_by={App.UserCode}, modified_date=GETDATE() WHERE code='{DatabaseHelper.SafeString(_editId)}'");
                     if (_syncService != null)
                     {
-                        var v = new { code = _editId, handover_date = sDateI, due_date = dueI, close_date = closeI, warranty_start = wStartI, project_code = proj, handover_type = type, item_desc = desc, location = location, consultant_name = consultant, engineer_code = engineer, snag_note = snag, warranty_months = warMonths, responsible = resp, result = result, handover_status = status, delay_days = delay, handover_pct = pct, reference = reference, notes = notes };
+                        var v = new { code = _editId, handover_date = sDateI, due_date = dueI, close_date = closeI, warranty_start = wStartI, project_code = proj, handover_type = type, item_desc = txtItemDesc.Text?.Trim() ?? "", location = txtLocation.Text?.Trim() ?? "", consultant_name = txtConsultant.Text?.Trim() ?? "", engineer_code = engineer, snag_note = txtSnag.Text?.Trim() ?? "", warranty_months = warMonths, responsible = resp, result = result, handover_status = status, delay_days = delay, handover_pct = pct, reference = txtReference.Text?.Trim() ?? "", notes = txtNotes.Text?.Trim() ?? "" };
                         _syncService.TrackUpdate(TABLE_NAME, 0, v, v);
                     }
                     UpdateStatus(_language == 0 ? "✅ تم التحديث" : "✅ Updated", true);
@@ -241,7 +241,7 @@ LEFT JOIN employees e ON LTRIM(RTRIM(m.responsible)) = LTRIM(RTRIM(e.emp_code))
                          0, {App.CompanyId}, {App.UserCode}, GETDATE(), {App.UserCode}, N'{Environment.MachineName}')");
                     if (_syncService != null)
                     {
-                        var v = new { code = code, handover_date = sDateI, due_date = dueI, close_date = closeI, warranty_start = wStartI, project_code = proj, handover_type = type, item_desc = desc, location = location, consultant_name = consultant, engineer_code = engineer, snag_note = snag, warranty_months = warMonths, responsible = resp, result = result, handover_status = status, delay_days = delay, handover_pct = pct, reference = reference, notes = notes, is_deleted = false };
+                        var v = new { code = code, handover_date = sDateI, due_date = dueI, close_date = closeI, warranty_start = wStartI, project_code = proj, handover_type = type, item_desc = txtItemDesc.Text?.Trim() ?? "", location = txtLocation.Text?.Trim() ?? "", consultant_name = txtConsultant.Text?.Trim() ?? "", engineer_code = engineer, snag_note = txtSnag.Text?.Trim() ?? "", warranty_months = warMonths, responsible = resp, result = result, handover_status = status, delay_days = delay, handover_pct = pct, reference = txtReference.Text?.Trim() ?? "", notes = txtNotes.Text?.Trim() ?? "", is_deleted = false };
                         _syncService.TrackInsert(TABLE_NAME, 0, v);
                     }
                     UpdateStatus(_language == 0 ? "✅ تم الحفظ: " + code : "✅ Saved: " + code, true);
