@@ -165,8 +165,8 @@ LEFT JOIN employees e ON LTRIM(RTRIM(h.engineer_code)) = LTRIM(RTRIM(e.emp_code)
                         engineer_code=N'{DatabaseHelper.SafeString(eng)}', latitude={Inv(lat)}, longitude={Inv(lng)}, notes=N'{notes}',
                         modified_by={App.UserCode}, modified_date=GETDATE() WHERE code='{DatabaseHelper.SafeString(_editId)}'");
                     if(_syncService!=null) _syncService.TrackUpdate(TABLE_NAME, 0,
-                        new { code=_editId, project_code=proj, activity_code=ac, item_desc=it, location=lo, description=dsc, file_name=fn, file_path=fp, engineer_code=eng, latitude=lat, longitude=lng, notes=notes },
-                        new { code=_editId, project_code=proj, activity_code=ac, item_desc=it, location=lo, description=dsc, file_name=fn, file_path=fp, engineer_code=eng, latitude=lat, longitude=lng, notes=notes });
+                        new { code=_editId, project_code=proj, activity_code=txtActivity.Text?.Trim() ?? "", item_desc=txtItem.Text?.Trim() ?? "", location=txtLocation.Text?.Trim() ?? "", description=txtDescription.Text?.Trim() ?? "", file_name=txtFileName.Text?.Trim() ?? "", file_path=txtFilePath.Text?.Trim() ?? "", engineer_code=eng, latitude=lat, longitude=lng, notes=txtNotes.Text?.Trim() ?? "" },
+                        new { code=_editId, project_code=proj, activity_code=txtActivity.Text?.Trim() ?? "", item_desc=txtItem.Text?.Trim() ?? "", location=txtLocation.Text?.Trim() ?? "", description=txtDescription.Text?.Trim() ?? "", file_name=txtFileName.Text?.Trim() ?? "", file_path=txtFilePath.Text?.Trim() ?? "", engineer_code=eng, latitude=lat, longitude=lng, notes=txtNotes.Text?.Trim() ?? "" });
                     UpdateStatus(_language==0?"✅ تم التحديث":"✅ Updated", true);
                 }
                 else
@@ -177,7 +177,7 @@ LEFT JOIN employees e ON LTRIM(RTRIM(h.engineer_code)) = LTRIM(RTRIM(e.emp_code)
                         VALUES (@code, {sqlDate}, N'{DatabaseHelper.SafeString(proj)}', N'{ac}', N'{it}', N'{lo}', N'{dsc}', N'{fn}', N'{fp}',
                          N'', N'{DatabaseHelper.SafeString(eng)}', {Inv(lat)}, {Inv(lng)}, N'{notes}', 0, {App.CompanyId}, {App.UserCode}, GETDATE(), {App.UserCode}, N'{Environment.MachineName}')");
                     if(_syncService!=null) _syncService.TrackInsert(TABLE_NAME, 0,
-                        new { code=newCode, project_code=proj, activity_code=ac, item_desc=it, location=lo, description=dsc, file_name=fn, file_path=fp, engineer_code=eng, latitude=lat, longitude=lng, notes=notes, is_deleted=false });
+                        new { code=newCode, project_code=proj, activity_code=txtActivity.Text?.Trim() ?? "", item_desc=txtItem.Text?.Trim() ?? "", location=txtLocation.Text?.Trim() ?? "", description=txtDescription.Text?.Trim() ?? "", file_name=txtFileName.Text?.Trim() ?? "", file_path=txtFilePath.Text?.Trim() ?? "", engineer_code=eng, latitude=lat, longitude=lng, notes=txtNotes.Text?.Trim() ?? "", is_deleted=false });
                     UpdateStatus(_language==0?"✅ تم الحفظ: "+newCode:"✅ Saved: "+newCode, true);
                 }
                 LoadData(); BtnNew_Click(null, null);
