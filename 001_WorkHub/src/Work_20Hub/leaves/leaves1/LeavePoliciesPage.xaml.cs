@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -266,9 +267,9 @@ namespace Work_Hub.Leaves.Leaves1
                     DatabaseHelper.ExecuteNonQuery($@"
                         UPDATE leave_policies SET
                             aname=N'{anSaf}', ename=N'{enSaf}', leave_type_id={ltId},
-                            annual_entitlement={ent}, accrual_method=N'{method}', accrual_frequency=N'{freq}',
-                            probation_allowed={(probation ? 1 : 0)}, carry_forward_max={cfMax},
-                            encashment_allowed={(encash ? 1 : 0)}, encashment_max_days={enMax},
+                            annual_entitlement={ent.ToString(CultureInfo.InvariantCulture)}, accrual_method=N'{method}', accrual_frequency=N'{freq}',
+                            probation_allowed={(probation ? 1 : 0)}, carry_forward_max={cfMax.ToString(CultureInfo.InvariantCulture)},
+                            encashment_allowed={(encash ? 1 : 0)}, encashment_max_days={enMax.ToString(CultureInfo.InvariantCulture)},
                             min_service_months={minS}, is_active={(isActive ? 1 : 0)}, notes=N'{notesSaf}',
                             Iding={App.UserCode}, pc_nm=N'{Environment.MachineName}'
                         WHERE code={_editId}");
@@ -277,7 +278,8 @@ namespace Work_Hub.Leaves.Leaves1
                     if (_syncService != null)
                     {
                         var syncData = BuildSyncData(code, an, en, ltId, ent, method, freq, probation, cfMax, encash, enMax, minS, isActive, notes);
-                        _syncService.TrackUpdate("leave_policies", _editId, syncData, syncData);
+                        int rowId = DatabaseHelper.ExecuteScalar<int>($"SELECT Id FROM leave_policies WHERE code={_editId}");
+                        _syncService.TrackUpdate("leave_policies", rowId, syncData, syncData);
                     }
                 }
                 else
@@ -289,9 +291,9 @@ namespace Work_Hub.Leaves.Leaves1
                             encashment_allowed, encashment_max_days, min_service_months,
                             is_active, notes, company_id, Iding, pc_nm)
                         VALUES(
-                            N'{code}', N'{anSaf}', N'{enSaf}', {ltId}, {ent},
-                            N'{method}', N'{freq}', {(probation ? 1 : 0)}, {cfMax},
-                            {(encash ? 1 : 0)}, {enMax}, {minS},
+                            N'{code}', N'{anSaf}', N'{enSaf}', {ltId}, {ent.ToString(CultureInfo.InvariantCulture)},
+                            N'{method}', N'{freq}', {(probation ? 1 : 0)}, {cfMax.ToString(CultureInfo.InvariantCulture)},
+                            {(encash ? 1 : 0)}, {enMax.ToString(CultureInfo.InvariantCulture)}, {minS},
                             {(isActive ? 1 : 0)}, N'{notesSaf}', {App.CompanyId}, {App.UserCode}, N'{Environment.MachineName}')");
 
                     // Cloud sync — INSERT
