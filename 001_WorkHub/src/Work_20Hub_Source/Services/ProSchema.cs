@@ -566,7 +566,8 @@ IF OBJECT_ID(N'pro_transaction_costs') IS NOT NULL AND COL_LENGTH(N'pro_transact
         if (!skip)
         {
             var c = DatabaseHelper.ExecuteQuery($"SELECT TOP 1 default_cost, aname, ename FROM pro_type_stages WHERE type_code = N'{S(T(t["type_code"]))}' AND stage_no = {stageNo} AND {NotDel()}");
-            if (c.Rows.Count > 0 && D(c.Rows[0]["default_cost"]) > 0)
+            if (c.Rows.Count > 0 && D(c.Rows[0]["default_cost"]) > 0
+                && DatabaseHelper.ExecuteScalar<int>($"SELECT COUNT(*) FROM pro_transaction_costs WHERE txn_code = N'{S(txn)}' AND stage_no = {stageNo} AND cost_type = 'GovFee' AND {NotDel()}") == 0)
             {
                 var tr = TypeRow(T(t["type_code"]));
                 AddCost(sync, txn, "GovFee", T(c.Rows[0][App.Language == 0 ? "aname" : "ename"]), D(c.Rows[0]["default_cost"]),
