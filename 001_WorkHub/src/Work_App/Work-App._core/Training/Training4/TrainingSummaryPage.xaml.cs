@@ -192,7 +192,7 @@ public partial class TrainingSummaryPage : UserControl, IThemeable
     private void LoadTopCourses(int cid, int yr, string jn)
     {
         var dt = DatabaseHelper.ExecuteQuery($@"
-                SELECT TOP 5 {jn} as cname, enrolled_count
+                SELECT TOP 5 {jn} as cname, ISNULL(enrolled_count,0) as enrolled_count
                 FROM training_courses
                 WHERE     YEAR(start_date)={yr}
                 ORDER BY enrolled_count DESC");
