@@ -626,9 +626,12 @@ namespace Work_Hub.Controls
 
                 if (input.Length == 8) // 8 digits
                 {
-                    int day = Convert.ToDateTime(txtDate.Text).Day;
-                    int month = Convert.ToDateTime(txtDate.Text).Month;
-                    int year = Convert.ToDateTime(txtDate.Text).Year;
+                    DateTime parsed = input == txtDate.Text
+                        ? new DateTime(int.Parse(input.Substring(4, 4)), int.Parse(input.Substring(2, 2)), int.Parse(input.Substring(0, 2)))
+                        : Convert.ToDateTime(txtDate.Text);
+                    int day = parsed.Day;
+                    int month = parsed.Month;
+                    int year = parsed.Year;
                     if (year > 2074) year = 2074;
                     if (_defaultYear > 1980) year = _defaultYear;
                     date = new DateTime(year, month, day);
