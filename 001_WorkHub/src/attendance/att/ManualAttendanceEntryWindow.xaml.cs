@@ -403,7 +403,7 @@ namespace Work_Hub.Windows
                 string bOutS = "NULL", bInS = "NULL";
                 if (TryParseTime(txtBreakOut.Text, out TimeSpan bo)) { bOut = bo; bOutS = "'" + AttStamp(attDate, tin, bo) + "'"; }
                 if (TryParseTime(txtBreakIn.Text, out TimeSpan bi)) { bIn = bi; bInS = "'" + AttStamp(attDate, tin, bi) + "'"; }
-                if (bOut == TimeSpan.Zero && bIn == TimeSpan.Zero) { bOut = null; bIn = null; bOutS = "NULL"; bInS = "NULL"; }
+                if (bOut == bIn) { bOut = null; bIn = null; bOutS = "NULL"; bInS = "NULL"; }
 
                 string punchIn = ci;
                 string punchOut = co;
