@@ -319,7 +319,7 @@ namespace Work_Hub.Employee.Employee2
                             page_margin_cm = {MarginSql()},
                             is_active = {active},
                             modified_by = {App.UserCode}, modified_date = GETDATE()
-                        WHERE code = N'{DatabaseHelper.SafeString(_editCode)}'");
+                        WHERE code = N'{DatabaseHelper.SafeString(_editCode)}' AND company_id={App.CompanyId}");
                     if (_syncService != null)
                     {
                         var data = new { code = _editCode, name_ar = ar, name_en = en, body_ar = bodyAr, body_en = bodyEn, body_font_size = fSize, body_color = fColor, page_margin_cm = GetMargin(), is_active = active == 1 };
@@ -331,7 +331,7 @@ namespace Work_Hub.Employee.Employee2
                 {
                     // نولّد الكود ونُدخل السجل في دفعة واحدة — لتفادي سباق التوليد بين مستخدمين متزامنين
                     string code = DatabaseHelper.GenerateSequentialCode(TABLE_NAME, "code", "TPL-", 3, $@"
-                        DELETE FROM {TABLE_NAME} WHERE code = @code ;
+                        DELETE FROM {TABLE_NAME} WHERE code = @code AND company_id={App.CompanyId} ;
                         INSERT INTO {TABLE_NAME}
                             (code, name_ar, name_en, body_ar, body_en, body_font_size, body_color, page_margin_cm, is_active, is_deleted, company_id, created_by, created_date, Iding, pc_nm)
                         VALUES
@@ -392,7 +392,7 @@ namespace Work_Hub.Employee.Employee2
                 {
                     if (DatabaseHelper.ExecuteScalar<int>($"SELECT COUNT(*) FROM {TABLE_NAME} WHERE ISNULL(LOWER(CONVERT(VARCHAR(10), is_deleted)), '0') NOT IN ('1','true') AND company_id={App.CompanyId} AND name_ar=N'{DatabaseHelper.SafeString(t.Ar)}'") > 0) continue;
                     string code = DatabaseHelper.GenerateSequentialCode(TABLE_NAME, "code", "TPL-", 3, $@"
-                        DELETE FROM {TABLE_NAME} WHERE code = @code ;
+                        DELETE FROM {TABLE_NAME} WHERE code = @code AND company_id={App.CompanyId} ;
                         INSERT INTO {TABLE_NAME}
                             (code, name_ar, name_en, body_ar, body_en, body_font_size, body_color, is_active, is_deleted, company_id, created_by, created_date, Iding, pc_nm)
                         VALUES
@@ -419,7 +419,7 @@ namespace Work_Hub.Employee.Employee2
             if (!msk_ask.Show(_language == 0 ? "هل تريد حذف هذا القالب؟" : "Delete this template?")) return;
             try
             {
-                DatabaseHelper.ExecuteNonQuery($"UPDATE {TABLE_NAME} SET is_deleted=1, modified_by={App.UserCode}, modified_date=GETDATE() WHERE code=N'{DatabaseHelper.SafeString(_editCode)}'");
+                DatabaseHelper.ExecuteNonQuery($"UPDATE {TABLE_NAME} SET is_deleted=1, modified_by={App.UserCode}, modified_date=GETDATE() WHERE code=N'{DatabaseHelper.SafeString(_editCode)}' AND company_id={App.CompanyId}");
                 _syncService?.TrackUpdate(TABLE_NAME, 0, new { code = _editCode }, new { code = _editCode, is_deleted = true });
                 UpdateStatus(_language == 0 ? "✅ تم الحذف" : "✅ Deleted", true);
                 LoadData();
