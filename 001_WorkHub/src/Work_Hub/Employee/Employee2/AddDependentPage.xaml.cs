@@ -167,7 +167,7 @@ namespace Work_Hub.Employee.Employee2
                 // [SYNC] قيد الطابور فقط
                 if (_syncService != null)
                 {
-                    var newId = _isEditMode ? (int)_editId! : Data.DatabaseHelper.ExecuteScalar<int>("SELECT MAX(Id) FROM dependents");
+                    var newId = _isEditMode ? Data.DatabaseHelper.ExecuteScalar<int>($"SELECT Id FROM dependents WHERE dep_code = {_editId}") : Data.DatabaseHelper.ExecuteScalar<int>("SELECT MAX(Id) FROM dependents");
                     var pk = _isEditMode ? (int)_editId! : Data.DatabaseHelper.ExecuteScalar<int>($"SELECT dep_code FROM dependents WHERE Id = {newId}");
                     var snap = new
                     {
