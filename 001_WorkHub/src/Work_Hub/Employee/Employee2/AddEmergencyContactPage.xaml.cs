@@ -136,7 +136,7 @@ namespace Work_Hub.Employee.Employee2
 
                 if (this._syncService != null)
                 {
-                    int recId = _isEditMode ? _editId.Value : DatabaseHelper.ExecuteScalar<int>("SELECT MAX(Id) FROM emergency_contacts");
+                    int recId = _isEditMode ? DatabaseHelper.ExecuteScalar<int>($"SELECT Id FROM emergency_contacts WHERE contact_code = {_editId}") : DatabaseHelper.ExecuteScalar<int>("SELECT MAX(Id) FROM emergency_contacts");
                     var syncData = new { ContactName = txtContactName.Text };
                     if (_isEditMode) _syncService.TrackUpdate("emergency_contacts", recId, syncData, syncData);
                     else _syncService.TrackInsert("emergency_contacts", recId, syncData);
