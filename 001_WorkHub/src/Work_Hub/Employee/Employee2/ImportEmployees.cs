@@ -5,6 +5,7 @@ using System.Data.SqlClient;
 using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
+using System.Transactions;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
@@ -36,6 +37,8 @@ namespace Work_Hub.Employee.Employee2
 
             try
             {
+                using (var scope = new TransactionScope())
+                {
                 foreach (var (typeId, amount) in allowances)
                 {
                     if (amount <= 0) continue;
@@ -83,6 +86,8 @@ namespace Work_Hub.Employee.Employee2
                             company_id = App.CompanyId
                         });
                     }
+                }
+                scope.Complete();
                 }
             }
             catch (Exception) { }
