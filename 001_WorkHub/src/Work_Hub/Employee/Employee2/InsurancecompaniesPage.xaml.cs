@@ -130,7 +130,7 @@ namespace Work_Hub.Employee.Employee2
                               ISNULL(contact_person,'') AS contact_person, ISNULL(notes,'') AS notes,
                               ISNULL(is_active, 1) AS is_active
                        FROM {_tableName}
-                       WHERE   ISNULL(LOWER(CONVERT(VARCHAR(10), is_deleted)), '0') NOT IN ('1','true')
+                       WHERE   company_id={App.CompanyId} AND ISNULL(LOWER(CONVERT(VARCHAR(10), is_deleted)), '0') NOT IN ('1','true')
                        ORDER BY code");
 
                 _all.Clear();
@@ -324,7 +324,7 @@ namespace Work_Hub.Employee.Employee2
             {
                 var code = _editingCode.Value;
                 DatabaseHelper.ExecuteNonQuery(
-                    $@"UPDATE {_tableName} SET is_deleted = 1 WHERE code = {code}  ");
+                    $@"UPDATE {_tableName} SET is_deleted = 1 WHERE code = {code} AND company_id={App.CompanyId}");
 
                 if (_syncService != null)
                 {
