@@ -219,7 +219,7 @@ namespace Work_Hub.Employee.Employee3
 
                     if (_isEditMode)
                     {
-                        _syncService.TrackUpdate("penalties", 0, syncData, syncData);
+                        _syncService.TrackUpdate("penalties", DatabaseHelper.ExecuteScalar<int>("SELECT Id FROM penalties WHERE penalty_code=N'" + Safe(code) + "'"), syncData, syncData);
                     }
                     else
                     {
