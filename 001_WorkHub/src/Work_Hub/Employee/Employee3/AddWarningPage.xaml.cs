@@ -387,6 +387,8 @@ namespace Work_Hub.Employee.Employee3
 
             try
             {
+                var prevData = _isEditMode ? DatabaseHelper.ExecuteQuery(
+                    "SELECT emp_id, warning_type FROM warnings WHERE warning_code=N'" + Safe(_editId ?? "") + "'") : null;
                 if (_isEditMode)
                 {
                     DatabaseHelper.ExecuteNonQuery(BuildUpdateSql());
@@ -424,11 +426,16 @@ namespace Work_Hub.Employee.Employee3
                 // Update employee status if suspended
                 var warningData = DatabaseHelper.ExecuteQuery(
                     "SELECT emp_id, warning_type FROM warnings WHERE warning_code='" + Safe(txtWarningCode.Text) + "'");
-                string empIdToUpdate = warningData.Rows.Count > 0 ? (warningData.Rows[0]["emp_id"]?.ToString() ?? "") : "";
+                string savedEmpId = warningData.Rows.Count > 0 ? (warningData.Rows[0]["emp_id"]?.ToString() ?? "") : "";
                 string warningTypeToUpdate = warningData.Rows.Count > 0 ? (warningData.Rows[0]["warning_type"]?.ToString() ?? "") : "";
+                var empsToRecompute = new List<string>();
+                if (warningTypeToUpdate == "Suspended" && !string.IsNullOrEmpty(savedEmpId)) empsToRecompute.Add(savedEmpId);
+                string prevEmpId = prevData != null && prevData.Rows.Count > 0 && prevData.Rows[0]["warning_type"]?.ToString() == "Suspended"
+                    ? (prevData.Rows[0]["emp_id"]?.ToString() ?? "") : "";
+                if (!string.IsNullOrEmpty(prevEmpId) && !empsToRecompute.Contains(prevEmpId)) empsToRecompute.Add(prevEmpId);
 
                 // حالة الموظف: نشط، أو موقوف إن وُجد له إنذار إيقاف، أو مُنهى الخدمة إن وُجد له إنهاء خدمة
-                if (warningTypeToUpdate == "Suspended" && !string.IsNullOrEmpty(empIdToUpdate))
+                foreach (string empIdToUpdate in empsToRecompute)
                 {
                     DatabaseHelper.ExecuteNonQuery(
                         "UPDATE employees SET emp_status='Active' WHERE emp_code='" + Safe(empIdToUpdate) + "'");
