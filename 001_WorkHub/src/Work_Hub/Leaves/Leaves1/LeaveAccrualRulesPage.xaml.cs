@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -228,9 +229,9 @@ namespace Work_Hub.Leaves.Leaves1
                     DatabaseHelper.ExecuteNonQuery($@"
                         UPDATE leave_accrual_rules SET
                             aname=N'{Sql(aN)}', ename=N'{Sql(eN)}', leave_type_id={ltId}, policy_id={polId}, job_grade_id={gradeSql},
-                            from_service_years={fromY}, to_service_years={toY}, days_per_period={days},
+                            from_service_years={fromY}, to_service_years={toY}, days_per_period={days.ToString(CultureInfo.InvariantCulture)},
                             calc_method=N'{Sql(calcM)}', frequency=N'{Sql(freq)}', accrual_start=N'{Sql(aStart)}',
-                            max_accumulation={maxA}, is_prorated={(pro ? 1 : 0)}, round_up={(ru ? 1 : 0)},
+                            max_accumulation={maxA.ToString(CultureInfo.InvariantCulture)}, is_prorated={(pro ? 1 : 0)}, round_up={(ru ? 1 : 0)},
                             is_active={(act ? 1 : 0)}, Iding={App.UserCode}, pc_nm=N'{Sql(Environment.MachineName)}'
                         WHERE code='{_editId}'");
 
@@ -250,8 +251,8 @@ namespace Work_Hub.Leaves.Leaves1
                             is_prorated, round_up, is_active, company_id, Iding, pc_nm)
                         VALUES('{code}',
                             N'{Sql(aN)}', N'{Sql(eN)}', {ltId}, {polId}, {gradeSql},
-                            {fromY}, {toY}, {days},
-                            N'{Sql(calcM)}', N'{Sql(freq)}', N'{Sql(aStart)}', {maxA},
+                            {fromY}, {toY}, {days.ToString(CultureInfo.InvariantCulture)},
+                            N'{Sql(calcM)}', N'{Sql(freq)}', N'{Sql(aStart)}', {maxA.ToString(CultureInfo.InvariantCulture)},
                             {(pro ? 1 : 0)}, {(ru ? 1 : 0)}, {(act ? 1 : 0)},
                             {App.CompanyId}, {App.UserCode}, N'{Sql(Environment.MachineName)}')");
 
