@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
+using System.Globalization;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
@@ -20,6 +21,7 @@ namespace Work_Hub.Leaves.Leaves1
         private bool _isDarkMode;
         private int _origLeaveTypeId;
         private int _origYear;
+        private int _origId;
         private bool _isEditing;
         private Services.SyncService _syncService;
         private List<CarryRow> _allRows = new();
@@ -159,6 +161,7 @@ namespace Work_Hub.Leaves.Leaves1
             _isEditing = true;
             _origLeaveTypeId = r.leave_type_id;
             _origYear = r.year;
+            _origId = r.Id;
 
             cmbLeaveType.SelectedValue = r.leave_type_id;
             foreach (ComboBoxItem item in cmbYear.Items)
@@ -188,7 +191,7 @@ namespace Work_Hub.Leaves.Leaves1
         private void ClearForm()
         {
             _isEditing = false;
-            _origLeaveTypeId = 0; _origYear = 0;
+            _origLeaveTypeId = 0; _origYear = 0; _origId = 0;
             cmbLeaveType.SelectedIndex = 0;
             cmbYear.SelectedIndex = 1;
             chkAllowed.IsChecked = true;
@@ -228,10 +231,10 @@ namespace Work_Hub.Leaves.Leaves1
 
                 int yr = (cmbYear.SelectedItem as ComboBoxItem)?.Tag is int y ? y : DateTime.Today.Year;
                 bool allowed = chkAllowed.IsChecked == true;
-                decimal maxDays = decimal.TryParse(txtMaxDays.Text, out var md) ? md : 0;
+                decimal maxDays = decimal.TryParse(txtMaxDays.Text.Replace("٫", CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator), out var md) ? md : 0;
                 int expMonths = int.TryParse(txtExpiryMonths.Text, out var em) ? em : 0;
                 string method = cmbCarryMethod.SelectedValue?.ToString() ?? "";
-                decimal capPct = decimal.TryParse(txtCapPct.Text, out var cp) ? cp : 100;
+                decimal capPct = decimal.TryParse(txtCapPct.Text.Replace("٫", CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator), out var cp) ? cp : 100;
                 bool autoProc = chkAutoProcess.IsChecked == true;
                 bool nEmp = chkNotifyEmp.IsChecked == true;
                 bool nHR = chkNotifyHR.IsChecked == true;
@@ -243,17 +246,16 @@ namespace Work_Hub.Leaves.Leaves1
                     DatabaseHelper.ExecuteNonQuery($@"
                         UPDATE leave_carryover_rules SET
                             leave_type_id={ltId}, apply_year={yr}, is_allowed={(allowed ? 1 : 0)},
-                            max_carry_days={maxDays}, expiry_months={expMonths}, carry_method=N'{method}',
-                            cap_percentage={capPct}, auto_process={(autoProc ? 1 : 0)},
+                            max_carry_days={maxDays.ToString(CultureInfo.InvariantCulture)}, expiry_months={expMonths}, carry_method=N'{method}',
+                            cap_percentage={capPct.ToString(CultureInfo.InvariantCulture)}, auto_process={(autoProc ? 1 : 0)},
                             notify_employee={(nEmp ? 1 : 0)}, notify_hr={(nHR ? 1 : 0)},
                             notes=N'{notes}', is_active={(active ? 1 : 0)},
                             Iding={App.UserCode}, pc_nm=N'{System.Environment.MachineName}'
-                        WHERE leave_type_id={_origLeaveTypeId}
-                          AND apply_year={_origYear}");
+                        WHERE Id={_origId}");
                     if (_syncService != null)
                     {
                         var syncData = BuildSyncData(ltId, yr, allowed, maxDays, expMonths, method, capPct, autoProc, nEmp, nHR, notes, active);
-                        _syncService?.TrackUpdate("leave_carryover_rules", _origLeaveTypeId, syncData, syncData);
+                        _syncService?.TrackUpdate("leave_carryover_rules", _origId, syncData, syncData);
                     }
                 }
                 else
@@ -264,8 +266,8 @@ namespace Work_Hub.Leaves.Leaves1
                             carry_method, cap_percentage, auto_process, notify_employee, notify_hr,
                             notes, is_active, company_id, Iding, pc_nm)
                         VALUES(
-                            {ltId}, {yr}, {(allowed ? 1 : 0)}, {maxDays}, {expMonths},
-                            N'{method}', {capPct}, {(autoProc ? 1 : 0)}, {(nEmp ? 1 : 0)}, {(nHR ? 1 : 0)},
+                            {ltId}, {yr}, {(allowed ? 1 : 0)}, {maxDays.ToString(CultureInfo.InvariantCulture)}, {expMonths},
+                            N'{method}', {capPct.ToString(CultureInfo.InvariantCulture)}, {(autoProc ? 1 : 0)}, {(nEmp ? 1 : 0)}, {(nHR ? 1 : 0)},
                             N'{notes}', {(active ? 1 : 0)}, {App.CompanyId}, {App.UserCode}, N'{System.Environment.MachineName}')");
                     if (_syncService != null)
                         _syncService?.TrackInsert("leave_carryover_rules", DatabaseHelper.ExecuteScalar<int>("SELECT MAX(Id) FROM leave_carryover_rules"),
@@ -292,9 +294,8 @@ namespace Work_Hub.Leaves.Leaves1
                 {
                     DatabaseHelper.ExecuteNonQuery($@"
                         DELETE FROM leave_carryover_rules
-                        WHERE leave_type_id={r.leave_type_id}
-                          AND apply_year={r.year}");
-                    _syncService?.TrackDelete("leave_carryover_rules", r.leave_type_id, new { leave_type_id = r.leave_type_id, apply_year = r.year });
+                        WHERE Id={r.Id}");
+                    _syncService?.TrackDelete("leave_carryover_rules", r.Id, new { leave_type_id = r.leave_type_id, apply_year = r.year });
                     ClearForm(); LoadData();
                     UpdateStatus(_language == 0 ? "تم الحذف" : "Deleted", true);
                 }
