@@ -78,9 +78,10 @@ namespace Work_Hub.Organization.Organization2
                 // 🔹 1) Org Chart positions
                 var orgDt = DatabaseHelper.ExecuteQuery(@"
                     SELECT o.Id, o.node_code, o.parent_code, o.position_title, o.node_level, o.parent_id, o.emp_id,
-                        e." + empNameField + @" as emp_name
+                        e." + empNameField + @" as emp_name, d." + nameField + @" as dept_name
                     FROM org_chart o
                     LEFT JOIN employees e ON o.emp_id = e.emp_code AND e.is_active = 1
+                    LEFT JOIN departments d ON e.dept_id = d.code
                     
                     ORDER BY o.node_level, o.sort_order");
 
@@ -89,6 +90,22 @@ namespace Work_Hub.Organization.Organization2
                 foreach (DataRow r in orgDt.Rows) posNameById[Convert.ToInt32(r["Id"])] = r["position_title"]?.ToString() ?? "";
                 var posNameByCode = new Dictionary<int, string>();
                 foreach (DataRow r in orgDt.Rows) if (r["node_code"] != DBNull.Value) posNameByCode[Convert.ToInt32(r["node_code"])] = r["position_title"]?.ToString() ?? "";
+                // Department of a position: its occupant's department, else the nearest parent position's
+                var rowById = orgDt.Rows.Cast<DataRow>().ToDictionary(r => Convert.ToInt32(r["Id"]));
+                var rowByCode = new Dictionary<int, DataRow>();
+                foreach (DataRow r in orgDt.Rows) if (r["node_code"] != DBNull.Value) rowByCode[Convert.ToInt32(r["node_code"])] = r;
+                string DeptOf(DataRow n)
+                {
+                    for (int hop = 0; n != null && hop < 50; hop++)
+                    {
+                        string d = n["dept_name"]?.ToString() ?? "";
+                        if (d.Length > 0) return d;
+                        int pc = n["parent_code"] != DBNull.Value ? Convert.ToInt32(n["parent_code"]) : 0;
+                        int pid = n["parent_id"] != DBNull.Value ? Convert.ToInt32(n["parent_id"]) : 0;
+                        n = pc > 0 ? rowByCode.GetValueOrDefault(pc) : pid > 0 ? rowById.GetValueOrDefault(pid) : null;
+                    }
+                    return "—";
+                }
 
                 foreach (DataRow r in orgDt.Rows)
                 {
@@ -103,7 +120,7 @@ namespace Work_Hub.Organization.Organization2
                         PositionTitle = r["position_title"]?.ToString() ?? "",
                         Level = lvl,
                         LevelName = GetLevelName(lvl),
-                        DeptName = "—",
+                        DeptName = DeptOf(r),
                         ParentTitle = (r["parent_code"] != DBNull.Value && Convert.ToInt32(r["parent_code"]) > 0)
                             ? (posNameByCode.TryGetValue(Convert.ToInt32(r["parent_code"]), out var _pn) ? _pn : "—")
                             : (parentId > 0 && posNameById.ContainsKey(parentId) ? posNameById[parentId] : "—"),
@@ -163,7 +180,7 @@ namespace Work_Hub.Organization.Organization2
             if (cmbDepartment.SelectedItem is ComboBoxItem deptItem && Convert.ToInt32(deptItem.Tag) > 0)
             {
                 string deptName = deptItem.Content?.ToString() ?? "";
-                _filteredData = _filteredData.Where(r => r.DeptName.Contains(deptName) || r.ParentTitle.Contains(deptName)).ToList();
+                _filteredData = _filteredData.Where(r => r.DeptName == deptName || r.ParentTitle == deptName).ToList();
             }
 
             if (cmbLevel.SelectedItem is ComboBoxItem lvlItem && Convert.ToInt32(lvlItem.Tag) >= 0)
