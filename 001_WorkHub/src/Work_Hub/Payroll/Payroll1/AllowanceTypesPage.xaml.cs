@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -152,8 +153,8 @@ namespace Work_Hub.Payroll.Payroll1
 
                 string c = _editId > 0 ? txtCode.Text : GetNextCode().ToString() ?? "";
                 string cm = (cmbCalcMethod.SelectedItem as ComboBoxItem)?.Tag?.ToString() ?? "Fixed";
-                decimal.TryParse(txtDefaultValue.Text, out decimal dv);
-                decimal.TryParse(txtMaxValue.Text, out decimal mv);
+                decimal.TryParse((txtDefaultValue.Text ?? "").Replace("٫", CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator), out decimal dv);
+                decimal.TryParse((txtMaxValue.Text ?? "").Replace("٫", CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator), out decimal mv);
                 bool tax = chkTaxable.IsChecked ?? false;
                 bool attDep = chkAttendanceDep.IsChecked ?? false;
                 bool act = chkActive.IsChecked ?? false;
@@ -163,7 +164,7 @@ namespace Work_Hub.Payroll.Payroll1
                     DatabaseHelper.ExecuteNonQuery($@"
                         UPDATE allowance_types SET
                             code={c}, aname=N'{en}', ename=N'{enn}',
-                            calc_method=N'{cm}', default_value={dv}, max_value={mv},
+                            calc_method=N'{cm}', default_value={dv.ToString(CultureInfo.InvariantCulture)}, max_value={mv.ToString(CultureInfo.InvariantCulture)},
                             is_taxable={(tax ? 1 : 0)}, is_attendance_dependent={(attDep ? 1 : 0)},
                             is_active={(act ? 1 : 0)},
                             modified_by={App.UserCode}, modified_date=GETDATE(),
@@ -179,7 +180,7 @@ namespace Work_Hub.Payroll.Payroll1
                             is_taxable, is_attendance_dependent, is_active,
                             company_id, created_by, created_date, Iding, pc_nm)
                         VALUES(
-                            {c}, N'{en}', N'{enn}', N'{cm}', {dv}, {mv},
+                            {c}, N'{en}', N'{enn}', N'{cm}', {dv.ToString(CultureInfo.InvariantCulture)}, {mv.ToString(CultureInfo.InvariantCulture)},
                             {(tax ? 1 : 0)}, {(attDep ? 1 : 0)}, {(act ? 1 : 0)},
                             {App.CompanyId},
                             {App.UserCode}, GETDATE(), {App.UserCode}, N'{Environment.MachineName}')");
