@@ -47,7 +47,8 @@ namespace Work_Hub.Payroll.Payroll3
             // default التحويل اتنقل لجوّه الـ Loaded أدناه (await فور الفتح #157) — بدون استعلام مكرّر.
             this.Loaded += async (s, e) =>
             {
-                try { var (t, a) = await Work_Hub.Services.CompanyBankDefault.ApplyAsync(); if (t + a > 0) LoadData(); } catch { }
+                try { await Work_Hub.Services.CompanyBankDefault.ApplyAsync(); } catch { }
+                LoadData();
             };
         }
 
@@ -159,7 +160,7 @@ namespace Work_Hub.Payroll.Payroll3
                         ISNULL(e.bank_short_name, ISNULL(eb.short_name, ISNULL(eb.ename,''))) AS bank_short_name,
                         ISNULL(eb.swift_code,'') AS bank_swift,
                         COALESCE(NULLIF(e.bank_account_no,''), ps.bank_account_no, '') AS bank_account_no,
-                        COALESCE(NULLIF(e.iban,''), eb.iban, '') AS iban,
+                        ISNULL(e.iban, '') AS iban,
                         ISNULL(e.bank_id, 0) AS bank_id,
                         ISNULL(e.transfer_bank_id, 0) AS transfer_bank_id,
                         ISNULL(ps.net_salary, 0) AS net_salary,
