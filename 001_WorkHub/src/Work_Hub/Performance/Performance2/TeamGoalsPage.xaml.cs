@@ -18,6 +18,7 @@ public partial class TeamGoalsPage : UserControl, IThemeable
     private bool _isDarkMode;
     private string _selectedManagerCode = "";
     private List<TeamGoalRow> _allGoals = new();
+    private List<TeamGoalRow> _filteredGoals = new();
     private readonly SyncService? _syncService;
 
     public TeamGoalsPage()
@@ -184,6 +185,7 @@ public partial class TeamGoalsPage : UserControl, IThemeable
                 && (ef == "All" || g.EmpCode == ef)
             ).ToList();
 
+            _filteredGoals = filtered;
             UpdateStats(filtered);
             BuildGoalCards(filtered);
         }
@@ -732,7 +734,7 @@ public partial class TeamGoalsPage : UserControl, IThemeable
                 App.rep_cols_w[i] = 0;
             }
 
-            int rc = _allGoals.Count + 1;
+            int rc = _filteredGoals.Count + 1;
 
             App.data1 = new string[rc];
             App.data2 = new string[rc];
@@ -798,10 +800,10 @@ public partial class TeamGoalsPage : UserControl, IThemeable
                 new System.Drawing.Color[rc];
 
             for (int i = 0;
-                 i < _allGoals.Count;
+                 i < _filteredGoals.Count;
                  i++)
             {
-                var g = _allGoals[i];
+                var g = _filteredGoals[i];
 
                 App.data1[i] = g.EmpName;
 
