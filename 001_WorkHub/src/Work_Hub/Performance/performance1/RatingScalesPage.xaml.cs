@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Data;
+using System.Globalization;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -56,11 +57,11 @@ namespace Work_Hub.Performance.Performance1
                     bool isAct = row["is_active"]?.ToString() == "1" || row["is_active"]?.ToString() == "True";
                     _allItems.Add(new RatingScaleItem
                     {
-                        Code = Convert.ToInt32(row["code"] ?? 0),
-                        ScaleValue = Convert.ToInt32(row["scale_value"] ?? 0),
+                        Code = row["code"] is DBNull ? 0 : Convert.ToInt32(row["code"]),
+                        ScaleValue = row["scale_value"] is DBNull ? 0 : Convert.ToInt32(row["scale_value"]),
                         ArLabel = ar, EnLabel = en,
-                        MinScore = Convert.ToDecimal(row["min_score"] ?? 0),
-                        MaxScore = Convert.ToDecimal(row["max_score"] ?? 0),
+                        MinScore = row["min_score"] is DBNull ? 0 : Convert.ToDecimal(row["min_score"]),
+                        MaxScore = row["max_score"] is DBNull ? 0 : Convert.ToDecimal(row["max_score"]),
                         ColorCode = row["color_code"]?.ToString() ?? "#94A3B8",
                         IsActive = isAct,
                         DisplayName = _language == SettingsService.Lang.Arabic
@@ -137,7 +138,7 @@ namespace Work_Hub.Performance.Performance1
                     DatabaseHelper.ExecuteNonQuery($@"
                         UPDATE rating_scales SET
                             scale_value = {scaleValue}, label_ar = N'{ar}', label_en = N'{en}',
-                            min_score = {minScore}, max_score = {maxScore},
+                            min_score = {minScore.ToString(CultureInfo.InvariantCulture)}, max_score = {maxScore.ToString(CultureInfo.InvariantCulture)},
                             color_code = N'{color}', is_active = {active}
                         WHERE code = {_editingCode}");
 
@@ -159,7 +160,7 @@ namespace Work_Hub.Performance.Performance1
                             (code, scale_value, label_ar, label_en, min_score, max_score,
                              color_code, is_active, company_id, Iding, pc_nm)
                         VALUES
-                            ({NewCode}, {scaleValue}, N'{ar}', N'{en}', {minScore}, {maxScore},
+                            ({NewCode}, {scaleValue}, N'{ar}', N'{en}', {minScore.ToString(CultureInfo.InvariantCulture)}, {maxScore.ToString(CultureInfo.InvariantCulture)},
                              N'{color}', {active}, {App.CompanyId}, {App.UserCode}, N'{Safe(Environment.MachineName)}')");
 
                     if (_syncService != null)
