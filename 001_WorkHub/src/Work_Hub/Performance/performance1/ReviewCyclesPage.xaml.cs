@@ -89,7 +89,7 @@ namespace Work_Hub.Performance.Performance1
                     string ename = row["ename"]?.ToString() ?? "";
                     string cycleType = row["cycle_type"]?.ToString() ?? "";
                     string status = row["status"]?.ToString() ?? "Planning";
-                    int year = Convert.ToInt32(row["cycle_year"] ?? 0);
+                    int year = row["cycle_year"] == DBNull.Value ? 0 : Convert.ToInt32(row["cycle_year"]);
 
                     _allItems.Add(new ReviewCycleItem
                     {
@@ -219,7 +219,7 @@ namespace Work_Hub.Performance.Performance1
                     if (_syncService != null)
                     {
                         var lid = DatabaseHelper.ExecuteScalar<int>($"SELECT Id FROM review_cycles WHERE cycle_code = N'{Safe(_editingCode)}'");
-                        var s = new { CycleCode = _editingCode, AName = aname, EName = ename, CycleYear = year, CycleType = cycleType, StartDate = startDate, EndDate = endDate, SelfDl = selfDl, MgrDl = mgrDl, TemplateId = templateId, Status = status, IsActive = true };
+                        var s = new { CycleCode = _editingCode, AName = (txtAName.Text ?? "").Trim(), EName = (txtEName.Text ?? "").Trim(), CycleYear = year, CycleType = cycleType, StartDate = dpStartDate.SelectedDate?.ToString("yyyy-MM-dd"), EndDate = dpEndDate.SelectedDate?.ToString("yyyy-MM-dd"), SelfDl = dpSelfDeadline.SelectedDate?.ToString("yyyy-MM-dd"), MgrDl = dpManagerDeadline.SelectedDate?.ToString("yyyy-MM-dd"), TemplateId = templateId, Status = status, IsActive = true };
                         _syncService.TrackUpdate("review_cycles", lid, s, s);
                     }
                     UpdateStatus(_language == 0 ? "✅ تم التحديث" : "✅ Updated", true);
@@ -238,11 +238,13 @@ namespace Work_Hub.Performance.Performance1
                              {App.UserCode}, N'{Safe(Environment.MachineName)}')";
                     string newCode;
                     newCode = DatabaseHelper.GenerateSequentialCode("review_cycles", "cycle_code", "RC-", 4, sql, 0, null);
+                    _isEditing = true;
+                    _editingCode = newCode;
 
                     if (_syncService != null)
                     {
                         var lid = DatabaseHelper.ExecuteScalar<int>($"SELECT Id FROM review_cycles WHERE cycle_code = N'{newCode}'");
-                        var s = new { CycleCode = newCode, AName = aname, EName = ename, CycleYear = year, CycleType = cycleType, StartDate = startDate, EndDate = endDate, SelfDl = selfDl, MgrDl = mgrDl, TemplateId = templateId, Status = status, IsActive = true };
+                        var s = new { CycleCode = newCode, AName = (txtAName.Text ?? "").Trim(), EName = (txtEName.Text ?? "").Trim(), CycleYear = year, CycleType = cycleType, StartDate = dpStartDate.SelectedDate?.ToString("yyyy-MM-dd"), EndDate = dpEndDate.SelectedDate?.ToString("yyyy-MM-dd"), SelfDl = dpSelfDeadline.SelectedDate?.ToString("yyyy-MM-dd"), MgrDl = dpManagerDeadline.SelectedDate?.ToString("yyyy-MM-dd"), TemplateId = templateId, Status = status, IsActive = true };
                         _syncService.TrackInsert("review_cycles", lid, s);
                     }
                     UpdateStatus(_language == 0 ? $"✅ تم الإضافة ({newCode})" : $"✅ Added ({newCode})", true);
