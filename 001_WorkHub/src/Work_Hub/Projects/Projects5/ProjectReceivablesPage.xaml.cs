@@ -177,10 +177,10 @@ LEFT JOIN projects p ON LTRIM(RTRIM(r.project_code)) = LTRIM(RTRIM(p.code))
                 string clStr = DateTime.TryParse(dpCollectionDate.Text, out var cl) ? $"'{cl:yyyy-MM-dd}'" : "NULL";
                 if (isUpdate)
                 {
-                    DatabaseHelper.ExecuteNonQuery($@"UPDATE {TABLE_NAME} SET project_code=N'{DatabaseHelper.SafeString(p)}', client_name=N'{client}', due_date={dueStr},
+                    DatabaseHelper.ExecuteNonQuery(FormattableString.Invariant($@"UPDATE {TABLE_NAME} SET project_code=N'{DatabaseHelper.SafeString(p)}', client_name=N'{client}', due_date={dueStr},
                         certificate_amount={cert}, retention={ret}, deductions={ded}, net_due={net}, collected={col}, remaining={rem},
                         collection_date={clStr}, collection_status=N'{st}', invoice_no=N'{invoice}', responsible=N'{resp}', notes=N'{notes}',
-                        modified_by={App.UserCode}, modified_date=GETDATE() WHERE code='{_editId}'");
+                        modified_by={App.UserCode}, modified_date=GETDATE() WHERE code='{_editId}'"));
                     _syncService?.TrackUpdate(TABLE_NAME, 0, new { Code = _editId, ProjectCode = p, ClientName = client, CertificateAmount = cert,
                         Retention = ret, Deductions = ded, NetDue = net, Collected = col, Remaining = rem, CollectionStatus = st, InvoiceNo = invoice, Responsible = resp, Notes = notes },
                         new { Code = _editId, ProjectCode = p, ClientName = client, CertificateAmount = cert, Retention = ret, Deductions = ded, NetDue = net, Collected = col, Remaining = rem, CollectionStatus = st, InvoiceNo = invoice, Responsible = resp, Notes = notes });
@@ -188,9 +188,9 @@ LEFT JOIN projects p ON LTRIM(RTRIM(r.project_code)) = LTRIM(RTRIM(p.code))
                 }
                 else
                 {
-                    string code = DatabaseHelper.GenerateSequentialCode(TABLE_NAME, "code", "RCV-", 4, $@"INSERT INTO {TABLE_NAME}
+                    string code = DatabaseHelper.GenerateSequentialCode(TABLE_NAME, "code", "RCV-", 4, FormattableString.Invariant($@"INSERT INTO {TABLE_NAME}
                         (code, project_code, client_name, due_date, certificate_amount, retention, deductions, net_due, collected, remaining, collection_date, collection_status, invoice_no, responsible, notes, is_deleted, company_id, created_by, created_date, Iding, pc_nm)
-                        VALUES (@code, N'{DatabaseHelper.SafeString(p)}', N'{client}', {dueStr}, {cert}, {ret}, {ded}, {net}, {col}, {rem}, {clStr}, N'{st}', N'{invoice}', N'{resp}', N'{notes}', 0, {App.CompanyId}, {App.UserCode}, GETDATE(), {App.UserCode}, N'{Environment.MachineName}')");
+                        VALUES (@code, N'{DatabaseHelper.SafeString(p)}', N'{client}', {dueStr}, {cert}, {ret}, {ded}, {net}, {col}, {rem}, {clStr}, N'{st}', N'{invoice}', N'{resp}', N'{notes}', 0, {App.CompanyId}, {App.UserCode}, GETDATE(), {App.UserCode}, N'{Environment.MachineName}')"));
                     _syncService?.TrackInsert(TABLE_NAME, 0, new { Code = code, ProjectCode = p, ClientName = client, CertificateAmount = cert, Retention = ret, Deductions = ded, NetDue = net, Collected = col, Remaining = rem, CollectionStatus = st, InvoiceNo = invoice, Responsible = resp, Notes = notes, IsDeleted = false });
                     UpdateStatus(_language == 0 ? "✅ تم الحفظ: " + code : "✅ Saved: " + code, true);
                 }
