@@ -316,7 +316,7 @@ LEFT JOIN task_priorities s ON LTRIM(RTRIM(r.severity_code)) = LTRIM(RTRIM(s.cod
                         immediate_action=N'{immediate}', corrective_action=N'{corrective}',
                         responsible=N'{DatabaseHelper.SafeString(resp)}', due_date={dueDate}, close_date={closeDate},
                         close_days={closeDays}, ncr_status=N'{DatabaseHelper.SafeString(status)}',
-                        treatment_cost={cost}, notes=N'{notes}',
+                        treatment_cost={cost.ToString(System.Globalization.CultureInfo.InvariantCulture)}, notes=N'{notes}',
                         modified_by={App.UserCode}, modified_date=GETDATE() WHERE code='{DatabaseHelper.SafeString(_editId)}'");
 
                     if (_syncService != null)
@@ -335,7 +335,7 @@ LEFT JOIN task_priorities s ON LTRIM(RTRIM(r.severity_code)) = LTRIM(RTRIM(s.cod
                          ncr_status, treatment_cost, notes, is_deleted, company_id, created_by, created_date, Iding, pc_nm)
                         VALUES (@code, {ncrDate}, N'{DatabaseHelper.SafeString(pc)}', N'{itemDesc}', N'{location}', N'{description}', N'{DatabaseHelper.SafeString(sev)}', N'{causeParty}',
                          N'{immediate}', N'{corrective}', N'{DatabaseHelper.SafeString(resp)}', {dueDate}, {closeDate}, {closeDays},
-                         N'{DatabaseHelper.SafeString(status)}', {cost}, N'{notes}', 0, {App.CompanyId}, {App.UserCode}, GETDATE(), {App.UserCode}, N'{Environment.MachineName}')");
+                         N'{DatabaseHelper.SafeString(status)}', {cost.ToString(System.Globalization.CultureInfo.InvariantCulture)}, N'{notes}', 0, {App.CompanyId}, {App.UserCode}, GETDATE(), {App.UserCode}, N'{Environment.MachineName}')");
 
                     if (_syncService != null)
                     {
