@@ -203,8 +203,9 @@ LEFT JOIN cost_categories c ON LTRIM(RTRIM(a.category_code)) = LTRIM(RTRIM(c.cod
         {
             string s = (t ?? "").Trim();
             if (string.IsNullOrEmpty(s)) return 0m;
-            if (decimal.TryParse(s, NumberStyles.Any, CultureInfo.InvariantCulture, out var v)) return v;
-            return decimal.TryParse(s, out var v2) ? v2 : 0m;
+            if (decimal.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out var v)) return v;
+            if (decimal.TryParse(s, out var v2)) return v2;
+            return decimal.TryParse(s, NumberStyles.Any, CultureInfo.InvariantCulture, out var v1) ? v1 : 0m;
         }
         private static int NumI(string? t)
         {
