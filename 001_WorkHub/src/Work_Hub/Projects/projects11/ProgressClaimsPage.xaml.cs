@@ -441,6 +441,8 @@ namespace Work_Hub.Projects.Projects11
                          {ContractSchema.DateSql(dpTo.SelectedDate)}, {Dec(k.cum)}, {Dec(k.prevG)}, {Dec(k.cur)}, {Dec(k.adv)}, {Dec(k.ret)}, {Dec(k.disc)}, {Dec(k.other)}, N'{S(txtOtherNote.Text.Trim())}',
                          {Dec(k.net)}, N'Draft', N'{S(txtNotes.Text.Trim())}', 0, {App.CompanyId}, {App.UserCode}, GETDATE(), {App.UserCode}, N'{S(Environment.MachineName)}')", 0);
                     if (string.IsNullOrEmpty(cl)) throw new Exception(L("تعذّر إنشاء المستخلص", "Could not create the claim"));
+                    _isNewDraft = false;
+                    _claim = new ClaimRow { Code = cl, No = no, Type = type, Status = "Draft", Receivable = "" };
                 }
                 else
                 {
@@ -476,7 +478,12 @@ namespace Work_Hub.Projects.Projects11
                     }
                 }
                 sb.AppendLine("COMMIT;");
-                DatabaseHelper.ExecuteNonQuery(sb.ToString());
+                try { DatabaseHelper.ExecuteNonQuery(sb.ToString()); }
+                catch
+                {
+                    foreach (var l in _lines) if (pushLines.Contains((l.Code, true))) l.Code = "";
+                    throw;
+                }
                 foreach (var (code, isNew) in pushLines) ContractSchema.Push(_syncService, "project_claim_lines", code, isNew);
 
                 _isNewDraft = false;
@@ -535,9 +542,10 @@ namespace Work_Hub.Projects.Projects11
                 var rb = ContractSchema.CreateReceivable(_syncService, _c.Project, _c.Client, dpDate.SelectedDate ?? DateTime.Today,
                               k.cur, k.ret, k.adv + k.disc + k.other, k.net, note,
                               L("العقد " + _c.Code + " — المستخلص " + cl, "Contract " + _c.Code + " — claim " + cl));
-                DatabaseHelper.ExecuteNonQuery($@"UPDATE project_claims SET claim_status=N'Approved', approved_by=N'{S(App.UserName ?? "")}', approved_date=CAST(GETDATE() AS DATE),
+                try { DatabaseHelper.ExecuteNonQuery($@"UPDATE project_claims SET claim_status=N'Approved', approved_by=N'{S(App.UserName ?? "")}', approved_date=CAST(GETDATE() AS DATE),
                     receivable_code=N'{S(rb)}', modified_by={App.UserCode}, modified_date=GETDATE() WHERE code=N'{S(cl)}';
-                    {(isFinal ? $"UPDATE project_contracts SET contract_status=N'Completed', modified_by={App.UserCode}, modified_date=GETDATE() WHERE code=N'{S(_c.Code)}';" : "")}");
+                    {(isFinal ? $"UPDATE project_contracts SET contract_status=N'Completed', modified_by={App.UserCode}, modified_date=GETDATE() WHERE code=N'{S(_c.Code)}';" : "")}"); }
+                catch { ContractSchema.SoftDelete(_syncService, "project_receivables", rb); throw; }
                 ContractSchema.Push(_syncService, "project_claims", cl, false);
                 if (isFinal) ContractSchema.Push(_syncService, "project_contracts", _c.Code, false);
                 SetContract(ContractData.Load(_c.Code), cl);
