@@ -257,7 +257,7 @@ namespace Work_Hub.Projects.Projects2
                         VALUES
                             (N'{projCode}', N'{empCode}', N'{role}', {alloc}, {joinDt}, N'{notes}',
                              0, {App.CompanyId}, {App.UserCode}, GETDATE(), {App.UserCode}, N'{Environment.MachineName}')");
-                    var newId = Data.DatabaseHelper.ExecuteScalar<int>("SELECT MAX(Id) FROM project_team");
+                    var newId = Data.DatabaseHelper.ExecuteScalar<int>($"SELECT TOP 1 Id FROM {TABLE_NAME} WHERE project_id=N'{projCode}' AND emp_code=N'{empCode}' AND is_deleted=0 ORDER BY Id DESC");
                     _syncService?.TrackInsert(TABLE_NAME, newId,
                         new { project_id = projCode, emp_code = empCode, team_role = role, allocation_pct = alloc, join_date = CleanStr(joinDt), notes });
                     UpdateStatus(_language == 0 ? "✅ تمت الإضافة" : "✅ Added", true);
