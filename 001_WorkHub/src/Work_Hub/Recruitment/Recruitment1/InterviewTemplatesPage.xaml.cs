@@ -231,6 +231,7 @@ namespace Work_Hub.Recruitment.Recruitment1
                 if (isEdit)
                 {
                     string ed = _editingCode.Replace("'", "''");
+                    int _editId = _syncService != null ? int.Parse(_editingCode) : 0;
                     DatabaseHelper.ExecuteNonQuery(
                         $@"
                         UPDATE interview_templates SET
@@ -242,12 +243,13 @@ namespace Work_Hub.Recruitment.Recruitment1
                         WHERE code=N'{ed}' ");
                     if (_syncService != null)
                     {
-                        var _upd = new { id = int.Parse(_editingCode), aname = an, ename = en, template_content = cont, job_category_id = CatInt(catVal), is_active = act == 1 };
+                        var _upd = new { id = _editId, aname = an, ename = en, template_content = cont, job_category_id = CatInt(catVal), is_active = act == 1 };
                         _syncService.TrackUpdate("interview_templates", 0, _upd, _upd);
                     }
                 }
                 else
                 {
+                    int _codeId = _syncService != null ? int.Parse(cd) : 0;
                     DatabaseHelper.ExecuteNonQuery(
                         $@"
                         INSERT INTO interview_templates
@@ -257,7 +259,7 @@ namespace Work_Hub.Recruitment.Recruitment1
                              {cidStr}, {act}, {compId}, {App.UserCode}, N'{Environment.MachineName}')");
                     if (_syncService != null)
                     {
-                        var _val = new { id = int.Parse(cd), aname = an, ename = en, template_content = cont, job_category_id = CatInt(catVal), is_active = act == 1 };
+                        var _val = new { id = _codeId, aname = an, ename = en, template_content = cont, job_category_id = CatInt(catVal), is_active = act == 1 };
                         int _nid = DatabaseHelper.ExecuteScalar<int>("SELECT MAX(Id) FROM interview_templates");
                         _syncService.TrackInsert("interview_templates", _nid, _val);
                     }
