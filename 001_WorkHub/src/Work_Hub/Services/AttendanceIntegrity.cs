@@ -39,7 +39,7 @@ namespace Work_Hub.Services
             public string Sig { get; set; } = "";
             public bool Reviewed { get; set; }
             public string ReviewText { get; set; } = "";
-            public string ReviewCode => $"{EmpCode}|{Date:yyyyMMdd}|{Type}";
+            public string ReviewCode => $"{EmpCode}|{Date:yyyyMMdd}|{Type}" + (Type == "SIG" ? "|" + Original : "");
         }
 
         /// <summary>A fingerprint of the text (40 hex characters).</summary>
