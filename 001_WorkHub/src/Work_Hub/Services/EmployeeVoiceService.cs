@@ -307,7 +307,7 @@ namespace Work_Hub.Services
                 if (n >= MinGroup) depts.Add(new DeptRow { Dept = F(r, 1).Length > 0 ? F(r, 1) : (ar ? "بلا قسم" : "No department"), Responses = n, Avg = a });
                 else { small += n; sw += a * n; }
             }
-            if (small > 0) depts.Add(new DeptRow { Dept = ar ? $"أقسام أخرى (أقل من {MinGroup} ردود لكل منها)" : $"Other departments (fewer than {MinGroup} responses each)", Responses = small, Avg = sw / small });
+            if (small >= MinGroup) depts.Add(new DeptRow { Dept = ar ? $"أقسام أخرى (أقل من {MinGroup} ردود لكل منها)" : $"Other departments (fewer than {MinGroup} responses each)", Responses = small, Avg = sw / small });
 
             return (true, res, depts, "");
         }
