@@ -97,7 +97,7 @@ IF OBJECT_ID(N'it_requests') IS NULL
     }
 
     /// <summary>Date literal for a SQL statement, or NULL.</summary>
-    public static string DS(DateTime? d) => d.HasValue ? $"'{d.Value:yyyy-MM-dd}'" : "NULL";
+    public static string DS(DateTime? d) => d.HasValue ? $"'{d.Value.ToString("yyyy-MM-dd", Inv)}'" : "NULL";
 
     /// <summary>A row is live when is_deleted is not a true/1 value — none, '0', 0, false… all count.</summary>
     public static string NotDel(string a = "") => $"ISNULL(LOWER(CONVERT(VARCHAR(10), {a}is_deleted)), '0') NOT IN ('1','true')";
@@ -218,7 +218,7 @@ IF OBJECT_ID(N'it_requests') IS NULL
         string code = NewCode("ITM");
         DatabaseHelper.ExecuteNonQuery(
             $"INSERT INTO it_asset_moves (code, asset_code, action, emp_code, move_date, condition, notes, done_by, {MetaCols})\n" +
-            $"                VALUES (N'{code}', N'{S(asset)}', N'{S(action)}', N'{S(emp)}', '{date:yyyy-MM-dd}', N'{S(Cut(condition, 100))}', N'{S(Cut(notes, 500))}', N'{S(Cut(Who, 100))}', {MetaVals})");
+            $"                VALUES (N'{code}', N'{S(asset)}', N'{S(action)}', N'{S(emp)}', {DS(date)}, N'{S(Cut(condition, 100))}', N'{S(Cut(notes, 500))}', N'{S(Cut(Who, 100))}', {MetaVals})");
         Push(sync, "it_asset_moves", "code", code, true);
     }
 
@@ -240,11 +240,11 @@ IF OBJECT_ID(N'it_requests') IS NULL
         string item = Cut((T(r["name"]) + " " + T(r["model"])).Trim(), 200);
         DatabaseHelper.ExecuteNonQuery(
             $"INSERT INTO employee_assets (asset_code, emp_id, asset_name, asset_type, serial_no, assigned_date, status, notes, is_deleted, company_id, created_by, created_date, Iding, pc_nm)\n" +
-            $"                VALUES (N'{custody}', N'{S(emp)}', N'{S(item)}', N'{S(TypeLabel(T(r["asset_type"]), ar))}', N'{S(T(r["serial_no"]))}', '{date:yyyy-MM-dd}', N'InCustody',\n" +
+            $"                VALUES (N'{custody}', N'{S(emp)}', N'{S(item)}', N'{S(TypeLabel(T(r["asset_type"]), ar))}', N'{S(T(r["serial_no"]))}', {DS(date)}, N'InCustody',\n" +
             $"                        N'{S(Cut((ar ? "أصل تقنية معلومات " : "IT asset ") + code + (notes.Length > 0 ? " — " + notes : ""), 500))}', 0, {App.CompanyId}, {App.UserCode}, GETDATE(), {App.UserCode}, N'{S(Cut(Environment.MachineName, 35))}')");
         Push(sync, "employee_assets", "asset_code", custody, true);
         DatabaseHelper.ExecuteNonQuery(
-            $"UPDATE it_assets SET status = N'Assigned', assigned_to = N'{S(emp)}', assigned_date = '{date:yyyy-MM-dd}', custody_code = N'{custody}',\n                modified_by = {App.UserCode}, modified_date = GETDATE() WHERE code = N'{S(code)}'");
+            $"UPDATE it_assets SET status = N'Assigned', assigned_to = N'{S(emp)}', assigned_date = {DS(date)}, custody_code = N'{custody}',\n                modified_by = {App.UserCode}, modified_date = GETDATE() WHERE code = N'{S(code)}'");
         Push(sync, "it_assets", "code", code, false);
         Move(sync, code, "Assign", emp, date, condition, notes);
         return (ar ? "✅ سُلِّم الأصل وأُضيف إلى عهدة الموظف" : "✅ Assigned and added to the employee's custody", true);
@@ -260,7 +260,7 @@ IF OBJECT_ID(N'it_requests') IS NULL
         if (custody.Length > 0)
         {
             DatabaseHelper.ExecuteNonQuery(
-                $"UPDATE employee_assets SET returned_date = '{date:yyyy-MM-dd}', status = N'Returned', modified_by = {App.UserCode}, modified_date = GETDATE() WHERE asset_code = N'{S(custody)}'");
+                $"UPDATE employee_assets SET returned_date = {DS(date)}, status = N'Returned', modified_by = {App.UserCode}, modified_date = GETDATE() WHERE asset_code = N'{S(custody)}'");
             Push(sync, "employee_assets", "asset_code", custody, false);
         }
         DatabaseHelper.ExecuteNonQuery(
@@ -327,7 +327,7 @@ IF OBJECT_ID(N'it_requests') IS NULL
         string code = NewCode("ITX");
         DatabaseHelper.ExecuteNonQuery(
             $"INSERT INTO it_access (code, emp_code, system_name, account_name, access_level, granted_date, granted_by, status, notes, {MetaCols})\n" +
-            $"                VALUES (N'{code}', N'{S(emp)}', N'{S(Cut(system.Trim(), 100))}', N'{S(Cut(account, 150))}', N'{S(Cut(level, 60))}', '{date:yyyy-MM-dd}', N'{S(Cut(Who, 100))}', N'Active', N'{S(Cut(notes, 500))}', {MetaVals})");
+            $"                VALUES (N'{code}', N'{S(emp)}', N'{S(Cut(system.Trim(), 100))}', N'{S(Cut(account, 150))}', N'{S(Cut(level, 60))}', {DS(date)}, N'{S(Cut(Who, 100))}', N'Active', N'{S(Cut(notes, 500))}', {MetaVals})");
         Push(sync, "it_access", "code", code, true);
         return (ar ? "✅ مُنحت الصلاحية" : "✅ Access granted", true);
     }
@@ -337,7 +337,7 @@ IF OBJECT_ID(N'it_requests') IS NULL
         string status = DatabaseHelper.ExecuteScalar<string>($"SELECT TOP 1 status FROM it_access WHERE code = N'{S(code)}'") ?? "";
         if (status != "Active") return (ar ? "الصلاحية ليست نشطة." : "The access is not active.", false);
         DatabaseHelper.ExecuteNonQuery(
-            $"UPDATE it_access SET status = N'Revoked', revoked_date = '{date:yyyy-MM-dd}', revoked_by = N'{S(Cut(Who, 100))}',\n" +
+            $"UPDATE it_access SET status = N'Revoked', revoked_date = {DS(date)}, revoked_by = N'{S(Cut(Who, 100))}',\n" +
             $"                notes = LEFT(ISNULL(notes,'') + CASE WHEN N'{S(notes)}' = '' THEN '' ELSE N' | {S(notes)}' END, 500), modified_by = {App.UserCode}, modified_date = GETDATE() WHERE code = N'{S(code)}'");
         Push(sync, "it_access", "code", code, false);
         return (ar ? "✅ سُحبت الصلاحية" : "✅ Access revoked", true);
