@@ -314,7 +314,10 @@ namespace Work_Hub.Services
                 }));
             };
 
-            page.Loaded += handler;
+            if (page.IsLoaded)
+                handler(page, new RoutedEventArgs());
+            else
+                page.Loaded += handler;
         }
 
         /// <summary>
