@@ -193,7 +193,7 @@ public static void Return(string requestCode, string comment)
 private static void UpdateInstance(string requestCode, int step, string status)
 {
     DatabaseHelper.ExecuteNonQuery(
-        $"UPDATE request_instances SET current_step={step}, status=N'{status}', modified_by={App.UserCode}, modified_date=GETDATE() WHERE request_code=N'{S(requestCode)}'");
+        $"UPDATE request_instances SET current_step={step}, status=N'{status}', modified_by={App.UserCode}, modified_date=GETDATE() WHERE request_code=N'{S(requestCode)}' AND company_id={App.CompanyId}");
     var _sync = Sync();
     if (_sync != null) { var r = new { request_code = requestCode, current_step = step, status }; _sync.TrackUpdate("request_instances", 0, r, r); }
 }
