@@ -480,6 +480,7 @@ namespace Work_Hub.Performance.Performance2
         {
             if (sender is not Button btn || btn.Tag == null) return;
             bool isAr = _language == 0;
+            if (!PermissionGate.CanDelete("performance")) { Tools.msgs.Show(isAr ? "❌ ليس لديك صلاحية" : "❌ You don't have permission"); return; }
             if (MessageBox.Show(isAr ? "هل تريد حذف هذا الهدف؟" : "Delete this goal?",
                 isAr ? "تأكيد" : "Confirm", MessageBoxButton.YesNo, MessageBoxImage.Warning) != MessageBoxResult.Yes) return;
             string goalCode = Convert.ToString(btn.Tag)!;
@@ -526,9 +527,9 @@ namespace Work_Hub.Performance.Performance2
                     if (_syncService != null)
                     {
                         int gedId=DatabaseHelper.ExecuteScalar<int>("SELECT Id FROM department_goals WHERE goal_code = '" + Safe(_editingGoalCode) + "'");
-                        var goalEditSnap=new{goal_code=_editingGoalCode,dept_id=_selectedDeptCode,goal_title=title,
-                            description=desc,category=cat,priority=pri,start_date=startDate,
-                            target_date=targetDate,target_value=tgtVal,assigned_to=assi,is_active=true};
+                        var goalEditSnap=new{goal_code=_editingGoalCode,dept_id=_selectedDeptCode,goal_title=txtFTitle.Text.Trim(),
+                            description=txtFDesc.Text.Trim(),category=cat,priority=pri,start_date=dpFStart.SelectedDate?.ToString("yyyy-MM-dd"),
+                            target_date=dpFTarget.SelectedDate?.ToString("yyyy-MM-dd"),target_value=tgtVal,assigned_to=assi,is_active=true};
                         _syncService.TrackUpdate("department_goals",gedId,goalEditSnap,goalEditSnap);
                     }
                 }
@@ -549,9 +550,9 @@ namespace Work_Hub.Performance.Performance2
                     if (_syncService != null)
                     {
                         int gIns=DatabaseHelper.ExecuteScalar<int>("SELECT Id FROM department_goals WHERE goal_code = '" + Safe(goalCode) + "'");
-                        var goalInsSnap=new{goal_code=goalCode,dept_id=_selectedDeptCode,goal_title=title,
-                            description=desc,category=cat,priority=pri,goal_status="NotStarted",
-                            start_date=startDate,target_date=targetDate,progress_percent=0,
+                        var goalInsSnap=new{goal_code=goalCode,dept_id=_selectedDeptCode,goal_title=txtFTitle.Text.Trim(),
+                            description=txtFDesc.Text.Trim(),category=cat,priority=pri,goal_status="NotStarted",
+                            start_date=dpFStart.SelectedDate?.ToString("yyyy-MM-dd"),target_date=dpFTarget.SelectedDate?.ToString("yyyy-MM-dd"),progress_percent=0,
                             target_value=tgtVal,assigned_to=assi,is_active=true};
                         _syncService.TrackInsert("department_goals",gIns,goalInsSnap);
                     }
