@@ -22,7 +22,7 @@ public sealed class PayrollRunScopeWindow : Window
     public List<string> EmpCodes { get; private set; } = new();
     public string Label { get; private set; } = "";
 
-    private readonly bool _ar;
+    private readonly bool _ar = App.Language == 0;
     private readonly RadioButton _rAll = new(), _rDept = new(), _rProj = new(), _rEmp = new();
     private readonly ComboBox cmbDept = new(), cmbProject = new();
     private readonly TextBox _search = new();
