@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media;
@@ -143,33 +144,33 @@ namespace Work_Hub.Windows
                 if (installments < 1) installments = 1;
                 decimal instAmt = amt / installments;
 
-                string reqDate = (dpRequestDate.SelectedDate ?? DateTime.Today).ToString("yyyy-MM-dd");
+                string reqDate = (dpRequestDate.SelectedDate ?? DateTime.Today).ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
                 string reason = txtReason.Text?.Trim() ?? "";
-                string code = $"ADV-{DateTime.Now:yyyyMMddHHmmss}";
+                string code = "ADV-" + DateTime.Now.ToString("yyyyMMddHHmmss", CultureInfo.InvariantCulture);
 
                 if (_editId != "")
                 {
-                    DatabaseHelper.ExecuteNonQuery(@$"UPDATE salary_advances SET
+                    DatabaseHelper.ExecuteNonQuery(FormattableString.Invariant(@$"UPDATE salary_advances SET
                         amount={amt}, request_date='{reqDate}',
                         repayment_method=N'{Sql(method)}',
                         installments={installments}, installment_amount={instAmt},
                         remaining_amount={amt},
                         reason=N'{Sql(reason)}',
                         Iding={App.UserCode}, pc_nm=N'{Sql(Environment.MachineName)}'
-                        WHERE advance_code='{Sql(_editId)}'");
+                        WHERE advance_code='{Sql(_editId)}'"));
                     var updated = new { advance_code = _editId, emp_id = empId, amount = amt, request_date = reqDate, repayment_method = method, installments, installment_amount = instAmt, remaining_amount = amt, reason };
                     _syncService?.TrackUpdate("salary_advances", 0, updated, updated);
                 }
                 else
                 {
-                    DatabaseHelper.ExecuteNonQuery(@$"INSERT INTO salary_advances
+                    DatabaseHelper.ExecuteNonQuery(FormattableString.Invariant(@$"INSERT INTO salary_advances
                         (advance_code, emp_id, request_date, amount, reason,
                          repayment_method, installments, installment_amount, remaining_amount,
                          status, company_id, created_by, created_date, Iding, pc_nm)
                         VALUES (N'{code}', '{Sql(empId)}', '{reqDate}', {amt}, N'{Sql(reason)}',
                         N'{Sql(method)}', {installments}, {instAmt}, {amt},
                         N'Pending', {App.CompanyId}, {App.UserCode}, GETDATE(),
-                        {App.UserCode}, N'{Sql(Environment.MachineName)}')");
+                        {App.UserCode}, N'{Sql(Environment.MachineName)}')"));
                     DatabaseHelper.ExecuteScalar<int>("SELECT MAX(Id) FROM salary_advances");
                     _syncService?.TrackInsert("salary_advances", 0,
                         new { advance_code = code, emp_id = empId, amount = amt, request_date = reqDate, repayment_method = method, installments, installment_amount = instAmt, remaining_amount = amt, reason, status = "Pending" });
