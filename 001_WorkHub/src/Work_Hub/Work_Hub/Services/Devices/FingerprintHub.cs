@@ -29,6 +29,7 @@ namespace Work_Hub.Services.Devices
         private System.Timers.Timer? _distributionTimer;
         private bool _isRunning;
         private CancellationTokenSource? _cts;
+        private readonly SemaphoreSlim _processGate = new SemaphoreSlim(1, 1);
 
         // Configuration
         private const int DISTRIBUTION_INTERVAL_MINUTES = 5;
@@ -375,6 +376,7 @@ namespace Work_Hub.Services.Devices
         {
             if (_cts?.IsCancellationRequested ?? false) return;
 
+            await _processGate.WaitAsync();
             try
             {
                 // Get devices that need templates
@@ -411,6 +413,7 @@ namespace Work_Hub.Services.Devices
                 }
             }
             catch (Exception ex) { Error($"ProcessPendingDistributions: {ex.Message}"); }
+            finally { _processGate.Release(); }
         }
 
         private async Task ProcessDeviceTasksAsync(int deviceId, List<System.Data.DataRow> tasks)
