@@ -25,6 +25,7 @@ namespace Work_Hub.Attendance.Attendance3
         private ObservableCollection<AbsenceItem> _items = new();
         private string _filterSubsidiaryId = "";
         private bool _hasMultipleSubs = false;
+        private readonly HashSet<int> _savedCodes = new();
 
         public AbsencesPage()
         {
@@ -170,6 +171,7 @@ namespace Work_Hub.Attendance.Attendance3
         private void LoadData()
         {
             _items.Clear();
+            _savedCodes.Clear();
             try
             {
                 string nameCol = _language == 0 ? "aname" : "ename";
@@ -210,7 +212,7 @@ namespace Work_Hub.Attendance.Attendance3
                 if (_filterSubsidiaryId != "" && hasSubCol)
                     sql += " AND e.subsidiary_id = '" + DatabaseHelper.SafeString(_filterSubsidiaryId) + "'";
 
-                if (deptFilter > 0) sql += $" AND e.dept_id = {deptFilter}";
+                if (deptFilter > 0) sql += $" AND d.Id = {deptFilter}";
                 if (!string.IsNullOrEmpty(typeFilter)) sql += $" AND a.absence_type = N'{DatabaseHelper.SafeString(typeFilter)}'";
 
                 sql += " ORDER BY a.absence_date DESC, e.emp_code";
@@ -234,6 +236,7 @@ namespace Work_Hub.Attendance.Attendance3
                         Reason = r["reason"]?.ToString()?.Trim() ?? "",
                         DeductionAmount = r["deduction_amount"] != DBNull.Value ? Convert.ToDecimal(r["deduction_amount"]) : 0
                     });
+                    _savedCodes.Add(_items[_items.Count - 1].Code);
                 }
 
                 AddEmptyRow();
@@ -272,10 +275,19 @@ namespace Work_Hub.Attendance.Attendance3
             try
             {
                 var oldItem = GetExisting(item);
+                if (oldItem != null && !_savedCodes.Contains(item.Code)) { item.Code = GetNextCode(); oldItem = null; }
                 bool isUpdate = oldItem != null;
 
-                Work_Hub.Data.DatabaseHelper.ExecuteNonQuery($@"DELETE FROM {TABLE_NAME} WHERE code = N'{CodeText(item.Code)}'");
-
+                if (isUpdate)
+                    Work_Hub.Data.DatabaseHelper.ExecuteNonQuery($@"UPDATE {TABLE_NAME} SET
+                        emp_id = {item.EmpId}, absence_date = '{item.AbsenceDate:yyyy-MM-dd}',
+                        absence_type = N'{Work_Hub.Data.DatabaseHelper.SafeString(item.AbsenceTypeKey)}', days_count = {item.DaysCount},
+                        is_excused = {(item.IsExcused ? 1 : 0)},
+                        reason = N'{Work_Hub.Data.DatabaseHelper.SafeString(item.Reason)}',
+                        deduction_amount = {item.DeductionAmount.ToString(System.Globalization.CultureInfo.InvariantCulture)},
+                        Iding = {App.UserCode}, pc_nm = N'{System.Environment.MachineName}'
+                        WHERE code = N'{CodeText(item.Code)}'");
+                else
                 Work_Hub.Data.DatabaseHelper.ExecuteNonQuery($@"INSERT INTO {TABLE_NAME}
                     (code, emp_id, absence_date, absence_type, days_count, is_excused, reason, deduction_amount,
                      company_id, created_by, created_date, Iding, pc_nm)
@@ -287,6 +299,7 @@ namespace Work_Hub.Attendance.Attendance3
                         {item.DeductionAmount.ToString(System.Globalization.CultureInfo.InvariantCulture)},
                         {App.CompanyId}, {App.UserCode}, GETDATE(), {App.UserCode}, N'{System.Environment.MachineName}'
                     )");
+                _savedCodes.Add(item.Code);
 
                 // مزامنة
                 var newData = BuildSync(item);
