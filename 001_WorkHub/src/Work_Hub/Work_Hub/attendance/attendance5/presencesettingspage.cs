@@ -226,7 +226,8 @@ namespace Work_Hub.Attendance.Attendance5
                          N'{noteSafe}', 0, {App.CompanyId}, {App.UserCode}, GETDATE(), {App.UserCode}, N'{Environment.MachineName}')");
                     // نقرأ معرّف الصف المُدرج للتو.
                     _rowId = DatabaseHelper.ExecuteScalar<int>(
-                        "SELECT ISNULL(MAX(Id),0) FROM attendance_liveness_settings");
+                        $@"SELECT ISNULL(MAX(Id),0) FROM attendance_liveness_settings
+                        WHERE company_id={App.CompanyId} AND created_by={App.UserCode} AND pc_nm=N'{Environment.MachineName}'");
                 }
 
                 // ---- تسجيل التغيير لدى خدمة المزامنة بالقيم المحفوظة دون المعرّف وحقول التدقيق.
