@@ -370,9 +370,9 @@ namespace Work_Hub.Recruitment.Recruitment3
 
                     if (_syncService != null)
                     {
-                        var updateData = BuildSyncData(origEsc, naEsc, neEsc, emEsc, phEsc, mbEsc, adEsc,
-                            genderVal, dobVal, natEsc, idEsc, qual, expYears, facEsc, gyEsc, certEsc, expEsc,
-                            objEsc, sourceVal, rating, skEsc, noEsc, cvEsc2, pvEsc, status);
+                        var updateData = BuildSyncData(_editingCode, nameAr, nameEn, txtEmail.Text.Trim(), txtPhone.Text.Trim(), txtMobile.Text.Trim(), txtAddress.Text.Trim(),
+                            genderVal, dobVal, txtNationality.Text.Trim(), txtIdNumber.Text.Trim(), qual, expYears, txtFaculty.Text.Trim(), txtGradYear.Text.Trim(), txtCertificates.Text.Trim(), txtExperience.Text.Trim(),
+                            txtObjective.Text.Trim(), sourceVal, rating, txtSkills.Text.Trim(), txtNotes.Text.Trim(), cvPathVal, photoVal, status);
                         _syncService.TrackUpdate("candidates", 0, updateData, updateData);
                     }
                 }
@@ -411,9 +411,9 @@ namespace Work_Hub.Recruitment.Recruitment3
                     if (_syncService != null)
                     {
                         int newId = DatabaseHelper.ExecuteScalar<int>("SELECT MAX(Id) FROM candidates");
-                        var insertData = BuildSyncData(cvEsc, naEsc, neEsc, emEsc, phEsc, mbEsc, adEsc,
-                            genderVal, dobVal, natEsc, idEsc, qual, expYears, facEsc, gyEsc, certEsc, expEsc,
-                            objEsc, sourceVal, rating, skEsc, noEsc, cvEsc2, pvEsc, status);
+                        var insertData = BuildSyncData(code, nameAr, nameEn, txtEmail.Text.Trim(), txtPhone.Text.Trim(), txtMobile.Text.Trim(), txtAddress.Text.Trim(),
+                            genderVal, dobVal, txtNationality.Text.Trim(), txtIdNumber.Text.Trim(), qual, expYears, txtFaculty.Text.Trim(), txtGradYear.Text.Trim(), txtCertificates.Text.Trim(), txtExperience.Text.Trim(),
+                            txtObjective.Text.Trim(), sourceVal, rating, txtSkills.Text.Trim(), txtNotes.Text.Trim(), cvPathVal, photoVal, status);
                         _syncService.TrackInsert("candidates", newId, insertData);
                     }
                 }
