@@ -369,7 +369,11 @@ namespace Work_Hub.Employee.Employee3
                 if (closeAfterSave)
                     ClosePage();
                 else
+                {
+                    _isEditMode = false;
+                    _editId = null;
                     ClearForm();
+                }
             }
             catch (Exception ex)
             {
@@ -439,7 +443,7 @@ namespace Work_Hub.Employee.Employee3
 
         private string BuildUpdateSql(string dp)
         {
-            string docSql = !string.IsNullOrEmpty(dp) ? $", document_path = N'{Safe(dp)}'" : "";
+            string docSql = $", document_path = N'{Safe(dp)}'";
             return $@"UPDATE promotions SET 
                 emp_id='{Safe(_selectedEmpId)}', promo_date={DateSql(dpPromoDate.SelectedDate)},
                 old_job_title_id={IdOrNull(cmbOldJobTitle)}, new_job_title_id={IdOrNull(cmbNewJobTitle)},
@@ -496,7 +500,7 @@ namespace Work_Hub.Employee.Employee3
 
         private string ToDec(string t)
         {
-            return decimal.TryParse(t, out var v) ? v.ToString() : "0";
+            return decimal.TryParse(t, out var v) ? v.ToString(System.Globalization.CultureInfo.InvariantCulture) : "0";
         }
 
         private string IdOrNull(ComboBox c) => c.SelectedValue != null ? c.SelectedValue.ToString() : "NULL";
