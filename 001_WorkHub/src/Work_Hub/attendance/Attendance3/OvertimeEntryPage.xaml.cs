@@ -526,7 +526,7 @@ namespace Work_Hub.Attendance.Attendance3
             {
                 string sql = $@"UPDATE {TABLE_NAME} SET
                         emp_id = '{DatabaseHelper.SafeString(item.EmpId)}',
-                        ot_date = '{item.OTDate.ToString("yyyy-MM-dd")}',
+                        ot_date = '{item.OTDate.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture)}',
                         start_time = {start1}, end_time = {end1},
                         total_hours = {item.TotalHours.ToString(System.Globalization.CultureInfo.InvariantCulture)},
                         ot_type = N'{DatabaseHelper.SafeString(item.OTType)}',
@@ -535,7 +535,7 @@ namespace Work_Hub.Attendance.Attendance3
                         ot_amount = {item.OTAmount.ToString(System.Globalization.CultureInfo.InvariantCulture)},
                         status = N'{DatabaseHelper.SafeString(item.Status)}',
                         approved_by = {item.ApprovedBy},
-                        approval_date = {(item.ApprovalDate.HasValue ? $"'{item.ApprovalDate.Value:yyyy-MM-dd HH:mm:ss}'" : "NULL")},
+                        approval_date = {(item.ApprovalDate.HasValue ? $"'{item.ApprovalDate.Value.ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture)}'" : "NULL")},
                         reason = N'{DatabaseHelper.SafeString(item.Reason)}',
                         notes = N'{DatabaseHelper.SafeString(item.Notes)}'
                     WHERE ot_code = N'{DatabaseHelper.SafeString(item.OTCode)}' AND status <> 'Approved'";
@@ -557,7 +557,7 @@ BEGIN TRY
          company_id, created_by, created_date, Iding, pc_nm)
     VALUES (
         @newCode, '{DatabaseHelper.SafeString(item.EmpId)}', 
-        '{item.OTDate.ToString("yyyy-MM-dd")}', {start1}, {end1},
+        '{item.OTDate.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture)}', {start1}, {end1},
         {item.TotalHours.ToString(System.Globalization.CultureInfo.InvariantCulture)},
         N'{DatabaseHelper.SafeString(item.OTType)}',
         {item.Multiplier.ToString(System.Globalization.CultureInfo.InvariantCulture)},
@@ -565,7 +565,7 @@ BEGIN TRY
         {item.OTAmount.ToString(System.Globalization.CultureInfo.InvariantCulture)},
         N'{DatabaseHelper.SafeString(item.Status)}',
         {item.ApprovedBy},
-        {(item.ApprovalDate.HasValue ? $"'{item.ApprovalDate.Value:yyyy-MM-dd HH:mm:ss}'" : "NULL")},
+        {(item.ApprovalDate.HasValue ? $"'{item.ApprovalDate.Value.ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture)}'" : "NULL")},
         N'{DatabaseHelper.SafeString(item.Reason)}',
         N'{DatabaseHelper.SafeString(item.Notes)}',
         {App.CompanyId}, {App.UserCode}, GETDATE(), {App.UserCode}, N'{DatabaseHelper.SafeString(Environment.MachineName)}'
@@ -602,14 +602,14 @@ END CATCH";
         private dynamic BuildSync(OvertimeItem i) => new
         {
             company_id = App.CompanyId, ot_code = i.OTCode, emp_id = i.EmpId,
-            ot_date = i.OTDate.ToString("yyyy-MM-dd"),
+            ot_date = i.OTDate.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture),
             start_time = i.StartTime?.ToString(@"hh\:mm\:ss") ?? "",
             end_time = i.EndTime?.ToString(@"hh\:mm\:ss") ?? "",
             total_hours = i.TotalHours, ot_type = i.OTType,
             multiplier = i.Multiplier, hourly_rate = i.HourlyRate,
             ot_amount = i.OTAmount, status = i.Status,
             approved_by = i.ApprovedBy,
-            approval_date = i.ApprovalDate?.ToString("yyyy-MM-dd HH:mm:ss") ?? "",
+            approval_date = i.ApprovalDate?.ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture) ?? "",
             applied_to_payroll = i.AppliedToPayroll,
             reason = i.Reason, notes = i.Notes
         };
