@@ -246,11 +246,18 @@ namespace Work_Hub.Attendance.Attendance1
                 var leaveMap = new Dictionary<string, int>();
                 try
                 {
-                    var lvDt = await DatabaseHelper.ExecuteQueryBg($@"SELECT emp_id, SUM(total_days) AS td FROM leave_requests 
+                    var lvDt = await DatabaseHelper.ExecuteQueryBg($@"SELECT emp_id, start_date, end_date FROM leave_requests 
                         WHERE start_date <= '{dateTo}' AND end_date >= '{dateFrom}' 
                         AND (status = 'Approved' OR actual_return IS NOT NULL)
-                        AND emp_id IN ({empCodesIn}) GROUP BY emp_id");
-                    foreach (DataRow r in lvDt.Rows) { string eid = r["emp_id"]?.ToString()?.Trim() ?? ""; leaveMap[eid] = Convert.ToInt32(r["td"]); }
+                        AND emp_id IN ({empCodesIn})");
+                    foreach (DataRow r in lvDt.Rows)
+                    {
+                        string eid = r["emp_id"]?.ToString()?.Trim() ?? "";
+                        DateTime ls = Convert.ToDateTime(r["start_date"]).Date, le = Convert.ToDateTime(r["end_date"]).Date;
+                        int c = 0;
+                        for (DateTime d = ls < dtFrom ? dtFrom : ls; d <= le && d <= dtTo && d <= DateTime.Today; d = d.AddDays(1)) if (!_weekendDows.Contains((int)d.DayOfWeek) && !holidays.Contains(d.Date)) c++;
+                        leaveMap[eid] = (leaveMap.ContainsKey(eid) ? leaveMap[eid] : 0) + c;
+                    }
                 }
                 catch { }
                 foreach (DataRow emp in empDt.Rows)
