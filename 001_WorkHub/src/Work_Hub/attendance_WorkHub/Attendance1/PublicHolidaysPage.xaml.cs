@@ -117,9 +117,9 @@ namespace Work_Hub.Attendance.Attendance1
                 var oldRecord = GetExistingRecord(item);
                 bool isNew = oldRecord == null;
 
-                DatabaseHelper.ExecuteNonQuery($"DELETE FROM {TABLE_NAME} WHERE code = {item.Code}");
-
-                DatabaseHelper.ExecuteNonQuery($@"INSERT INTO {TABLE_NAME} 
+                DatabaseHelper.ExecuteNonQuery($@"SET XACT_ABORT ON; BEGIN TRANSACTION;
+                    DELETE FROM {TABLE_NAME} WHERE code = {item.Code};
+                    INSERT INTO {TABLE_NAME} 
                     (code, aname, ename, start_date, end_date, total_days, holiday_year, is_recurring, applies_to_all)
                     VALUES (
                         {item.Code}, 
@@ -128,7 +128,7 @@ namespace Work_Hub.Attendance.Attendance1
                         {DateToSql(item.StartDate)}, {DateToSql(item.EndDate)},
                         {item.TotalDays}, {item.HolidayYear},
                         {(item.IsRecurring != false ? 1 : 0)}, {(item.AppliesToAll != false ? 1 : 0)}
-                    )");
+                    ); COMMIT TRANSACTION;");
 
                 dynamic newData = BuildSync(item);
 
