@@ -319,6 +319,14 @@ namespace Work_Hub.salesreps.salesreps1
                 txtNameAr.Text = item.NameAr;
                 txtNameEn.Text = item.NameEn;
                 txtCity.Text   = item.City;
+                if (!string.IsNullOrEmpty(item.ParentCode)
+                    && cmbParent.ItemsSource is List<KeyValuePair<string, string>> parentList
+                    && !parentList.Any(p => p.Key == item.ParentCode))
+                {
+                    parentList.Add(new(item.ParentCode,
+                        string.IsNullOrEmpty(item.ParentName) ? item.ParentCode : item.ParentName));
+                    cmbParent.Items.Refresh();
+                }
                 cmbParent.SelectedValue = item.ParentCode;
                 cmbActive.SelectedValue = item.IsActive != false ? 1 : 0;
                 txtNotes.Text  = item.Notes;
