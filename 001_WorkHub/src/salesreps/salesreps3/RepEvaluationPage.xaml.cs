@@ -309,12 +309,12 @@ namespace Work_Hub.salesreps.salesreps3
                 App.doc_orin = "1";
                 App.rep_cols_w[1] = 6.0; App.rep_cols_w[2] = 1.5; App.rep_cols_w[3] = 1.5; App.rep_cols_w[4] = 1.5;
                 App.rep_cols_w[5] = 1.5; App.rep_cols_w[6] = 1.5; App.rep_cols_w[7] = 1.5; App.rep_cols_w[8] = 1.5;
-                App.rep_cols_w[9] = 3.5;
+                App.rep_cols_w[9] = 1.5; App.rep_cols_w[10] = 3.5; App.rep_cols_h[10] = 0;
                 App.rep_cols[1] = colRepName.Header?.ToString() ?? ""; App.rep_cols[2] = colPeriod.Header?.ToString() ?? "";
                 App.rep_cols[3] = colCommitment.Header?.ToString() ?? ""; App.rep_cols[4] = colVisitScore.Header?.ToString() ?? "";
                 App.rep_cols[5] = colAchievementScore.Header?.ToString() ?? ""; App.rep_cols[6] = colCommunication.Header?.ToString() ?? "";
-                App.rep_cols[7] = colAppearance.Header?.ToString() ?? ""; App.rep_cols[8] = colTotal.Header?.ToString() ?? "";
-                App.rep_cols[9] = colGrade.Header?.ToString() ?? "";
+                App.rep_cols[7] = colAppearance.Header?.ToString() ?? ""; App.rep_cols[8] = colKnowledge.Header?.ToString() ?? "";
+                App.rep_cols[9] = colTotal.Header?.ToString() ?? ""; App.rep_cols[10] = colGrade.Header?.ToString() ?? "";
 
                 // تهيئة المصفوفات
                 int __cnt = _items.Count + 1;
@@ -338,8 +338,8 @@ namespace Work_Hub.salesreps.salesreps3
                     App.data1[i]=_items[i].RepName; App.data2[i]=_items[i].PeriodDisplay;
                     App.data3[i]=_items[i].Commitment.ToString(); App.data4[i]=_items[i].VisitScore.ToString();
                     App.data5[i]=_items[i].AchievementScore.ToString(); App.data6[i]=_items[i].Communication.ToString();
-                    App.data7[i]=_items[i].Appearance.ToString(); App.data8[i]=_items[i].TotalDisplay;
-                    App.data9[i]=_items[i].GradeDisplay;
+                    App.data7[i]=_items[i].Appearance.ToString(); App.data8[i]=_items[i].Knowledge.ToString();
+                    App.data9[i]=_items[i].TotalDisplay; App.data10[i]=_items[i].GradeDisplay;
                 }
 
                 App.ReportName = txtPageTitle.Text;
