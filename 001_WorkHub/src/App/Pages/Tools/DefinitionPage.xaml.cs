@@ -459,14 +459,12 @@ namespace Work_Hub.Tools
                 var existingData = GetExistingRecord(item);
                 bool isUpdate = existingData != null;
 
-                DatabaseHelper.ExecuteNonQuery($@"DELETE FROM {TABLE_NAME} WHERE code = {item.Code}");
-
                 string extraFields = "";
                 string extraValues = "";
                 BuildExtraInsertFields(item, ref extraFields, ref extraValues);
 
-                DatabaseHelper.ExecuteNonQuery($@"INSERT INTO {TABLE_NAME} (code, aname, ename{extraFields})
-                         VALUES ({item.Code}, N'{DatabaseHelper.SafeString(item.ArabicName)}', N'{DatabaseHelper.SafeString(item.EnglishName)}'{extraValues})");
+                DatabaseHelper.ExecuteNonQuery($@"SET XACT_ABORT ON; BEGIN TRAN; DELETE FROM {TABLE_NAME} WHERE code = {item.Code}; INSERT INTO {TABLE_NAME} (code, aname, ename{extraFields})
+                         VALUES ({item.Code}, N'{DatabaseHelper.SafeString(item.ArabicName)}', N'{DatabaseHelper.SafeString(item.EnglishName)}'{extraValues}); COMMIT TRAN;");
 
                 var newData = BuildSyncData(item);
 
