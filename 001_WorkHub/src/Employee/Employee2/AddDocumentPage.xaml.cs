@@ -401,7 +401,7 @@ namespace Work_Hub.Employee.Employee2
         }
 
         private string Safe(string t) => DatabaseHelper.SafeString(t ?? "");
-        private string DateSql(DateTime? d) => d.HasValue ? $"'{d.Value:yyyy-MM-dd}'" : "NULL";
+        private string DateSql(DateTime? d) => d.HasValue ? "'" + d.Value.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture) + "'" : "NULL";
         private string GetTag(ComboBox c) => (c.SelectedItem as ComboBoxItem)?.Tag?.ToString() ?? "";
 
         private string FormatFileSize(long bytes)
