@@ -336,7 +336,7 @@ namespace Work_Hub.Employee.Employee3
         // هيلبرس
         // =========================================================
         private string Safe(string t) => DatabaseHelper.SafeString(t ?? "");
-        private string DateSql(DateTime? d) => d.HasValue ? $"'{d.Value:yyyy-MM-dd}'" : "NULL";
+        private string DateSql(DateTime? d) => d.HasValue ? "'" + d.Value.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture) + "'" : "NULL";
         private string ToDec(string t)
         {
             return decimal.TryParse(t, out var d) ? d.ToString(CultureInfo.InvariantCulture) : "0";
