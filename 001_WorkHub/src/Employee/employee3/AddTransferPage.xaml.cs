@@ -302,7 +302,7 @@ namespace Work_Hub.Employee.Employee3
         }
 
         string Safe(string t) => DatabaseHelper.SafeString(t ?? "");
-        string DateSql(DateTime? d) => d == null ? "NULL" : $"'{d.Value:yyyy-MM-dd}'";
+        string DateSql(DateTime? d) => d == null ? "NULL" : "'" + d.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture) + "'";
         string GetTag(ComboBox c) => (c.SelectedItem as ComboBoxItem)?.Tag?.ToString() ?? "";
         string IdOrNull(ComboBox c) => c.SelectedValue == null || string.IsNullOrEmpty(c.SelectedValue.ToString()) ? "NULL" : c.SelectedValue.ToString();
         string NIdOrNull(ComboBox c) => c.SelectedValue == null || string.IsNullOrEmpty(c.SelectedValue.ToString()) ? "NULL" : "N'" + Safe(c.SelectedValue.ToString()) + "'";
