@@ -342,7 +342,7 @@ namespace Work_Hub.Employee.Employee2
         // ══════════════════════════════════════════════════════════
         private string Safe(string t) => DatabaseHelper.SafeString(t ?? "");
 
-        private string DateSql(DateTime? d) => d.HasValue ? $"'{d.Value:yyyy-MM-dd}'" : "NULL";
+        private string DateSql(DateTime? d) => d.HasValue ? "'" + d.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture) + "'" : "NULL";
         private string ToDec(string t) => decimal.TryParse(t, out var v) ? v.ToString() : "0";
         private string ToInt(string t) => int.TryParse(t, out var v) ? v.ToString() : "0";
         private string GetTag(ComboBox c) => (c.SelectedItem as ComboBoxItem)?.Tag?.ToString() ?? "";
