@@ -167,8 +167,9 @@ LEFT JOIN projects p ON LTRIM(RTRIM(f.project_code)) = LTRIM(RTRIM(p.code))
         private static decimal Num(string t)
         {
             string s = (t ?? "").Trim(); if (s == "") return 0m;
-            if (decimal.TryParse(s, NumberStyles.Any, CultureInfo.InvariantCulture, out decimal a)) return a;
-            return decimal.TryParse(s, out decimal b) ? b : 0m;
+            if (decimal.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out decimal a)) return a;
+            if (decimal.TryParse(s, out decimal b)) return b;
+            return decimal.TryParse(s, NumberStyles.Any, CultureInfo.InvariantCulture, out decimal c) ? c : 0m;
         }
         private static int NumI(string t)
         {
