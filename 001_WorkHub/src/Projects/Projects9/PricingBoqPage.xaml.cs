@@ -231,8 +231,9 @@ LEFT JOIN measurement_units u ON LTRIM(RTRIM(b.unit_code)) = LTRIM(RTRIM(u.code)
         private static decimal Num(string t)
         {
             var s = (t ?? "").Trim();
-            if (decimal.TryParse(s, NumberStyles.Any, CultureInfo.InvariantCulture, out var d)) return d;
-            return decimal.TryParse(s, out var d2) ? d2 : 0;
+            if (decimal.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out var d)) return d;
+            if (decimal.TryParse(s, out var d2)) return d2;
+            return decimal.TryParse(s, NumberStyles.Any, CultureInfo.InvariantCulture, out var d3) ? d3 : 0;
         }
 
         // Locale-independent decimal for the SQL text.
