@@ -199,8 +199,9 @@ LEFT JOIN projects p ON LTRIM(RTRIM(h.project_code)) = LTRIM(RTRIM(p.code))
         private static decimal Num(string? t)
         {
             string v = (t ?? "").Trim();
-            if (decimal.TryParse(v, NumberStyles.Any, CultureInfo.InvariantCulture, out decimal d)) return d;
-            return decimal.TryParse(v, out decimal d2) ? d2 : 0m;
+            if (decimal.TryParse(v, NumberStyles.Float, CultureInfo.InvariantCulture, out decimal d)) return d;
+            if (decimal.TryParse(v, out decimal d2)) return d2;
+            return decimal.TryParse(v, NumberStyles.Any, CultureInfo.InvariantCulture, out decimal d3) ? d3 : 0m;
         }
         private static string Inv(decimal d) => d.ToString(CultureInfo.InvariantCulture);
 
