@@ -250,8 +250,9 @@ LEFT JOIN task_priorities pr ON LTRIM(RTRIM(a.priority_code)) = LTRIM(RTRIM(pr.c
         private static decimal Num(string? t)
         {
             var s = (t ?? "").Trim();
-            if (decimal.TryParse(s, NumberStyles.Any, CultureInfo.InvariantCulture, out var v)) return v;
+            if (decimal.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out var v)) return v;
             if (decimal.TryParse(s, out v)) return v;
+            if (decimal.TryParse(s, NumberStyles.Any, CultureInfo.InvariantCulture, out v)) return v;
             return 0;
         }
         private static int NumI(string? t)
