@@ -183,7 +183,7 @@ LEFT JOIN employees e ON LTRIM(RTRIM(r.emp_code)) = LTRIM(RTRIM(e.emp_code))
         #region Calculation
 
         // number entry — invariant culture first, then the current culture
-        private static decimal Num(string t) { string x = (t ?? "").Trim(); if (decimal.TryParse(x, NumberStyles.Any, CultureInfo.InvariantCulture, out var a)) return a; if (decimal.TryParse(x, out var b)) return b; return 0m; }
+        private static decimal Num(string t) { string x = (t ?? "").Trim(); if (decimal.TryParse(x, NumberStyles.Float, CultureInfo.InvariantCulture, out var a)) return a; if (decimal.TryParse(x, out var b)) return b; return decimal.TryParse(x, NumberStyles.Any, CultureInfo.InvariantCulture, out var c) ? c : 0m; }
         private static int NumI(string t) { string x = (t ?? "").Trim(); if (int.TryParse(x, NumberStyles.Any, CultureInfo.InvariantCulture, out var a)) return a; if (int.TryParse(x, out var b)) return b; return 0; }
         private static decimal Dec(object o) { if (o == null || o == DBNull.Value) return 0m; try { return Convert.ToDecimal(o, CultureInfo.InvariantCulture); } catch { return 0m; } }
         private static int IntOf(object o) { if (o == null || o == DBNull.Value) return 0; try { return Convert.ToInt32(o, CultureInfo.InvariantCulture); } catch { return 0; } }
