@@ -301,7 +301,7 @@ namespace Work_Hub.Employee.Employee2
 
                 if (_syncService != null)
                 {
-                    int code = _isEditMode ? _editId!.Value : DatabaseHelper.ExecuteScalar<int>("SELECT MAX(Id) FROM employee_documents  ");
+                    int code = _isEditMode ? DatabaseHelper.ExecuteScalar<int>($"SELECT Id FROM employee_documents WHERE doc_code = '{_editId}'") : DatabaseHelper.ExecuteScalar<int>("SELECT MAX(Id) FROM employee_documents  ");
                     var data = new
                     {
                         DocCode = _isEditMode ? _editId!.Value : nextCode,
