@@ -57,7 +57,7 @@ namespace Work_Hub.Performance.Performance1
 
                     _allItems.Add(new TemplateItem
                     {
-                        Code = Convert.ToInt32(row["code"] ?? 0),
+                        Code = row["code"] is DBNull ? 0 : Convert.ToInt32(row["code"]),
                         AName = aName,
                         EName = eName,
                         ReviewType = type,
@@ -110,8 +110,8 @@ namespace Work_Hub.Performance.Performance1
                         TemplateCode = templateCode,
                         KPICode = row["kpi_id"]?.ToString() ?? "",
                         KPIName = row["kpi_name"]?.ToString() ?? "—",
-                        Order = Convert.ToInt32(row["item_order"] ?? 0),
-                        Weight = Convert.ToDecimal(row["weight"] ?? 0),
+                        Order = row["item_order"] is DBNull ? 0 : Convert.ToInt32(row["item_order"]),
+                        Weight = row["weight"] is DBNull ? 0 : Convert.ToDecimal(row["weight"]),
                         IsRequired = isReq,
                         RequiredText = isReq ? (_language == 0 ? "إلزامي" : "Required") : (_language == 0 ? "اختياري" : "Optional"),
                     });
