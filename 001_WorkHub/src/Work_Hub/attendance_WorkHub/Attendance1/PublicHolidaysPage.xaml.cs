@@ -280,7 +280,7 @@ namespace Work_Hub.Attendance.Attendance1
 
         private void DgItems_CellEditEnding(object s, DataGridCellEditEndingEventArgs e)
         {
-            if (!Services.PermissionGate.CanEdit("attendance")) { e.Cancel = true; return; }
+            if (e.EditAction == DataGridEditAction.Commit && !Services.PermissionGate.CanEdit("attendance")) { e.Cancel = true; return; }
             if (e.EditAction == DataGridEditAction.Commit)
             {
                 Dispatcher.BeginInvoke(new Action(() =>
