@@ -473,7 +473,7 @@ namespace Work_Hub.Attendance.Attendance3
 
         private void DgItems_CellEditEnding(object s, DataGridCellEditEndingEventArgs e)
         {
-            if (!Work_Hub.Services.PermissionGate.CanEdit("attendance")) { e.Cancel = true; return; }
+            if (e.EditAction == DataGridEditAction.Commit && !Work_Hub.Services.PermissionGate.CanEdit("attendance")) { e.Cancel = true; return; }
             if (e.EditAction == DataGridEditAction.Commit)
             {
                 Dispatcher.BeginInvoke(new Action(() =>
