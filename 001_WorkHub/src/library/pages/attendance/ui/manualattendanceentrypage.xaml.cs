@@ -652,7 +652,7 @@ namespace Work_Hub.Attendance.Attendance2
         private void DgItems_CellEditEnding(object s, DataGridCellEditEndingEventArgs e)
         {
             // صلاحية الجدول — منع التعديل إن لم يُسمح
-            if (!PermissionGate.CanEdit("attendance")) { e.Cancel = true; return; }
+            if (e.EditAction == DataGridEditAction.Commit && !PermissionGate.CanEdit("attendance")) { e.Cancel = true; return; }
             if (e.EditAction == DataGridEditAction.Commit)
             {
                 Dispatcher.BeginInvoke(new Action(() =>
