@@ -211,7 +211,7 @@ namespace Work_Hub.Attendance.Attendance1
 
         private void DgItems_CellEditEnding(object s, DataGridCellEditEndingEventArgs e)
         {
-            if (!PermissionGate.CanEdit("attendance")) { e.Cancel = true; return; }
+            if (e.EditAction == DataGridEditAction.Commit && !PermissionGate.CanEdit("attendance")) { e.Cancel = true; return; }
             if (e.EditAction != DataGridEditAction.Commit) return;
             Dispatcher.BeginInvoke(new Action(() =>
             {
