@@ -297,7 +297,7 @@ namespace Work_Hub.Attendance.Attendance1
 
         private void DgItems_CellEditEnding(object s, DataGridCellEditEndingEventArgs e)
         {
-            if (!Services.PermissionGate.CanEdit("attendance")) { e.Cancel = true; return; }
+            if (e.EditAction == DataGridEditAction.Commit && !Services.PermissionGate.CanEdit("attendance")) { e.Cancel = true; return; }
             if (e.EditAction != DataGridEditAction.Commit) return;
 
             Dispatcher.BeginInvoke(new Action(() =>
