@@ -962,7 +962,7 @@ namespace Work_Hub.Tools
 
         private void DgItems_CellEditEnding(object sender, DataGridCellEditEndingEventArgs e)
         {
-            if (!PermissionGate.CanEditScreen(GetModuleForTable(TABLE_NAME), GetScreenKeyForTable(TABLE_NAME)))
+            if (e.EditAction == DataGridEditAction.Commit && !PermissionGate.CanEditScreen(GetModuleForTable(TABLE_NAME), GetScreenKeyForTable(TABLE_NAME)))
             {
                 e.Cancel = true;
                 return;
