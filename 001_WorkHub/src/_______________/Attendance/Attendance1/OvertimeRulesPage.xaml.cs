@@ -100,7 +100,9 @@ namespace Work_Hub.Attendance.Attendance1
                 var oldRow = GetExistingRecord(item);
                 bool isUpdate = oldRow != null;
 
-                DatabaseHelper.ExecuteNonQuery($@"SET XACT_ABORT ON; BEGIN TRAN; DELETE FROM {TABLE_NAME} WHERE code = {item.Code}; INSERT INTO {TABLE_NAME} 
+                DatabaseHelper.ExecuteNonQuery(FormattableString.Invariant($@"SET XACT_ABORT ON; BEGIN TRAN;
+                    DELETE FROM {TABLE_NAME} WHERE code = {item.Code};
+                    INSERT INTO {TABLE_NAME} 
                     (code, aname, ename, ot_type, multiplier, max_daily_hours, max_monthly_hours, requires_approval)
                     VALUES (
                         {item.Code}, 
@@ -109,7 +111,7 @@ namespace Work_Hub.Attendance.Attendance1
                         N'{DatabaseHelper.SafeString(item.OtType)}',
                         {item.Multiplier}, {item.MaxDailyHours}, {item.MaxMonthlyHours},
                         {(item.RequiresApproval ? 1 : 0)}
-                    ); COMMIT TRAN;");
+                    ); COMMIT TRAN;"));
 
                 var newRow = BuildSync(item);
 
@@ -270,7 +272,7 @@ namespace Work_Hub.Attendance.Attendance1
         private void DgItems_CellEditEnding(object? s, DataGridCellEditEndingEventArgs e)
         {
             // منع التعديل بدون صلاحيات
-            if (!PermissionGate.CanEdit("attendance")) { e.Cancel = true; return; }
+            if (e.EditAction == DataGridEditAction.Commit && !PermissionGate.CanEdit("attendance")) { e.Cancel = true; return; }
 
             if (e.EditAction != DataGridEditAction.Commit) return;
 
