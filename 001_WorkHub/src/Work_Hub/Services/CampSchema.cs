@@ -143,7 +143,7 @@ IF OBJECT_ID(N'camp_inspection_lines') IS NULL
             try { return Convert.ToDateTime(o); } catch { return null; }
         }
 
-        private static string DS(DateTime? d) => d.HasValue ? $"'{d.Value:yyyy-MM-dd}'" : "NULL";
+        private static string DS(DateTime? d) => d.HasValue ? $"'{d.Value.ToString("yyyy-MM-dd", Inv)}'" : "NULL";
 
         public static int CountedBeds() // السعة المتاحة للإسكان (مواقع/غرف نشطة)
         {
