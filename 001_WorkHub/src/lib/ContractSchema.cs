@@ -146,7 +146,7 @@ IF OBJECT_ID(N'project_claim_lines') IS NULL
             if (o == null || o == DBNull.Value) return null;
             try { return Convert.ToDateTime(o); } catch { return null; }
         }
-        public static string DateSql(DateTime? d) => d.HasValue ? $"'{d.Value:yyyy-MM-dd}'" : "NULL";
+        public static string DateSql(DateTime? d) => d.HasValue ? $"'{d.Value.ToString("yyyy-MM-dd", Inv)}'" : "NULL";
 
         /// <summary>Evaluated cell -> decimal; blanks and non-numbers are 0.</summary>
         public static decimal Num(string t) => TenderFormula.TryEval(t) ?? 0m;
