@@ -61,7 +61,7 @@ IF OBJECT_ID(N'rec_offer_docs') IS NULL
         public static decimal D(object o) { if (o == null || o == DBNull.Value) return 0; try { return Convert.ToDecimal(o, Inv); } catch { return 0; } }
         public static int I(object o) { if (o == null || o == DBNull.Value) return 0; try { return Convert.ToInt32(o, Inv); } catch { return 0; } }
         public static DateTime? Dt(object o) { if (o == null || o == DBNull.Value) return null; try { return Convert.ToDateTime(o); } catch { return null; } }
-        public static string DS(DateTime? d) => d.HasValue ? $"'{d.Value:yyyy-MM-dd}'" : "NULL";
+        public static string DS(DateTime? d) => d.HasValue ? $"'{d.Value.ToString("yyyy-MM-dd", Inv)}'" : "NULL";
         public static string NotDel(string a = "") => "ISNULL(LOWER(CONVERT(VARCHAR(10), " + a + "is_deleted)), '0') NOT IN ('1','true')";
         private static string Who => string.IsNullOrWhiteSpace(App.UserName) ? "U" + App.UserCode : App.UserName;
         private static string Cut(string s, int n) => (s ?? "").Length <= n ? (s ?? "") : s.Substring(0, n);
