@@ -125,7 +125,7 @@ namespace Work_Hub.Leaves.Leaves2
 
             int added = 0, updated = 0, failed = 0;
             string S(string v) => DatabaseHelper.SafeString(v ?? "");
-            string D(DateTime? d) => d.HasValue ? $"'{d.Value:yyyy-MM-dd}'" : "NULL";
+            string D(DateTime? d) => d.HasValue ? $"'{d.Value.ToString("yyyy-MM-dd", Inv)}'" : "NULL";
             string N(decimal? v) => v.HasValue ? v.Value.ToString(Inv) : "NULL";
             string pc = S(Environment.MachineName);
             foreach (var r in ok)
