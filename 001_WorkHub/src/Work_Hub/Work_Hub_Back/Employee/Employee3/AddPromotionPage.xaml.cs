@@ -496,7 +496,7 @@ namespace Work_Hub.Employee.Employee3
 
         private string Safe(string t) => DatabaseHelper.SafeString(t ?? "");
 
-        private string DateSql(DateTime? d) => d.HasValue ? $"'{d.Value:yyyy-MM-dd}'" : "NULL";
+        private string DateSql(DateTime? d) => d.HasValue ? $"'{d.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture)}'" : "NULL";
 
         private string ToDec(string t)
         {
