@@ -289,7 +289,7 @@ namespace Work_Hub.Employee.Employee2
                 {ToDec(txtWorkHours.Text)}, {ToInt(txtAnnualLeave.Text)},
                 {ToDec(txtBasicSalary.Text)}, {ToDec(txtHousingAllow.Text)},
                 {ToDec(txtTransportAllow.Text)}, {ToDec(txtFoodAllow.Text)},
-                {ToDec(txtPhoneAllow.Text)}, {ToDec(txtOtherAllow.Text)}, {CalculateTotalValue()},
+                {ToDec(txtPhoneAllow.Text)}, {ToDec(txtOtherAllow.Text)}, {CalculateTotalValue().ToString(System.Globalization.CultureInfo.InvariantCulture)},
                 N'{GetCurrencyTag()}', N'{GetTag(cmbPayMethod)}',
                 N'{Safe(txtNotes.Text)}', N'{Safe(attachPath)}',
                 {App.CompanyId}, {App.UserCode}, GETDATE(), 1, {App.UserCode}, N'{Environment.MachineName}'
@@ -297,7 +297,7 @@ namespace Work_Hub.Employee.Employee2
 
         private string BuildUpdateSql(string attachPath)
         {
-            string attachSql = !string.IsNullOrEmpty(attachPath) ? $", attachment_path = N'{Safe(attachPath)}'" : "";
+            string attachSql = $", attachment_path = N'{Safe(attachPath)}'";
             return $@"UPDATE employment_contracts SET
                 emp_id = '{Safe(_selectedEmpId)}',
                 contract_type = N'{GetTag(cmbContractType)}', contract_status = N'{GetTag(cmbContractStatus)}',
@@ -308,7 +308,7 @@ namespace Work_Hub.Employee.Employee2
                 basic_salary = {ToDec(txtBasicSalary.Text)}, housing_allowance = {ToDec(txtHousingAllow.Text)},
                 transport_allowance = {ToDec(txtTransportAllow.Text)}, food_allowance = {ToDec(txtFoodAllow.Text)},
                 phone_allowance = {ToDec(txtPhoneAllow.Text)}, other_allowance = {ToDec(txtOtherAllow.Text)},
-                total_salary = {CalculateTotalValue()},
+                total_salary = {CalculateTotalValue().ToString(System.Globalization.CultureInfo.InvariantCulture)},
                 currency_code = N'{GetCurrencyTag()}', payment_method = N'{GetTag(cmbPayMethod)}',
                 notes = N'{Safe(txtNotes.Text)}',
                 modified_by = {App.UserCode}, modified_date = GETDATE()
@@ -343,7 +343,7 @@ namespace Work_Hub.Employee.Employee2
         private string Safe(string t) => DatabaseHelper.SafeString(t ?? "");
 
         private string DateSql(DateTime? d) => d.HasValue ? "'" + d.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture) + "'" : "NULL";
-        private string ToDec(string t) => decimal.TryParse(t, out var v) ? v.ToString() : "0";
+        private string ToDec(string t) => decimal.TryParse(t, out var v) ? v.ToString(System.Globalization.CultureInfo.InvariantCulture) : "0";
         private string ToInt(string t) => int.TryParse(t, out var v) ? v.ToString() : "0";
         private string GetTag(ComboBox c) => (c.SelectedItem as ComboBoxItem)?.Tag?.ToString() ?? "";
         private string GetCurrencyTag() => (cmbCurrency.SelectedItem as ComboBoxItem)?.Tag?.ToString() ?? "QAR";
