@@ -237,11 +237,19 @@ public partial class MonthlyReportPage : UserControl, IThemeable
             var leaveMap = new Dictionary<string, int>();
             try
             {
-                var lvDt = await DatabaseHelper.ExecuteQueryBg($@"SELECT emp_id, SUM(total_days) AS td FROM leave_requests 
+                var lvDt = await DatabaseHelper.ExecuteQueryBg($@"SELECT emp_id, start_date, end_date FROM leave_requests 
                         WHERE start_date <= '{monthEnd}' AND end_date >= '{monthStart}'
                         AND (status = 'Approved' OR actual_return IS NOT NULL)
-                        AND emp_id IN ({empCodesIn}) GROUP BY emp_id");
-                foreach (DataRow r in lvDt.Rows) { var eid = r["emp_id"]?.ToString()?.Trim() ?? ""; leaveMap[eid] = Convert.ToInt32(r["td"]); }
+                        AND emp_id IN ({empCodesIn})");
+                var mFirst = new DateTime(_currentYear, _currentMonth, 1);
+                foreach (DataRow r in lvDt.Rows)
+                {
+                    var eid = r["emp_id"]?.ToString()?.Trim() ?? "";
+                    DateTime ls = Convert.ToDateTime(r["start_date"]).Date, le = Convert.ToDateTime(r["end_date"]).Date;
+                    int c = 0;
+                    for (var d = ls < mFirst ? mFirst : ls; d <= le && d.Month == _currentMonth && d <= DateTime.Today; d = d.AddDays(1)) if (!weekendDows.Contains((int)d.DayOfWeek) && !holidayDays.Contains(d.Day)) c++;
+                    leaveMap[eid] = (leaveMap.ContainsKey(eid) ? leaveMap[eid] : 0) + c;
+                }
             }
             catch { }
             foreach (DataRow r in empDt.Rows)
