@@ -93,7 +93,7 @@ namespace Work_Hub.Attendance.Attendance1
 
         private string DateToSql(DateTime date)
         {
-            return $"'{date:yyyy-MM-dd}'";
+            return $"'{date.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture)}'";
         }
 
         private void AddEmptyRow()
