@@ -165,6 +165,13 @@ SELECT x.code, x.ret_date, x.client_code, {an} AS client_name, x.order_code, x.r
             _editCode = r.Code;
             cmbClient.SelectedValue = r.ClientCode; FillOrders(r.ClientCode);
             cmbOrder.SelectedValue = r.OrderCode;
+            if (cmbOrder.SelectedValue == null && r.OrderCode.Length > 0)
+            {
+                var ol = (cmbOrder.ItemsSource as IEnumerable<LookupOption>)?.ToList() ?? new List<LookupOption>();
+                ol.Add(new LookupOption { Id = r.OrderCode, Name = r.OrderCode });
+                cmbOrder.ItemsSource = ol;
+                cmbOrder.SelectedValue = r.OrderCode;
+            }
             cmbRepE.SelectedValue = r.RepCode;
             cmbProduct.SelectedValue = r.ProductCode;
             dpDate.SelectedDate = r.Date;
