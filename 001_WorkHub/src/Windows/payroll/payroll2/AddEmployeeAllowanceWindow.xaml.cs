@@ -232,7 +232,7 @@ namespace Work_Hub.Windows
                 {
                     DatabaseHelper.ExecuteNonQuery(
                         "UPDATE employee_allowances SET " +
-                        $"allowance_type_id={allowTypeId}, amount={amount}, percentage={percentage}, " +
+                        $"allowance_type_id={allowTypeId}, amount={amount.ToString(System.Globalization.CultureInfo.InvariantCulture)}, percentage={percentage.ToString(System.Globalization.CultureInfo.InvariantCulture)}, " +
                         $"effective_from={effFrom}, effective_to={effTo}, " +
                         $"is_recurring={(recurring ? 1 : 0)}, is_active={(active ? 1 : 0)}, " +
                         $"notes=N'{notes.Replace("'", "''")}', " +
@@ -253,7 +253,7 @@ namespace Work_Hub.Windows
                         "(code, emp_id, allowance_type_id, amount, percentage," +
                         " effective_from, effective_to, is_recurring, is_active," +
                         " notes, company_id, created_by, created_date, Iding, pc_nm) " +
-                        $"VALUES ({newCode}, '{empId.Replace("'", "''")}', '{allowTypeId}', {amount}, {percentage}, " +
+                        $"VALUES ({newCode}, '{empId.Replace("'", "''")}', '{allowTypeId}', {amount.ToString(System.Globalization.CultureInfo.InvariantCulture)}, {percentage.ToString(System.Globalization.CultureInfo.InvariantCulture)}, " +
                         $"{effFrom}, {effTo}, {(recurring ? 1 : 0)}, {(active ? 1 : 0)}, " +
                         $"N'{notes.Replace("'", "''")}', {App.CompanyId}, {App.UserCode}, GETDATE(), " +
                         $"{App.UserCode}, N'{Environment.MachineName}')");
