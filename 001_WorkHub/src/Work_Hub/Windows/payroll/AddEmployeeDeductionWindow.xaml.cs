@@ -166,7 +166,7 @@ namespace Work_Hub.Windows
                     txtNotes.Text = row["notes"]?.ToString() ?? "";
                 }
             }
-            catch { }
+            catch (Exception ex) { msgs.Show(ex.Message); Loaded += (s, e) => Close(); }
         }
 
         private void SelectByTag(ComboBox cmb, string tag)
@@ -199,9 +199,9 @@ namespace Work_Hub.Windows
                 string notes = txtNotes.Text?.Trim() ?? "";
 
                 string effFrom = dpStartDate.SelectedDate.HasValue
-                    ? $"'{dpStartDate.SelectedDate.Value:yyyy-MM-dd}'" : "NULL";
+                    ? $"'{dpStartDate.SelectedDate.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture)}'" : "NULL";
                 string effTo = dpEndDate.SelectedDate.HasValue
-                    ? $"'{dpEndDate.SelectedDate.Value:yyyy-MM-dd}'" : "NULL";
+                    ? $"'{dpEndDate.SelectedDate.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture)}'" : "NULL";
                 bool recurring = chkRecurring.IsChecked ?? false;
                 bool active = chkActive.IsChecked ?? false;
                 // ═══════════ Overlap check (SAME period) ═══════════
