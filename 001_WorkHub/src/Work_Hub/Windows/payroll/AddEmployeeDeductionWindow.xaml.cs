@@ -247,7 +247,7 @@ namespace Work_Hub.Windows
                 if (_editId != "")
                 {
                     DatabaseHelper.ExecuteNonQuery($@"UPDATE employee_deductions SET
-                        deduction_type_id={typeId}, amount={amount}, percentage={percentage},
+                        deduction_type_id={typeId}, amount={amount.ToString(System.Globalization.CultureInfo.InvariantCulture)}, percentage={percentage.ToString(System.Globalization.CultureInfo.InvariantCulture)},
                         effective_from={effFrom}, effective_to={effTo},
                         is_recurring={(recurring ? 1 : 0)}, is_active={(active ? 1 : 0)},
                         notes=N'{notes.Replace("'", "''")}',
@@ -268,7 +268,7 @@ namespace Work_Hub.Windows
                         (code,emp_id, deduction_type_id, amount, percentage,
                          effective_from, effective_to, is_recurring, is_active,
                          notes, company_id, created_by, created_date, Iding, pc_nm)
-                        VALUES ('{liccode}','{empId.Replace("'", "''")}', {typeId}, {amount}, {percentage},
+                        VALUES ('{liccode}','{empId.Replace("'", "''")}', {typeId}, {amount.ToString(System.Globalization.CultureInfo.InvariantCulture)}, {percentage.ToString(System.Globalization.CultureInfo.InvariantCulture)},
                         {effFrom}, {effTo}, {(recurring ? 1 : 0)}, {(active ? 1 : 0)},
                         N'{notes.Replace("'", "''")}', {App.CompanyId}, {App.UserCode}, GETDATE(),
                         {App.UserCode}, N'{Environment.MachineName}')");
