@@ -163,7 +163,7 @@ namespace Work_Hub.Windows
                         Convert.ToBoolean(row["is_taxable"]);
                 }
             }
-            catch { }
+            catch (Exception ex) { msgs.Show(ex.Message); Loaded += (s, e) => Close(); }
         }
 
         private void SelectByTag(ComboBox cmb, string tag)
@@ -215,10 +215,9 @@ namespace Work_Hub.Windows
                 }
 
                 string bonusType = (cmbBonusType.SelectedItem as ComboBoxItem)?.Tag?.ToString() ?? "Other";
-                string bonusDate = dpBonusDate.SelectedDate?.ToString("yyyy-MM-dd")
-                    ?? DateTime.Today.ToString("yyyy-MM-dd");
+                string bonusDate = (dpBonusDate.SelectedDate ?? DateTime.Today).ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
                 string payMSql = dpPayrollMonth.SelectedDate.HasValue
-                    ? $"'{dpPayrollMonth.SelectedDate.Value:yyyy-MM-dd}'" : "NULL";
+                    ? $"'{dpPayrollMonth.SelectedDate.Value.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture)}'" : "NULL";
                 // شهر الصرف: يوقف لو مغلق (وإلا تاريخ المكافأة)
                 DateTime payCheckM = dpPayrollMonth.SelectedDate ?? dpBonusDate.SelectedDate ?? DateTime.Today;
                 if (dpPayrollMonth.SelectedDate != null) payCheckM = new DateTime(payCheckM.Year, payCheckM.Month, 1);
