@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -177,9 +178,9 @@ namespace Work_Hub.Windows
                     // المتبقي = الكلي − (المدفوع × القسط)
                     decimal newRemaining = Math.Max(0, amount - curPaid * monthly);
                     DatabaseHelper.ExecuteNonQuery($@"UPDATE loans SET
-                        loan_type=N'{Q(loanType)}', loan_amount={amount},
-                        installment_amount={monthly}, installments={months},
-                        total_repayment={amount}, remaining_amount={newRemaining},
+                        loan_type=N'{Q(loanType)}', loan_amount={amount.ToString(CultureInfo.InvariantCulture)},
+                        installment_amount={monthly.ToString(CultureInfo.InvariantCulture)}, installments={months},
+                        total_repayment={amount.ToString(CultureInfo.InvariantCulture)}, remaining_amount={newRemaining.ToString(CultureInfo.InvariantCulture)},
                         start_date='{startDate}', end_date={endVal},
                         notes=N'{Q(notes)}',
                         Iding={App.UserCode}, pc_nm=N'{Environment.MachineName}'
@@ -199,8 +200,8 @@ namespace Work_Hub.Windows
                          installment_amount, paid_installments, remaining_amount,
                          start_date, end_date, status, notes,
                          company_id, created_by, created_date, Iding, pc_nm)
-                        VALUES (N'{parsedDate}', '{Q(empId)}', N'{Q(loanType)}', {amount},
-                        0, {amount}, {months}, {monthly}, 0, {amount},
+                        VALUES (N'{parsedDate}', '{Q(empId)}', N'{Q(loanType)}', {amount.ToString(CultureInfo.InvariantCulture)},
+                        0, {amount.ToString(CultureInfo.InvariantCulture)}, {months}, {monthly.ToString(CultureInfo.InvariantCulture)}, 0, {amount.ToString(CultureInfo.InvariantCulture)},
                         '{startDate}', {endVal}, N'Pending', N'{Q(notes)}',
                         {App.CompanyId}, {App.UserCode}, GETDATE(),
                         {App.UserCode}, N'{Environment.MachineName}')");
