@@ -116,7 +116,7 @@ namespace Work_Hub.Windows
                     CalcInstallment();
                 }
             }
-            catch { }
+            catch (Exception ex) { Tools.msgs.Show(ex.Message); Loaded += (s, e) => Close(); }
         }
 
         private void SelectByTag(ComboBox cmb, string tag)
@@ -139,7 +139,7 @@ namespace Work_Hub.Windows
             txtInstallmentAmount.Text = monthly.ToString("N2");
 
             if (dpStartDate.SelectedDate.HasValue && months > 0)
-                dpEndDate.Text = dpStartDate.SelectedDate.Value.AddMonths(months).ToString("yyyy-MM-dd");
+                dpEndDate.Text = dpStartDate.SelectedDate.Value.AddMonths(months).ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
         }
 
         // ── حفظ ──
@@ -165,7 +165,7 @@ namespace Work_Hub.Windows
                 decimal monthly = amount / months;
 
                 var loanType = (cmbLoanType.SelectedItem as ComboBoxItem)?.Tag?.ToString() ?? "Personal";
-                var startDate = dpStartDate.SelectedDate?.ToString("yyyy-MM-dd") ?? DateTime.Today.ToString("yyyy-MM-dd");
+                var startDate = (dpStartDate.SelectedDate ?? DateTime.Today).ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
 
                 var endVal = string.IsNullOrEmpty(dpEndDate.Text) ? "NULL" : $"'{dpEndDate.Text}'";
                 var notes = txtNotes.Text?.Trim() ?? "";
