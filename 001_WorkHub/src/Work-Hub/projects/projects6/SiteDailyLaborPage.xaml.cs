@@ -352,7 +352,7 @@ LEFT JOIN measurement_units u ON LTRIM(RTRIM(l.unit_code)) = LTRIM(RTRIM(u.code)
                         productivity={prod.ToString(System.Globalization.CultureInfo.InvariantCulture)}, notes=N'{notes}',
                         modified_by={App.UserCode}, modified_date=GETDATE() WHERE code='{DatabaseHelper.SafeString(_editId)}'");
                     if (_syncService != null)
-                    { var old = new { code = _editId, project_code = prj, emp_code = empCode, labor_category = category, trade = trade, supervisor = sup, workers_count = workers, regular_hours = rh, overtime_hours = ot, hourly_rate = rate, daily_cost = cost, activity_code = activity, qty_done = qty, unit_code = unit, productivity = prod, notes = notes };
+                    { var old = new { code = _editId, project_code = prj, emp_code = empCode, labor_category = txtCategory.Text?.Trim() ?? "", trade = txtTrade.Text?.Trim() ?? "", supervisor = sup, workers_count = workers, regular_hours = rh, overtime_hours = ot, hourly_rate = rate, daily_cost = cost, activity_code = txtActivity.Text?.Trim() ?? "", qty_done = qty, unit_code = unit, productivity = prod, notes = txtNotes.Text?.Trim() ?? "" };
                       _syncService.TrackUpdate(TABLE_NAME, 0, old, old); }
                     UpdateStatus(_language == 0 ? "✅ تم التحديث" : "✅ Updated", true);
                 }
@@ -367,7 +367,7 @@ LEFT JOIN measurement_units u ON LTRIM(RTRIM(l.unit_code)) = LTRIM(RTRIM(u.code)
                          {workers}, {rh.ToString(System.Globalization.CultureInfo.InvariantCulture)}, {ot.ToString(System.Globalization.CultureInfo.InvariantCulture)}, {rate.ToString(System.Globalization.CultureInfo.InvariantCulture)}, {cost.ToString(System.Globalization.CultureInfo.InvariantCulture)}, N'{activity}',
                          {qty.ToString(System.Globalization.CultureInfo.InvariantCulture)}, N'{DatabaseHelper.SafeString(unit)}', {prod.ToString(System.Globalization.CultureInfo.InvariantCulture)}, N'{notes}', 0, {App.CompanyId}, {App.UserCode}, GETDATE(), {App.UserCode}, N'{Environment.MachineName}')");
                     if (_syncService != null)
-                    { var nw = new { code = cd, project_code = prj, emp_code = empCode, labor_category = category, trade = trade, supervisor = sup, workers_count = workers, regular_hours = rh, overtime_hours = ot, hourly_rate = rate, daily_cost = cost, activity_code = activity, qty_done = qty, unit_code = unit, productivity = prod, notes = notes, is_deleted = false };
+                    { var nw = new { code = cd, project_code = prj, emp_code = empCode, labor_category = txtCategory.Text?.Trim() ?? "", trade = txtTrade.Text?.Trim() ?? "", supervisor = sup, workers_count = workers, regular_hours = rh, overtime_hours = ot, hourly_rate = rate, daily_cost = cost, activity_code = txtActivity.Text?.Trim() ?? "", qty_done = qty, unit_code = unit, productivity = prod, notes = txtNotes.Text?.Trim() ?? "", is_deleted = false };
                       _syncService.TrackInsert(TABLE_NAME, 0, nw); }
                     UpdateStatus(_language == 0 ? "✅ تم الحفظ: " + cd : "✅ Saved: " + cd, true);
                 }
