@@ -118,4 +118,13 @@ public class ServicesTests
         Assert.Equal((1000, 102400L), SubscriptionHelper.GetLimits(SubscriptionHelper.ParsePlan("CORPORATE")));
         Assert.Equal((4, 100L), SubscriptionHelper.GetLimits(SubscriptionHelper.ParsePlan("gold")));
     }
+
+    [Fact]
+    public void DeclarationRtfKeepsItsGroupBraces()
+    {
+        var rtf = DeclarationHelper.ToRtf("Employee Name: Ali", false, 12, "#000000");
+        Assert.StartsWith("{\\rtf1", rtf);
+        Assert.EndsWith("\\par}", rtf);
+        Assert.DoesNotContain("__LP__", rtf);
+    }
 }
