@@ -614,7 +614,7 @@ public static class ApprovalFlow
 
     private static void LogAction(string requestCode, int step, string stepName, string action, string comment)
     {
-        var code = $"RAP-D{DateTime.Now:yyMMddHHmmssfff}";
+        var code = $"RAP-D{NextCodeTime():yyMMddHHmmssfff}";
         var me = MyEmpCode();
         Work_Hub.Data.DatabaseHelper.ExecuteNonQuery(
             $@"INSERT INTO request_approvals
