@@ -49,6 +49,7 @@ namespace Work_Hub.Services.Devices
             catch (Exception ex)
             {
                 _lastError = ex.Message;
+                try { _zk.EnableDevice(_machineNumber, true); } catch { }
                 return false;
             }
         }
