@@ -57,6 +57,7 @@ public partial class ZKTecoDevice : IBiometricDevice, IDisposable
         catch (Exception ex)
         {
             _lastError = ex.Message;
+            try { _zk.EnableDevice(_machineNumber, true); } catch { }
             return false;
         }
     }
