@@ -37,7 +37,7 @@ namespace Work_Hub.Services.Devices
                 zk.EnableDevice(_machineNumber, true);
                 return result;
             }
-            catch (Exception ex) { _lastError = ex.Message; return false; }
+            catch (Exception ex) { _lastError = ex.Message; try { dynamic zk = _zk; if (zk != null) zk.EnableDevice(_machineNumber, true); } catch { } return false; }
         }
     }
 }
