@@ -144,7 +144,7 @@ public static partial class FleetSchema
         string code = NewCode("FLL");
 
 DatabaseHelper.ExecuteNonQuery($@"INSERT INTO fleet_logs (code, vehicle_code, log_type, log_date, odometer, liters, amount, description, emp_code, project_code, ref_no, bearer, ded_status, result, entered_by, {MetaCols})
-                VALUES (N'{code}', N'{S(l.Vehicle)}', N'{S(l.Type)}', '{l.Date:yyyy-MM-dd}', {(l.Odometer > 0 ? l.Odometer.ToString(Inv) : "NULL")}, {l.Liters.ToString(Inv)}, {l.Amount.ToString(Inv)},
+                VALUES (N'{code}', N'{S(l.Vehicle)}', N'{S(l.Type)}', {DS(l.Date)}, {(l.Odometer > 0 ? l.Odometer.ToString(Inv) : "NULL")}, {l.Liters.ToString(Inv)}, {l.Amount.ToString(Inv)},
                         N'{S(Cut(l.Description, 500))}', N'{S(emp)}', N'{S(prj)}', N'{S(Cut(l.Ref, 60))}', N'{(byEmp ? "Employee" : "Company")}', {(byEmp ? "N'Pending'" : "NULL")},
                         N'{S(Cut(l.Result, 12))}', N'{S(Cut(Who, 100))}', {MetaVals})");
         Push(sync, "fleet_logs", code, true);
