@@ -213,7 +213,7 @@ LEFT JOIN employees e ON LTRIM(RTRIM(w.responsible)) = LTRIM(RTRIM(e.emp_code))
         }
 
         // تحويل نص إلى رقم بثبات الثقافة، ثم بثقافة الجهاز إن تعذّر ذلك
-        private static decimal Num(string t) => decimal.TryParse((t ?? "").Trim(), NumberStyles.Any, CultureInfo.InvariantCulture, out var v)
+        private static decimal Num(string t) => decimal.TryParse((t ?? "").Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out var v)
             ? v : (decimal.TryParse((t ?? "").Trim(), out var v2) ? v2 : 0m);
         private static int NumI(string t) => int.TryParse((t ?? "").Trim(), NumberStyles.Any, CultureInfo.InvariantCulture, out var v)
             ? v : (int.TryParse((t ?? "").Trim(), out var v2) ? v2 : 0);
