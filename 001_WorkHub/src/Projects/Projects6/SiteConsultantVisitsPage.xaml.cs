@@ -172,7 +172,7 @@ LEFT JOIN task_priorities r ON LTRIM(RTRIM(m.priority_code)) = LTRIM(RTRIM(r.cod
         }
 
         // ===== حفظ =====
-        private static decimal Num(string t) { if (!decimal.TryParse((t ?? "").Trim(), NumberStyles.Any, CultureInfo.InvariantCulture, out decimal v)) decimal.TryParse((t ?? "").Trim(), out v); return v; }
+        private static decimal Num(string t) { if (!decimal.TryParse((t ?? "").Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out decimal v)) decimal.TryParse((t ?? "").Trim(), out v); return v; }
         private static int NumI(string t) => int.TryParse((t ?? "").Trim(), out int v) ? v : 0;
         private static string Inv(decimal v) => v.ToString(CultureInfo.InvariantCulture);
 
