@@ -218,7 +218,7 @@ LEFT JOIN task_priorities r ON LTRIM(RTRIM(m.priority_code)) = LTRIM(RTRIM(r.cod
 
         private static decimal Num(string t)
         {
-            if (decimal.TryParse((t ?? "").Trim(), NumberStyles.Any, CultureInfo.InvariantCulture, out decimal v)) return v;
+            if (decimal.TryParse((t ?? "").Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out decimal v)) return v;
             if (decimal.TryParse((t ?? "").Trim(), out v)) return v;
             return 0m;
         }
