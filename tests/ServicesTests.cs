@@ -127,4 +127,27 @@ public class ServicesTests
         Assert.EndsWith("\\par}", rtf);
         Assert.DoesNotContain("__LP__", rtf);
     }
+
+    [Fact]
+    public void ProjectBudgetCountsAMovedOutSlotOnce()
+    {
+        var s = new BudgetCompareReport.Source { From = new DateTime(2025, 3, 1), To = new DateTime(2025, 3, 31) };
+        s.Plans.Add(new BudgetCompareReport.Plan { Code = "P1", Project = "PRJ", Headcount = 1, Sal = 1000m });
+        s.Assigns.Add(new BudgetCompareReport.Assign { Plan = "P1", Emp = "E1", Start = new DateTime(2024, 1, 1), End = new DateTime(2025, 3, 15) });
+        var sum = BudgetCompareReport.Sheets(s, BudgetCompareReport.Lines(s, "", false), "", false).Single(x => x.Name == "Project Summary");
+        Assert.Equal(1000m, sum.Rows.Single()["budget"]);
+    }
+
+    [Fact]
+    public void FleetAndItAssetDateLiteralsStayGregorianUnderAHijriCulture()
+    {
+        var was = System.Globalization.CultureInfo.CurrentCulture;
+        System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("ar-SA");
+        try
+        {
+            Assert.Equal("'2025-03-01'", FleetSchema.DS(new DateTime(2025, 3, 1)));
+            Assert.Equal("'2025-03-01'", ItAssetsSchema.DS(new DateTime(2025, 3, 1)));
+        }
+        finally { System.Globalization.CultureInfo.CurrentCulture = was; }
+    }
 }
