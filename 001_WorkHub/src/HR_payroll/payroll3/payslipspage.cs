@@ -45,7 +45,7 @@ public partial class PayslipsPage : UserControl, IThemeable
                     SELECT code, ISNULL({nc}, aname) AS pname
                     FROM pay_periods
                     WHERE period_status IN (N'Processed',N'Approved',N'Closed')
-                    ORDER BY pay_year DESC, pay_month  ");
+                    ORDER BY pay_year DESC, pay_month DESC");
             foreach (DataRow r in dt.Rows) cmbPeriod.Items.Add(new ComboBoxItem { Content = r["pname"]?.ToString() ?? "", Tag = r["code"].ToString() });
             if (cmbPeriod.Items.Count > 0) cmbPeriod.SelectedIndex = 0;
         }
