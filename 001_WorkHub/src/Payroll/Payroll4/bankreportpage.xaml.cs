@@ -78,7 +78,7 @@ namespace Work_Hub.Payroll.Payroll4
                     SELECT code, ISNULL({col}, aname) AS pname
                     FROM pay_periods
                     WHERE  period_status IN (N'Processed',N'Approved',N'Closed')
-                    ORDER BY pay_year DESC, pay_month  ");
+                    ORDER BY pay_year DESC, pay_month DESC");
                 foreach (DataRow r in dt.Rows)
                     cmbPeriod.Items.Add(new ComboBoxItem { Content = r["pname"]?.ToString() ?? "", Tag = r["code"].ToString() });
                 if (cmbPeriod.Items.Count > 0) cmbPeriod.SelectedIndex = 0;
