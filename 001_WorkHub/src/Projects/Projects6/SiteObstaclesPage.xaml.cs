@@ -235,11 +235,11 @@ LEFT JOIN site_obstacle_categories g ON LTRIM(RTRIM(o.category_code)) = LTRIM(RT
                 int delayDays = NumI(txtDelayDays.Text);
                 decimal cost = Num(txtCost.Text);
 
-                string descVal = DatabaseHelper.SafeString(txtDescription.Text?.Trim() ?? "");
-                string actVal = DatabaseHelper.SafeString(txtActivity.Text?.Trim() ?? "");
-                string liableVal = DatabaseHelper.SafeString(txtLiable.Text?.Trim() ?? "");
-                string actionVal = DatabaseHelper.SafeString(txtAction.Text?.Trim() ?? "");
-                string notesVal = DatabaseHelper.SafeString(txtNotes.Text?.Trim() ?? "");
+                string descVal = txtDescription.Text?.Trim() ?? "";
+                string actVal = txtActivity.Text?.Trim() ?? "";
+                string liableVal = txtLiable.Text?.Trim() ?? "";
+                string actionVal = txtAction.Text?.Trim() ?? "";
+                string notesVal = txtNotes.Text?.Trim() ?? "";
                 string logDateVal = DateTime.TryParse(dpLogDate.Text, out DateTime ld) ? $"'{ld:yyyy-MM-dd}'" : "NULL";
                 string startVal = DateTime.TryParse(dpImpactStart.Text, out DateTime isd) ? $"'{isd:yyyy-MM-dd}'" : "NULL";
                 string endVal = DateTime.TryParse(dpImpactEnd.Text, out DateTime ied) ? $"'{ied:yyyy-MM-dd}'" : "NULL";
@@ -249,11 +249,11 @@ LEFT JOIN site_obstacle_categories g ON LTRIM(RTRIM(o.category_code)) = LTRIM(RT
                 if (isEdit)
                 {
                     DatabaseHelper.ExecuteNonQuery($@"UPDATE {TABLE_NAME} SET log_date={logDateVal}, project_code=N'{DatabaseHelper.SafeString(project)}',
-                        category_code=N'{DatabaseHelper.SafeString(category)}', description=N'{descVal}', affected_activity=N'{actVal}',
+                        category_code=N'{DatabaseHelper.SafeString(category)}', description=N'{DatabaseHelper.SafeString(descVal)}', affected_activity=N'{DatabaseHelper.SafeString(actVal)}',
                         impact_start={startVal}, impact_end={endVal}, delay_days={delayDays}, estimated_cost={Inv(cost)},
-                        liable_party=N'{liableVal}', internal_owner=N'{DatabaseHelper.SafeString(owner)}',
-                        required_action=N'{actionVal}', due_date={dueVal}, close_date={closeVal},
-                        obstacle_status=N'{DatabaseHelper.SafeString(status)}', notes=N'{notesVal}',
+                        liable_party=N'{DatabaseHelper.SafeString(liableVal)}', internal_owner=N'{DatabaseHelper.SafeString(owner)}',
+                        required_action=N'{DatabaseHelper.SafeString(actionVal)}', due_date={dueVal}, close_date={closeVal},
+                        obstacle_status=N'{DatabaseHelper.SafeString(status)}', notes=N'{DatabaseHelper.SafeString(notesVal)}',
                         modified_by={App.UserCode}, modified_date=GETDATE() WHERE code='{DatabaseHelper.SafeString(_editId)}'");
 
                     if (_syncService != null)
@@ -273,9 +273,9 @@ LEFT JOIN site_obstacle_categories g ON LTRIM(RTRIM(o.category_code)) = LTRIM(RT
                         (code, log_date, project_code, category_code, description, affected_activity, impact_start, impact_end,
                          delay_days, estimated_cost, liable_party, internal_owner, required_action, due_date, close_date,
                          obstacle_status, notes, is_deleted, company_id, created_by, created_date, Iding, pc_nm)
-                        VALUES (@code, {logDateVal}, N'{DatabaseHelper.SafeString(project)}', N'{DatabaseHelper.SafeString(category)}', N'{descVal}', N'{actVal}', {startVal}, {endVal},
-                         {delayDays}, {Inv(cost)}, N'{liableVal}', N'{DatabaseHelper.SafeString(owner)}', N'{actionVal}', {dueVal}, {closeVal},
-                         N'{DatabaseHelper.SafeString(status)}', N'{notesVal}', 0, {App.CompanyId}, {App.UserCode}, GETDATE(), {App.UserCode}, N'{System.Environment.MachineName}')");
+                        VALUES (@code, {logDateVal}, N'{DatabaseHelper.SafeString(project)}', N'{DatabaseHelper.SafeString(category)}', N'{DatabaseHelper.SafeString(descVal)}', N'{DatabaseHelper.SafeString(actVal)}', {startVal}, {endVal},
+                         {delayDays}, {Inv(cost)}, N'{DatabaseHelper.SafeString(liableVal)}', N'{DatabaseHelper.SafeString(owner)}', N'{DatabaseHelper.SafeString(actionVal)}', {dueVal}, {closeVal},
+                         N'{DatabaseHelper.SafeString(status)}', N'{DatabaseHelper.SafeString(notesVal)}', 0, {App.CompanyId}, {App.UserCode}, GETDATE(), {App.UserCode}, N'{System.Environment.MachineName}')");
                     if (_syncService != null)
                     {
                         var ri = new { code = newCode, project_code = project, category_code = category, description = descVal,
