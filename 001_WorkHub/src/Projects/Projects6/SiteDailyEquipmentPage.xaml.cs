@@ -201,20 +201,20 @@ LEFT JOIN employees e ON LTRIM(RTRIM(q.responsible)) = LTRIM(RTRIM(e.emp_code))
                 string responsible = (cmbResponsible.SelectedValue)?.ToString()?.Trim() ?? "";
                 decimal hrs = Num(txtWorkHours.Text), idle = Num(txtIdleHours.Text), rate = Num(txtRate.Text);
                 decimal cost = hrs * rate;
-                string equipCode = DatabaseHelper.SafeString(txtEquipCode.Text?.Trim() ?? "");
-                string equipName = DatabaseHelper.SafeString(txtEquipName.Text?.Trim() ?? "");
-                string opName = DatabaseHelper.SafeString(txtOperator.Text?.Trim() ?? "");
-                string breakdown = DatabaseHelper.SafeString(txtBreakdown.Text?.Trim() ?? "");
-                string action = DatabaseHelper.SafeString(txtAction.Text?.Trim() ?? "");
-                string notes = DatabaseHelper.SafeString(txtNotes.Text?.Trim() ?? "");
+                string equipCode = txtEquipCode.Text?.Trim() ?? "";
+                string equipName = txtEquipName.Text?.Trim() ?? "";
+                string opName = txtOperator.Text?.Trim() ?? "";
+                string breakdown = txtBreakdown.Text?.Trim() ?? "";
+                string action = txtAction.Text?.Trim() ?? "";
+                string notes = txtNotes.Text?.Trim() ?? "";
                 string dateSql = DateTime.TryParse(dpDate.Text, out var ed) ? $"'{ed:yyyy-MM-dd}'" : "NULL";
                 if (!string.IsNullOrEmpty(_editId))
                 {
                     DatabaseHelper.ExecuteNonQuery($@"UPDATE {TABLE_NAME} SET entry_date={dateSql}, project_code=N'{DatabaseHelper.SafeString(prjCode)}',
-                        equipment_code=N'{equipCode}', equipment_name=N'{equipName}', status_code=N'{DatabaseHelper.SafeString(statusCode)}',
-                        operator_name=N'{opName}', working_hours={hrs.ToString(System.Globalization.CultureInfo.InvariantCulture)}, idle_hours={idle.ToString(System.Globalization.CultureInfo.InvariantCulture)}, hourly_rate={rate.ToString(System.Globalization.CultureInfo.InvariantCulture)}, operating_cost={cost.ToString(System.Globalization.CultureInfo.InvariantCulture)},
-                        breakdown_reason=N'{breakdown}', action_taken=N'{action}', responsible=N'{DatabaseHelper.SafeString(responsible)}',
-                        notes=N'{notes}',
+                        equipment_code=N'{DatabaseHelper.SafeString(equipCode)}', equipment_name=N'{DatabaseHelper.SafeString(equipName)}', status_code=N'{DatabaseHelper.SafeString(statusCode)}',
+                        operator_name=N'{DatabaseHelper.SafeString(opName)}', working_hours={hrs.ToString(System.Globalization.CultureInfo.InvariantCulture)}, idle_hours={idle.ToString(System.Globalization.CultureInfo.InvariantCulture)}, hourly_rate={rate.ToString(System.Globalization.CultureInfo.InvariantCulture)}, operating_cost={cost.ToString(System.Globalization.CultureInfo.InvariantCulture)},
+                        breakdown_reason=N'{DatabaseHelper.SafeString(breakdown)}', action_taken=N'{DatabaseHelper.SafeString(action)}', responsible=N'{DatabaseHelper.SafeString(responsible)}',
+                        notes=N'{DatabaseHelper.SafeString(notes)}',
                         modified_by={App.UserCode}, modified_date=GETDATE() WHERE code='{DatabaseHelper.SafeString(_editId)}'");
                     if (_syncService != null) _syncService.TrackUpdate(TABLE_NAME, 0,
                         new { code = _editId, project_code = prjCode, equipment_code = equipCode, equipment_name = equipName, status_code = statusCode, operator_name = opName, working_hours = hrs, idle_hours = idle, hourly_rate = rate, operating_cost = cost, breakdown_reason = breakdown, action_taken = action, responsible, notes },
@@ -227,9 +227,9 @@ LEFT JOIN employees e ON LTRIM(RTRIM(q.responsible)) = LTRIM(RTRIM(e.emp_code))
                         (code, entry_date, project_code, report_code, equipment_code, equipment_name, status_code, operator_name,
                          working_hours, idle_hours, hourly_rate, operating_cost, breakdown_reason, action_taken, responsible,
                          notes, is_deleted, company_id, created_by, created_date, Iding, pc_nm)
-                        VALUES (@code, {dateSql}, N'{DatabaseHelper.SafeString(prjCode)}', N'', N'{equipCode}', N'{equipName}', N'{DatabaseHelper.SafeString(statusCode)}', N'{opName}',
-                         {hrs.ToString(System.Globalization.CultureInfo.InvariantCulture)}, {idle.ToString(System.Globalization.CultureInfo.InvariantCulture)}, {rate.ToString(System.Globalization.CultureInfo.InvariantCulture)}, {cost.ToString(System.Globalization.CultureInfo.InvariantCulture)}, N'{breakdown}', N'{action}', N'{DatabaseHelper.SafeString(responsible)}',
-                         N'{notes}', 0, {App.CompanyId}, {App.UserCode}, GETDATE(), {App.UserCode}, N'{Environment.MachineName}')");
+                        VALUES (@code, {dateSql}, N'{DatabaseHelper.SafeString(prjCode)}', N'', N'{DatabaseHelper.SafeString(equipCode)}', N'{DatabaseHelper.SafeString(equipName)}', N'{DatabaseHelper.SafeString(statusCode)}', N'{DatabaseHelper.SafeString(opName)}',
+                         {hrs.ToString(System.Globalization.CultureInfo.InvariantCulture)}, {idle.ToString(System.Globalization.CultureInfo.InvariantCulture)}, {rate.ToString(System.Globalization.CultureInfo.InvariantCulture)}, {cost.ToString(System.Globalization.CultureInfo.InvariantCulture)}, N'{DatabaseHelper.SafeString(breakdown)}', N'{DatabaseHelper.SafeString(action)}', N'{DatabaseHelper.SafeString(responsible)}',
+                         N'{DatabaseHelper.SafeString(notes)}', 0, {App.CompanyId}, {App.UserCode}, GETDATE(), {App.UserCode}, N'{Environment.MachineName}')");
                     if (_syncService != null) _syncService.TrackInsert(TABLE_NAME, 0,
                         new { code = newCode, project_code = prjCode, equipment_code = equipCode, equipment_name = equipName, status_code = statusCode, operator_name = opName, working_hours = hrs, idle_hours = idle, hourly_rate = rate, operating_cost = cost, breakdown_reason = breakdown, action_taken = action, responsible, notes, is_deleted = false });
                     UpdateStatus(_language == 0 ? "✅ تم الحفظ: " + newCode : "✅ Saved: " + newCode, true);
