@@ -208,12 +208,12 @@ LEFT JOIN site_weather_types w ON LTRIM(RTRIM(r.weather_code)) = LTRIM(RTRIM(w.c
                 decimal temp = Num(txtTemp.Text), progress = Num(txtProgress.Text);
                 int workers = NumI(txtWorkers.Text), equip = NumI(txtEquip.Text);
 
-                string done = DatabaseHelper.SafeString(txtWorksDone.Text?.Trim() ?? "");
-                string planned = DatabaseHelper.SafeString(txtWorksPlanned.Text?.Trim() ?? "");
-                string mats = DatabaseHelper.SafeString(txtMaterials.Text?.Trim() ?? "");
-                string obst = DatabaseHelper.SafeString(txtObstacles.Text?.Trim() ?? "");
-                string cons = DatabaseHelper.SafeString(txtConsultant.Text?.Trim() ?? "");
-                string safety = DatabaseHelper.SafeString(txtSafety.Text?.Trim() ?? "");
+                string done = txtWorksDone.Text?.Trim() ?? "";
+                string planned = txtWorksPlanned.Text?.Trim() ?? "";
+                string mats = txtMaterials.Text?.Trim() ?? "";
+                string obst = txtObstacles.Text?.Trim() ?? "";
+                string cons = txtConsultant.Text?.Trim() ?? "";
+                string safety = txtSafety.Text?.Trim() ?? "";
 
                 string dateVal = DateTime.TryParse(dpDate.Text, out DateTime dt) ? $"'{dt:yyyy-MM-dd}'" : "NULL";
 
@@ -221,10 +221,10 @@ LEFT JOIN site_weather_types w ON LTRIM(RTRIM(r.weather_code)) = LTRIM(RTRIM(w.c
                 {
                     DatabaseHelper.ExecuteNonQuery($@"UPDATE {TABLE_NAME} SET report_date={dateVal}, project_code=N'{DatabaseHelper.SafeString(prjCode)}',
                         site_engineer=N'{DatabaseHelper.SafeString(engCode)}', weather_code=N'{DatabaseHelper.SafeString(wcode)}', temperature={temp.ToString(System.Globalization.CultureInfo.InvariantCulture)},
-                        works_done=N'{done}', works_planned=N'{planned}',
+                        works_done=N'{DatabaseHelper.SafeString(done)}', works_planned=N'{DatabaseHelper.SafeString(planned)}',
                         workers_count={workers}, equipment_count={equip},
-                        materials_received=N'{mats}', obstacles=N'{obst}',
-                        consultant_notes=N'{cons}', safety_incidents=N'{safety}',
+                        materials_received=N'{DatabaseHelper.SafeString(mats)}', obstacles=N'{DatabaseHelper.SafeString(obst)}',
+                        consultant_notes=N'{DatabaseHelper.SafeString(cons)}', safety_incidents=N'{DatabaseHelper.SafeString(safety)}',
                         daily_progress_pct={progress.ToString(System.Globalization.CultureInfo.InvariantCulture)}, report_status=N'{DatabaseHelper.SafeString(status)}',
                         modified_by={App.UserCode}, modified_date=GETDATE() WHERE code='{DatabaseHelper.SafeString(_editId)}'");
                     if (_syncService != null)
@@ -272,8 +272,8 @@ LEFT JOIN site_weather_types w ON LTRIM(RTRIM(r.weather_code)) = LTRIM(RTRIM(w.c
                         (code, report_date, project_code, site_engineer, weather_code, temperature, works_done, works_planned,
                          workers_count, equipment_count, materials_received, obstacles, consultant_notes, safety_incidents,
                          daily_progress_pct, report_status, notes, is_deleted, company_id, created_by, created_date, Iding, pc_nm)
-                        VALUES (@code, {dateVal}, N'{DatabaseHelper.SafeString(prjCode)}', N'{DatabaseHelper.SafeString(engCode)}', N'{DatabaseHelper.SafeString(wcode)}', {temp.ToString(System.Globalization.CultureInfo.InvariantCulture)}, N'{done}', N'{planned}',
-                         {workers}, {equip}, N'{mats}', N'{obst}', N'{cons}', N'{safety}',
+                        VALUES (@code, {dateVal}, N'{DatabaseHelper.SafeString(prjCode)}', N'{DatabaseHelper.SafeString(engCode)}', N'{DatabaseHelper.SafeString(wcode)}', {temp.ToString(System.Globalization.CultureInfo.InvariantCulture)}, N'{DatabaseHelper.SafeString(done)}', N'{DatabaseHelper.SafeString(planned)}',
+                         {workers}, {equip}, N'{DatabaseHelper.SafeString(mats)}', N'{DatabaseHelper.SafeString(obst)}', N'{DatabaseHelper.SafeString(cons)}', N'{DatabaseHelper.SafeString(safety)}',
                          {progress.ToString(System.Globalization.CultureInfo.InvariantCulture)}, N'{DatabaseHelper.SafeString(status)}', N'', 0, {App.CompanyId}, {App.UserCode}, GETDATE(), {App.UserCode}, N'{Environment.MachineName}')");
                     if (_syncService != null)
                         _syncService.TrackInsert(TABLE_NAME, 0, new
