@@ -231,11 +231,11 @@ LEFT JOIN engineer_roles rl ON LTRIM(RTRIM(pe.role_code)) = LTRIM(RTRIM(rl.code)
                 string empCode = !string.IsNullOrEmpty(_editEmpCode) ? _editEmpCode : (_selectedEmpCode?.Trim() ?? "");
                 if (string.IsNullOrEmpty(empCode)) { msgs.Show(_language == 0 ? "يرجى اختيار الموظف" : "Select an employee"); return; }
                 string roleCode   = cmbRole.SelectedValue?.ToString()?.Trim() ?? "";
-                string specialty  = DatabaseHelper.SafeString(txtSpecialty.Text?.Trim() ?? "");
-                string phone      = DatabaseHelper.SafeString(txtPhone.Text?.Trim() ?? "");
-                string license    = DatabaseHelper.SafeString(txtLicense.Text?.Trim() ?? "");
-                string hireNote   = DatabaseHelper.SafeString(txtHireNote.Text?.Trim() ?? "");
-                string notes      = DatabaseHelper.SafeString(txtNotes.Text?.Trim() ?? "");
+                string specialty  = txtSpecialty.Text?.Trim() ?? "";
+                string phone      = txtPhone.Text?.Trim() ?? "";
+                string license    = txtLicense.Text?.Trim() ?? "";
+                string hireNote   = txtHireNote.Text?.Trim() ?? "";
+                string notes      = txtNotes.Text?.Trim() ?? "";
                 int maxProjects   = NumI(txtMaxProjects.Text);
                 int approve       = chkApproveReports.IsChecked == true ? 1 : 0;
                 int closeNcr      = chkCloseNcr.IsChecked == true ? 1 : 0;
@@ -244,9 +244,9 @@ LEFT JOIN engineer_roles rl ON LTRIM(RTRIM(pe.role_code)) = LTRIM(RTRIM(rl.code)
                 if (!string.IsNullOrEmpty(_editEmpCode))
                 {
                     DatabaseHelper.ExecuteNonQuery($@"UPDATE {TABLE_NAME} SET role_code=N'{DatabaseHelper.SafeString(roleCode)}',
-                        specialty=N'{specialty}', phone=N'{phone}', license_no=N'{license}',
+                        specialty=N'{DatabaseHelper.SafeString(specialty)}', phone=N'{DatabaseHelper.SafeString(phone)}', license_no=N'{DatabaseHelper.SafeString(license)}',
                         max_projects={maxProjects}, can_approve_reports={approve}, can_close_ncr={closeNcr},
-                        hire_note=N'{hireNote}', is_active={active}, notes=N'{notes}',
+                        hire_note=N'{DatabaseHelper.SafeString(hireNote)}', is_active={active}, notes=N'{DatabaseHelper.SafeString(notes)}',
                         modified_by={App.UserCode}, modified_date=GETDATE() WHERE emp_code=N'{DatabaseHelper.SafeString(empCode)}'");
                     if (_syncService != null)
                     {
@@ -269,9 +269,9 @@ LEFT JOIN engineer_roles rl ON LTRIM(RTRIM(pe.role_code)) = LTRIM(RTRIM(rl.code)
                     {
                         // سجل محذوف منطقياً سابقاً → إعادة تنشيط وتحديثه
                         DatabaseHelper.ExecuteNonQuery($@"UPDATE {TABLE_NAME} SET role_code=N'{DatabaseHelper.SafeString(roleCode)}',
-                            specialty=N'{specialty}', phone=N'{phone}', license_no=N'{license}',
+                            specialty=N'{DatabaseHelper.SafeString(specialty)}', phone=N'{DatabaseHelper.SafeString(phone)}', license_no=N'{DatabaseHelper.SafeString(license)}',
                             max_projects={maxProjects}, can_approve_reports={approve}, can_close_ncr={closeNcr},
-                            hire_note=N'{hireNote}', is_active={active}, notes=N'{notes}', is_deleted=0,
+                            hire_note=N'{DatabaseHelper.SafeString(hireNote)}', is_active={active}, notes=N'{DatabaseHelper.SafeString(notes)}', is_deleted=0,
                             modified_by={App.UserCode}, modified_date=GETDATE() WHERE emp_code=N'{DatabaseHelper.SafeString(empCode)}'");
                         if (_syncService != null)
                         {
@@ -290,8 +290,8 @@ LEFT JOIN engineer_roles rl ON LTRIM(RTRIM(pe.role_code)) = LTRIM(RTRIM(rl.code)
                         DatabaseHelper.ExecuteNonQuery($@"INSERT INTO {TABLE_NAME}
                         (emp_code, role_code, specialty, phone, license_no, max_projects, can_approve_reports, can_close_ncr,
                          hire_note, is_active, notes, is_deleted, company_id, created_by, created_date, Iding, pc_nm)
-                        VALUES (N'{DatabaseHelper.SafeString(empCode)}', N'{DatabaseHelper.SafeString(roleCode)}', N'{specialty}', N'{phone}', N'{license}',
-                         {maxProjects}, {approve}, {closeNcr}, N'{hireNote}', {active}, N'{notes}', 0,
+                        VALUES (N'{DatabaseHelper.SafeString(empCode)}', N'{DatabaseHelper.SafeString(roleCode)}', N'{DatabaseHelper.SafeString(specialty)}', N'{DatabaseHelper.SafeString(phone)}', N'{DatabaseHelper.SafeString(license)}',
+                         {maxProjects}, {approve}, {closeNcr}, N'{DatabaseHelper.SafeString(hireNote)}', {active}, N'{DatabaseHelper.SafeString(notes)}', 0,
                          {App.CompanyId}, {App.UserCode}, GETDATE(), {App.UserCode}, N'{System.Environment.MachineName}')");
                         if (_syncService != null)
                         {
