@@ -340,21 +340,21 @@ LEFT JOIN employees e ON LTRIM(RTRIM(w.responsible)) = LTRIM(RTRIM(e.emp_code))
                 var actual = total > 0 ? cumulative / total * 100m : 0;
                 var planPct = total > 0 ? planned / total * 100m : 0;
                 var deviation = actual - planPct;
-                var activity = DatabaseHelper.SafeString(txtActivity.Text?.Trim() ?? "");
-                var itemDesc = DatabaseHelper.SafeString(txtItemDesc.Text?.Trim() ?? "");
-                var location = DatabaseHelper.SafeString(txtLocation.Text?.Trim() ?? "");
-                var notes = DatabaseHelper.SafeString(txtNotes.Text?.Trim() ?? "");
+                var activity = txtActivity.Text?.Trim() ?? "";
+                var itemDesc = txtItemDesc.Text?.Trim() ?? "";
+                var location = txtLocation.Text?.Trim() ?? "";
+                var notes = txtNotes.Text?.Trim() ?? "";
                 string dateSql = DateTime.TryParse(dpDate.Text, out var d) ? $"'{d:yyyy-MM-dd}'" : "NULL";
 
                 if (isUpdate)
                 {
                     DatabaseHelper.ExecuteNonQuery(
                         FormattableString.Invariant($@"UPDATE {TABLE_NAME} SET entry_date={dateSql}, project_code=N'{DatabaseHelper.SafeString(prj)}',
-                        activity_code=N'{activity}', item_desc=N'{itemDesc}', location=N'{location}',
+                        activity_code=N'{DatabaseHelper.SafeString(activity)}', item_desc=N'{DatabaseHelper.SafeString(itemDesc)}', location=N'{DatabaseHelper.SafeString(location)}',
                         unit_code=N'{DatabaseHelper.SafeString(unit)}', total_qty={total}, planned_to_date={planned},
                         prev_qty={prev}, today_qty={today}, cumulative_qty={cumulative},
                         actual_pct={actual}, planned_pct={planPct}, deviation_pct={deviation},
-                        responsible=N'{DatabaseHelper.SafeString(resp)}', progress_status=N'{DatabaseHelper.SafeString(status)}', notes=N'{notes}',
+                        responsible=N'{DatabaseHelper.SafeString(resp)}', progress_status=N'{DatabaseHelper.SafeString(status)}', notes=N'{DatabaseHelper.SafeString(notes)}',
                         contract_item_code={ContractItemSql()}, qty_approved={((chkQtyApproved.IsChecked ?? false) ? 1 : 0)},
                         modified_by={App.UserCode}, modified_date=GETDATE() WHERE code='{DatabaseHelper.SafeString(_editId)}'"));
                     // ========== سحابي: رفع UPDATE لصف موجود ==========
@@ -377,9 +377,9 @@ LEFT JOIN employees e ON LTRIM(RTRIM(w.responsible)) = LTRIM(RTRIM(e.emp_code))
                          total_qty, planned_to_date, prev_qty, today_qty, cumulative_qty,
                          actual_pct, planned_pct, deviation_pct, responsible, progress_status, notes, contract_item_code, qty_approved,
                          is_deleted, company_id, created_by, created_date, Iding, pc_nm)
-                        VALUES (@code, {dateSql}, N'{DatabaseHelper.SafeString(prj)}', N'{activity}', N'{itemDesc}', N'{location}', N'{DatabaseHelper.SafeString(unit)}',
+                        VALUES (@code, {dateSql}, N'{DatabaseHelper.SafeString(prj)}', N'{DatabaseHelper.SafeString(activity)}', N'{DatabaseHelper.SafeString(itemDesc)}', N'{DatabaseHelper.SafeString(location)}', N'{DatabaseHelper.SafeString(unit)}',
                          {total}, {planned}, {prev}, {today}, {cumulative},
-                         {actual}, {planPct}, {deviation}, N'{DatabaseHelper.SafeString(resp)}', N'{DatabaseHelper.SafeString(status)}', N'{notes}', {ContractItemSql()}, {((chkQtyApproved.IsChecked ?? false) ? 1 : 0)},
+                         {actual}, {planPct}, {deviation}, N'{DatabaseHelper.SafeString(resp)}', N'{DatabaseHelper.SafeString(status)}', N'{DatabaseHelper.SafeString(notes)}', {ContractItemSql()}, {((chkQtyApproved.IsChecked ?? false) ? 1 : 0)},
                          0, {App.CompanyId}, {App.UserCode}, GETDATE(), {App.UserCode}, N'{System.Environment.MachineName}')"), 0, null);
                     // ========== سحابي: رفع INSERT لصف جديد ==========
                     if (_syncService != null)
