@@ -303,19 +303,19 @@ LEFT JOIN task_priorities pr ON LTRIM(RTRIM(a.priority_code)) = LTRIM(RTRIM(pr.c
                 string project = (cmbProject.SelectedValue as string)?.Trim() ?? "";
                 if (string.IsNullOrEmpty(project)) { msgs.Show(_language == 0 ? "يرجى اختيار المشروع" : "Select a project"); return; }
 
-                string activityName = DatabaseHelper.SafeString(txtActivityName.Text?.Trim() ?? "");
+                string activityName = txtActivityName.Text?.Trim() ?? "";
                 if (string.IsNullOrEmpty(activityName)) { msgs.Show(_language == 0 ? "يرجى إدخال اسم النشاط" : "Enter the activity name"); return; }
 
-                string wbs = DatabaseHelper.SafeString(txtWbs.Text?.Trim() ?? "");
-                string actCode = DatabaseHelper.SafeString(txtActivityCode.Text?.Trim() ?? "");
-                string workGrp = DatabaseHelper.SafeString(txtWorkGroup.Text?.Trim() ?? "");
+                string wbs = txtWbs.Text?.Trim() ?? "";
+                string actCode = txtActivityCode.Text?.Trim() ?? "";
+                string workGrp = txtWorkGroup.Text?.Trim() ?? "";
                 string actType = DatabaseHelper.SafeString((cmbActivityType.SelectedValue as string)?.Trim() ?? "");
-                string predC = DatabaseHelper.SafeString(txtPredecessor.Text?.Trim() ?? "");
+                string predC = txtPredecessor.Text?.Trim() ?? "";
                 string relType = DatabaseHelper.SafeString((cmbRelation.SelectedValue as string)?.Trim() ?? "FS");
                 string respC = DatabaseHelper.SafeString((cmbResponsible.SelectedValue as string)?.Trim() ?? "");
                 string priC = DatabaseHelper.SafeString((cmbPriority.SelectedValue as string)?.Trim() ?? "");
                 string status = DatabaseHelper.SafeString((cmbStatus.SelectedValue as string)?.Trim() ?? "NotStarted");
-                string notes = DatabaseHelper.SafeString(txtNotes.Text?.Trim() ?? "");
+                string notes = txtNotes.Text?.Trim() ?? "";
                 int duration = NumI(txtDuration.Text);
                 int lag = NumI(txtLag.Text);
                 decimal weight = Math.Clamp(Num(txtWeight.Text), 0, 1);
@@ -331,13 +331,13 @@ LEFT JOIN task_priorities pr ON LTRIM(RTRIM(a.priority_code)) = LTRIM(RTRIM(pr.c
                 if (isEdit)
                 {
                     DatabaseHelper.ExecuteNonQuery($@"UPDATE {TABLE_NAME} SET project_code=N'{DatabaseHelper.SafeString(project)}',
-                        wbs=N'{wbs}', activity_code=N'{actCode}', work_group=N'{workGrp}', activity_name=N'{activityName}',
+                        wbs=N'{DatabaseHelper.SafeString(wbs)}', activity_code=N'{DatabaseHelper.SafeString(actCode)}', work_group=N'{DatabaseHelper.SafeString(workGrp)}', activity_name=N'{DatabaseHelper.SafeString(activityName)}',
                         activity_type=N'{actType}', planned_duration={duration}, planned_start={ps}, planned_finish={pf},
                         actual_start={rs}, actual_finish={rf},
-                        predecessor_code=N'{predC}', relation_type=N'{relType}', lag_days={lag},
+                        predecessor_code=N'{DatabaseHelper.SafeString(predC)}', relation_type=N'{relType}', lag_days={lag},
                         responsible=N'{respC}', priority_code=N'{priC}', activity_weight={Inv(weight)},
                         planned_pct={Inv(plannedPct)}, actual_pct={Inv(actualPct)}, deviation_pct={Inv(deviation)},
-                        activity_status=N'{status}', notes=N'{notes}',
+                        activity_status=N'{status}', notes=N'{DatabaseHelper.SafeString(notes)}',
                         modified_by={App.UserCode}, modified_date=GETDATE() WHERE code='{DatabaseHelper.SafeString(_editId)}'");
                     if (_syncService != null)
                     {
@@ -354,11 +354,11 @@ LEFT JOIN task_priorities pr ON LTRIM(RTRIM(a.priority_code)) = LTRIM(RTRIM(pr.c
                          predecessor_code, relation_type, lag_days, responsible, priority_code, activity_weight,
                          planned_pct, actual_pct, deviation_pct, activity_status,
                          notes, is_deleted, company_id, created_by, created_date, Iding, pc_nm)
-                        VALUES (@code, N'{DatabaseHelper.SafeString(project)}', N'{wbs}', N'{actCode}', N'{workGrp}', N'{activityName}', N'{actType}',
+                        VALUES (@code, N'{DatabaseHelper.SafeString(project)}', N'{DatabaseHelper.SafeString(wbs)}', N'{DatabaseHelper.SafeString(actCode)}', N'{DatabaseHelper.SafeString(workGrp)}', N'{DatabaseHelper.SafeString(activityName)}', N'{actType}',
                          {duration}, {ps}, {pf}, {rs}, {rf},
-                         N'{predC}', N'{relType}', {lag}, N'{respC}', N'{priC}', {Inv(weight)},
+                         N'{DatabaseHelper.SafeString(predC)}', N'{relType}', {lag}, N'{respC}', N'{priC}', {Inv(weight)},
                          {Inv(plannedPct)}, {Inv(actualPct)}, {Inv(deviation)}, N'{status}',
-                         N'{notes}', 0, {App.CompanyId}, {App.UserCode}, GETDATE(), {App.UserCode}, N'{Environment.MachineName}')";
+                         N'{DatabaseHelper.SafeString(notes)}', 0, {App.CompanyId}, {App.UserCode}, GETDATE(), {App.UserCode}, N'{Environment.MachineName}')";
                     string newCode = DatabaseHelper.GenerateSequentialCode(TABLE_NAME, "code", "SA-", 4, sql, 0, null);
                     if (_syncService != null)
                     {
