@@ -271,7 +271,7 @@ LEFT JOIN projects p ON LTRIM(RTRIM(f.project_code)) = LTRIM(RTRIM(p.code))
                 decimal gap = closing < 0 ? -closing : 0m;
                 decimal support = Num(txtSupport.Text);
                 string status = DatabaseHelper.SafeString(_statusKey);
-                string notes = DatabaseHelper.SafeString(txtNotes.Text?.Trim() ?? "");
+                string notes = txtNotes.Text?.Trim() ?? "";
 
                 if (isUpdate)
                 {
@@ -280,7 +280,7 @@ LEFT JOIN projects p ON LTRIM(RTRIM(f.project_code)) = LTRIM(RTRIM(p.code))
                         opening_balance={Inv(opening)}, planned_income={Inv(pInc)}, actual_income={Inv(aInc)},
                         planned_expense={Inv(pExp)}, actual_expense={Inv(aExp)},
                         planned_net={Inv(plannedNet)}, actual_net={Inv(actualNet)}, closing_balance={Inv(closing)},
-                        cash_gap={Inv(gap)}, support_needed={Inv(support)}, cf_status=N'{status}', notes=N'{notes}',
+                        cash_gap={Inv(gap)}, support_needed={Inv(support)}, cf_status=N'{status}', notes=N'{DatabaseHelper.SafeString(notes)}',
                         modified_by={App.UserCode}, modified_date=GETDATE() WHERE code='{DatabaseHelper.SafeString(_editId)}'");
                     _syncService?.TrackUpdate(TABLE_NAME, 0,
                         new { _editId, project, year, month, opening, pInc, aInc, pExp, aExp, plannedNet, actualNet, closing, gap, support, status, notes },
@@ -296,7 +296,7 @@ LEFT JOIN projects p ON LTRIM(RTRIM(f.project_code)) = LTRIM(RTRIM(p.code))
                          support_needed, cf_status, notes, is_deleted, company_id, created_by, created_date, Iding, pc_nm)
                         VALUES (@code, N'{project}', {year}, {month}, {Inv(opening)}, {Inv(pInc)}, {Inv(aInc)},
                          {Inv(pExp)}, {Inv(aExp)}, {Inv(plannedNet)}, {Inv(actualNet)}, {Inv(closing)}, {Inv(gap)},
-                         {Inv(support)}, N'{status}', N'{notes}', 0, {App.CompanyId}, {App.UserCode}, GETDATE(), {App.UserCode}, N'{Environment.MachineName}')");
+                         {Inv(support)}, N'{status}', N'{DatabaseHelper.SafeString(notes)}', 0, {App.CompanyId}, {App.UserCode}, GETDATE(), {App.UserCode}, N'{Environment.MachineName}')");
                     _syncService?.TrackInsert(TABLE_NAME, 0,
                         new { code, project, year, month, opening, pInc, aInc, pExp, aExp, plannedNet, actualNet, closing, gap, support, status, notes, deleted = false });
                     UpdateStatus(_language == 0 ? "✅ تم الحفظ: " + code : "✅ Saved: " + code, true);
