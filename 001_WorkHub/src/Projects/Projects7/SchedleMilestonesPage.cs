@@ -236,12 +236,12 @@ LEFT JOIN employees e ON LTRIM(RTRIM(m.responsible)) = LTRIM(RTRIM(e.emp_code))
                 string prj = cmbProject.SelectedValue?.ToString()?.Trim() ?? "";
                 if (string.IsNullOrEmpty(prj)) { msgs.Show(_language == 0 ? "يرجى اختيار المشروع" : "Select a project"); return; }
 
-                string name = DatabaseHelper.SafeString(txtMilestoneName.Text?.Trim() ?? "");
+                string name = txtMilestoneName.Text?.Trim() ?? "";
                 if (string.IsNullOrEmpty(name)) { msgs.Show(_language == 0 ? "يرجى إدخال اسم المعلم" : "Enter the milestone name"); return; }
 
                 string resp = DatabaseHelper.SafeString(cmbResponsible.SelectedValue?.ToString()?.Trim() ?? "");
                 string stat = DatabaseHelper.SafeString(cmbStatus.SelectedValue?.ToString()?.Trim() ?? "NotStarted");
-                string notes = DatabaseHelper.SafeString(txtNotes.Text?.Trim() ?? "");
+                string notes = txtNotes.Text?.Trim() ?? "";
                 int devD = NumI(txtDeviationDays.Text);
                 bool contrac = chkContractual.IsChecked == true;
 
@@ -252,9 +252,9 @@ LEFT JOIN employees e ON LTRIM(RTRIM(m.responsible)) = LTRIM(RTRIM(e.emp_code))
                 if (_isUpdate)
                 {
                     DatabaseHelper.ExecuteNonQuery($@"UPDATE {TABLE_NAME} SET project_code=N'{DatabaseHelper.SafeString(prj)}',
-                        milestone_name=N'{name}', planned_date={planSql}, actual_date={actSql}, deviation_days={devD},
+                        milestone_name=N'{DatabaseHelper.SafeString(name)}', planned_date={planSql}, actual_date={actSql}, deviation_days={devD},
                         responsible=N'{resp}', milestone_status=N'{stat}', is_contractual={(contrac ? 1 : 0)},
-                        notes=N'{notes}',
+                        notes=N'{DatabaseHelper.SafeString(notes)}',
                         modified_by={App.UserCode}, modified_date=GETDATE() WHERE code='{DatabaseHelper.SafeString(_editId)}'");
 
                     if (_syncService != null)
@@ -271,9 +271,9 @@ LEFT JOIN employees e ON LTRIM(RTRIM(m.responsible)) = LTRIM(RTRIM(e.emp_code))
                         (code, project_code, milestone_name, planned_date, actual_date, deviation_days,
                          responsible, milestone_status, is_contractual,
                          notes, is_deleted, company_id, created_by, created_date, Iding, pc_nm)
-                        VALUES (@code, N'{DatabaseHelper.SafeString(prj)}', N'{name}', {planSql}, {actSql}, {devD},
+                        VALUES (@code, N'{DatabaseHelper.SafeString(prj)}', N'{DatabaseHelper.SafeString(name)}', {planSql}, {actSql}, {devD},
                          N'{resp}', N'{stat}', {(contrac ? 1 : 0)},
-                         N'{notes}', 0, {App.CompanyId}, {App.UserCode}, GETDATE(), {App.UserCode}, N'{Environment.MachineName}')", 0, null);
+                         N'{DatabaseHelper.SafeString(notes)}', 0, {App.CompanyId}, {App.UserCode}, GETDATE(), {App.UserCode}, N'{Environment.MachineName}')", 0, null);
 
                     if (_syncService != null)
                     {
