@@ -281,10 +281,10 @@ LEFT JOIN cost_categories c ON LTRIM(RTRIM(b.category_code)) = LTRIM(RTRIM(c.cod
                     return;
                 }
                 string categoryCode = DatabaseHelper.SafeString(cmbCategory.SelectedValue?.ToString()?.Trim() ?? "");
-                string wbs = DatabaseHelper.SafeString(txtWbs.Text?.Trim() ?? "");
-                string costCode = DatabaseHelper.SafeString(txtCostCode.Text?.Trim() ?? "");
-                string itemDesc = DatabaseHelper.SafeString(txtItemDesc.Text?.Trim() ?? "");
-                string notes = DatabaseHelper.SafeString(txtNotes.Text?.Trim() ?? "");
+                string wbs = txtWbs.Text?.Trim() ?? "";
+                string costCode = txtCostCode.Text?.Trim() ?? "";
+                string itemDesc = txtItemDesc.Text?.Trim() ?? "";
+                string notes = txtNotes.Text?.Trim() ?? "";
                 decimal budget = Num(txtBudget.Text);
                 decimal committed = Num(txtCommitted.Text);
                 decimal actual = Num(txtActual.Text);
@@ -300,10 +300,10 @@ LEFT JOIN cost_categories c ON LTRIM(RTRIM(b.category_code)) = LTRIM(RTRIM(c.cod
                 if (isUpdate)
                 {
                     DatabaseHelper.ExecuteNonQuery($@"UPDATE {TABLE_NAME} SET project_code=N'{DatabaseHelper.SafeString(projectCode)}',
-                        wbs=N'{wbs}', cost_code=N'{costCode}', category_code=N'{categoryCode}', item_desc=N'{itemDesc}',
+                        wbs=N'{DatabaseHelper.SafeString(wbs)}', cost_code=N'{DatabaseHelper.SafeString(costCode)}', category_code=N'{categoryCode}', item_desc=N'{DatabaseHelper.SafeString(itemDesc)}',
                         budget_amount={Inv(budget)}, committed_amount={Inv(committed)}, actual_amount={Inv(actual)},
                         remaining_amount={Inv(remaining)}, cost_variance={Inv(variance)}, cpi={Inv(cpi)},
-                        earned_value={Inv(earned)}, budget_status=N'{statusEn}', notes=N'{notes}',
+                        earned_value={Inv(earned)}, budget_status=N'{statusEn}', notes=N'{DatabaseHelper.SafeString(notes)}',
                         modified_by={App.UserCode}, modified_date=GETDATE() WHERE code='{DatabaseHelper.SafeString(_editId)}'");
 
                     if (_syncService != null) { var u = new { Code = _editId, ProjectCode = projectCode, Wbs = wbs, CostCode = costCode, CategoryCode = categoryCode, ItemDesc = itemDesc, BudgetAmount = budget, CommittedAmount = committed, ActualAmount = actual, RemainingAmount = remaining, CostVariance = variance, Cpi = cpi, EarnedValue = earned, BudgetStatus = statusEn, Notes = notes }; _syncService.TrackUpdate(TABLE_NAME, 0, u, u); }
@@ -316,8 +316,8 @@ LEFT JOIN cost_categories c ON LTRIM(RTRIM(b.category_code)) = LTRIM(RTRIM(c.cod
                         (code, project_code, wbs, cost_code, category_code, item_desc, budget_amount, committed_amount,
                          actual_amount, remaining_amount, cost_variance, cpi, earned_value, budget_status, notes,
                          is_deleted, company_id, created_by, created_date, Iding, pc_nm)
-                        VALUES (@code, N'{DatabaseHelper.SafeString(projectCode)}', N'{wbs}', N'{costCode}', N'{categoryCode}', N'{itemDesc}', {Inv(budget)}, {Inv(committed)},
-                         {Inv(actual)}, {Inv(remaining)}, {Inv(variance)}, {Inv(cpi)}, {Inv(earned)}, N'{statusEn}', N'{notes}',
+                        VALUES (@code, N'{DatabaseHelper.SafeString(projectCode)}', N'{DatabaseHelper.SafeString(wbs)}', N'{DatabaseHelper.SafeString(costCode)}', N'{categoryCode}', N'{DatabaseHelper.SafeString(itemDesc)}', {Inv(budget)}, {Inv(committed)},
+                         {Inv(actual)}, {Inv(remaining)}, {Inv(variance)}, {Inv(cpi)}, {Inv(earned)}, N'{statusEn}', N'{DatabaseHelper.SafeString(notes)}',
                          0, {App.CompanyId}, {App.UserCode}, GETDATE(), {App.UserCode}, N'{Environment.MachineName}')");
 
                     if (_syncService != null) { var ins = new { Code = code, ProjectCode = projectCode, Wbs = wbs, CostCode = costCode, CategoryCode = categoryCode, ItemDesc = itemDesc, BudgetAmount = budget, CommittedAmount = committed, ActualAmount = actual, RemainingAmount = remaining, CostVariance = variance, Cpi = cpi, EarnedValue = earned, BudgetStatus = statusEn, Notes = notes, IsDeleted = false }; _syncService.TrackInsert(TABLE_NAME, 0, ins); }
