@@ -97,4 +97,20 @@ public class ProjectsTests
         var done = new ApprovedTotals { Adv = 60_000m, Disc = 30_000m };
         Assert.Equal((40_000m, 10_000m, 20_000m), ContractData.Deductions(Contract("proportional"), done, 100_000m, true));
     }
+
+    [Fact]
+    public void TenderSheetKeepsAnUnmeasuredItemWhoseNameEndsLikeAFooterWord()
+    {
+        var bytes = Book(
+            new[] { "No", "Section", "Item No", "Drawing", "Description", "Unit", "Quantity", "Unit Rate", "Total", "Lump Sum", "Est Cost/Unit", "Specification" },
+            new[] { "1", "Concrete", "A1", "D-01", "Footings", "m3", "10", "250", "2500", "", "", "" },
+            new[] { "2", "Joinery", "B1", "", "Kitchen cabinet", "", "", "1200", "1200", "", "", "" },
+            new[] { "", "", "", "", "Sub-total", "", "", "", "3700", "", "", "" });
+
+        var sheet = TenderSheetParser.Parse(bytes, false);
+
+        Assert.Equal(new[] { "Footings", "Kitchen cabinet" }, sheet.Lines.ConvertAll(l => l.Desc));
+        Assert.Null(sheet.SheetNet);
+        Assert.Equal((3700m, 3700m), (sheet.ItemsTotal, sheet.SheetTotal.Value));
+    }
 }
