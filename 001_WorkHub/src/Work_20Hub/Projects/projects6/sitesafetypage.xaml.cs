@@ -256,12 +256,12 @@ LEFT JOIN task_priorities s ON LTRIM(RTRIM(r.severity_code)) = LTRIM(RTRIM(s.cod
                 string status = (cmbStatus.SelectedValue as string)?.Trim() ?? "Open";
                 int delayDays = NumI(txtDelayDays.Text);
 
-                string location = DatabaseHelper.SafeString(txtLocation.Text?.Trim() ?? "");
-                string description = DatabaseHelper.SafeString(txtDescription.Text?.Trim() ?? "");
-                string person = DatabaseHelper.SafeString(txtPerson.Text?.Trim() ?? "");
-                string immediate = DatabaseHelper.SafeString(txtImmediate.Text?.Trim() ?? "");
-                string corrective = DatabaseHelper.SafeString(txtCorrective.Text?.Trim() ?? "");
-                string notes = DatabaseHelper.SafeString(txtNotes.Text?.Trim() ?? "");
+                string location = txtLocation.Text?.Trim() ?? "";
+                string description = txtDescription.Text?.Trim() ?? "";
+                string person = txtPerson.Text?.Trim() ?? "";
+                string immediate = txtImmediate.Text?.Trim() ?? "";
+                string corrective = txtCorrective.Text?.Trim() ?? "";
+                string notes = txtNotes.Text?.Trim() ?? "";
 
                 string sfDate = DateTime.TryParse(dpSafetyDate.Text, out var d1) ? $"'{d1:yyyy-MM-dd}'" : "NULL";
                 string dueDate = DateTime.TryParse(dpDueDate.Text, out var d2) ? $"'{d2:yyyy-MM-dd}'" : "NULL";
@@ -270,11 +270,11 @@ LEFT JOIN task_priorities s ON LTRIM(RTRIM(r.severity_code)) = LTRIM(RTRIM(s.cod
                 if (editing)
                 {
                     DatabaseHelper.ExecuteNonQuery($@"UPDATE {TABLE_NAME} SET safety_date={sfDate}, project_code=N'{DatabaseHelper.SafeString(projCode)}',
-                        record_type=N'{DatabaseHelper.SafeString(recType)}', location=N'{location}', description=N'{description}',
-                        severity_code=N'{DatabaseHelper.SafeString(severity)}', person_involved=N'{person}',
-                        immediate_action=N'{immediate}', corrective_action=N'{corrective}',
+                        record_type=N'{DatabaseHelper.SafeString(recType)}', location=N'{DatabaseHelper.SafeString(location)}', description=N'{DatabaseHelper.SafeString(description)}',
+                        severity_code=N'{DatabaseHelper.SafeString(severity)}', person_involved=N'{DatabaseHelper.SafeString(person)}',
+                        immediate_action=N'{DatabaseHelper.SafeString(immediate)}', corrective_action=N'{DatabaseHelper.SafeString(corrective)}',
                         responsible=N'{DatabaseHelper.SafeString(resp)}', due_date={dueDate}, close_date={clDate},
-                        safety_status=N'{DatabaseHelper.SafeString(status)}', delay_days={delayDays}, notes=N'{notes}',
+                        safety_status=N'{DatabaseHelper.SafeString(status)}', delay_days={delayDays}, notes=N'{DatabaseHelper.SafeString(notes)}',
                         modified_by={App.UserCode}, modified_date=GETDATE() WHERE code='{DatabaseHelper.SafeString(_editId)}'");
                     _syncService?.TrackUpdate(TABLE_NAME, 0, new { code = _editId, projCode, recType, location, description, severity, person, immediate, corrective, resp, status, delayDays, notes }, new { code = _editId, projCode, recType, location, description, severity, person, immediate, corrective, resp, status, delayDays, notes });
                     UpdateStatus(_language == 0 ? "✅ تم التحديث" : "✅ Updated", true);
@@ -286,9 +286,9 @@ LEFT JOIN task_priorities s ON LTRIM(RTRIM(r.severity_code)) = LTRIM(RTRIM(s.cod
                         (code, safety_date, project_code, record_type, location, description, severity_code, person_involved,
                          immediate_action, corrective_action, responsible, due_date, close_date, safety_status, delay_days,
                          notes, is_deleted, company_id, created_by, created_date, Iding, pc_nm)
-                        VALUES (@code, {sfDate}, N'{DatabaseHelper.SafeString(projCode)}', N'{DatabaseHelper.SafeString(recType)}', N'{location}', N'{description}', N'{DatabaseHelper.SafeString(severity)}', N'{person}',
-                         N'{immediate}', N'{corrective}', N'{DatabaseHelper.SafeString(resp)}', {dueDate}, {clDate}, N'{DatabaseHelper.SafeString(status)}', {delayDays},
-                         N'{notes}', 0, {App.CompanyId}, {App.UserCode}, GETDATE(), {App.UserCode}, N'{Environment.MachineName}')");
+                        VALUES (@code, {sfDate}, N'{DatabaseHelper.SafeString(projCode)}', N'{DatabaseHelper.SafeString(recType)}', N'{DatabaseHelper.SafeString(location)}', N'{DatabaseHelper.SafeString(description)}', N'{DatabaseHelper.SafeString(severity)}', N'{DatabaseHelper.SafeString(person)}',
+                         N'{DatabaseHelper.SafeString(immediate)}', N'{DatabaseHelper.SafeString(corrective)}', N'{DatabaseHelper.SafeString(resp)}', {dueDate}, {clDate}, N'{DatabaseHelper.SafeString(status)}', {delayDays},
+                         N'{DatabaseHelper.SafeString(notes)}', 0, {App.CompanyId}, {App.UserCode}, GETDATE(), {App.UserCode}, N'{Environment.MachineName}')");
                     _syncService?.TrackInsert(TABLE_NAME, 0, new { code = newCode, projCode, recType, location, description, severity, person, immediate, corrective, resp, status, delayDays, notes, isDel = false });
                     UpdateStatus(_language == 0 ? "✅ تم الحفظ: " + newCode : "✅ Saved: " + newCode, true);
                 }
