@@ -274,11 +274,11 @@ LEFT JOIN site_inspection_types t ON LTRIM(RTRIM(r.inspection_type)) = LTRIM(RTR
                 int reinsp = NumI(txtReinspNo.Text);
                 int waiting = NumI(txtWaitingDays.Text);
 
-                string act = DatabaseHelper.SafeString(txtActivity.Text?.Trim() ?? "");
-                string item = DatabaseHelper.SafeString(txtItemDesc.Text?.Trim() ?? "");
-                string loc = DatabaseHelper.SafeString(txtLocation.Text?.Trim() ?? "");
-                string consult = DatabaseHelper.SafeString(txtConsultant.Text?.Trim() ?? "");
-                string notes = DatabaseHelper.SafeString(txtNotes.Text?.Trim() ?? "");
+                string act = txtActivity.Text?.Trim() ?? "";
+                string item = txtItemDesc.Text?.Trim() ?? "";
+                string loc = txtLocation.Text?.Trim() ?? "";
+                string consult = txtConsultant.Text?.Trim() ?? "";
+                string notes = txtNotes.Text?.Trim() ?? "";
 
                 string reqDate = DateTime.TryParse(dpRequestDate.Text, out DateTime rd) ? $"'{rd:yyyy-MM-dd}'" : "NULL";
                 string inspDate = DateTime.TryParse(dpInspectionDate.Text, out DateTime id) ? $"'{id:yyyy-MM-dd}'" : "NULL";
@@ -287,12 +287,12 @@ LEFT JOIN site_inspection_types t ON LTRIM(RTRIM(r.inspection_type)) = LTRIM(RTR
                 if (isEdit)
                 {
                     DatabaseHelper.ExecuteNonQuery($@"UPDATE {TABLE_NAME} SET request_date={reqDate}, project_code=N'{DatabaseHelper.SafeString(project)}',
-                        inspection_type=N'{DatabaseHelper.SafeString(iType)}', activity_code=N'{act}',
-                        item_desc=N'{item}', location=N'{loc}', inspection_datetime={inspDate},
-                        engineer_code=N'{DatabaseHelper.SafeString(engCode)}', consultant_name=N'{consult}',
+                        inspection_type=N'{DatabaseHelper.SafeString(iType)}', activity_code=N'{DatabaseHelper.SafeString(act)}',
+                        item_desc=N'{DatabaseHelper.SafeString(item)}', location=N'{DatabaseHelper.SafeString(loc)}', inspection_datetime={inspDate},
+                        engineer_code=N'{DatabaseHelper.SafeString(engCode)}', consultant_name=N'{DatabaseHelper.SafeString(consult)}',
                         result=N'{DatabaseHelper.SafeString(result)}', result_date={resDate},
                         reinspection_no={reinsp}, request_status=N'{DatabaseHelper.SafeString(status)}',
-                        waiting_days={waiting}, notes=N'{notes}',
+                        waiting_days={waiting}, notes=N'{DatabaseHelper.SafeString(notes)}',
                         modified_by={App.UserCode}, modified_date=GETDATE() WHERE code='{DatabaseHelper.SafeString(_editId)}'");
                     // 🔄 تتبع التعديل للمزامنة مع المقر الرئيسي
                     if (_syncService != null)
@@ -310,9 +310,9 @@ LEFT JOIN site_inspection_types t ON LTRIM(RTRIM(r.inspection_type)) = LTRIM(RTR
                         (code, request_date, project_code, inspection_type, activity_code, item_desc, location, inspection_datetime,
                          engineer_code, consultant_name, result, result_date, reinspection_no, request_status, waiting_days,
                          notes, is_deleted, company_id, created_by, created_date, Iding, pc_nm)
-                        VALUES (@code, {reqDate}, N'{DatabaseHelper.SafeString(project)}', N'{DatabaseHelper.SafeString(iType)}', N'{act}', N'{item}', N'{loc}', {inspDate},
-                         N'{DatabaseHelper.SafeString(engCode)}', N'{consult}', N'{DatabaseHelper.SafeString(result)}', {resDate}, {reinsp}, N'{DatabaseHelper.SafeString(status)}', {waiting},
-                         N'{notes}', 0, {App.CompanyId}, {App.UserCode}, GETDATE(), {App.UserCode}, N'{Environment.MachineName}')");
+                        VALUES (@code, {reqDate}, N'{DatabaseHelper.SafeString(project)}', N'{DatabaseHelper.SafeString(iType)}', N'{DatabaseHelper.SafeString(act)}', N'{DatabaseHelper.SafeString(item)}', N'{DatabaseHelper.SafeString(loc)}', {inspDate},
+                         N'{DatabaseHelper.SafeString(engCode)}', N'{DatabaseHelper.SafeString(consult)}', N'{DatabaseHelper.SafeString(result)}', {resDate}, {reinsp}, N'{DatabaseHelper.SafeString(status)}', {waiting},
+                         N'{DatabaseHelper.SafeString(notes)}', 0, {App.CompanyId}, {App.UserCode}, GETDATE(), {App.UserCode}, N'{Environment.MachineName}')");
                     // 🔄 تتبع الإدراج للمزامنة مع المقر الرئيسي
                     if (_syncService != null)
                     {
