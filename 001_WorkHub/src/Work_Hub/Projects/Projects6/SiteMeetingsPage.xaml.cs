@@ -264,9 +264,9 @@ LEFT JOIN task_priorities r ON LTRIM(RTRIM(m.priority_code)) = LTRIM(RTRIM(r.cod
                 string status = cmbStatus.SelectedValue?.ToString()?.Trim() ?? "Open";
                 int delay = NumI(txtDelayDays.Text);
                 decimal pct = Num(txtPct.Text); if (pct < 0) pct = 0; if (pct > 100) pct = 100;
-                string subject = DatabaseHelper.SafeString(txtSubject.Text?.Trim() ?? "");
-                string reference = DatabaseHelper.SafeString(txtReference.Text?.Trim() ?? "");
-                string notes = DatabaseHelper.SafeString(txtNotes.Text?.Trim() ?? "");
+                string subject = txtSubject.Text?.Trim() ?? "";
+                string reference = txtReference.Text?.Trim() ?? "";
+                string notes = txtNotes.Text?.Trim() ?? "";
 
                 string mDate = DateTime.TryParse(dpMeetingDate.Text, out DateTime md) ? $"'{md:yyyy-MM-dd}'" : "NULL";
                 string dDate = DateTime.TryParse(dpDueDate.Text, out DateTime dd) ? $"'{dd:yyyy-MM-dd}'" : "NULL";
@@ -275,10 +275,10 @@ LEFT JOIN task_priorities r ON LTRIM(RTRIM(m.priority_code)) = LTRIM(RTRIM(r.cod
                 if (isEdit)
                 {
                     DatabaseHelper.ExecuteNonQuery($@"UPDATE {TABLE_NAME} SET meeting_date={mDate}, project_code=N'{DatabaseHelper.SafeString(prj)}',
-                        meeting_type=N'{DatabaseHelper.SafeString(type)}', subject_decision=N'{subject}',
+                        meeting_type=N'{DatabaseHelper.SafeString(type)}', subject_decision=N'{DatabaseHelper.SafeString(subject)}',
                         responsible=N'{DatabaseHelper.SafeString(resp)}', priority_code=N'{DatabaseHelper.SafeString(pri)}',
                         due_date={dDate}, close_date={cDate}, meeting_status=N'{DatabaseHelper.SafeString(status)}',
-                        delay_days={delay}, completion_pct={Inv(pct)}, reference=N'{reference}', notes=N'{notes}',
+                        delay_days={delay}, completion_pct={Inv(pct)}, reference=N'{DatabaseHelper.SafeString(reference)}', notes=N'{DatabaseHelper.SafeString(notes)}',
                         modified_by={App.UserCode}, modified_date=GETDATE() WHERE code='{DatabaseHelper.SafeString(_editId)}'");
                     if (_syncService != null)
                     {
@@ -293,8 +293,8 @@ LEFT JOIN task_priorities r ON LTRIM(RTRIM(m.priority_code)) = LTRIM(RTRIM(r.cod
                         (code, meeting_date, project_code, meeting_type, subject_decision, responsible, priority_code,
                          due_date, close_date, meeting_status, delay_days, completion_pct, reference, notes,
                          is_deleted, company_id, created_by, created_date, Iding, pc_nm)
-                        VALUES (@code, {mDate}, N'{DatabaseHelper.SafeString(prj)}', N'{DatabaseHelper.SafeString(type)}', N'{subject}', N'{DatabaseHelper.SafeString(resp)}', N'{DatabaseHelper.SafeString(pri)}',
-                         {dDate}, {cDate}, N'{DatabaseHelper.SafeString(status)}', {delay}, {Inv(pct)}, N'{reference}', N'{notes}',
+                        VALUES (@code, {mDate}, N'{DatabaseHelper.SafeString(prj)}', N'{DatabaseHelper.SafeString(type)}', N'{DatabaseHelper.SafeString(subject)}', N'{DatabaseHelper.SafeString(resp)}', N'{DatabaseHelper.SafeString(pri)}',
+                         {dDate}, {cDate}, N'{DatabaseHelper.SafeString(status)}', {delay}, {Inv(pct)}, N'{DatabaseHelper.SafeString(reference)}', N'{DatabaseHelper.SafeString(notes)}',
                          0, {App.CompanyId}, {App.UserCode}, GETDATE(), {App.UserCode}, N'{Environment.MachineName}')");
                     if (_syncService != null)
                     {
