@@ -146,11 +146,11 @@ LEFT JOIN projects p ON LTRIM(RTRIM(f.project_code)) = LTRIM(RTRIM(p.code))
                 string prj = cmbProject.SelectedValue?.ToString()?.Trim() ?? "";
                 if (string.IsNullOrEmpty(prj)) { msgs.Show(_language == 0 ? "يرجى اختيار المشروع" : "Select a project"); return; }
                 string type = DatabaseHelper.SafeString(cmbType.SelectedValue?.ToString()?.Trim() ?? "");
-                string sup = DatabaseHelper.SafeString(txtSupplier.Text?.Trim() ?? "");
-                string stmt = DatabaseHelper.SafeString(txtStatement.Text?.Trim() ?? "");
-                string just = DatabaseHelper.SafeString(txtJustification.Text?.Trim() ?? "");
-                string pay = DatabaseHelper.SafeString(txtPaymentSource.Text?.Trim() ?? "");
-                string appBy = DatabaseHelper.SafeString(txtApprovedBy.Text?.Trim() ?? "");
+                string sup = txtSupplier.Text?.Trim() ?? "";
+                string stmt = txtStatement.Text?.Trim() ?? "";
+                string just = txtJustification.Text?.Trim() ?? "";
+                string pay = txtPaymentSource.Text?.Trim() ?? "";
+                string appBy = txtApprovedBy.Text?.Trim() ?? "";
                 decimal amt = Num(txtAmount.Text);
                 string pri = cmbPriority.SelectedValue?.ToString()?.Trim() ?? "Normal";
                 string stat = cmbStatus.SelectedValue?.ToString()?.Trim() ?? "Draft";
@@ -160,8 +160,8 @@ LEFT JOIN projects p ON LTRIM(RTRIM(f.project_code)) = LTRIM(RTRIM(p.code))
                 if (isEdit)
                 {
                     DatabaseHelper.ExecuteNonQuery($@"UPDATE {TABLE_NAME} SET project_code=N'{DatabaseHelper.SafeString(prj)}', request_date={rDt}, request_type=N'{type}',
-                        supplier=N'{sup}', statement=N'{stmt}', amount={amt.ToString(CultureInfo.InvariantCulture)}, need_date={nDt}, priority=N'{pri}',
-                        justification=N'{just}', payment_source=N'{pay}', approval_status=N'{stat}', approved_by=N'{appBy}', approval_date={aDt},
+                        supplier=N'{DatabaseHelper.SafeString(sup)}', statement=N'{DatabaseHelper.SafeString(stmt)}', amount={amt.ToString(CultureInfo.InvariantCulture)}, need_date={nDt}, priority=N'{pri}',
+                        justification=N'{DatabaseHelper.SafeString(just)}', payment_source=N'{DatabaseHelper.SafeString(pay)}', approval_status=N'{stat}', approved_by=N'{DatabaseHelper.SafeString(appBy)}', approval_date={aDt},
                         modified_by={App.UserCode}, modified_date=GETDATE() WHERE code='{_editId}'");
                     if (_syncService != null) { var upd = new { code = _editId, project_code = prj, request_type = type, supplier = sup, statement = stmt, amount = amt, priority = pri, justification = just, payment_source = pay, approval_status = stat, approved_by = appBy }; _syncService.TrackUpdate(TABLE_NAME, 0, upd, upd); }
                     UpdateStatus(_language == 0 ? "✅ تم التحديث" : "✅ Updated", true);
@@ -170,7 +170,7 @@ LEFT JOIN projects p ON LTRIM(RTRIM(f.project_code)) = LTRIM(RTRIM(p.code))
                 {
                     string code = DatabaseHelper.GenerateSequentialCode(TABLE_NAME, "code", "FR-", 4, $@"INSERT INTO {TABLE_NAME}
                         (code, request_date, project_code, request_type, supplier, statement, amount, need_date, priority, justification, payment_source, approval_status, approved_by, approval_date, created_by_emp, notes, is_deleted, company_id, created_by, created_date, Iding, pc_nm)
-                        VALUES (@code, {rDt}, N'{DatabaseHelper.SafeString(prj)}', N'{type}', N'{sup}', N'{stmt}', {amt.ToString(CultureInfo.InvariantCulture)}, {nDt}, N'{pri}', N'{just}', N'{pay}', N'{stat}', N'{appBy}', {aDt}, N'{DatabaseHelper.SafeString(App.UserName ?? "")}', N'', 0, {App.CompanyId}, {App.UserCode}, GETDATE(), {App.UserCode}, N'{Environment.MachineName}')");
+                        VALUES (@code, {rDt}, N'{DatabaseHelper.SafeString(prj)}', N'{type}', N'{DatabaseHelper.SafeString(sup)}', N'{DatabaseHelper.SafeString(stmt)}', {amt.ToString(CultureInfo.InvariantCulture)}, {nDt}, N'{pri}', N'{DatabaseHelper.SafeString(just)}', N'{DatabaseHelper.SafeString(pay)}', N'{stat}', N'{DatabaseHelper.SafeString(appBy)}', {aDt}, N'{DatabaseHelper.SafeString(App.UserName ?? "")}', N'', 0, {App.CompanyId}, {App.UserCode}, GETDATE(), {App.UserCode}, N'{Environment.MachineName}')");
                     if (_syncService != null) _syncService.TrackInsert(TABLE_NAME, 0, new { code, project_code = prj, request_type = type, supplier = sup, statement = stmt, amount = amt, priority = pri, justification = just, payment_source = pay, approval_status = stat, is_deleted = false });
                     UpdateStatus(_language == 0 ? "✅ تم الحفظ: " + code : "✅ Saved: " + code, true);
                 }
