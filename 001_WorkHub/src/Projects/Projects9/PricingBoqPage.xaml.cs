@@ -336,10 +336,10 @@ LEFT JOIN measurement_units u ON LTRIM(RTRIM(b.unit_code)) = LTRIM(RTRIM(u.code)
                 var category = (cmbCategory.SelectedValue as string)?.Trim() ?? "";
                 var unit = (cmbUnit.SelectedValue as string)?.Trim() ?? "";
                 var status = (cmbStatus.SelectedValue as string)?.Trim() ?? "Pending";
-                var wbs = DatabaseHelper.SafeString((txtWbs.Text ?? "").Trim());
-                var itemCode = DatabaseHelper.SafeString((txtItemCode.Text ?? "").Trim());
+                var wbs = (txtWbs.Text ?? "").Trim();
+                var itemCode = (txtItemCode.Text ?? "").Trim();
                 var dsc = DatabaseHelper.SafeString(desc);
-                var notes = DatabaseHelper.SafeString((txtNotes.Text ?? "").Trim());
+                var notes = (txtNotes.Text ?? "").Trim();
                 decimal qty = Num(txtQty.Text), mr = Num(txtMaterialRate.Text), lr = Num(txtLaborRate.Text),
                         er = Num(txtEquipRate.Text), sr = Num(txtSubRate.Text),
                         wp = Num(txtWaste.Text) / 100m;
@@ -348,15 +348,15 @@ LEFT JOIN measurement_units u ON LTRIM(RTRIM(b.unit_code)) = LTRIM(RTRIM(u.code)
 
                 if (isEdit)
                 {
-                    DatabaseHelper.ExecuteNonQuery($@"UPDATE {TABLE_NAME} SET quote_code=N'{DatabaseHelper.SafeString(quote)}', wbs=N'{wbs}',
-                        item_code=N'{itemCode}', category_code=N'{DatabaseHelper.SafeString(category)}', item_desc=N'{dsc}',
+                    DatabaseHelper.ExecuteNonQuery($@"UPDATE {TABLE_NAME} SET quote_code=N'{DatabaseHelper.SafeString(quote)}', wbs=N'{DatabaseHelper.SafeString(wbs)}',
+                        item_code=N'{DatabaseHelper.SafeString(itemCode)}', category_code=N'{DatabaseHelper.SafeString(category)}', item_desc=N'{dsc}',
                         unit_code=N'{DatabaseHelper.SafeString(unit)}', quantity={Inv(qty)},
                         material_rate={Inv(mr)}, labor_rate={Inv(lr)}, equipment_rate={Inv(er)}, subcontract_rate={Inv(sr)},
                         waste_pct={Inv(wp)}, material_cost={Inv(mc)}, labor_cost={Inv(lc2)}, equipment_cost={Inv(ec)},
                         subcontract_cost={Inv(sc)}, direct_cost={Inv(direct)}, unit_price={Inv(up)}, total_price={Inv(tp)},
-                        item_status=N'{status}', notes=N'{notes}',
+                        item_status=N'{status}', notes=N'{DatabaseHelper.SafeString(notes)}',
                         modified_by={App.UserCode}, modified_date=GETDATE() WHERE code='{DatabaseHelper.SafeString(_editId)}'");
-                    if (_syncService != null) { var ds = new { code = _editId, quote_code = quote, wbs, itemCode, categoryCode = category, itemDesc = dsc, unit, qty, mr, lr, er, sr, wp, mc, lc2, ec, sc, direct, up, tp, status, notes }; _syncService.TrackUpdate(TABLE_NAME, 0, ds, ds); }
+                    if (_syncService != null) { var ds = new { code = _editId, quote_code = quote, wbs, itemCode, categoryCode = category, itemDesc = desc, unit, qty, mr, lr, er, sr, wp, mc, lc2, ec, sc, direct, up, tp, status, notes }; _syncService.TrackUpdate(TABLE_NAME, 0, ds, ds); }
                     UpdateStatus(_language == 0 ? "✅ تم التحديث" : "✅ Updated", true);
                 }
                 else
@@ -366,11 +366,11 @@ LEFT JOIN measurement_units u ON LTRIM(RTRIM(b.unit_code)) = LTRIM(RTRIM(u.code)
                          material_rate, labor_rate, equipment_rate, subcontract_rate, waste_pct,
                          material_cost, labor_cost, equipment_cost, subcontract_cost, direct_cost, unit_price, total_price,
                          item_status, notes, is_deleted, company_id, created_by, created_date, Iding, pc_nm)
-                        VALUES (@code, N'{DatabaseHelper.SafeString(quote)}', N'{wbs}', N'{itemCode}', N'{DatabaseHelper.SafeString(category)}', N'{dsc}', N'{DatabaseHelper.SafeString(unit)}', {Inv(qty)},
+                        VALUES (@code, N'{DatabaseHelper.SafeString(quote)}', N'{DatabaseHelper.SafeString(wbs)}', N'{DatabaseHelper.SafeString(itemCode)}', N'{DatabaseHelper.SafeString(category)}', N'{dsc}', N'{DatabaseHelper.SafeString(unit)}', {Inv(qty)},
                          {Inv(mr)}, {Inv(lr)}, {Inv(er)}, {Inv(sr)}, {Inv(wp)},
                          {Inv(mc)}, {Inv(lc2)}, {Inv(ec)}, {Inv(sc)}, {Inv(direct)}, {Inv(up)}, {Inv(tp)},
-                         N'{status}', N'{notes}', 0, {App.CompanyId}, {App.UserCode}, GETDATE(), {App.UserCode}, N'{System.Environment.MachineName}')", 0, null);
-                    if (_syncService != null) { var di = new { code = newCode, quote_code = quote, wbs, itemCode, categoryCode = category, itemDesc = dsc, unit, qty, mr, lr, er, sr, wp, mc, lc2, ec, sc, direct, up, tp, status, notes, deleted = false }; _syncService.TrackInsert(TABLE_NAME, 0, di); }
+                         N'{status}', N'{DatabaseHelper.SafeString(notes)}', 0, {App.CompanyId}, {App.UserCode}, GETDATE(), {App.UserCode}, N'{System.Environment.MachineName}')", 0, null);
+                    if (_syncService != null) { var di = new { code = newCode, quote_code = quote, wbs, itemCode, categoryCode = category, itemDesc = desc, unit, qty, mr, lr, er, sr, wp, mc, lc2, ec, sc, direct, up, tp, status, notes, deleted = false }; _syncService.TrackInsert(TABLE_NAME, 0, di); }
                     UpdateStatus(_language == 0 ? "✅ تم الحفظ: " + newCode : "✅ Saved: " + newCode, true);
                 }
                 // Keep the grid pointed at this quote so the item just saved
