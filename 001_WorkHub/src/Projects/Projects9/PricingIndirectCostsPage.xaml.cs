@@ -168,17 +168,17 @@ LEFT JOIN pricing_header h ON LTRIM(RTRIM(c.quote_code)) = LTRIM(RTRIM(h.code))
                 Calc_Changed(null, null);
                 string basis = cmbBasis.SelectedValue?.ToString()?.Trim() ?? "Monthly";
                 string safeDesc = DatabaseHelper.SafeString(desc);
-                string notes = DatabaseHelper.SafeString((txtNotes.Text ?? "").Trim());
+                string notes = (txtNotes.Text ?? "").Trim();
                 decimal qty = Num(txtQtyMonths.Text);
                 decimal price = Num(txtUnitPrice.Text);
                 decimal total = qty * price;
 
                 if (isUpdate)
                 {
-                    DatabaseHelper.ExecuteNonQuery($"UPDATE {TABLE_NAME} SET quote_code=N'{DatabaseHelper.SafeString(code)}', item_desc=N'{safeDesc}',\n                        basis=N'{basis}', qty_months={Inv(qty)}, unit_price={Inv(price)}, total_amount={Inv(total)}, notes=N'{notes}',\n                        modified_by={App.UserCode}, modified_date=GETDATE() WHERE code='{DatabaseHelper.SafeString(_editId)}'");
+                    DatabaseHelper.ExecuteNonQuery($"UPDATE {TABLE_NAME} SET quote_code=N'{DatabaseHelper.SafeString(code)}', item_desc=N'{safeDesc}',\n                        basis=N'{basis}', qty_months={Inv(qty)}, unit_price={Inv(price)}, total_amount={Inv(total)}, notes=N'{DatabaseHelper.SafeString(notes)}',\n                        modified_by={App.UserCode}, modified_date=GETDATE() WHERE code='{DatabaseHelper.SafeString(_editId)}'");
                     if (_syncService != null)
                     {
-                        var row = new { code = _editId, quote_code = code, item_desc = safeDesc, basis, qty_months = qty, unit_price = price, total_amount = total, notes };
+                        var row = new { code = _editId, quote_code = code, item_desc = desc, basis, qty_months = qty, unit_price = price, total_amount = total, notes };
                         _syncService.TrackUpdate(TABLE_NAME, 0, row, row);
                     }
                     UpdateStatus(_language == 0 ? "✅ تم التحديث" : "✅ Updated", true);
@@ -188,11 +188,11 @@ LEFT JOIN pricing_header h ON LTRIM(RTRIM(c.quote_code)) = LTRIM(RTRIM(h.code))
                     string newCode = DatabaseHelper.GenerateSequentialCode(TABLE_NAME, "code", "IC-", 4, $@"INSERT INTO {TABLE_NAME}
                         (code, quote_code, item_desc, basis, qty_months, unit_price, total_amount, notes,
                          is_deleted, company_id, created_by, created_date, Iding, pc_nm)
-                        VALUES (@code, N'{DatabaseHelper.SafeString(code)}', N'{safeDesc}', N'{basis}', {Inv(qty)}, {Inv(price)}, {Inv(total)}, N'{notes}',
+                        VALUES (@code, N'{DatabaseHelper.SafeString(code)}', N'{safeDesc}', N'{basis}', {Inv(qty)}, {Inv(price)}, {Inv(total)}, N'{DatabaseHelper.SafeString(notes)}',
                          0, {App.CompanyId}, {App.UserCode}, GETDATE(), {App.UserCode}, N'{Environment.MachineName}')");
                     if (_syncService != null)
                     {
-                        var row = new { code = newCode, quote_code = code, item_desc = safeDesc, basis, qty_months = qty, unit_price = price, total_amount = total, notes, is_deleted = false };
+                        var row = new { code = newCode, quote_code = code, item_desc = desc, basis, qty_months = qty, unit_price = price, total_amount = total, notes, is_deleted = false };
                         _syncService.TrackInsert(TABLE_NAME, 0, row);
                     }
                     UpdateStatus(_language == 0 ? "✅ تم الحفظ: " + newCode : "✅ Saved: " + newCode, true);
