@@ -197,9 +197,9 @@ SELECT l.* FROM {TABLE_NAME} l
 
                     if (_syncService != null)
                     {
-                        var updateData = new { Code = _editId, JobTitle = safeJob, Specialty = safeSpec,
+                        var updateData = new { Code = _editId, JobTitle = jobTitle, Specialty = (txtSpecialty.Text ?? "").Trim(),
                             MonthlyCost = monthly, WorkDays = days, DayHours = hours,
-                            DailyCost = daily, HourlyCost = hourly, IsActive = active == 1, Notes = safeNotes };
+                            DailyCost = daily, HourlyCost = hourly, IsActive = active == 1, Notes = (txtNotes.Text ?? "").Trim() };
                         _syncService.TrackUpdate(TABLE_NAME, 0, updateData, updateData);
                     }
                     UpdateStatus(_language == 0 ? "✅ تم التحديث" : "✅ Updated", true);
@@ -214,10 +214,10 @@ SELECT l.* FROM {TABLE_NAME} l
 
                     if (_syncService != null)
                     {
-                        var insertData = new { Code = genCode, JobTitle = safeJob, Specialty = safeSpec,
+                        var insertData = new { Code = genCode, JobTitle = jobTitle, Specialty = (txtSpecialty.Text ?? "").Trim(),
                             MonthlyCost = monthly, WorkDays = days, DayHours = hours,
                             DailyCost = daily, HourlyCost = hourly, IsActive = active == 1,
-                            Notes = safeNotes, IsDeleted = false };
+                            Notes = (txtNotes.Text ?? "").Trim(), IsDeleted = false };
                         _syncService.TrackInsert(TABLE_NAME, 0, insertData);
                     }
                     UpdateStatus(_language == 0 ? "✅ تم الحفظ: " + genCode : "✅ Saved: " + genCode, true);
