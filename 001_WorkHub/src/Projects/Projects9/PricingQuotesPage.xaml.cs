@@ -395,10 +395,10 @@ LEFT JOIN projects p ON LTRIM(RTRIM(h.project_code)) = LTRIM(RTRIM(p.code))
                         modified_by={App.UserCode}, modified_date=GETDATE() WHERE code='{DatabaseHelper.SafeString(_editId)}'");
                     if (_syncService != null)
                     {
-                        var changes = new { Code = _editId, ProjectCode = pCode, QuoteName = safeName, ClientName = safeClient, Area = area, DurationMonths = dur, FinishLevel = safeFinish,
+                        var changes = new { Code = _editId, ProjectCode = pCode, QuoteName = qname, ClientName = (txtClient.Text ?? "").Trim(), Area = area, DurationMonths = dur, FinishLevel = (txtFinish.Text ?? "").Trim(),
                               AdminPct = adminR, RiskPct = riskR, ProfitPct = profR, DirectCost = _directCost, IndirectCost = _indirectCost, AdminCost = adminCost, RiskCost = riskCost,
                               TotalCost = total, BidPrice = bid, ExpectedProfit = profit, ProfitMargin = margin, CostPerSqm = costSqm, PricePerSqm = priceSqm,
-                              Status = status, Notes = safeNotes, IsManualCost = _manualCost };
+                              Status = status, Notes = (txtNotes.Text ?? "").Trim(), IsManualCost = _manualCost };
                         _syncService.TrackUpdate(TABLE_NAME, 0, changes, changes);
                     }
                     UpdateStatus(_language == 0 ? "✅ تم التحديث" : "✅ Updated", true);
@@ -416,10 +416,10 @@ LEFT JOIN projects p ON LTRIM(RTRIM(h.project_code)) = LTRIM(RTRIM(p.code))
                          {Inv(bid)}, {Inv(profit)}, {Inv(margin)}, {Inv(costSqm)}, {Inv(priceSqm)}, N'{status}', N'{safeNotes}', {(_manualCost ? 1 : 0)},
                          0, {App.CompanyId}, {App.UserCode}, GETDATE(), {App.UserCode}, N'{Environment.MachineName}')");
                     if (_syncService != null) _syncService.TrackInsert(TABLE_NAME, 0,
-                        new { Code = newCode, ProjectCode = pCode, QuoteName = safeName, ClientName = safeClient, Area = area, DurationMonths = dur, FinishLevel = safeFinish,
+                        new { Code = newCode, ProjectCode = pCode, QuoteName = qname, ClientName = (txtClient.Text ?? "").Trim(), Area = area, DurationMonths = dur, FinishLevel = (txtFinish.Text ?? "").Trim(),
                               AdminPct = adminR, RiskPct = riskR, ProfitPct = profR, DirectCost = _directCost, IndirectCost = _indirectCost, AdminCost = adminCost, RiskCost = riskCost,
                               TotalCost = total, BidPrice = bid, ExpectedProfit = profit, ProfitMargin = margin, CostPerSqm = costSqm, PricePerSqm = priceSqm,
-                              Status = status, Notes = safeNotes, IsManualCost = _manualCost, IsDeleted = false });
+                              Status = status, Notes = (txtNotes.Text ?? "").Trim(), IsManualCost = _manualCost, IsDeleted = false });
                     UpdateStatus(_language == 0 ? "✅ تم الحفظ: " + newCode : "✅ Saved: " + newCode, true);
                     _editId = newCode;
                 }
