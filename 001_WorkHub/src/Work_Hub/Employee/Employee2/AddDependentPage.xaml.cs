@@ -246,7 +246,7 @@ namespace Work_Hub.Employee.Employee2
         }
 
         private string Safe(string? t) => Data.DatabaseHelper.SafeString(t ?? "");
-        private string DateSql(DateTime? d) => d == null ? "NULL" : $"'{d.Value:yyyy-MM-dd}'";
+        private string DateSql(DateTime? d) => d == null ? "NULL" : $"'{d.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture)}'";
 
         private string GetTag(ComboBox c) => (c.SelectedItem as ComboBoxItem)?.Tag?.ToString() ?? "";
 
