@@ -519,7 +519,7 @@ namespace Work_Hub.Employee.Employee3
         }
 
         private string Safe(string t) => DatabaseHelper.SafeString(t ?? "");
-        private string DateSql(DateTime? d) => d == null ? "NULL" : $"'{d.Value:yyyy-MM-dd}'";
+        private string DateSql(DateTime? d) => d == null ? "NULL" : $"'{d.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture)}'";
         private string GetTag(ComboBox c) => (c.SelectedItem as ComboBoxItem)?.Tag?.ToString() ?? "1";
 
         private void UpdateSummary()
