@@ -486,7 +486,7 @@ namespace Work_Hub.Employee.Employee3
 
         private string BuildUpdateSql()
         {
-            string docClause = !string.IsNullOrEmpty(_documentPath) ? ", document_path=N'" + Safe(_documentPath) + "'" : "";
+            string docClause = ", document_path=N'" + Safe(_documentPath ?? "") + "'";
             return $@"UPDATE warnings SET emp_id='{Safe(_selectedEmpId)}',
             warning_date={DateSql(dpWarningDate.SelectedDate)}, warning_type=N'{GetTag(cmbWarningType)}',
             warning_level={GetTag(cmbWarningLevel)}, subject=N'{Safe(txtSubject.Text)}',
