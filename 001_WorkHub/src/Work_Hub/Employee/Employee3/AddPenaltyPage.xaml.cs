@@ -279,7 +279,7 @@ namespace Work_Hub.Employee.Employee3
 
         private string DateSql(DateTime? d)
         {
-            return d == null ? "NULL" : $"'{d.Value:yyyy-MM-dd}'";
+            return d == null ? "NULL" : $"'{d.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture)}'";
         }
 
         private string ToDec(string t)
