@@ -284,7 +284,7 @@ namespace Work_Hub.Employee.Employee3
 
         private string ToDec(string t)
         {
-            return decimal.TryParse(t, out decimal n) ? n.ToString() : "0";
+            return decimal.TryParse(t, out decimal n) ? n.ToString(System.Globalization.CultureInfo.InvariantCulture) : "0";
         }
 
         private string ToInt(string t)
