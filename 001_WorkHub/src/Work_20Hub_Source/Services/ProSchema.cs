@@ -137,7 +137,7 @@ IF OBJECT_ID(N'pro_transaction_costs') IS NOT NULL AND COL_LENGTH(N'pro_transact
         if (o is null || o == DBNull.Value) return null;
         try { return Convert.ToDateTime(o); } catch { return null; }
     }
-    public static string DateSql(DateTime? d) => d is null ? "NULL" : $"'{d.Value:yyyy-MM-dd}'";
+    public static string DateSql(DateTime? d) => d is null ? "NULL" : $"'{d.Value.ToString("yyyy-MM-dd", Inv)}'";
     public static string NotDel(string a = "") => "ISNULL(LOWER(CONVERT(VARCHAR(10), " + a + "is_deleted)), '0') NOT IN ('1','true')";
     private static string Who => !string.IsNullOrWhiteSpace(App.UserName) ? App.UserName : "U" + App.UserCode;
 
