@@ -96,7 +96,7 @@ namespace Work_Hub.Helpers
                             .ToList();
                         if (sets.Count == 0) continue;
                         var whereKeys = string.Join(" AND ", t.Keys.Select(k =>
-                            r[k] is DateTime d ? $"t.{k} = DATE '{d:yyyy-MM-dd}'"
+                            r[k] is DateTime d ? $"t.{k} = DATE '{d.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture)}'"
                                                : $"TRIM(t.{k}::text) = '{SafePg(r[k]?.ToString() ?? "")}'"));
                         stmts.Add($"UPDATE {t.Table} t SET {string.Join(", ", sets)} " +
                                   $"WHERE t.company_code::text = '{companyCode}' AND {whereKeys}");
