@@ -159,7 +159,7 @@ namespace Work_Hub.Helpers
             return v switch
             {
                 bool b => b ? "'true'" : "'false'",
-                DateTime d => $"'{d:yyyy-MM-dd HH:mm:ss}'",
+                DateTime d => "'" + d.ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture) + "'",
                 TimeSpan ts => $"'{ts:hh\\:mm\\:ss}'",
                 IFormattable f => "'" + f.ToString(null, System.Globalization.CultureInfo.InvariantCulture) + "'",
                 _ => "'" + SafePg(v.ToString() ?? "") + "'"
