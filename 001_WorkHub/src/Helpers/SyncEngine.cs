@@ -59,8 +59,8 @@ public partial class SyncEngine : IDisposable
     // (1) and (2) scan the last 45 days, (3) the last 120 days.
     private void SanitizeAttendanceRows()
     {
-        string Sql(DateTime? i) => i.HasValue ? $"'{i:yyyy-MM-dd HH:mm:ss}'" : "NULL";
-        object Val(DateTime? ai) => ai.HasValue ? (object)ai.Value.ToString("yyyy-MM-dd HH:mm:ss")
+        string Sql(DateTime? i) => i.HasValue ? $"'{i.Value.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture)}'" : "NULL";
+        object Val(DateTime? ai) => ai.HasValue ? (object)ai.Value.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture)
                                                 : CLEAR_MARKER;
 
         if ((DateTime.Now - _lastAttSanitize).TotalMinutes < 10) return;
