@@ -139,7 +139,7 @@ public class ServicesTests
     }
 
     [Fact]
-    public void FleetAndItAssetDateLiteralsStayGregorianUnderAHijriCulture()
+    public void SqlDateLiteralsStayGregorianUnderAHijriCulture()
     {
         var was = System.Globalization.CultureInfo.CurrentCulture;
         System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("ar-SA");
@@ -147,6 +147,8 @@ public class ServicesTests
         {
             Assert.Equal("'2025-03-01'", FleetSchema.DS(new DateTime(2025, 3, 1)));
             Assert.Equal("'2025-03-01'", ItAssetsSchema.DS(new DateTime(2025, 3, 1)));
+            Assert.Equal("'2025-03-01'", ProSchema.DateSql(new DateTime(2025, 3, 1)));
+            Assert.Equal("'2025-03-01 08:30:00'", Call(new SyncEngine(), "PgLiteral", new DateTime(2025, 3, 1, 8, 30, 0)));
         }
         finally { System.Globalization.CultureInfo.CurrentCulture = was; }
     }
