@@ -224,9 +224,9 @@ namespace Work_Hub.Employee.Employee1
 
                 string deleteSql = $"DELETE FROM {TABLE_NAME} WHERE code = {item.Code}";
 
-                string sql = $@"SET XACT_ABORT ON; BEGIN TRAN; {deleteSql}; INSERT INTO {TABLE_NAME} (code, aname, ename, country_code) 
-                               VALUES ({item.Code}, N'{DatabaseHelper.SafeString(item.ArabicName)}', N'{DatabaseHelper.SafeString(item.EnglishName)}', {item.CountryCode}); COMMIT TRAN;";
-                DatabaseHelper.ExecuteNonQuery(sql);
+                string sql = $@"INSERT INTO {TABLE_NAME} (code, aname, ename, country_code) 
+                               VALUES ({item.Code}, N'{DatabaseHelper.SafeString(item.ArabicName)}', N'{DatabaseHelper.SafeString(item.EnglishName)}', {item.CountryCode})";
+                DatabaseHelper.ExecuteTransaction(deleteSql, sql);
 
                 var newData = new { code = item.Code, aname = item.ArabicName, ename = item.EnglishName, country_code = item.CountryCode };
 

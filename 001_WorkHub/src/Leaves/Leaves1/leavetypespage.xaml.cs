@@ -125,9 +125,8 @@ namespace Work_Hub.Leaves.Leaves1
                 var existing = GetExistingRecord(item);
                 bool isNew = existing == null;
 
-                DatabaseHelper.ExecuteNonQuery(FormattableString.Invariant($@"SET XACT_ABORT ON; BEGIN TRAN;
-                    DELETE FROM {TABLE_NAME} WHERE code = {item.Code};
-                    INSERT INTO {TABLE_NAME} 
+                DatabaseHelper.ExecuteTransaction($"DELETE FROM {TABLE_NAME} WHERE code = {item.Code}",
+                    FormattableString.Invariant($@"INSERT INTO {TABLE_NAME} 
                     (code, aname, ename, default_days, is_paid, is_carry_forward, max_carry_days,
                      requires_attachment, min_days_per_request, max_days_per_request,
                      advance_notice_days, gender_specific, deduct_from_salary)
@@ -138,7 +137,7 @@ namespace Work_Hub.Leaves.Leaves1
                         {item.DefaultDays}, {B(item.IsPaid)}, {B(item.IsCarryForward)}, {item.MaxCarryDays},
                         {B(item.RequiresAttachment)}, {item.MinDaysPerRequest}, {item.MaxDaysPerRequest},
                         {item.AdvanceNoticeDays}, N'{DatabaseHelper.SafeString(item.GenderSpecific)}', {B(item.DeductFromSalary)}
-                    ); COMMIT TRAN;"));
+                    )"));
 
                 dynamic currentData = BuildSync(item);
 

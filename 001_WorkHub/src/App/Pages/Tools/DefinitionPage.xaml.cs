@@ -463,8 +463,8 @@ namespace Work_Hub.Tools
                 string extraValues = "";
                 BuildExtraInsertFields(item, ref extraFields, ref extraValues);
 
-                DatabaseHelper.ExecuteNonQuery($@"SET XACT_ABORT ON; BEGIN TRAN; DELETE FROM {TABLE_NAME} WHERE code = {item.Code}; INSERT INTO {TABLE_NAME} (code, aname, ename{extraFields})
-                         VALUES ({item.Code}, N'{DatabaseHelper.SafeString(item.ArabicName)}', N'{DatabaseHelper.SafeString(item.EnglishName)}'{extraValues}); COMMIT TRAN;");
+                DatabaseHelper.ExecuteTransaction($@"DELETE FROM {TABLE_NAME} WHERE code = {item.Code}", $@"INSERT INTO {TABLE_NAME} (code, aname, ename{extraFields})
+                         VALUES ({item.Code}, N'{DatabaseHelper.SafeString(item.ArabicName)}', N'{DatabaseHelper.SafeString(item.EnglishName)}'{extraValues})");
 
                 var newData = BuildSyncData(item);
 

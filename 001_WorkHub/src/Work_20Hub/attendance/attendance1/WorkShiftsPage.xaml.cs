@@ -118,7 +118,7 @@ namespace Work_Hub.Attendance.Attendance1
                 var oldRecord = GetExistingRecord(item);
                 var isUpdate = (oldRecord != null);
 
-                string deleteSql = $"BEGIN TRY BEGIN TRAN; DELETE FROM {TABLE_NAME} WHERE code = {item.Code}; ";
+                string deleteSql = $"DELETE FROM {TABLE_NAME} WHERE code = {item.Code}";
                 
                 string sql = $@"INSERT INTO {TABLE_NAME} 
                     (code, aname, ename, start_time, end_time, break_start, break_end, 
@@ -135,7 +135,7 @@ namespace Work_Hub.Attendance.Attendance1
                         N'{(item.EmployeeBreak ? "Employee" : "Company")}', {(item.AllowSplitBreak ? 1 : 0)}
                     )";
 
-                DatabaseHelper.ExecuteNonQuery(deleteSql + sql + "; COMMIT TRAN; END TRY BEGIN CATCH IF @@TRANCOUNT > 0 ROLLBACK TRAN; THROW; END CATCH");
+                DatabaseHelper.ExecuteTransaction(deleteSql, sql);
 
                 dynamic syncData = BuildSyncData(item);
                 

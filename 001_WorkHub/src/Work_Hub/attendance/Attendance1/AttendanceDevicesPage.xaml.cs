@@ -135,7 +135,8 @@ namespace Work_Hub.Attendance.Attendance1
                 var existing    = GetExistingRecord(item);
                 bool exists     = existing != null;
 
-                DatabaseHelper.ExecuteNonQuery($@"SET XACT_ABORT ON; BEGIN TRAN; DELETE FROM {TABLE_NAME} WHERE code = {item.Code}; INSERT INTO {TABLE_NAME}
+                DatabaseHelper.ExecuteTransaction($"DELETE FROM {TABLE_NAME} WHERE code = {item.Code}",
+                    $@"INSERT INTO {TABLE_NAME}
                     (code, device_name, device_type, serial_number, ip_address, port, location_id, is_active, username, password)
                     VALUES (
                         {item.Code},
@@ -146,7 +147,7 @@ namespace Work_Hub.Attendance.Attendance1
                         {item.Port}, {item.LocationId}, {(item.IsActive == true ? 1 : 0)},
                         N'{DatabaseHelper.SafeString(item.Username)}',
                         N'{DatabaseHelper.SafeString(item.Password)}'
-                    ); COMMIT TRAN;");
+                    )");
 
                 var sync = BuildSync(item);
                 if (_syncService != null)

@@ -117,9 +117,8 @@ namespace Work_Hub.Attendance.Attendance1
                 var oldRecord = GetExistingRecord(item);
                 bool isNew = oldRecord == null;
 
-                DatabaseHelper.ExecuteNonQuery($@"SET XACT_ABORT ON; BEGIN TRANSACTION;
-                    DELETE FROM {TABLE_NAME} WHERE code = {item.Code};
-                    INSERT INTO {TABLE_NAME} 
+                DatabaseHelper.ExecuteTransaction($"DELETE FROM {TABLE_NAME} WHERE code = {item.Code}",
+                    $@"INSERT INTO {TABLE_NAME} 
                     (code, aname, ename, start_date, end_date, total_days, holiday_year, is_recurring, applies_to_all)
                     VALUES (
                         {item.Code}, 
@@ -128,7 +127,7 @@ namespace Work_Hub.Attendance.Attendance1
                         {DateToSql(item.StartDate)}, {DateToSql(item.EndDate)},
                         {item.TotalDays}, {item.HolidayYear},
                         {(item.IsRecurring != false ? 1 : 0)}, {(item.AppliesToAll != false ? 1 : 0)}
-                    ); COMMIT TRANSACTION;");
+                    )");
 
                 dynamic newData = BuildSync(item);
 

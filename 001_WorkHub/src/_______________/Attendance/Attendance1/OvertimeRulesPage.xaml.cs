@@ -100,9 +100,8 @@ namespace Work_Hub.Attendance.Attendance1
                 var oldRow = GetExistingRecord(item);
                 bool isUpdate = oldRow != null;
 
-                DatabaseHelper.ExecuteNonQuery(FormattableString.Invariant($@"SET XACT_ABORT ON; BEGIN TRAN;
-                    DELETE FROM {TABLE_NAME} WHERE code = {item.Code};
-                    INSERT INTO {TABLE_NAME} 
+                DatabaseHelper.ExecuteTransaction($"DELETE FROM {TABLE_NAME} WHERE code = {item.Code}",
+                    FormattableString.Invariant($@"INSERT INTO {TABLE_NAME} 
                     (code, aname, ename, ot_type, multiplier, max_daily_hours, max_monthly_hours, requires_approval)
                     VALUES (
                         {item.Code}, 
@@ -111,7 +110,7 @@ namespace Work_Hub.Attendance.Attendance1
                         N'{DatabaseHelper.SafeString(item.OtType)}',
                         {item.Multiplier}, {item.MaxDailyHours}, {item.MaxMonthlyHours},
                         {(item.RequiresApproval ? 1 : 0)}
-                    ); COMMIT TRAN;"));
+                    )"));
 
                 var newRow = BuildSync(item);
 
