@@ -233,7 +233,8 @@ namespace Work_Hub.salesreps.salesreps2
                 if (_syncService != null)
                 {
                     var vals = new { emp_code = resolvedCode, territory_id = territoryId, rep_type = repType, phone, car_plate = carPlate, driving_license = dl, is_active = true, notes, is_deleted = false };
-                    _syncService.TrackUpdate("sales_reps", 0, vals, vals);
+                    int repId = DatabaseHelper.ExecuteScalar<int>($"SELECT TOP 1 Id FROM sales_reps WHERE emp_code = N'{S(resolvedCode)}' ORDER BY Id");
+                    _syncService.TrackUpdate("sales_reps", repId, vals, vals);
                 }
                 AppendLog($"♻ {resolvedCode} — {empName}");
                 return;
