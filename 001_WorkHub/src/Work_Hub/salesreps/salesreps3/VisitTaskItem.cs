@@ -56,7 +56,19 @@ namespace Work_Hub.salesreps.salesreps3
         public string VisitDbId   { get; set; } = "";
         public string TaskTypeId  { get; set; } = "";
         public string TaskTypeName { get; set; } = "";
-        public string TaskStatus  { get; set; } = "Pending";
+        private string _taskStatus = "Pending";
+        public string TaskStatus
+        {
+            get => _taskStatus;
+            set
+            {
+                _taskStatus = value;
+                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(TaskStatus)));
+                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(StatusDisplay)));
+                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(StatusBrush)));
+                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(StatusTextBrush)));
+            }
+        }
         public string Notes       { get; set; } = "";
     }
 }
