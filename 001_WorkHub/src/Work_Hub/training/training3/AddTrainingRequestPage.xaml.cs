@@ -196,11 +196,11 @@ namespace Work_Hub.Training.Training3
                 var r = dt.Rows[0];
 
                 txtReqCode.Text = r["request_code"]?.ToString() ?? "";
-                if (r["emp_code"] != DBNull.Value) SetEmployee(r["emp_code"]?.ToString() ?? "");
+                if (r["emp_id"] != DBNull.Value) SetEmployee(r["emp_id"]?.ToString() ?? "");
                 txtCourseName.Text = r["course_name"]?.ToString() ?? "";
 
-                if (r["category_code"]     != DBNull.Value) cmbCategory.SelectedValue     = r["category_code"]?.ToString() ?? "";
-                if (r["provider_code"]     != DBNull.Value) cmbProvider.SelectedValue     = r["provider_code"]?.ToString() ?? "";
+                if (r["category_id"]     != DBNull.Value) cmbCategory.SelectedValue     = r["category_id"]?.ToString() ?? "";
+                if (r["provider_name"]     != DBNull.Value) cmbProvider.SelectedValue     = r["provider_name"]?.ToString() ?? "";
                 if (r["training_type_code"] != DBNull.Value) cmbTrainingType.SelectedValue = r["training_type_code"]?.ToString() ?? "";
 
                 txtObjective.Text = r["objective"]?.ToString() ?? "";
@@ -300,7 +300,7 @@ namespace Work_Hub.Training.Training3
                              priority, status, location, justification, notes,
                              request_date, company_id, created_by, created_date, Iding, pc_nm)
                         VALUES
-                            (N'{reqCode}', N'{empEsc}', N'{crsName}', {SqlValue(category)}, {SqlValue(provider)}, {SqlValue(trType)},
+                            (N'{reqCode.Replace("'", "''")}', N'{empEsc}', N'{crsName}', {SqlValue(category)}, {SqlValue(provider)}, {SqlValue(trType)},
                              N'{EscapeText(txtObjective)}', {startDate}, {endDate}, {duration}, {cost},
                              N'{priority}', N'{status}', N'{EscapeText(txtLocation)}', N'{EscapeText(txtJustification)}', N'{EscapeText(txtNotes)}',
                              GETDATE(), {cid}, {App.UserCode}, GETDATE(),
