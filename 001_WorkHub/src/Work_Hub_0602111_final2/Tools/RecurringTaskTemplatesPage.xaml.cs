@@ -259,7 +259,7 @@ namespace Work_Hub.Tools
                     WHERE template_code = N'{c}'");
                 if (_syncService != null)
                 {
-                    var rec = new { template_code = item.TemplateCode, is_deleted = false, is_active = true };
+                    var rec = new { template_code = item.TemplateCode, is_deleted = true, is_active = false };
                     _syncService.TrackUpdate("recurring_task_templates", 0, rec, rec);
                 }
                 UpdateStatus(_language == 0 ? "✅ تم الحذف" : "✅ Deleted", true);
