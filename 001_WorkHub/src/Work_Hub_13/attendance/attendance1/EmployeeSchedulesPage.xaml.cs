@@ -284,6 +284,12 @@ namespace Work_Hub.Attendance.Attendance1
             int oldVal = item.ScheduleId;
             int shiftId = item.ShiftId;
             if (oldVal == newVal) return;
+            if (!PermissionGate.CanEdit("attendance"))
+            {
+                cmb.SelectedValue = oldVal;
+                msgs.Show(App.Language == 0 ? "❌ ليس لديك صلاحية" : "❌ You don't have permission");
+                return;
+            }
 
             item.ScheduleId = newVal;
             SaveEmployeeField(item, oldVal, shiftId, "schedule_id");
@@ -300,6 +306,12 @@ namespace Work_Hub.Attendance.Attendance1
             int scheduleId = item.ScheduleId;
             int oldVal = item.ShiftId;
             if (oldVal == newVal) return;
+            if (!PermissionGate.CanEdit("attendance"))
+            {
+                cmb.SelectedValue = oldVal;
+                msgs.Show(App.Language == 0 ? "❌ ليس لديك صلاحية" : "❌ You don't have permission");
+                return;
+            }
 
             item.ShiftId = newVal;
             SaveEmployeeField(item, scheduleId, oldVal, "shift_id");
