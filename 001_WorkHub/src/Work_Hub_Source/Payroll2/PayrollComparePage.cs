@@ -360,6 +360,7 @@ namespace Work_Hub.Payroll.Payroll3
 
         private void CompareExport()
         {
+            if (PermissionGate.HideAmounts) { Status(Ar ? "لا يمكن عرض مبالغ الرواتب بصلاحياتك الحالية." : "Payroll amounts cannot be shown with your permissions.", false); return; }
             var list = _sheets.ContainsKey("PAYROLL") ? _sheets["PAYROLL"] : _sheets.Values.First();
             // عنوان الجدول = سطر الرؤوس عند كود الموظف (ثابت في الإصدارات كلها)
             string codeAr = PayrollExportSchema.Lead[0].Ar, codeEn = PayrollExportSchema.Lead[0].En;
@@ -567,6 +568,7 @@ namespace Work_Hub.Payroll.Payroll3
             // أعمدة الربط المختارة
             var mapping = ExtFields.Select(k => (Key: k, Col: (int)(((_map[k].SelectedItem as System.Windows.Controls.ComboBoxItem)?.Tag) ?? -1))).Where(x => x.Col >= 0).ToList();
             if (mapping.Count == 0) { Status(Ar ? "اربط حقلاً واحداً على الأقل" : "Map at least one field", false); return; }
+            if (PermissionGate.HideAmounts) { Status(Ar ? "لا يمكن عرض مبالغ الرواتب بصلاحياتك الحالية." : "Payroll amounts cannot be shown with your permissions.", false); return; }
             var sys = LoadSystem(periodId);
             if (sys.Count == 0) { Status(Ar ? "لا توجد كشوف رواتب للفترة المختارة" : "No payslips for the selected period", false); return; }
             var byKey = new Dictionary<string, SysRow>(StringComparer.OrdinalIgnoreCase);
