@@ -156,7 +156,7 @@ IF OBJECT_ID(N'job_requisitions') IS NULL
                 position_desc = N'{S(Cut(c.Desc, 200))}', headcount = {x.Headcount}, proposed_salary = {Dec(x.Salary)}, proposed_allowances = {Dec(x.Allowances)},
                 proposed_total = {Dec(total)}, budget_per_head = {Dec(c.BudgetPerHead)}, plan_headcount = {c.PlanHeadcount}, filled = {c.Filled}, reserved = {c.Reserved},
                 open_slots = {c.Open}, budget_status = N'{c.Status}', over_reason = N'{S(Cut(c.Reason(ar), 400))}', justification = N'{S(Cut(x.Justification, 1000))}',
-                needed_by = {(x.NeededBy.HasValue ? $"'{x.NeededBy.Value:yyyy-MM-dd}'" : "NULL")}, notes = N'{S(Cut(x.Notes, 500))}'";
+                needed_by = {(x.NeededBy.HasValue ? "'" + x.NeededBy.Value.ToString("yyyy-MM-dd", Inv) + "'" : "NULL")}, notes = N'{S(Cut(x.Notes, 500))}'";
         if (isNew)
         {
             DatabaseHelper.ExecuteNonQuery($@"INSERT INTO job_requisitions (code, status, requested_by, requested_name, is_deleted, company_id, created_by, created_date, Iding, pc_nm)
