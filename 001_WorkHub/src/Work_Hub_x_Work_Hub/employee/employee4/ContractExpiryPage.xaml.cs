@@ -81,7 +81,7 @@ namespace Work_Hub.Employee.Employee4
                     LEFT JOIN departments d ON e.dept_id=d.code
                     LEFT JOIN subsidiaries sub ON e.subsidiary_id=sub.code
                     WHERE e.contract_end IS NOT NULL AND e.is_active=1 AND ISNULL(e.is_deleted,0)=0
-                      AND NOT EXISTS (SELECT 1 FROM employment_contracts x WHERE x.emp_id=e.emp_code)
+                      AND NOT EXISTS (SELECT 1 FROM employment_contracts x WHERE x.emp_id=e.emp_code AND x.end_date IS NOT NULL AND x.is_active=1)
                     ORDER BY end_date ASC");
 
                 _allRows = new List<ExpiryRow>();
