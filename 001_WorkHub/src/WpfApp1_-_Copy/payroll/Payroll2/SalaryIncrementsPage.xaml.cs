@@ -121,7 +121,7 @@ namespace Work_Hub.Payroll.Payroll2
         }
 
         void DgMain_DoubleClick(object s, MouseButtonEventArgs e)
-        { if (dgMain.SelectedItem is not IncrementRow r) return; var w = new AddSalaryIncrementWindow(_language, r.increment_code); w.ApplyTheme(_isDarkMode); w.Owner = Window.GetWindow(this); if (w.ShowDialog() == true) LoadData(); }
+        { if (dgMain.SelectedItem is not IncrementRow r) return; if (r.is_approved) { UpdateStatus(_language == 0 ? "لا يمكن تعديل زيادة مطبّقة" : "Cannot edit applied increment", false); return; } var w = new AddSalaryIncrementWindow(_language, r.increment_code); w.ApplyTheme(_isDarkMode); w.Owner = Window.GetWindow(this); if (w.ShowDialog() == true) LoadData(); }
 
         /// <summary>تطبيق الزيادة: يحدّث الراتب الأساسي في employee_salaries</summary>
         void BtnApply_Click(object s, RoutedEventArgs e)
