@@ -109,6 +109,7 @@ namespace Work_Hub.Payroll.Payroll3
                     });
                 }
 
+                dgMain.ItemsSource = null;
                 dgMain.ItemsSource = _allRows;
                 UpdateStats();
                 UpdateStatus(_language == 0 ? $"تم تحميل {_allRows.Count} سجل" : $"Loaded {_allRows.Count} records", true);
