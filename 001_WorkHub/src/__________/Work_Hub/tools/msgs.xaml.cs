@@ -74,7 +74,9 @@ namespace Work_Hub.Tools
 
         private void Msgs_Loaded(object sender, RoutedEventArgs e)
         {
+            var okText = LblOk.Text;
             LoadLanguage();
+            LblOk.Text = okText;
             oks.Focus();
         }
 
