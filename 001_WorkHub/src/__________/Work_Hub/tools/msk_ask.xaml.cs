@@ -24,7 +24,7 @@ namespace Work_Hub.Tools
             MouseLeftButtonDown += Window_MouseLeftButtonDown;
             BtnOk.Click += BtnOk_Click;
             BtnCancel.Click += BtnCancel_Click;
-            oks.KeyUp += Oks_KeyUp;
+            oks.PreviewKeyDown += Oks_KeyUp;
         }
 
         public void ApplyTheme(bool isDarkMode)
@@ -98,7 +98,6 @@ namespace Work_Hub.Tools
 
         private void Msk_ask_Loaded(object sender, RoutedEventArgs e)
         {
-            LoadLanguage();
             oks.Focus();
         }
 
@@ -116,7 +115,7 @@ namespace Work_Hub.Tools
         private void BtnCancel_Click(object sender, RoutedEventArgs e)
         {
             msg_tell = "N";
-            Hide();
+            Close();
         }
 
         private void Oks_KeyUp(object sender, KeyEventArgs e)
@@ -129,7 +128,7 @@ namespace Work_Hub.Tools
             else if (e.Key == Key.Escape)
             {
                 msg_tell = "N";
-                Hide();
+                Close();
             }
         }
 
