@@ -734,7 +734,8 @@ DECLARE @del TABLE (c NVARCHAR(20));
 DELETE FROM overtime_entries
 OUTPUT deleted.ot_code INTO @del
  WHERE emp_id = N'{DatabaseHelper.SafeString(b.EmpCode)}'
-   AND ot_date >= '{ds}' AND ot_date < DATEADD(DAY, 1, '{ds}');
+   AND ot_date >= '{ds}' AND ot_date < DATEADD(DAY, 1, '{ds}')
+   AND ISNULL(LOWER(CONVERT(VARCHAR(10), applied_to_payroll)), '0') NOT IN ('1','true');
 SELECT ISNULL(STUFF((SELECT ',' + c FROM @del FOR XML PATH('')), 1, 1, ''), '') AS codes;");
                                 string codes = legacy.Rows.Count > 0 ? Txt(legacy.Rows[0]["codes"]) : "";
                                 foreach (string code in codes.Split(',', StringSplitOptions.RemoveEmptyEntries))
