@@ -273,8 +273,8 @@ namespace Work_Hub.Attendance.Attendance4
                     if (attMap.ContainsKey(eid))
                     {
                         var ar = attMap[eid];
-                        item.CheckIn = ar["check_in"] != DBNull.Value ? Convert.ToDateTime(ar["check_in"]) : default;
-                        item.CheckOut = ar["check_out"] != DBNull.Value ? Convert.ToDateTime(ar["check_out"]) : default;
+                        item.CheckIn = ar["check_in"] != DBNull.Value ? Convert.ToDateTime(ar["check_in"]) : (DateTime?)null;
+                        item.CheckOut = ar["check_out"] != DBNull.Value ? Convert.ToDateTime(ar["check_out"]) : (DateTime?)null;
                         item.WorkHours = ar["work_hours"] != DBNull.Value ? Convert.ToDecimal(ar["work_hours"]) : 0;
                         item.OTHours = ar["overtime_hours"] != DBNull.Value ? Convert.ToDecimal(ar["overtime_hours"]) : 0;
                         item.LateMinutes = ar["late_minutes"] != DBNull.Value ? Convert.ToInt32(ar["late_minutes"]) : 0;
