@@ -34,7 +34,7 @@ SELECT emp_id, attendance_date, move_at,
        from_location_code, ISNULL(from_location_name, N'') AS from_name,
        to_location_code,   ISNULL(to_location_name,   N'') AS to_name
   FROM attendance_location_moves
- WHERE attendance_date BETWEEN '{from:yyyy-MM-dd}' AND '{to:yyyy-MM-dd}'
+ WHERE attendance_date BETWEEN '{from.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture)}' AND '{to.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture)}'
    AND ISNULL(is_deleted, 0) = 0 AND move_at IS NOT NULL
  ORDER BY emp_id, move_at");
                 foreach (System.Data.DataRow r in dt.Rows)
