@@ -131,7 +131,8 @@ namespace Work_Hub.Windows
 
             try
             {
-                DataTable empDt = DatabaseHelper.ExecuteQuery($"SELECT shift_id, 1 AS hourly_rate FROM employees WHERE emp_code='{_empCode}'");
+                string rateCol = DatabaseHelper.ExecuteQuery("SELECT 1 FROM INFORMATION_SCHEMA.COLUMNS WHERE TABLE_NAME = 'employees' AND COLUMN_NAME = 'hourly_rate'").Rows.Count > 0 ? "ISNULL(hourly_rate, 0)" : "0";
+                DataTable empDt = DatabaseHelper.ExecuteQuery($"SELECT shift_id, {rateCol} AS hourly_rate, ISNULL(basic_salary, 0) AS basic_salary FROM employees WHERE emp_code='{_empCode}'");
                 _shiftStart = null; _shiftEnd = null; _hourlyRate = 0; _shiftId = 0;
 
                 if (empDt.Rows.Count > 0)
@@ -162,6 +163,12 @@ namespace Work_Hub.Windows
                                 txtCheckOut.Text = _shiftEnd.Value.ToString(@"hh\:mm");
                             }
                         }
+                    }
+                    if (_hourlyRate <= 0 && _shiftStart.HasValue && _shiftEnd.HasValue)
+                    {
+                        decimal h = (decimal)(_shiftEnd.Value - _shiftStart.Value).TotalHours; if (h < 0) h += 24;
+                        h = Work_Hub.Attendance.StandardHours.Apply(h);
+                        if (h > 0) _hourlyRate = Math.Round(Convert.ToDecimal(empDt.Rows[0]["basic_salary"]) / 30m / h, 4);
                     }
                 }
 
@@ -602,8 +609,8 @@ namespace Work_Hub.Windows
 
         private void InsertLate(string empId, string attDate, int lateMin, TimeSpan? tin, string reason, string note)
         {
-            if (lateMin <= 0 || !tin.HasValue) return;
             DatabaseHelper.ExecuteNonQuery($"DELETE FROM late_arrivals WHERE emp_id = '{empId}' AND late_date = '{attDate}'");
+            if (lateMin <= 0 || !tin.HasValue) return;
             string severity = lateMin <= 5 ? "Minor" : lateMin <= 15 ? "Moderate" : lateMin <= 30 ? "Severe" : "Critical";
             int deduction = lateMin <= 5 ? 0 : lateMin <= 15 ? lateMin : lateMin <= 30 ? (int)(lateMin * 1.5) : lateMin * 2;
             DatabaseHelper.ExecuteNonQuery($@"INSERT INTO late_arrivals 
@@ -631,8 +638,8 @@ namespace Work_Hub.Windows
 
         private void InsertEarly(string empId, string attDate, int earlyMin, TimeSpan? tout, string reason, string note)
         {
-            if (earlyMin <= 0 || !tout.HasValue) return;
             DatabaseHelper.ExecuteNonQuery($"DELETE FROM early_departures WHERE emp_id = '{empId}' AND early_date = '{attDate}'");
+            if (earlyMin <= 0 || !tout.HasValue) return;
             string severity = earlyMin < 10 ? "Minor" : earlyMin <= 30 ? "Moderate" : earlyMin <= 60 ? "Severe" : "Critical";
             int deduction = earlyMin < 10 ? 0 : earlyMin <= 30 ? earlyMin : earlyMin <= 60 ? (int)(earlyMin * 1.5) : earlyMin * 2;
             DatabaseHelper.ExecuteNonQuery($@"INSERT INTO early_departures 
@@ -660,7 +667,6 @@ namespace Work_Hub.Windows
 
         private void InsertOvertime(string empId, string attDate, decimal overtime, TimeSpan? tin, TimeSpan? tout, string reason)
         {
-            if (overtime <= 0 || !tin.HasValue || !tout.HasValue) return;
             if (_syncService != null)
             {
                 foreach (DataRow r in DatabaseHelper.ExecuteQuery($"SELECT ot_code FROM overtime_entries WHERE emp_id='{empId}' AND ot_date='{attDate}' AND status='Pending'").Rows)
@@ -669,6 +675,7 @@ namespace Work_Hub.Windows
                 }
             }
             DatabaseHelper.ExecuteNonQuery($"DELETE FROM overtime_entries WHERE emp_id = '{empId}' AND ot_date = '{attDate}' AND status = 'Pending'");
+            if (overtime <= 0 || !tin.HasValue || !tout.HasValue) return;
 
             int otNum = 0;
             try { otNum = DatabaseHelper.ExecuteScalar<int>("SELECT ISNULL(MAX(TRY_CAST(REPLACE(ot_code,'OT-','') AS INT)),0) FROM overtime_entries"); } catch { }
