@@ -260,6 +260,19 @@ namespace Work_Hub.Training.Training2
 
                 if (_isEditMode && !string.IsNullOrEmpty(_editCourseCode))
                 {
+                    int recId = 0;
+                    var oldData = new Dictionary<string, object?>();
+                    if (_syncService != null)
+                    {
+                        DataTable dtOld = DatabaseHelper.ExecuteQuery(
+                            $@"SELECT * FROM training_courses WHERE course_code=N'{_editCourseCode.Replace("'", "''")}'  ");
+                        if (dtOld.Rows.Count > 0)
+                        {
+                            recId = Convert.ToInt32(dtOld.Rows[0]["Id"]);
+                            foreach (DataColumn c in dtOld.Columns)
+                                oldData[c.ColumnName] = dtOld.Rows[0][c] == DBNull.Value ? null : dtOld.Rows[0][c];
+                        }
+                    }
                     DatabaseHelper.ExecuteNonQuery($@"
                         UPDATE training_courses SET
                             aname=N'{kce(txtAName)}', ename=N'{kce(txtEName)}',
@@ -280,8 +293,8 @@ namespace Work_Hub.Training.Training2
 
                     if (_syncService != null)
                     {
-                        var oldData = new { Code = _editCourseCode,  AName = txtAName.Text, EName = txtEName.Text, catId, typeId, provId, venId,  Trainer = txtTrainer.Text,  startDate,   endDate,  stime,  etime,  hours,  maxPart, costPer, totalCost, currency,  Description = txtDesc.Text, Objectives = txtObjectives.Text, Prerequisites = txtPrereq.Text,  cert, status,  Notes = txtNotes.Text };
-                        _syncService.TrackUpdate("training_courses", 0, oldData, oldData);
+                        var newData = new { Code = _editCourseCode,  AName = txtAName.Text, EName = txtEName.Text, catId, typeId, provId, venId,  Trainer = txtTrainer.Text,  startDate,   endDate,  stime,  etime,  hours,  maxPart, costPer, totalCost, currency,  Description = txtDesc.Text, Objectives = txtObjectives.Text, Prerequisites = txtPrereq.Text,  cert, status,  Notes = txtNotes.Text };
+                        _syncService.TrackUpdate("training_courses", recId, oldData, newData);
                     }
                     UpdateStatus(_language == 0 ? "تم التحديث بنجاح" : "Updated successfully", true);
                 }
