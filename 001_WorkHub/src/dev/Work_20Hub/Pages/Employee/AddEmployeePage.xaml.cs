@@ -218,7 +218,7 @@ namespace Work_Hub.Employee.Employee2
 
         private void CmbBankId_Changed(object sender, SelectionChangedEventArgs e)
         {
-            string bankName = cmbBankId.Text?.Trim() ?? "";
+            string bankName = (cmbBankId.SelectedItem as string ?? cmbBankId.Text)?.Trim() ?? "";
             if (!string.IsNullOrEmpty(bankName))
             {
                 try
