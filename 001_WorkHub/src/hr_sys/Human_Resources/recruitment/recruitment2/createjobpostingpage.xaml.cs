@@ -126,6 +126,7 @@ namespace Work_Hub.Recruitment.Recruitment2 {
 
                 if (dt.Rows.Count == 0) {
                     UpdateStatus(_language == 0 ? "لم يتم العثور على الإعلان" : "Posting not found", false);
+                    _editingCode = "";
                     InitNew();
                     return;
                 }
@@ -244,15 +245,15 @@ namespace Work_Hub.Recruitment.Recruitment2 {
                                 status = escStatus, published_channels = escChannels
                             },
                             new {
-                                posting_code = editEsc, job_title = escTitle, job_title_ar = escTitleAr,
+                                posting_code = _editingCode, job_title = jobTitle, job_title_ar = jobTitleAr,
                                 job_category_id = CleanInt(qCategory), dept_id = CleanInt(qDept),
                                 employment_type_id = CleanInt(qEmpType), branch_id = CleanInt(qBranch),
-                                vacancies, description = escDesc, requirements = escReq,
+                                vacancies, description = txtDescription.Text.Trim(), requirements = txtRequirements.Text.Trim(),
                                 min_experience_years = minExp, min_qualification_id = CleanInt(qMinQual),
                                 salary_from = CleanDec(qSalaryFrom), salary_to = CleanDec(qSalaryTo),
                                 show_salary = showSalary == 1,
                                 posting_date = CleanStr(qPostDate), closing_date = CleanStr(qCloseDate),
-                                status = escStatus, published_channels = escChannels
+                                status, published_channels = txtChannels.Text.Trim()
                             });
                 } else {
                     DatabaseHelper.ExecuteNonQuery($@"
@@ -275,15 +276,15 @@ namespace Work_Hub.Recruitment.Recruitment2 {
                     if (_syncService != null) {
                         int idEvent = DatabaseHelper.ExecuteScalar<int>("SELECT MAX(Id) FROM job_postings");
                         _syncService.TrackInsert("job_postings", idEvent, new {
-                            posting_code = escCode, job_title = escTitle, job_title_ar = escTitleAr,
+                            posting_code = code, job_title = jobTitle, job_title_ar = jobTitleAr,
                             job_category_id = CleanInt(qCategory), dept_id = CleanInt(qDept),
                             employment_type_id = CleanInt(qEmpType), branch_id = CleanInt(qBranch),
-                            vacancies, description = escDesc, requirements = escReq,
+                            vacancies, description = txtDescription.Text.Trim(), requirements = txtRequirements.Text.Trim(),
                             min_experience_years = minExp, min_qualification_id = CleanInt(qMinQual),
                             salary_from = CleanDec(qSalaryFrom), salary_to = CleanDec(qSalaryTo),
                             show_salary = showSalary == 1,
                             posting_date = CleanStr(qPostDate), closing_date = CleanStr(qCloseDate),
-                            status = escStatus, published_channels = escChannels,
+                            status, published_channels = txtChannels.Text.Trim(),
                             total_applications = 0
                         });
                     }
