@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -75,6 +76,16 @@ namespace Work_Hub.Payroll.Payroll1
         {
             try { return DatabaseHelper.ExecuteScalar<int>("SELECT ISNULL(MAX(CAST(code AS INT)), 0) + 1 FROM tax_tables"); }
             catch { return 1; }
+        }
+
+        private static bool TryParseAmount(string text, out decimal value)
+        {
+            var sb = new System.Text.StringBuilder();
+            foreach (char c in text ?? "")
+                sb.Append(c == '٫' ? '.' : (char.IsDigit(c) ? (char)('0' + (int)char.GetNumericValue(c)) : c));
+            string s = sb.ToString();
+            return decimal.TryParse(s, NumberStyles.AllowDecimalPoint | NumberStyles.AllowLeadingSign | NumberStyles.AllowLeadingWhite | NumberStyles.AllowTrailingWhite, CultureInfo.InvariantCulture, out value)
+                || decimal.TryParse(s, out value);
         }
 
         private void UpdateStats()
@@ -154,10 +165,10 @@ namespace Work_Hub.Payroll.Payroll1
                 
                 string code = _editId > 0 ? txtCode.Text : GetNextCode().ToString();
                 string codeSql = (code ?? "").Replace("'", "''");
-                decimal.TryParse(txtFromAmount.Text, out decimal fromA);
-                decimal.TryParse(txtToAmount.Text, out decimal toA);
-                decimal.TryParse(txtTaxRate.Text, out decimal rate);
-                decimal.TryParse(txtFixedAmount.Text, out decimal fixA);
+                TryParseAmount(txtFromAmount.Text, out decimal fromA);
+                TryParseAmount(txtToAmount.Text, out decimal toA);
+                TryParseAmount(txtTaxRate.Text, out decimal rate);
+                TryParseAmount(txtFixedAmount.Text, out decimal fixA);
                 int.TryParse(txtTaxYear.Text, out int year);
                 if (year == 0) year = DateTime.Now.Year;
                 bool active = chkActive.IsChecked == true;
@@ -166,7 +177,7 @@ namespace Work_Hub.Payroll.Payroll1
                 {
                     DatabaseHelper.ExecuteNonQuery($@"
                         UPDATE tax_tables SET code=N'{codeSql}', aname=N'{an}', ename=N'{en}',
-                            from_amount={fromA}, to_amount={toA}, tax_rate={rate}, fixed_amount={fixA},
+                            from_amount={fromA.ToString(CultureInfo.InvariantCulture)}, to_amount={toA.ToString(CultureInfo.InvariantCulture)}, tax_rate={rate.ToString(CultureInfo.InvariantCulture)}, fixed_amount={fixA.ToString(CultureInfo.InvariantCulture)},
                             tax_year={year}, is_active={(active ? 1 : 0)},
                             modified_by={App.UserCode}, modified_date=GETDATE(),
                             Iding={App.UserCode}, pc_nm=N'{Environment.MachineName}' WHERE code='{(_editCode ?? "").Replace("'", "''")}'");
@@ -182,7 +193,7 @@ namespace Work_Hub.Payroll.Payroll1
                     DatabaseHelper.ExecuteNonQuery($@"
                         INSERT INTO tax_tables(code, aname, ename, from_amount, to_amount, tax_rate, fixed_amount,
                             tax_year, is_active, company_id, created_by, created_date, Iding, pc_nm)
-                        VALUES(N'{codeSql}', N'{an}', N'{en}', {fromA}, {toA}, {rate}, {fixA},
+                        VALUES(N'{codeSql}', N'{an}', N'{en}', {fromA.ToString(CultureInfo.InvariantCulture)}, {toA.ToString(CultureInfo.InvariantCulture)}, {rate.ToString(CultureInfo.InvariantCulture)}, {fixA.ToString(CultureInfo.InvariantCulture)},
                             {year}, {(active ? 1 : 0)}, {App.CompanyId},
                             {App.UserCode}, GETDATE(), {App.UserCode}, N'{Environment.MachineName}')");
                     
