@@ -188,15 +188,15 @@ namespace Work_Hub.Attendance.Attendance3
             if (string.IsNullOrEmpty(item.EmpId)) return;
             try
             {
-                if (item.EmpCode != "")
+                if (item.EmpId != "")
                 {
                     DatabaseHelper.ExecuteNonQuery($@"UPDATE late_arrivals SET
                         late_minutes = {item.LateMinutes}, severity = N'{DatabaseHelper.SafeString(item.Severity)}',
                         is_excused = {(item.IsExcused ? 1 : 0)}, excuse_reason = N'{DatabaseHelper.SafeString(item.Reason)}',
                         deduction_minutes = {item.DeductionMinutes}, notes = N'{DatabaseHelper.SafeString(item.Notes)}'
-                    WHERE emp_id = '{DatabaseHelper.SafeString(item.EmpCode)}' and  late_date= '{item.LateDate.ToString("yyyy-MM-dd")}' ");
+                    WHERE emp_id = '{DatabaseHelper.SafeString(item.EmpId)}' and  late_date= '{item.LateDate.ToString("yyyy-MM-dd")}' ");
 
-                    if (_syncService != null) { var snap = new { emp_code = item.EmpCode, late_date = item.LateDate.ToString("yyyy-MM-dd"), late_minutes = item.LateMinutes, severity = item.Severity, is_excused = item.IsExcused, excuse_reason = item.Reason, deduction_minutes = item.DeductionMinutes, notes = item.Notes }; _syncService.TrackUpdate("late_arrivals", item.DbId, snap, snap); }
+                    if (_syncService != null) { var snap = new { emp_code = item.EmpId, late_date = item.LateDate.ToString("yyyy-MM-dd"), late_minutes = item.LateMinutes, severity = item.Severity, is_excused = item.IsExcused, excuse_reason = item.Reason, deduction_minutes = item.DeductionMinutes, notes = item.Notes }; _syncService.TrackUpdate("late_arrivals", item.DbId, snap, snap); }
                 }
                 UpdateSummaryCards(); UpdateStatus(_language == 0 ? "تم الحفظ" : "Saved", true);
             } catch(Exception ex) { UpdateStatus(ex.Message, false); }
