@@ -266,8 +266,11 @@ namespace Work_Hub.Organization.Organization1
                 LayoutNode(root, xCursor, TOP_MARGIN);
                 xCursor += root.SubtreeWidth + H_GAP;
             }
+            var visibleNodes = new List<OrgNode>();
+            foreach (var root in roots)
+                CollectVisibleNodes(root, visibleNodes);
             double maxX = 0, maxY = 0;
-            foreach (var node in _allNodes)
+            foreach (var node in visibleNodes)
             {
                 if (node.X + NODE_WIDTH > maxX) maxX = node.X + NODE_WIDTH;
                 if (node.Y + NODE_HEIGHT > maxY) maxY = node.Y + NODE_HEIGHT;
@@ -276,15 +279,16 @@ namespace Work_Hub.Organization.Organization1
             chartCanvas.Width = Math.Max(1200, maxX + 80);
             chartCanvas.Height = Math.Max(600, maxY + 80);
 
-            foreach (var node in _allNodes)
+            foreach (var node in visibleNodes)
             {
+                if (!node.IsExpanded) continue;
                 foreach (var child in node.Children)
                 {
                     DrawConnectionLine(node, child);
                 }
             }
 
-            foreach (var node in _allNodes)
+            foreach (var node in visibleNodes)
                 DrawNodeCard(node);
         }
 
@@ -312,6 +316,14 @@ namespace Work_Hub.Organization.Organization1
                 node.Children = node.Children.OrderBy(c => c.SortOrder).ThenBy(c => c.Id).ToList();
 
             return roots;
+        }
+
+        private void CollectVisibleNodes(OrgNode node, List<OrgNode> list)
+        {
+            list.Add(node);
+            if (!node.IsExpanded) return;
+            foreach (var child in node.Children)
+                CollectVisibleNodes(child, list);
         }
 
         private void CalculateSubtreeWidth(OrgNode node)
