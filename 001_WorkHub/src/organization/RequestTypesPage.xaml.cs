@@ -147,7 +147,7 @@ namespace Work_Hub.Organization
 
                 if (editing)
                 {
-                    DatabaseHelper.ExecuteNonQuery($"UPDATE {TBL} SET name_ar=N'{S(nar_)}', name_en=N'{S(nen_)}', category=N'{cat}',\n                        workflow_code=N'{S(wf)}', on_approve_action=N'{action}', is_active={act}, modified_by={App.UserCode}, modified_date=GETDATE() WHERE code=N'{S(_editCode)}'");
+                    DatabaseHelper.ExecuteNonQuery($"UPDATE {TBL} SET name_ar=N'{S(nar_)}', name_en=N'{S(nen_)}', category=N'{cat}',\n                        workflow_code=N'{S(wf)}', on_approve_action=N'{action}', is_active={act}, modified_by={App.UserCode}, modified_date=GETDATE() WHERE code=N'{S(_editCode)}' AND company_id={App.CompanyId}");
                     if (_syncService != null) { var kv = new { code = _editCode, name_ar = nar_, name_en = nen_, category = cat, workflow_code = wf, on_approve_action = action, is_active = act == 1 }; _syncService.TrackUpdate(TBL, 0, kv, kv); }
                     UpdateStatus(_language == 0 ? "✅ تم التحديث" : "✅ Updated", true);
                 }
@@ -225,7 +225,7 @@ namespace Work_Hub.Organization
             if (!Work_Hub.Tools.msk_ask.Show(_language == 0 ? "هل تريد حذف هذا النوع؟" : "Delete this type?")) return;
             try
             {
-                DatabaseHelper.ExecuteNonQuery($"UPDATE {TBL} SET is_deleted=1, modified_date=GETDATE() WHERE code=N'{S(_editCode)}'");
+                DatabaseHelper.ExecuteNonQuery($"UPDATE {TBL} SET is_deleted=1, modified_date=GETDATE() WHERE code=N'{S(_editCode)}' AND company_id={App.CompanyId}");
                 if (_syncService != null) { _syncService.TrackUpdate(TBL, 0, new { code = _editCode }, new { code = _editCode, is_deleted = true }); }
                 UpdateStatus(_language == 0 ? "✅ تم الحذف" : "✅ Deleted", true);
                 LoadData(); BtnNew_Click(null, null);
