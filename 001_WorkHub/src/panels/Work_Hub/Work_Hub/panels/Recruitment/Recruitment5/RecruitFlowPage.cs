@@ -141,7 +141,7 @@ public class RecruitFlowPage : UserControl, IThemeable
         _cmbOShow.SelectedIndex = 0;
         _cmbOShow.SelectionChanged += (_, __) => LoadOffers();
         _dgDo.SelectionChanged += (_, __) => LoadDocs();
-        _dgC.MouseDoubleClick += (_, __) => ChannelsDlg();
+        _dgC.MouseDoubleClick += (_, __) => { if (CanEdit) ChannelsDlg(); };
         _dgA.MouseDoubleClick += (_, __) => AgencyDlg(false);
 
         var card = new Border
@@ -703,6 +703,8 @@ public class RecruitFlowPage : UserControl, IThemeable
     {
         string Q(string? h) => "\"" + (h ?? "").Replace("\"", "\"\"") + "\"";
         var r = SelAgency(); if (r == null) return;
+        try
+        {
         var t = RecruitFlowSchema.AgencySchedule(T(r["code"]), Ar);
         if (t.Rows.Count == 0) { msgs.Show(Ar ? "لا توجد مقابلات قادمة لمرشحى الإعلانات المخصّصة لهذا المكتب." : "There are no upcoming interviews for this agency's postings."); return; }
         var d = new SaveFileDialog { FileName = "interviews-" + T(r["name"]) + ".csv", Filter = "CSV|*.csv" };
@@ -715,6 +717,8 @@ public class RecruitFlowPage : UserControl, IThemeable
             sb.AppendLine(string.Join(",", new[] { T(x["interview_code"]), Dd(x["interview_date"]), T(x["start_time"]), T(x["end_time"]), T(x["cand"]), T(x["nationality"]), T(x["position"]), T(x["interview_type"]), T(x["location"]), T(x["meeting_link"]), T(x["interviewer"]), T(x["status"]) }.Select(Q)));
         File.WriteAllText(d.FileName, sb.ToString(), new UTF8Encoding(true));
         Msg(_lblA, Ar ? $"صُدِّر جدول {t.Rows.Count:N0} مقابلة للمكتب" : $"{t.Rows.Count:N0} interviews exported", true);
+        }
+        catch (Exception ex) { msgs.Show(ex.Message); }
     }
 
     // ===== help =====================================================
