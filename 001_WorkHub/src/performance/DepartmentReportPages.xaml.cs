@@ -91,7 +91,7 @@ namespace Work_Hub.Performance.Performance4
                     SELECT d.{dCol} as dname, ISNULL(e.{mCol},'') as mgr_name,
                            (SELECT COUNT(*) FROM employees WHERE dept_id = d.code AND is_active = 1) as emp_count
                     FROM departments d
-                    
+                    LEFT JOIN employees e ON e.emp_code = d.manager_emp_id
                     WHERE d.code = {_selectedDeptCode}");
                 if (dt.Rows.Count > 0)
                 {
