@@ -474,9 +474,9 @@ namespace Work_Hub.Performance.Performance3
                         {
                             review_code = _editingReviewCode, emp_id = empCode, reviewer_id = reviewerCode,
                             review_type = reviewType, review_date = date, overall_score = score,
-                            overall_rating = _selectedRating, strengths, improvements,
-                            manager_comments = mgrComments, employee_comments = empComments,
-                            development_plan = devPlan, status
+                            overall_rating = _selectedRating, strengths = (txtStrengths.Text ?? "").Trim(), improvements = (txtImprovements.Text ?? "").Trim(),
+                            manager_comments = (txtMgrComments.Text ?? "").Trim(), employee_comments = (txtEmpComments.Text ?? "").Trim(),
+                            development_plan = (txtDevPlan.Text ?? "").Trim(), status
                         };
                         _syncService.TrackUpdate("performance_reviews", editId, editRow, editRow);
                     }
@@ -511,9 +511,9 @@ namespace Work_Hub.Performance.Performance3
                         {
                             review_code = _editingReviewCode, emp_id = empCode, reviewer_id = reviewerCode,
                             review_type = reviewType, review_date = date, overall_score = score,
-                            overall_rating = _selectedRating, strengths, improvements,
-                            manager_comments = mgrComments, employee_comments = empComments,
-                            development_plan = devPlan, status
+                            overall_rating = _selectedRating, strengths = (txtStrengths.Text ?? "").Trim(), improvements = (txtImprovements.Text ?? "").Trim(),
+                            manager_comments = (txtMgrComments.Text ?? "").Trim(), employee_comments = (txtEmpComments.Text ?? "").Trim(),
+                            development_plan = (txtDevPlan.Text ?? "").Trim(), status
                         };
                         _syncService.TrackInsert("performance_reviews", newId, newRow);
                     }
