@@ -179,6 +179,7 @@ public partial class IndividualReportPage : UserControl, IThemeable
                 _goals.Add(g);
             }
 
+            dgGoals.ItemsSource = null;
             dgGoals.ItemsSource = _goals;
             cardProgressBar.Visibility = _goals.Count > 0 ? Visibility.Visible : Visibility.Collapsed;
             txtRowCount.Text = _language == 0 ? $"عدد الأهداف: {_goals.Count}" : $"Goals: {_goals.Count}";
