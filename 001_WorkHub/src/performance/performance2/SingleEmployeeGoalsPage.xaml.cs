@@ -341,6 +341,7 @@ namespace Work_Hub.Performance.Performance2
             updBtn.Foreground = Brushes.White;
             updBtn.Click += (s, ev) =>
             {
+                if (!Work_Hub.Services.PermissionGate.CanEdit("performance")) { Work_Hub.Tools.msgs.Show(App.Language == 0 ? "❌ ليس لديك صلاحية" : "❌ You don't have permission"); return; }
                 if (!decimal.TryParse(txtProg.Text, out decimal newProg)) return;
                 newProg = Math.Max(0, Math.Min(100, newProg));
                 string newStatus = newProg >= 100 ? "Completed" : newProg > 0 ? "InProgress" : "NotStarted";
@@ -363,6 +364,7 @@ namespace Work_Hub.Performance.Performance2
             cmbSt.Items.Add(new ComboBoxItem { Content = "❌", Tag = "Cancelled" });
             cmbSt.SelectionChanged += (s, ev) =>
             {
+                if (!Work_Hub.Services.PermissionGate.CanEdit("performance")) { Work_Hub.Tools.msgs.Show(App.Language == 0 ? "❌ ليس لديك صلاحية" : "❌ You don't have permission"); return; }
                 if (cmbSt.SelectedItem is ComboBoxItem item)
                 {
                     try
@@ -501,9 +503,9 @@ namespace Work_Hub.Performance.Performance2
                         UPDATE employee_goals SET
                             goal_title = N'{gt}', description = N'{gd}', category = N'{cat}',
                             priority = N'{pri}', start_date = {stDate}, target_date = {tgDate},
-                            target_value = {targVal}, kpi_id = {kpiSql}
+                            target_value = {targVal.ToString(CultureInfo.InvariantCulture)}, kpi_id = {kpiSql}
                         WHERE goal_code = N'{Safe(_editingGoalCode)}'");
-                    if (_syncService != null) { int seId = DatabaseHelper.ExecuteScalar<int>("SELECT Id FROM employee_goals WHERE goal_code = N'" + Safe(_editingGoalCode) + "'"); var seNd = new { goal_code = _editingGoalCode, employee_id = _empCode, goal_title = gt, description = gd, category = cat, priority = pri, start_date = stDate, target_date = tgDate, target_value = targVal, kpi_id = kpi }; _syncService.TrackUpdate("employee_goals", seId, seNd, seNd); }
+                    if (_syncService != null) { int seId = DatabaseHelper.ExecuteScalar<int>("SELECT Id FROM employee_goals WHERE goal_code = N'" + Safe(_editingGoalCode) + "'"); var seNd = new { goal_code = _editingGoalCode, employee_id = _empCode, goal_title = txtFGoalTitle.Text.Trim(), description = txtFDescription.Text.Trim(), category = cat, priority = pri, start_date = dpFStartDate.SelectedDate?.ToString("yyyy-MM-dd"), target_date = dpFTargetDate.SelectedDate?.ToString("yyyy-MM-dd"), target_value = targVal, kpi_id = kpi }; _syncService.TrackUpdate("employee_goals", seId, seNd, seNd); }
                 }
                 else
                 {
@@ -515,10 +517,10 @@ namespace Work_Hub.Performance.Performance2
                              kpi_id, is_active, company_id, created_by, Iding, pc_nm)
                         VALUES
                             (@code, N'" + Safe(_empCode) + $@"', N'{gt}', N'{gd}', N'{cat}', N'{pri}',
-                             'NotStarted', {stDate}, {tgDate}, 0, {targVal},
+                             'NotStarted', {stDate}, {tgDate}, 0, {targVal.ToString(CultureInfo.InvariantCulture)},
                              {kpiSql}, 1, {App.CompanyId},
                              {App.UserCode}, {App.UserCode}, N'{Safe(Environment.MachineName)}')");
-                    if (_syncService != null) { int seId = DatabaseHelper.ExecuteScalar<int>("SELECT Id FROM employee_goals WHERE goal_code = N'" + newCode + "'"); var seNd = new { goal_code = newCode, employee_id = _empCode, goal_title = gt, description = gd, category = cat, priority = pri, goal_status = "NotStarted", start_date = stDate, target_date = tgDate, progress_percent = 0, target_value = targVal, kpi_id = kpi }; _syncService.TrackInsert("employee_goals", seId, seNd); }
+                    if (_syncService != null) { int seId = DatabaseHelper.ExecuteScalar<int>("SELECT Id FROM employee_goals WHERE goal_code = N'" + newCode + "'"); var seNd = new { goal_code = newCode, employee_id = _empCode, goal_title = txtFGoalTitle.Text.Trim(), description = txtFDescription.Text.Trim(), category = cat, priority = pri, goal_status = "NotStarted", start_date = dpFStartDate.SelectedDate?.ToString("yyyy-MM-dd"), target_date = dpFTargetDate.SelectedDate?.ToString("yyyy-MM-dd"), progress_percent = 0, target_value = targVal, kpi_id = kpi }; _syncService.TrackInsert("employee_goals", seId, seNd); }
                 }
                 pnlGoalForm.Visibility = Visibility.Collapsed;
                 LoadGoals();
