@@ -530,7 +530,7 @@ namespace Work_Hub.Recruitment.Recruitment3
                 var dt = DatabaseHelper.ExecuteQuery(
                     "SELECT MAX(candidate_code) FROM candidates WHERE candidate_code LIKE N'CND%'");
                 if (dt.Rows.Count > 0 && dt.Rows[0][0] != DBNull.Value &&
-                    int.TryParse(dt.Rows[0][0].ToString()!.Substring("CND".Length), out int maxNum))
+                    long.TryParse(dt.Rows[0][0].ToString()!.Substring("CND".Length), out long maxNum))
                     return "CND" + (maxNum + 1).ToString("D5");
                 return "CND00001";
             }
