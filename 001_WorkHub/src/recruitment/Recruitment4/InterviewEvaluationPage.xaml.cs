@@ -416,7 +416,14 @@ namespace Work_Hub.Recruitment.Recruitment4
                     WHERE  interview_id = N'{safe}'
                     ");
 
-                if (dt.Rows.Count == 0) return;
+                foreach (var row in _criteriaRows)
+                {
+                    if (row.txtScore != null) row.txtScore.Text = "0";
+                    if (row.txtComment != null) row.txtComment.Text = "";
+                }
+                cmbRecommendation.SelectedIndex = 0;
+                cmbOverallRating.SelectedIndex = 0;
+                txtStrengths.Text = ""; txtWeaknesses.Text = ""; txtNotes.Text = "";
 
                 foreach (DataRow r in dt.Rows)
                 {
@@ -451,7 +458,7 @@ namespace Work_Hub.Recruitment.Recruitment4
                 }
 
                 RecalculateTotal();
-                txtPageTitle.Text = _language == 0 ? "تعديل تقييم المقابلة" : "Edit Interview Evaluation";
+                if (dt.Rows.Count > 0 || dtEval.Rows.Count > 0) txtPageTitle.Text = _language == 0 ? "تعديل تقييم المقابلة" : "Edit Interview Evaluation";
             }
             catch { }
         }
