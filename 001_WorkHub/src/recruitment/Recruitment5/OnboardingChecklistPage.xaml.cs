@@ -328,7 +328,7 @@ namespace Work_Hub.Recruitment.Recruitment5
                 var dt = DatabaseHelper.ExecuteQuery(
                     $"SELECT * FROM onboarding WHERE onboard_code = N'{safe}'  ");
 
-                if (dt.Rows.Count == 0) { InitNew(); return; }
+                if (dt.Rows.Count == 0) { _editingCode = ""; InitNew(); return; }
                 var row = dt.Rows[0];
                 string emp_id = row["emp_id"]?.ToString() ?? "";
                 txtCode.Text = row["onboard_code"]?.ToString() ?? "";
@@ -773,6 +773,8 @@ namespace Work_Hub.Recruitment.Recruitment5
             catch (Exception ex) { UpdateStatus(ex.Message, false); }
         }
 
+        private static string Unescape(string val) => (val ?? "").Replace("''", "'");
+
         private static string CleanStr(string val)
         {
             if (string.IsNullOrEmpty(val) || val == "NULL") return "";
@@ -944,14 +946,14 @@ namespace Work_Hub.Recruitment.Recruitment5
                     _syncService.TrackInsert("employees", insertId,
                         new
                         {
-                            emp_code = safeEmp, candidate_code = safeCandCode,
-                            first_name_ar = fnAr, second_name_ar = snAr, third_name_ar = tnAr, last_name_ar = lnAr,
-                            first_name_en = fnEn, second_name_en = snEn, third_name_en = tnEn, last_name_en = lnEn,
-                            full_name_ar = safeNm, full_name_en = safeNme,
-                            gender, national_id = idNum,
-                            email, phone, mobile, address,
-                            hire_date = startDate, contract_type = contType,
-                            basic_salary = basicSal, currency_code = curCode,
+                            emp_code = Unescape(safeEmp), candidate_code = Unescape(safeCandCode),
+                            first_name_ar = Unescape(fnAr), second_name_ar = Unescape(snAr), third_name_ar = Unescape(tnAr), last_name_ar = Unescape(lnAr),
+                            first_name_en = Unescape(fnEn), second_name_en = Unescape(snEn), third_name_en = Unescape(tnEn), last_name_en = Unescape(lnEn),
+                            full_name_ar = Unescape(safeNm), full_name_en = Unescape(safeNme),
+                            gender = Unescape(gender), national_id = Unescape(idNum),
+                            email = Unescape(email), phone = Unescape(phone), mobile = Unescape(mobile), address = Unescape(address),
+                            hire_date = startDate == "GETDATE()" ? DateTime.Now.ToString("yyyy-MM-dd") : CleanStr(startDate), contract_type = Unescape(contType),
+                            basic_salary = basicSal, currency_code = Unescape(curCode),
                             emp_status = "Active", is_active = true
                         });
                 }
