@@ -106,11 +106,13 @@ namespace Work_Hub.Leaves.Leaves4 {
                 int maxMo = 0;
                 foreach (DataRow r in months.Rows) { int c = Convert.ToInt32(r["cnt"]); if (c > maxMo) maxMo = c; }
                 var moRows = new List<MonthSumRow>();
+                DateTimeFormatInfo arDtf = null;
+                if (_language == 0) { var arCi = new CultureInfo("ar"); var greg = arCi.OptionalCalendars.OfType<GregorianCalendar>().FirstOrDefault(); if (greg != null) arCi.DateTimeFormat.Calendar = greg; arDtf = arCi.DateTimeFormat; }
                 for (int m = 1; m <= 12; m++) {
                     var matches = months.Select($"mn={m}");
                     int cnt = 0; decimal td = 0;
                     if (matches.Length > 0) { cnt = Convert.ToInt32(matches[0]["cnt"]); td = matches[0]["td"] != DBNull.Value ? Convert.ToDecimal(matches[0]["td"]) : 0; }
-                    string mname = _language == 0 ? new CultureInfo("ar").DateTimeFormat.GetAbbreviatedMonthName(m) : CultureInfo.InvariantCulture.DateTimeFormat.GetAbbreviatedMonthName(m);
+                    string mname = _language == 0 ? arDtf.GetAbbreviatedMonthName(m) : CultureInfo.InvariantCulture.DateTimeFormat.GetAbbreviatedMonthName(m);
                     moRows.Add(new MonthSumRow { month_name = mname, requests = cnt, days = td.ToString("N1"), bar_width = maxMo > 0 ? (double)cnt / maxMo * 60 : 0 });
                 }
                 dgMonth.ItemsSource = moRows;
