@@ -373,7 +373,7 @@ namespace Work_Hub.salesreps.salesreps2
         private static decimal? ParseDecimal(string? s)
         {
             if (string.IsNullOrWhiteSpace(s)) return null;
-            s = s.Trim().Replace("،", ",");   // استبدال الفاصلة العربية
+            s = s.Trim().Replace("،", ".").Replace(",", ".");   // استبدال الفاصلة العربية
             if (decimal.TryParse(s, System.Globalization.NumberStyles.Any,
                     System.Globalization.CultureInfo.InvariantCulture, out var v)) return v;
             if (decimal.TryParse(s, out v)) return v;
