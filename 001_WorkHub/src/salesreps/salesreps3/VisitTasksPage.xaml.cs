@@ -180,6 +180,7 @@ namespace Work_Hub.salesreps.salesreps3
                 cmbFilterVisit.DisplayMemberPath  = "Value";
                 cmbFilterVisit.SelectedValuePath   = "Key";
                 if (list.Count > 0) cmbFilterVisit.SelectedIndex = 0;
+                else { _selectedVisitCode = ""; _selectedVisitDbId = ""; LoadData(); }
             }
             catch { }
         }
