@@ -254,7 +254,8 @@ namespace Work_Hub.Training.Training2
                         if (_syncService != null)
                         {
                             int newId = DatabaseHelper.ExecuteScalar<int>(
-                                "SELECT MAX(Id) FROM training_attendance");
+                                $@"SELECT MAX(Id) FROM training_attendance
+                                   WHERE course_id=N'{courseEsc}' AND emp_id=N'{empEsc}' AND session_date='{sessionDate}'");
                             var snap = new { course_code = _selectedCourseCode, emp_id = row.emp_code,
                                             session_date = sessionDate, status = row.status };
                             _syncService.TrackInsert("training_attendance", newId, snap);
