@@ -698,6 +698,9 @@ namespace Work_Hub.Attendance.Attendance2
             {
                 TimeSpan eSpan = item.ShiftEnd.Value - item.CheckOutTime.Value.TimeOfDay;
                 if (eSpan.TotalMinutes < 0 && item.CheckOutTime.Value.TimeOfDay < TimeSpan.FromHours(8)) eSpan = TimeSpan.Zero;
+                // وردية نهارية وانصراف بعد منتصف الليل ⇒ ليس انصرافاً مبكراً
+                bool outPastMidnight = item.CheckOutTime.Value.Date > item.CheckInTime.Value.Date || item.CheckOutTime.Value.TimeOfDay < item.CheckInTime.Value.TimeOfDay;
+                if (outPastMidnight && !(item.ShiftStart.HasValue && item.ShiftEnd.Value < item.ShiftStart.Value)) eSpan = TimeSpan.Zero;
                 int mre = eSpan.TotalMinutes > 0 ? (int)Math.Ceiling(eSpan.TotalMinutes) : 0;
                 item.CalcEarlyMinutes = mre > item.GraceOutMin ? mre : 0;
             }
@@ -870,16 +873,22 @@ namespace Work_Hub.Attendance.Attendance2
             {
                 sb.AppendLine($"DELETE FROM absences WHERE emp_id=N'{empId}' AND absence_date='{attDate}'; DECLARE @maxAbs INT=ISNULL((SELECT MAX(CAST(REPLACE(code,'ABS-','') AS INT)) FROM absences WITH(TABLOCKX,HOLDLOCK)),0); DECLARE @absCode NVARCHAR(20)=CONCAT('ABS-',RIGHT('00000'+CAST((@maxAbs+1) AS NVARCHAR),5)); INSERT INTO absences(code,emp_id,absence_date,absence_type,days_count,is_excused,reason,deduction_amount,company_id,created_by,created_date,Iding,pc_nm) VALUES(@absCode,N'{empId}','{attDate}',N'FullDay',1,0,N'{DatabaseHelper.SafeString(_language == 0 ? "غياب - معالجة تلقائية" : "Auto-processed absence")}',0,{App.CompanyId},{App.UserCode},GETDATE(),{App.UserCode},N'{pcNm}');");
             }
+            else
+                sb.AppendLine($"DELETE FROM absences WHERE emp_id=N'{empId}' AND absence_date='{attDate}' AND reason IN (N'غياب - معالجة تلقائية', N'Auto-processed absence');");
             if (item.CalcLateMinutes > 0)
             {
                 string sev = item.CalcLateMinutes <= 5 ? "Minor" : item.CalcLateMinutes <= 15 ? "Moderate" : item.CalcLateMinutes <= 30 ? "Severe" : "Critical";
                 sb.AppendLine($"DELETE FROM late_arrivals WHERE emp_id=N'{empId}' AND late_date='{attDate}'; INSERT INTO late_arrivals(emp_id,late_date,late_minutes,severity,is_excused,excuse_reason,deduction_minutes,deduction_amount,notes,company_id,created_by,created_date,Iding,pc_nm) VALUES(N'{empId}','{attDate}',{item.CalcLateMinutes},N'{sev}',0,N'Auto',{item.CalcLateMinutes},0,N'{DatabaseHelper.SafeString(_language == 0 ? "معالجة تلقائية" : "Auto-processed")}',{App.CompanyId},{App.UserCode},GETDATE(),{App.UserCode},N'{pcNm}');");
             }
+            else
+                sb.AppendLine($"DELETE FROM late_arrivals WHERE emp_id=N'{empId}' AND late_date='{attDate}' AND excuse_reason=N'Auto';");
             if (item.CalcEarlyMinutes > 0)
             {
                 string sev = item.CalcEarlyMinutes < 10 ? "Minor" : item.CalcEarlyMinutes <= 30 ? "Moderate" : item.CalcEarlyMinutes <= 60 ? "Severe" : "Critical";
                 sb.AppendLine($"DELETE FROM early_departures WHERE emp_id=N'{empId}' AND early_date='{attDate}'; INSERT INTO early_departures(emp_id,early_date,early_minutes,severity,is_excused,excuse_reason,deduction_minutes,deduction_amount,notes,company_id,created_by,created_date,Iding,pc_nm) VALUES(N'{empId}','{attDate}',{item.CalcEarlyMinutes},N'{sev}',0,N'Auto',{item.CalcEarlyMinutes},0,N'{DatabaseHelper.SafeString(_language == 0 ? "معالجة تلقائية" : "Auto-processed")}',{App.CompanyId},{App.UserCode},GETDATE(),{App.UserCode},N'{pcNm}');");
             }
+            else
+                sb.AppendLine($"DELETE FROM early_departures WHERE emp_id=N'{empId}' AND early_date='{attDate}' AND excuse_reason=N'Auto';");
             // الإضافي: حذف الترحيل القديم + إضافة المحسوب (إن وجد) — معلّقاً بانتظار الاعتماد
             if (HasOvertime(item))
                 sb.Append(BuildOvertimeSql(item, empId, attDate, pcNm, false));
