@@ -69,7 +69,7 @@ namespace Work_Hub.Services.Devices
         private static extern bool NET_DVR_SetConnectTime(uint dwWaitTime, uint dwTryTimes);
 
         [DllImport("HCNetSDK.dll", EntryPoint = "NET_DVR_SetupAlarmChan_V41")]
-        private static extern bool NET_DVR_SetupAlarmChan_V41(int iUserID, ref NET_DVR_SETUPALARM_PARAM lpSetupParam);
+        private static extern int NET_DVR_SetupAlarmChan_V41(int iUserID, ref NET_DVR_SETUPALARM_PARAM lpSetupParam);
 
         [DllImport("HCNetSDK.dll", EntryPoint = "NET_DVR_CloseAlarmChan_V30")]
         private static extern bool NET_DVR_CloseAlarmChan_V30(int lAlarmHandle);
@@ -234,7 +234,8 @@ namespace Work_Hub.Services.Devices
                     _lastError = "HCNetSDK غير متاح — استخدام ISAPI HTTP فقط / HCNetSDK unavailable — using ISAPI HTTP only";
                     InitHttpClient();
                     // نتحقق من أن المصادقة فعلاً تعمل قبل أن نعلن الاتصال
-                    return TestConnectionViaHttp();
+                    if (TestConnectionViaHttp()) { _connected = true; return true; }
+                    return false;
                 }
 
                 int sdkPort = (port == 80 || port == 0) ? 8000 : port;
@@ -693,7 +694,7 @@ namespace Work_Hub.Services.Devices
                     byRes1 = new byte[117]
                 };
 
-                _realtimeHandle = NET_DVR_SetupAlarmChan_V41(_userId, ref setupParam) ? 1 : -1;
+                _realtimeHandle = NET_DVR_SetupAlarmChan_V41(_userId, ref setupParam);
                 return _realtimeHandle >= 0;
             }
             catch (Exception ex)
