@@ -111,6 +111,7 @@ public partial class MainWindow : Window
             var sourceFiles = Directory.GetFiles(_updatePath, "*.*", SearchOption.AllDirectories);
             _totalFiles = Math.Max(sourceFiles.Length, 1);
             _copiedFiles = 0;
+            int failedFiles = 0;
 
             foreach (var src in sourceFiles)
             {
@@ -134,11 +135,18 @@ public partial class MainWindow : Window
                 }
                 catch (Exception copyEx)
                 {
+                    failedFiles++;
                     Dispatcher.Invoke(() => AddLog($"✗  {relative}: {copyEx.Message}", isError: true));
                 }
             }
 
-            Dispatcher.Invoke(OnUpdateDone);
+            if (failedFiles > 0)
+            {
+                var failMsg = $"{failedFiles} file(s) could not be updated.";
+                Dispatcher.Invoke(() => ShowError(failMsg));
+            }
+            else
+                Dispatcher.Invoke(OnUpdateDone);
         }
         catch (Exception ex)
         {
