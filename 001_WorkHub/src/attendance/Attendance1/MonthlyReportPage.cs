@@ -269,7 +269,7 @@ public partial class MonthlyReportPage : UserControl, IThemeable
                     int present = 0, late = 0, leave = 0, holiday = 0; decimal hrs = 0, ot = 0; int lm = 0, em = 0;
                     foreach (var kv in emp)
                     {
-                        switch (kv.Key) { case "Present": case "HalfDay": case "Holiday": present += kv.Value.cnt; break; case "Late": late += kv.Value.cnt; break; case "OnLeave": leave += kv.Value.cnt; break; }
+                        switch (kv.Key) { case "Present": case "HalfDay": present += kv.Value.cnt; break; case "Late": late += kv.Value.cnt; break; case "OnLeave": leave += kv.Value.cnt; break; }
                         if (kv.Key == "Holiday") holiday += kv.Value.cnt;
                         hrs += kv.Value.hrs; ot += kv.Value.ot; lm += kv.Value.late; em += kv.Value.early;
                     }
