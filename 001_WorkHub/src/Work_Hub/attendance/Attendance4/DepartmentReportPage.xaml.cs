@@ -268,7 +268,7 @@ namespace Work_Hub.Attendance.Attendance1
                     {
                         var evMap = attMap[eid];
                         int present = 0, late = 0, leaveStatus = 0 ; decimal hrs = 0, ot = 0; int lm = 0, em = 0;
-                        foreach (var kv in evMap) { switch (kv.Key) { case "Present": case "HalfDay": case "Holiday": present += kv.Value.cnt; break; case "Late": late += kv.Value.cnt; break; case "OnLeave": leaveStatus += kv.Value.cnt; break; } hrs += kv.Value.hrs; ot += kv.Value.ot; lm += kv.Value.lat; em += kv.Value.ear; }
+                        foreach (var kv in evMap) { switch (kv.Key) { case "Present": case "HalfDay": present += kv.Value.cnt; break; case "Late": late += kv.Value.cnt; break; case "OnLeave": leaveStatus += kv.Value.cnt; break; } hrs += kv.Value.hrs; ot += kv.Value.ot; lm += kv.Value.lat; em += kv.Value.ear; }
                         s.PresentDays = present; s.LateDays = late; s.LeaveDays = leaveStatus;
                         s.AbsentDays = Math.Max(0, workDays - present - late - leaveStatus);
                         s.TotalWorkHours = hrs; s.TotalOT = ot; s.TotalLateMinutes = lm; s.TotalEarlyMinutes = em;
