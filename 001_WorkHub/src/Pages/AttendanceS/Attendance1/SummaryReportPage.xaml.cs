@@ -246,7 +246,7 @@ namespace Work_Hub.Attendance.Attendance1
                         {
                             switch (kv.Key)
                             {
-                                case "Present": case "HalfDay": case "Holiday": present += kv.Value.cnt; break;
+                                case "Present": case "HalfDay": present += kv.Value.cnt; break;
                                 case "Late": late += kv.Value.cnt; break;
                                 case "OnLeave": leaveFromAtt += kv.Value.cnt; break;
                             }
