@@ -186,12 +186,18 @@ namespace Work_Hub.Attendance.Attendance1
                 var leaveMap = new Dictionary<int, int>();
                 try
                 {
-                    var lvDt = await DatabaseHelper.ExecuteQueryBg($@"SELECT e.dept_id, SUM(lr.total_days) AS td 
+                    var lvDt = await DatabaseHelper.ExecuteQueryBg($@"SELECT e.dept_id, lr.start_date, lr.end_date 
                         FROM leave_requests lr JOIN employees e ON lr.emp_id=e.emp_code 
                         WHERE lr.start_date<='{dateTo}' AND lr.end_date>='{dateFrom}' 
-                        AND (lr.status='Approved' OR lr.actual_return IS NOT NULL){subFilterE} 
-                        GROUP BY e.dept_id");
-                    foreach (DataRow r in lvDt.Rows) { if (r["dept_id"] == DBNull.Value) continue; int did = Convert.ToInt32(r["dept_id"]); leaveMap[did] = Convert.ToInt32(r["td"]); }
+                        AND (lr.status='Approved' OR lr.actual_return IS NOT NULL){subFilterE}");
+                    foreach (DataRow r in lvDt.Rows)
+                    {
+                        if (r["dept_id"] == DBNull.Value) continue; int did = Convert.ToInt32(r["dept_id"]);
+                        DateTime ls = Convert.ToDateTime(r["start_date"]).Date, le = Convert.ToDateTime(r["end_date"]).Date;
+                        int c = 0;
+                        for (DateTime d = ls < dtFrom ? dtFrom : ls; d <= le && d <= dtTo && d <= DateTime.Today; d = d.AddDays(1)) if (!_weekendDows.Contains((int)d.DayOfWeek) && !holidays.Contains(d.Date)) c++;
+                        leaveMap[did] = (leaveMap.ContainsKey(did) ? leaveMap[did] : 0) + c;
+                    }
                 }
                 catch { }
 
