@@ -211,16 +211,16 @@ namespace Work_Hub.Attendance.Attendance3
             if (string.IsNullOrEmpty(item.EmpId)) return;
             try
             {
-                if (item.EmpCode != "")
+                if (item.EmpId != "")
                 {
                     DatabaseHelper.ExecuteNonQuery($@"UPDATE early_departures SET
         early_minutes = {item.EarlyMinutes}, severity = N'{DatabaseHelper.SafeString(item.Severity)}',
         is_excused = {(item.IsExcused == true ? 1 : 0)}, excuse_reason = N'{DatabaseHelper.SafeString(item.Reason)}',
         deduction_minutes = {item.DeductionMinutes}, notes = N'{DatabaseHelper.SafeString(item.Notes)}'
-    WHERE emp_id = '{DatabaseHelper.SafeString(item.EmpCode)}' and early_date= '{item.EarlyDate.ToString("yyyy-MM-dd")}'");
+    WHERE emp_id = '{DatabaseHelper.SafeString(item.EmpId)}' and early_date= '{item.EarlyDate.ToString("yyyy-MM-dd")}'");
                     if (_syncService != null)
                     {
-                        var key = new { emp_id = item.EmpCode, early_date = item.EarlyDate.ToString("yyyy-MM-dd"), early_minutes = item.EarlyMinutes, severity = item.Severity, is_excused = item.IsExcused, excuse_reason = item.Reason, deduction_minutes = item.DeductionMinutes, notes = item.Notes };
+                        var key = new { emp_id = item.EmpId, early_date = item.EarlyDate.ToString("yyyy-MM-dd"), early_minutes = item.EarlyMinutes, severity = item.Severity, is_excused = item.IsExcused, excuse_reason = item.Reason, deduction_minutes = item.DeductionMinutes, notes = item.Notes };
                         _syncService.TrackUpdate("early_departures", item.DbId, key, key);
                     }
                 }
