@@ -112,6 +112,17 @@ public class ServicesTests
     }
 
     [Fact]
+    public void HikvisionConnectedOverIsapiOnlyReportsConnected()
+    {
+        var (l, url) = Listen();
+        using var _ = l;
+        Task.Run(async () => { while (l.IsListening) await Answer(l, 200, "<DeviceInfo/>"); });
+        var device = new Work_Hub.Services.Devices.HikvisionDevice();   // no HCNetSDK here: ISAPI HTTP only
+        Assert.True(device.Connect("127.0.0.1", new Uri(url).Port, "admin", "pw"));
+        Assert.True(device.IsConnected);
+    }
+
+    [Fact]
     public void PlanLimitsFollowThePlanNameAndUnknownPlansGetFree()
     {
         Assert.Equal((35, 2048L), SubscriptionHelper.GetLimits(SubscriptionHelper.ParsePlan("Basic")));
