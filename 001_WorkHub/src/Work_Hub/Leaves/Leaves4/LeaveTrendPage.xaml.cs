@@ -46,6 +46,8 @@ namespace Work_Hub.Leaves.Leaves4
                 int totalCur = 0, totalPrev = 0, maxVal = 0, minVal = int.MaxValue;
                 string maxMonth = "", minMonth = "";
 
+                DateTimeFormatInfo arDtf = null;
+                if (_language == 0) { var arCi = new CultureInfo("ar"); var greg = arCi.OptionalCalendars.OfType<GregorianCalendar>().FirstOrDefault(); if (greg != null) arCi.DateTimeFormat.Calendar = greg; arDtf = arCi.DateTimeFormat; }
                 for (int m = 1; m <= 12; m++)
                 {
                     int cur = curData.Select($"mn={m}").Length > 0 ? Convert.ToInt32(curData.Select($"mn={m}")[0]["cnt"]) : 0;
@@ -53,7 +55,7 @@ namespace Work_Hub.Leaves.Leaves4
                     totalCur += cur; totalPrev += prev;
 
                     string monthName = _language == 0
-                        ? new CultureInfo("ar").DateTimeFormat.GetAbbreviatedMonthName(m)
+                        ? arDtf.GetAbbreviatedMonthName(m)
                         : CultureInfo.InvariantCulture.DateTimeFormat.GetAbbreviatedMonthName(m);
 
                     if (cur > maxVal) { maxVal = cur; maxMonth = monthName; }
