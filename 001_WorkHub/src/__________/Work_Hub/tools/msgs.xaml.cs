@@ -20,7 +20,7 @@ namespace Work_Hub.Tools
             Activated += Msgs_Activated;
             MouseLeftButtonDown += Window_MouseLeftButtonDown;
             BtnOk.Click += BtnOk_Click;
-            oks.KeyUp += Oks_KeyUp;
+            oks.PreviewKeyDown += Oks_KeyUp;
         }
 
         public void ApplyTheme(bool isDarkMode)
