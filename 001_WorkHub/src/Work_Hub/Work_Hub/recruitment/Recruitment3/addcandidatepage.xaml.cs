@@ -228,7 +228,7 @@ namespace Work_Hub.Recruitment.Recruitment3
                     {
                         string lastCode  = val.ToString() ?? "CND00000";
                         string numPart   = lastCode.Substring("CND".Length);
-                        if (int.TryParse(numPart, out int num))
+                        if (long.TryParse(numPart, out long num))
                             return "CND" + (num + 1).ToString("D5");
                     }
                 }
