@@ -431,11 +431,11 @@ namespace Work_Hub.Windows
                 else { finalStatus = _detectedStatus; if (finalStatus == "Present" && lateMin > 0) finalStatus = "Late"; }
 
                 // BD هو مصدر الحقيقة: احذف أي سجل قديم لنفس اليوم، ثم أدرج
-                DatabaseHelper.ExecuteNonQuery($"DELETE FROM {TABLE_NAME} WHERE emp_id = '{empId}' AND attendance_date = '{attDate}'");
+                string deleteSql = $"DELETE FROM {TABLE_NAME} WHERE emp_id = '{empId}' AND attendance_date = '{attDate}'";
 
                 if (finalStatus == "Absent")
                 {
-                    DatabaseHelper.ExecuteNonQuery($@"INSERT INTO {TABLE_NAME} 
+                    DatabaseHelper.ExecuteTransaction(deleteSql, $@"INSERT INTO {TABLE_NAME} 
                         (emp_id, attendance_date, shift_id, check_in, check_out, check_in_method, check_out_method,
                          work_hours, overtime_hours, late_minutes, early_leave_minutes,
                          status, is_manual, manual_reason, notes, company_id, created_by, created_date, Iding, pc_nm)
@@ -453,7 +453,7 @@ namespace Work_Hub.Windows
                 else if (finalStatus == "OnLeave")
                 {
                     string lr = string.IsNullOrEmpty(_leaveRequestCode) ? notes : "طلب إجازة: " + _leaveRequestCode + " | " + notes;
-                    DatabaseHelper.ExecuteNonQuery($@"INSERT INTO {TABLE_NAME} 
+                    DatabaseHelper.ExecuteTransaction(deleteSql, $@"INSERT INTO {TABLE_NAME} 
                         (emp_id, attendance_date, shift_id, check_in, check_out, check_in_method, check_out_method,
                          work_hours, overtime_hours, late_minutes, early_leave_minutes,
                          status, is_manual, manual_reason, notes, company_id, created_by, created_date, Iding, pc_nm)
@@ -465,7 +465,7 @@ namespace Work_Hub.Windows
                 {
                     // عطلة رسمية → كل ساعات العمل عمل إضافي 100%
                     decimal otHours = workHours;
-                    DatabaseHelper.ExecuteNonQuery($@"INSERT INTO {TABLE_NAME} 
+                    DatabaseHelper.ExecuteTransaction(deleteSql, $@"INSERT INTO {TABLE_NAME} 
                         (emp_id, attendance_date, shift_id, check_in, check_out, check_in_method, check_out_method,
                          punch1, punch2, punch3, punch4,
                          work_hours, overtime_hours, late_minutes, early_leave_minutes,
@@ -517,7 +517,7 @@ namespace Work_Hub.Windows
                 else if (finalStatus == "HalfDay")
                 {
                     string hrNote = "نصف يوم: " + _leaveRequestCode + " | " + notes;
-                    DatabaseHelper.ExecuteNonQuery($@"INSERT INTO {TABLE_NAME} 
+                    DatabaseHelper.ExecuteTransaction(deleteSql, $@"INSERT INTO {TABLE_NAME} 
                         (emp_id, attendance_date, shift_id, check_in, check_out, check_in_method, check_out_method,
                          punch1, punch2, punch3, punch4,
                          work_hours, overtime_hours, late_minutes, early_leave_minutes,
@@ -532,7 +532,7 @@ namespace Work_Hub.Windows
                 }
                 else
                 {
-                    DatabaseHelper.ExecuteNonQuery($@"INSERT INTO {TABLE_NAME} 
+                    DatabaseHelper.ExecuteTransaction(deleteSql, $@"INSERT INTO {TABLE_NAME} 
                         (emp_id, attendance_date, shift_id, check_in, check_out, check_in_method, check_out_method,
                          punch1, punch2, punch3, punch4,
                          work_hours, overtime_hours, late_minutes, early_leave_minutes,
