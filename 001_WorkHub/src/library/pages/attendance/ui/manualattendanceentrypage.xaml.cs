@@ -444,12 +444,9 @@ namespace Work_Hub.Attendance.Attendance2
                 var breakOutStr = item.BreakOutTime.HasValue ? $"'{item.BreakOutTime.Value:yyyy-MM-dd HH:mm:ss}'" : "NULL";
                 var breakInStr = item.BreakInTime.HasValue ? $"'{item.BreakInTime.Value:yyyy-MM-dd HH:mm:ss}'" : "NULL";
 
-                var deleteSql = $"DELETE FROM {TABLE_NAME} WHERE emp_id = '{DatabaseHelper.SafeString(item.EmpId)}' AND attendance_date = '{item.AttendanceDate:yyyy-MM-dd}';";
+                var deleteSql = $"DELETE FROM {TABLE_NAME} WHERE emp_id = '{DatabaseHelper.SafeString(item.EmpId)}' AND attendance_date = '{item.AttendanceDate:yyyy-MM-dd}'";
 
-                var sql = $@"BEGIN TRY
-                    BEGIN TRAN;
-                    {deleteSql}
-                    INSERT INTO daily_attendance
+                var sql = $@"INSERT INTO daily_attendance
                     (emp_id, attendance_date, shift_id, check_in, check_out,
                      punch1, punch2, punch3, punch4,
                      check_in_method, check_out_method,
@@ -479,14 +476,8 @@ namespace Work_Hub.Attendance.Attendance2
                         N'{DatabaseHelper.SafeString(item.StatusKey)}', {(item.IsManual ? 1 : 0)},
                         N'{DatabaseHelper.SafeString(item.ManualReason)}', {item.ApprovedBy},
                         N'{DatabaseHelper.SafeString(item.Notes)}', {App.CompanyId}
-                    );
-                    COMMIT TRAN;
-                END TRY
-                BEGIN CATCH
-                    IF @@TRANCOUNT > 0 ROLLBACK TRAN;
-                    THROW;
-                END CATCH";
-                DatabaseHelper.ExecuteNonQuery(sql);
+                    )";
+                DatabaseHelper.ExecuteTransaction(deleteSql, sql);
 
                 // حفظ بيانات التتبع الكاملة
                 try
