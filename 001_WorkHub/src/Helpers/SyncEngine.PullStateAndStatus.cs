@@ -110,8 +110,7 @@ ELSE
                 if (string.IsNullOrEmpty(_deviceId)) _deviceId = GetDeviceId();
                 await EnsurePgSchemaOnceAsync();
                 var tableSet = new HashSet<string>(tables, StringComparer.OrdinalIgnoreCase);
-                var pullSuccess = await PullServerChanges(tableSet);
-                return pullSuccess;
+                return await PullServerChanges(tableSet);
             }
             catch { return false; }
             finally { ExitSync(); }
