@@ -201,7 +201,7 @@ public sealed class WorkHubAskCore
     {
         // Each open posting with how many were asked for against how many have moved down the
         // pipeline: applied, interviewed, offered, accepted and hired.
-        var rows = await Rows($@"SELECT p.posting_code::text, {(_ar ? (string?)"COALESCE(NULLIF(p.job_title_ar,''), p.job_title, p.posting_code::text)" : (string?)"COALESCE(NULLIF(p.job_title,''), p.job_title_ar, p.posting_code::text)")}, COALESCE(p.status,''), COALESCE(p.vacancies,0)::text,
+        var rows = await Rows($@"SELECT p.posting_code::text, {(_ar ? "COALESCE(NULLIF(p.job_title_ar,''), p.job_title, p.posting_code::text)" : "COALESCE(NULLIF(p.job_title,''), p.job_title_ar, p.posting_code::text)")}, COALESCE(p.status,''), COALESCE(p.vacancies,0)::text,
                     (SELECT COUNT(*) FROM job_applications a WHERE {PJ("a", "p", "posting_id", "posting_code")})::text,
                     (SELECT COUNT(DISTINCT i.candidate_id) FROM interviews i WHERE {PJ("i", "p", "posting_id", "posting_code")} AND COALESCE(i.status,'') <> 'Cancelled')::text,
                     (SELECT COUNT(*) FROM job_offers o WHERE {PJ("o", "p", "posting_id", "posting_code")} AND COALESCE(o.status,'') IN ('Draft','Pending','Sent','Negotiating'))::text,
