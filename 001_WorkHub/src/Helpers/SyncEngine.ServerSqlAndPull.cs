@@ -364,7 +364,7 @@ namespace Work_Hub.Helpers
                 string wm = GetLastPullTimestamp("__sync_signal__");
                 string q = $"SELECT table_name, modified_at FROM sync_signal WHERE company_code = '{c}'";
                 if (!string.IsNullOrEmpty(wm) && DateTime.TryParse(wm, CultureInfo.InvariantCulture, DateTimeStyles.None, out var sinceParsed))
-                    q += $" AND modified_at > '{sinceParsed.AddMinutes(-2).ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture)}'";
+                    q += $" AND modified_at > '{sinceParsed.AddMinutes(-PULL_OVERLAP_MINUTES).ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture)}'";
                 // The new high-water mark is computed on the CLIENT from the returned rows instead of MAX() on the server.
                 q += " ORDER BY modified_at ASC";
 
@@ -470,7 +470,7 @@ namespace Work_Hub.Helpers
                         string q = $"SELECT {string.Join(", ", tableDef.ServerColumns)} FROM {tableDef.TableName} WHERE company_code = '{companyCode}'";
                         if (!string.IsNullOrEmpty(lastSync))
                         {
-                            DateTime lsDt2 = DateTime.Parse(lastSync, CultureInfo.InvariantCulture).AddMinutes(-2);
+                            DateTime lsDt2 = DateTime.Parse(lastSync, CultureInfo.InvariantCulture).AddMinutes(-PULL_OVERLAP_MINUTES);
                             string lastSyncPg = lsDt2.ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
                             q += $" AND (modified_at > '{lastSyncPg}' OR modified_at IS NULL)";
                         }
