@@ -177,8 +177,8 @@ namespace Work_Hub.Helpers
                     int rescued = 0;
                     foreach (var t in _assigneeRepairQueued ? new List<Dictionary<string, string>>() : repair.Data)
                     {
-                        var code = (t.TryGetValue("f1", out var fa1) ? fa1 : "")?.Trim() ?? "";
-                        var pid = (t.TryGetValue("f2", out var fb2) ? fb2 : "")?.Trim() ?? "";
+                        var code = (t.TryGetValue("f1", out var rawCode) ? rawCode : "")?.Trim() ?? "";
+                        var pid = (t.TryGetValue("f2", out var rawPid) ? rawPid : "")?.Trim() ?? "";
                         if (code.Length == 0) continue;
                         var familyAssigned = RawDb.ExecuteScalar<string>(
                             "SELECT TOP 1 LTRIM(RTRIM(assigned_to)) FROM project_tasks\n                        WHERE code = N'" + SafeLocal(code) + "' AND project_id = N'" + SafeLocal(pid) + "'\n                          AND ISNULL(LTRIM(RTRIM(assigned_to)), N'') <> N''\n                        ORDER BY ISNULL(is_deleted, 0), Id DESC") ?? "";

@@ -119,8 +119,8 @@ ELSE
         /// <summary>مرة واحدة فقط: يعيد رفع صف الإعدادات الوحيد لكل جدول إعدادات غائب صفّه عن السيرفر.</summary>
         private async Task RepushSingleRowSettingsOnceAsync()
         {
-            int already2 = RawDb.ExecuteScalar<int>("SELECT COUNT(*) FROM sync_status WHERE table_name = N'__repush_single_row_v1'");
-            if (already2 > 0) return;
+            int already = RawDb.ExecuteScalar<int>("SELECT COUNT(*) FROM sync_status WHERE table_name = N'__repush_single_row_v1'");
+            if (already > 0) return;
 
             int cc = App.CompanyId;
             if (cc <= 0) return;

@@ -470,8 +470,8 @@ namespace Work_Hub.Helpers
                         string q = $"SELECT {string.Join(", ", tableDef.ServerColumns)} FROM {tableDef.TableName} WHERE company_code = '{companyCode}'";
                         if (!string.IsNullOrEmpty(lastSync))
                         {
-                            DateTime lsDt2 = DateTime.Parse(lastSync, CultureInfo.InvariantCulture).AddMinutes(-PULL_OVERLAP_MINUTES);
-                            string lastSyncPg = lsDt2.ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
+                            DateTime lastSyncDt = DateTime.Parse(lastSync, CultureInfo.InvariantCulture).AddMinutes(-PULL_OVERLAP_MINUTES);
+                            string lastSyncPg = lastSyncDt.ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
                             q += $" AND (modified_at > '{lastSyncPg}' OR modified_at IS NULL)";
                         }
                         // Exclude rows just pushed from THIS device (modified_by_device set by Push).
@@ -491,12 +491,12 @@ namespace Work_Hub.Helpers
                         int count = 0;
                         string maxPage = ""; // strings sort correctly as timestamps here
 
-                        int _tp = Array.IndexOf(tableDef.ServerColumns, "modified_at") + 1;
+                        int modifiedAtPos = Array.IndexOf(tableDef.ServerColumns, "modified_at") + 1;
 
                         int rejected = 0;
                         foreach (var row in rows)
                         {
-                            if (_tp > 0 && row.TryGetValue($"f{_tp}", out var tv) && !string.IsNullOrWhiteSpace(tv))
+                            if (modifiedAtPos > 0 && row.TryGetValue($"f{modifiedAtPos}", out var tv) && !string.IsNullOrWhiteSpace(tv))
                                 { if (string.IsNullOrEmpty(maxPage) || string.Compare(tv, maxPage, StringComparison.Ordinal) > 0) maxPage = tv; }
 
                             try { UpsertLocal(tableDef, row); count++; }
