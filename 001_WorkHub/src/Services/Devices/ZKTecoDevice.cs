@@ -87,11 +87,11 @@ namespace Work_Hub.Services.Devices
         // ---------------------------- static helpers ----------------------------
 
         /// <summary>Build a "yyyy-MM-dd HH:mm:ss" string from individual components.</summary>
-        internal static string BuildTs(int yy, int mm, int dd, int hh, int mi2, int ss)
+        internal static string BuildTs(int yy, int mm, int dd, int hh, int mi, int ss)
         {
             try
             {
-                DateTime dt = new DateTime(yy, mm, dd, hh, mi2, ss);
+                DateTime dt = new DateTime(yy, mm, dd, hh, mi, ss);
                 return dt.ToString("yyyy-MM-dd HH:mm:ss");
             }
             catch { return "INVALID"; }
