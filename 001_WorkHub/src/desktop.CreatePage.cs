@@ -64,7 +64,7 @@ namespace Work_Hub
                 case "ApprovalPathReportForm":
                     return new Organization.ApprovalPathReportPage();
 
-                // ── Tools - Definitions (Phase 12) ─────────────────────
+                // ── Tools - Definitions ─────────────────────
                 case "JobTitlesForm":
                     return new DefinitionPage("job_titles", "💼", "#8B5CF6", "#7C3AED",
                         "المسميات الوظيفية", "Job Titles",
@@ -122,7 +122,7 @@ namespace Work_Hub
                         "إدارة فصائل الدم", "Manage blood types",
                         "قائمة فصائل الدم", "Blood Types List");
 
-                // ── Employee (Phase 13) ──────────────────────────────────
+                // ── Employee ──────────────────────────────────
                 case "ImportEmployeesForm":
                     return new Employee.Employee2.ImportEmployeesPage();
 
@@ -130,7 +130,7 @@ namespace Work_Hub
                 case "UpdateEmployeesForm":
                     return new Employee.Employee2.UpdateEmployeesPage();
 
-                // ── Employee: Import Housing Title (Phase 37) ─────────
+                // ── Employee: Import Housing Title ─────────
                 case "ImportHousingTitleForm":
                     return new Employee.Employee2.ImportHousingTitlePage();
 
@@ -278,7 +278,7 @@ namespace Work_Hub
                 case "EmployeeDetailReportForm":
                     return new Employee.Employee4.EmployeeDetailReportPage();
 
-                // ── Attendance & Time: Attendance setup (Phase 14) ──────────
+                // ── Attendance & Time: Attendance setup ──────────
                 case "WorkShiftsForm":
                     return new Attendance.Attendance1.WorkShiftsPage();
 
@@ -321,14 +321,14 @@ namespace Work_Hub
                 case "AttendanceDevicesForm":
                     return new Attendance.Attendance1.AttendanceDevicesPage();
 
-                // ── Attendance & Time: Biometric / Real-Time (Phase 15) ────
+                // ── Attendance & Time: Biometric / Real-Time ────
                 case "FingerprintRegistration":
                     return new Attendance.Attendance2.EmployeeFingerprintRegisterPage();
 
                 case "LiveAttendance":
                     return new Attendance.Attendance2.LiveAttendancePage();
 
-                // ── Attendance & Time: Daily Attendance (Phase 16) ──────────
+                // ── Attendance & Time: Daily Attendance ──────────
                 case "LiveAttendancePage":
                     return new Attendance.Attendance2.LiveAttendancePage();
 
@@ -347,7 +347,7 @@ namespace Work_Hub
                 case "AttendanceCalendarForm":
                     return new Attendance.Attendance2.AttendanceCalendarPage();
 
-                // ── Attendance & Time: Overtime, Absences & Exceptions (Phase 17) ─
+                // ── Attendance & Time: Overtime, Absences & Exceptions ─
                 case "OvertimeEntryForm":
                     return new Attendance.Attendance3.OvertimeEntryPage();
 
@@ -369,7 +369,7 @@ namespace Work_Hub
                 case "AttendanceProcessing":
                     return new Attendance.Attendance2.AttendanceProcessingPage();
 
-                // ── Attendance & Time: Attendance Reports (Phase 18) ────────
+                // ── Attendance & Time: Attendance Reports ────────
                 case "DailyAttendanceReportForm":
                     return new Attendance.Attendance4.DailyReportPage();
 
@@ -391,7 +391,7 @@ namespace Work_Hub
                 case "AttendanceSummaryForm":
                     return new Attendance.Attendance1.SummaryReportPage();
 
-                // ── Leaves & Permissions: Leave Setup (Phase 19) ────────────
+                // ── Leaves & Permissions: Leave Setup ────────────
                 case "LeaveTypesForm":
                     return new Leaves.Leaves1.LeaveTypesPage();
 
@@ -413,7 +413,7 @@ namespace Work_Hub
                 case "LeaveApprovalWorkflowForm":
                     return new Leaves.Leaves1.LeaveTypesPage();
 
-                // ── Leaves & Permissions: Leave Operations (Phase 22) ──────
+                // ── Leaves & Permissions: Leave Operations ──────
                 case "NewLeaveRequestForm":
                     return new Leaves.Leaves2.LeaveRequestPage("", true);
 
@@ -429,7 +429,7 @@ namespace Work_Hub
                 case "ReturnFromLeaveForm":
                     return new Leaves.Leaves2.ReturnFromLeavePage();
 
-                // ── Leaves & Permissions: Balances & Policies (Phase 20) ───
+                // ── Leaves & Permissions: Balances & Policies ───
                 case "LeaveBalancesForm":
                     return new Leaves.Leaves3.LeaveBalancesPage();
 
@@ -442,7 +442,7 @@ namespace Work_Hub
                 case "AnnualLeaveAllocationForm":
                     return new Leaves.Leaves3.AnnualAllocationPage();
 
-                // ── Leaves & Permissions: Leave Reports (Phase 23) ─────────
+                // ── Leaves & Permissions: Leave Reports ─────────
                 case "LeaveSummaryForm":
                     return new Leaves.Leaves4.LeaveSummaryPage();
 
@@ -461,7 +461,7 @@ namespace Work_Hub
                 case "LeaveDetailReportForm":
                     return new Leaves.Leaves4.LeaveDetailReportPage();
 
-                // ── Payroll & Salary: Pay Structure (Phase 24) ──────────────
+                // ── Payroll & Salary: Pay Structure ──────────────
                 case "SalaryStructureForm":
                     return new Payroll.Payroll1.SalaryStructurePage();
 
@@ -483,7 +483,7 @@ namespace Work_Hub
                 case "PayPeriodsForm":
                     return new Payroll.Payroll1.PayPeriodsPage();
 
-                // ── Payroll & Salary: Payroll / Deductions & Advances (Phase 25) ─
+                // ── Payroll & Salary: Payroll / Deductions & Advances ─
                 case "EmployeeSalariesForm":
                     return new Payroll.Payroll2.EmployeeSalariesPage();
 
@@ -511,7 +511,7 @@ namespace Work_Hub
                 case "ImportSalaryIncrementsForm":
                     return new Payroll.Payroll2.ImportSalaryIncrementsPage();
 
-                // ── Payroll & Salary: Payroll Processing (Phase 26) ─────────
+                // ── Payroll & Salary: Payroll Processing ─────────
                 case "ProcessPayrollForm":
                     return new Payroll.Payroll3.PayrollProcessingPage();
 
@@ -539,7 +539,7 @@ namespace Work_Hub
                 case "CountryLawRulesForm":
                     return new Payroll.Payroll1.CountryLawRulesPage();
 
-                // ── Payroll reports (Phase 28) ──────────
+                // ── Payroll reports ──────────
                 case "PayrollHistoryForm":
                     return new Payroll.Payroll4.PayrollHistoryPage();
 
@@ -579,35 +579,35 @@ namespace Work_Hub
                 case "SalaryMasterForm":
                     return new Payroll.Payroll4.SalaryMasterReportPage();
 
-                // ── Payroll reports (Phase 29) ──────────
+                // ── Payroll reports ──────────
                 case "EosSettledReportForm":
                     return new Payroll.Payroll4.SettledReportPage("eos");
 
                 case "LeaveSettledReportForm":
                     return new Payroll.Payroll4.SettledReportPage("leave");
 
-                // ── Payroll reports (Phase 30) ──────────
+                // ── Payroll reports ──────────
                 case "JoinersReportForm":
                     return new HrReports.HrExtraReportPage("joiners");
 
                 case "EmployeePhotoListForm":
                     return new HrReports.HrExtraReportPage("photos");
 
-                // ── Payroll reports (Phase 31) ──────────
+                // ── Payroll reports ──────────
                 case "PromotionCompareReportForm":
                     return new HrReports.HrExtraReportPage("promotions");
 
                 case "EmployeesOnLeaveReportForm":
                     return new HrReports.HrExtraReportPage("onleave");
 
-                // ── Payroll reports (Phase 32) ──────────
+                // ── Payroll reports ──────────
                 case "PayCategorySummaryForm":
                     return new HrReports.HrExtraReportPage("paycat");
 
                 case "SalaryStatementReportForm":
                     return new HrReports.HrExtraReportPage("statement");
 
-                // ── Employee Provisions & Benefits (Phase 49) ──────────
+                // ── Employee Provisions & Benefits ──────────
                 case "ProvisionCalcForm":
                     return new Payroll.Provisions.ProvisionCalcPage();
 
@@ -623,7 +623,7 @@ namespace Work_Hub
                 case "TicketClaimsForm":
                     return new Payroll.Provisions.TicketClaimsPage();
 
-                // ── Recruitment: Recruitment setup (Phase 36) ──────────
+                // ── Recruitment: Recruitment setup ──────────
                 case "JobCategoriesForm":
                     return new DefinitionPage("job_categories", "📂", "#6366F1", "#4F46E5",
                         "فئات الوظائف", "Job Categories",
@@ -824,7 +824,7 @@ namespace Work_Hub
                 case "CostPerHireForm":
                     return new Recruitment.Recruitment6.CostPerHirePage();
 
-                // ── Training & Development (Phase 40) ─────────
+                // ── Training & Development ─────────
                 case "TrainingCategoriesForm":
                     return new DefinitionPage("training_categories", "📁", "#3B82F6", "#2563EB",
                         "تصنيفات التدريب", "Training Categories",
@@ -931,7 +931,7 @@ namespace Work_Hub
                     return new salesreps.salesreps4.RepEvaluationReportPage();
 
                 // ==================================================
-                //  Project Management System — §3.1 إعداد المشاريع
+                //  Project Management System — إعداد المشاريع
                 // ==================================================
                 case "ProjectCategoriesPage":
                     return new Projects.Projects1.ProjectCategoriesPage();
@@ -941,7 +941,7 @@ namespace Work_Hub
                     return new Projects.Projects1.ProjectStatusesPage();
 
                 // ==================================================
-                //  Project Management System — §3.2 قاعدة بيانات المشاريع
+                //  Project Management System — قاعدة بيانات المشاريع
                 // ==================================================
                 case "ProjectsPage":
                     return new Projects.Projects2.ProjectsPage();
@@ -951,7 +951,7 @@ namespace Work_Hub
                     return new Projects.Projects2.ProjectTeamPage();
 
                 // ==================================================
-                //  Project Management System — §3.3 إدارة المهام
+                //  Project Management System — إدارة المهام
                 // ==================================================
                 case "TasksPage":
                     return new Projects.Projects3.TasksPage();
@@ -967,7 +967,7 @@ namespace Work_Hub
                     return new Projects.Projects3.ImportProjectsPage();
 
                 // ==================================================
-                //  Project Management System — §3.5 المستحقات المالية
+                //  Project Management System — المستحقات المالية
                 // ==================================================
                 case "ProjectReceivablesPage":
                     return new Projects.Projects5.ProjectReceivablesPage();
@@ -977,8 +977,8 @@ namespace Work_Hub
                     return new Projects.Projects5.ProjectReceiptVouchersPage();
 
                 // ==================================================
-                //  §3.10 لوحة الإدارة التنفيذية, §3.11 مركز الإنذارات,
-                //  §3.12 تقييم أداء المهندسين
+                //  لوحة الإدارة التنفيذية, مركز الإنذارات,
+                //  تقييم أداء المهندسين
                 // ==================================================
                 case "ExecutiveDashboardPage":
                     return new Projects.Projects10.ExecutiveDashboardPage();
@@ -988,7 +988,7 @@ namespace Work_Hub
                     return new Projects.Projects10.EngineerEvaluationPage();
 
                 // ==================================================
-                //  §3.11 نظام التكاليف والمتابعة المالية
+                //  نظام التكاليف والمتابعة المالية
                 // ==================================================
                 case "CostBudgetPage":
                     return new Projects.Projects8.CostBudgetPage();
@@ -1005,14 +1005,14 @@ namespace Work_Hub
                         "فئات التكلفة", "Cost Categories", "تصنيف بنود التكلفة في المشاريع", "Classification of project cost items");
 
                 // ==================================================
-                //  §3.12 التسعير والعروض, §3.13 النظام المالي
+                //  التسعير والعروض, النظام المالي
                 // ==================================================
                 case "PricingQuotesPage":
                     return new Projects.Projects9.PricingQuotesPage();
                 case "PricingBoqPage":
                     return new Projects.Projects9.PricingBoqPage();
-                // §3.12.2 المناقصات والعقود (Unified Tender Pricing Hub) +
-                // §3.13 النظام المالي (Contracts & Progress Claims — المستخلصات)
+                // المناقصات والعقود (Unified Tender Pricing Hub) +
+                // النظام المالي (Contracts & Progress Claims — المستخلصات)
                 case "TenderPricingPage":
                     return new Projects.Projects11.TenderPricingPage();
                 case "ContractsPage":
@@ -1030,7 +1030,7 @@ namespace Work_Hub
                         "فئات التسعير", "Pricing Categories", "تصنيف بنود جدول الكميات", "Classification of BOQ items");
 
                 // ==================================================
-                //  §3.7 جدولة المشاريع والبرنامج الزمني
+                //  جدولة المشاريع والبرنامج الزمني
                 // ==================================================
                 case "SchedulePage":
                     return new Projects.Projects7.SchedulePage();
@@ -1045,7 +1045,7 @@ namespace Work_Hub
                         "أنواع الأنشطة", "Activity Types", "تصنيف أنشطة البرنامج الزمني", "Classification of schedule activities");
 
                 // ==================================================
-                //  §3.14 إدارة موقع المشروع واليوميات الميدانية
+                //  إدارة موقع المشروع واليوميات الميدانية
                 // ==================================================
                 case "SiteDailyReportPage":
                     return new Projects.Projects6.SiteDailyReportPage();
@@ -1073,7 +1073,7 @@ namespace Work_Hub
                     return new Projects.Projects6.SiteHandoversPage();
 
                 // ==================================================
-                //  §3.15 إدارة مهندسي المشاريع (HR)
+                //  إدارة مهندسي المشاريع (HR)
                 // ==================================================
                 case "ProjectEngineersPage":
                     return new Projects.Projects6.ProjectEngineersPage();
@@ -1104,7 +1104,7 @@ namespace Work_Hub
                         "حالات المعدات", "Equipment Statuses", "حالات تشغيل المعدات في الموقع", "Operating statuses of site equipment");
 
                 // ==================================================
-                //  Project Management System — §3.9 التقارير والمتابعة
+                //  Project Management System — التقارير والمتابعة
                 // ==================================================
                 case "ProjectsSummaryReport":
                     return new Projects.Projects4.ProjectsSummaryReportPage();
@@ -1115,7 +1115,7 @@ namespace Work_Hub
                 case "ManpowerCostReport":
                     return new Projects.Projects4.ManpowerCostReportPage();
 
-                // New Reports (§3.9)
+                // New Reports
                 case "ExecutiveReportForm":
                     return new Projects.Projects4.ExecutiveReportPage();
 
@@ -1161,7 +1161,7 @@ namespace Work_Hub
                 case "MyGoalsForm":
                     return new Performance.Performance2.SingleEmployeeGoalsPage("0");
 
-                // ── Performance: Goal Cascading & Coaching (Phase 38) ─
+                // ── Performance: Goal Cascading & Coaching ─
                 case "TeamManagement":
                     return new Performance.Performance2.TeamManagementPage();
 
@@ -1180,7 +1180,7 @@ namespace Work_Hub
                 case "PendingReviewsForm":
                     return new Performance.Performance3.PendingReviewsPage();
 
-                // ── Performance: Performance Reports (Phase 39) ───────
+                // ── Performance: Performance Reports ───────
                 case "PerformanceSummaryForm":
                     return new Performance.Performance4.PerformanceSummaryPage();
 
@@ -1200,7 +1200,7 @@ namespace Work_Hub
                     return new Performance.Performance4.TopPerformersPage();
 
                 // ==================================================
-                //  Organization Management (Phase 44)
+                //  Organization Management
                 // ==================================================
                 case "OrgChartForm":
                     return new Organization.Organization1.OrgChartPage();

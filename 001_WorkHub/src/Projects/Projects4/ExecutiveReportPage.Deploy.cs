@@ -239,7 +239,7 @@ namespace Work_Hub.Projects.Projects4
         private async Task<Model> BuildDeployEmployeesAsync(Model m, string ctes, string cc)
         {
             string proj = Esc(_proj), pos = Esc(_pos);
-            // منسوب للوظيفة = له assignment فيها، أو كان داخل الموقع فيها ولم يُبَتّ (§6.4)
+            // منسوب للوظيفة = له assignment فيها، أو كان داخل الموقع فيها ولم يُبَتّ
             var rows = await Q(ctes +
                 $"\nSELECT e.emp_code, COALESCE(e.full_name_ar,''), COALESCE(e.full_name_en,''), COALESCE(e.ee_no,''),\n"
               + $"       COALESCE(td.tin,''), CASE WHEN td.inside THEN '1' ELSE '0' END, COALESCE(td.proj,''),\n"
