@@ -211,7 +211,7 @@ namespace Work_Hub.Payroll.Payroll3
 
         private async void BtnGenerate_Click(object s, RoutedEventArgs e)
         {
-            // 🔴 #63: لو موقوف بصلاحيات صفحة الصرف — الأزرار محجوبة بالـtag وده حماية إضافية
+            // لو موقوف بصلاحيات صفحة الصرف — الأزرار محجوبة بالـtag وده حماية إضافية
             if (!Services.PermissionGate.CanEditScreen("payroll", "ProcessPayrollForm")) return;
             if (!await Payroll3Page._attendanceGate.EnsureFreshAsync(this, _syncService))
             {
@@ -258,7 +258,7 @@ namespace Work_Hub.Payroll.Payroll3
             finally { (s as Button).IsEnabled = true; }
         }
 
-        // 🔴 P2: إعادة جلب الصف المحدّث من DB ومزامنته — يضمن أن أي عمود جديد (زي labour_to_project) يتزامن تلقائياً
+        // إعادة جلب الصف المحدّث من DB ومزامنته — يضمن أن أي عمود جديد (زي labour_to_project) يتزامن تلقائياً
         private void SyncFullRow(string tableName, string keyColumn, string keyValue, int syncId = 0)
         {
             if (_syncService == null) return;
@@ -304,7 +304,7 @@ namespace Work_Hub.Payroll.Payroll3
         }
 
         /// <summary>
-        /// 🔴 #61: سلفة مفتوحة في الفترة — المعتمدة بدون تاريخ طلب أو بتاريخ طلب داخل الفترة، ولها متبقٍ أكبر من صفر.
+        /// سلفة مفتوحة في الفترة — المعتمدة بدون تاريخ طلب أو بتاريخ طلب داخل الفترة، ولها متبقٍ أكبر من صفر.
         /// </summary>
         internal static string AdvanceOpenWhere(string dateTo)
             => "status=N'Approved' AND (request_date IS NULL OR request_date <= '" + dateTo + "') AND ISNULL(remaining_amount, amount) > 0";
