@@ -93,16 +93,16 @@ namespace Work_Hub.Payroll.Payroll3
                 string pf, pt;
                 if (CheckPeriodDates(periodId, out pf, out pt) == "" && pf != "") { lockMonth = pf; monEnd = pt; }
                 // نافذة الحضور الفعلية للدورة لتحديد الإضافي والعقوبات المرحّلة
-                string lockFrom2 = lockMonth;
-                string lockTo2 = monEnd;
+                string windowFrom = lockMonth;
+                string windowTo = monEnd;
                 if (payMonth.Length >= 7
                     && !string.IsNullOrEmpty(lockMonth)
                     && DateTime.TryParse(lockMonth, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out var lockStart)
                     && DateTime.TryParse(monEnd, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out var lockEnd))
                 {
                     var (attendanceFrom, attendanceTo) = PayrollCutoff.AttendanceWindow(int.Parse(payMonth.Substring(0, 4)), int.Parse(payMonth.Substring(5, 2)), lockStart, lockEnd, false);
-                    lockFrom2 = attendanceFrom.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
-                    lockTo2 = attendanceTo.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
+                    windowFrom = attendanceFrom.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
+                    windowTo = attendanceTo.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
                 }
 
                 // تسليم الفترة إلى النظام الخارجي قبل القفل الفعلي
@@ -132,7 +132,7 @@ namespace Work_Hub.Payroll.Payroll3
                         applied_to_payroll=1, payroll_month='{payMonth}',
                         Iding={App.UserCode}, pc_nm=N'{Environment.MachineName}'
                         WHERE status=N'Approved' AND ISNULL(applied_to_payroll,0)=0
-                        AND ot_date >= '{lockFrom2}' AND ot_date < DATEADD(DAY, 1, '{lockTo2}')");
+                        AND ot_date >= '{windowFrom}' AND ot_date < DATEADD(DAY, 1, '{windowTo}')");
                     var otRows = DatabaseHelper.ExecuteQuery($"SELECT ot_code FROM overtime_entries WHERE applied_to_payroll=1 AND payroll_month='{payMonth}'");
                     foreach (DataRow r in otRows.Rows)
                         SyncFullRow("overtime_entries", "ot_code", r["ot_code"]?.ToString() ?? "");
@@ -143,7 +143,7 @@ namespace Work_Hub.Payroll.Payroll3
                         applied_to_payroll=1, payroll_month='{payMonth}',
                         Iding={App.UserCode}, pc_nm=N'{Environment.MachineName}'
                         WHERE applied_to_payroll=0
-                        AND penalty_date BETWEEN '{lockFrom2}' AND '{lockTo2}'");
+                        AND penalty_date BETWEEN '{windowFrom}' AND '{windowTo}'");
                     var pnRows = DatabaseHelper.ExecuteQuery($"SELECT penalty_code FROM penalties WHERE applied_to_payroll=1 AND payroll_month='{payMonth}'");
                     foreach (DataRow r in pnRows.Rows)
                         SyncFullRow("penalties", "penalty_code", r["penalty_code"]?.ToString() ?? "");
@@ -264,14 +264,14 @@ namespace Work_Hub.Payroll.Payroll3
                 string pfU, ptU;
                 if (CheckPeriodDates(periodId, out pfU, out ptU) == "" && pfU != "") { unlockMonth = pfU; monEnd = ptU; }
                 // نافذة الحضور الفعلية للدورة لإعادة مزامنة الإضافي والعقوبات
-                string sfrStp = unlockMonth, stoStp = monEnd;
+                string windowFrom = unlockMonth, windowTo = monEnd;
                 if (payMonth.Length >= 7 && !string.IsNullOrEmpty(unlockMonth)
                     && DateTime.TryParse(unlockMonth, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out var unlockStart)
                     && DateTime.TryParse(monEnd, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out var unlockEnd))
                 {
                     var (attendanceFrom, attendanceTo) = PayrollCutoff.AttendanceWindow(int.Parse(payMonth.Substring(0, 4)), int.Parse(payMonth.Substring(5, 2)), unlockStart, unlockEnd, false);
-                    sfrStp = attendanceFrom.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
-                    stoStp = attendanceTo.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
+                    windowFrom = attendanceFrom.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
+                    windowTo = attendanceTo.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
                 }
                 // إعادة فتح الفترة في النظام الخارجي أولاً — أي فشل يوقف العملية
                 ErpPayrollHandoff.MarkReopened(periodId, _syncService);
@@ -290,7 +290,7 @@ namespace Work_Hub.Payroll.Payroll3
                         applied_to_payroll=0, payroll_month=NULL,
                         Iding={App.UserCode}, pc_nm=N'{Environment.MachineName}'
                         WHERE applied_to_payroll=1 AND payroll_month='{payMonth}'");
-                    var otRows = DatabaseHelper.ExecuteQuery($"SELECT ot_code FROM overtime_entries WHERE ot_date BETWEEN '{sfrStp}' AND '{stoStp}'");
+                    var otRows = DatabaseHelper.ExecuteQuery($"SELECT ot_code FROM overtime_entries WHERE ot_date BETWEEN '{windowFrom}' AND '{windowTo}'");
                     foreach (DataRow r in otRows.Rows)
                         SyncFullRow("overtime_entries", "ot_code", r["ot_code"]?.ToString() ?? "");
                 }
@@ -300,7 +300,7 @@ namespace Work_Hub.Payroll.Payroll3
                         applied_to_payroll=0, payroll_month=NULL,
                         Iding={App.UserCode}, pc_nm=N'{Environment.MachineName}'
                         WHERE applied_to_payroll=1 AND payroll_month='{payMonth}'");
-                    var pnRows = DatabaseHelper.ExecuteQuery($"SELECT penalty_code FROM penalties WHERE penalty_date BETWEEN '{sfrStp}' AND '{stoStp}'");
+                    var pnRows = DatabaseHelper.ExecuteQuery($"SELECT penalty_code FROM penalties WHERE penalty_date BETWEEN '{windowFrom}' AND '{windowTo}'");
                     foreach (DataRow r in pnRows.Rows)
                         SyncFullRow("penalties", "penalty_code", r["penalty_code"]?.ToString() ?? "");
                 }
