@@ -40,12 +40,12 @@ namespace Work_Hub.Projects.Projects4
             var projs = budget.Keys.Union(actual.Keys, StringComparer.OrdinalIgnoreCase).Where(k => k.Length > 0)
                 .Where(k => !Pinned || string.Equals(k, _proj, StringComparison.OrdinalIgnoreCase)).ToList();
             if (projs.Count == 0) { m.Empty = Ar ? "لا توجد بيانات" : "No data"; return m; }
-            var k_ = (decimal)dim / elapsed;
+            var monthFactor = (decimal)dim / elapsed;
             var rws = projs.Select(k =>
             {
                 actual.TryGetValue(k, out var a); budget.TryGetValue(k, out var b);
-                var fc = a.cost * k_;
-                return (k, b, a.cost, fc, a.ot * k_, b - fc);
+                var fc = a.cost * monthFactor;
+                return (k, b, a.cost, fc, a.ot * monthFactor, b - fc);
             }).OrderBy(x => x.Item6) // overrun first
               .ToList();
             var totB = rws.Sum(x => x.b); var totF = rws.Sum(x => x.fc); var totA = rws.Sum(x => x.cost);
