@@ -751,11 +751,11 @@ namespace Work_Hub
                 case "AiReportsForm":       return new AI.AiReportsPage();
 
                 // ── HR › التكاملات (Ixverention Hub) — ONE consolidated tabbed page class
-                //   (IxverentionHubPage), one tab per section. ──
-                case "IntKeysForm":     return new Ixverentions.IxverentionHubPage(Ixverentions.IxverentionHubSection.ApiKeys);
-                case "IntHooksForm":    return new Ixverentions.IxverentionHubPage(Ixverentions.IxverentionHubSection.Webhooks);
-                case "IntLogForm":      return new Ixverentions.IxverentionHubPage(Ixverentions.IxverentionHubSection.DeliveryHistory);
-                case "IntGuideForm":    return new Ixverentions.IxverentionHubPage(Ixverentions.IxverentionHubSection.Examples);
+                //   (IntegrationHubPage), one tab per section. ──
+                case "IntKeysForm":     return new Integrations.IntegrationHubPage(Integrations.IntegrationHubSection.ApiKeys);
+                case "IntHooksForm":    return new Integrations.IntegrationHubPage(Integrations.IntegrationHubSection.Webhooks);
+                case "IntLogForm":      return new Integrations.IntegrationHubPage(Integrations.IntegrationHubSection.DeliveryHistory);
+                case "IntGuideForm":    return new Integrations.IntegrationHubPage(Integrations.IntegrationHubSection.Examples);
 
                 case "CampDamagesForm": return new Employee.EmployeeCamp.CampPage(Employee.EmployeeCamp.CampSection.Damages);
 

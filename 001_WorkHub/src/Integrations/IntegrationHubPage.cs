@@ -8,13 +8,13 @@ using Work_Hub.Addons;
 using Work_Hub.Services;
 using Hub = Work_Hub.Services.IxverentionHubService;
 
-namespace Work_Hub.Ixverentions
+namespace Work_Hub.Integrations
 {
-    public enum IxverentionHubSection { ApiKeys, Webhooks, DeliveryHistory, Examples }
+    public enum IntegrationHubSection { ApiKeys, Webhooks, DeliveryHistory, Examples }
 
     /// <summary>Integration hub (add-on "ixverention_hub"): API keys, webhooks, the delivery log and the
     /// developer guide — over IxverentionHubService (server side).</summary>
-    public class IxverentionHubPage : AddonPage
+    public class IntegrationHubPage : AddonPage
     {
         private static readonly (string Form, string Ar, string En)[] Sections =
         {
@@ -26,7 +26,7 @@ namespace Work_Hub.Ixverentions
 
         private List<Hub.HookRow> _hooks = new List<Hub.HookRow>();
 
-        public IxverentionHubPage(IxverentionHubSection section)
+        public IntegrationHubPage(IntegrationHubSection section)
         {
             var s = Sections[(int)section];
             var help = Ar
@@ -40,7 +40,7 @@ namespace Work_Hub.Ixverentions
 
             switch (section)
             {
-                case IxverentionHubSection.ApiKeys:
+                case IntegrationHubSection.ApiKeys:
                     Act("btnAdd", "➕ مفتاح جديد", "➕ New key", "#16A34A", async () =>
                     {
                         var f = new AddonForm(Ar ? "مفتاح API جديد" : "New API key", Ar).Text("name", Ar ? "الاسم (الجهة المستخدمة)" : "Name (who uses it)")
@@ -70,7 +70,7 @@ namespace Work_Hub.Ixverentions
                     };
                     break;
 
-                case IxverentionHubSection.Webhooks:
+                case IntegrationHubSection.Webhooks:
                     Act("btnAdd", "➕ Webhook جديد", "➕ New webhook", "#16A34A", () => EditHook(new Hub.HookRow { Active = true }));
                     Act("btnEdit", "✏️ تعديل", "✏️ Edit", "#2563EB", () => Picked("code", out var c) && _hooks.FirstOrDefault(h => h.Code == c) is { } h ? EditHook(h) : Task.CompletedTask);
                     Act("btnUpdateSecret", "🔄 تدوير السر", "🔄 Rotate secret", "#0D9488", async () =>
@@ -99,7 +99,7 @@ namespace Work_Hub.Ixverentions
                     };
                     break;
 
-                case IxverentionHubSection.DeliveryHistory:
+                case IntegrationHubSection.DeliveryHistory:
                     var days = Pick("آخر (يوم):", "Last (days):", Choice(Opts(new[] { "1", "7", "30", "90" }, x => x), 1));
                     Load = async () =>
                     {
@@ -111,7 +111,7 @@ namespace Work_Hub.Ixverentions
                     };
                     break;
 
-                case IxverentionHubSection.Examples:
+                case IntegrationHubSection.Examples:
                     Act("btnCopy", "📋 نسخ العنوان", "📋 Copy base URL", "#475569", async () =>
                     {
                         try { Clipboard.SetText(await Hub.BaseUrlAsync()); Status(Ar ? "✅ نُسخ العنوان" : "✅ Copied", true); } catch { }
