@@ -85,9 +85,9 @@ public class IxverentionHubTests
     [Fact]
     public void WebhookUrlMustBeOutsideHttps()
     {
-        Assert.Null(IxverentionHubService.UrlProblem("https://hooks.example.com/workhub", false));
-        Assert.Equal("The URL must start with https://", IxverentionHubService.UrlProblem("http://hooks.example.com/workhub", false));
-        Assert.Equal("The URL must start with https://", IxverentionHubService.UrlProblem("hooks.example.com", false));
-        Assert.Equal("Local addresses are not allowed", IxverentionHubService.UrlProblem("https://localhost:8443/x", false));
+        Assert.Null(IntegrationHubService.UrlProblem("https://hooks.example.com/workhub", false));
+        Assert.Equal("The URL must start with https://", IntegrationHubService.UrlProblem("http://hooks.example.com/workhub", false));
+        Assert.Equal("The URL must start with https://", IntegrationHubService.UrlProblem("hooks.example.com", false));
+        Assert.Equal("Local addresses are not allowed", IntegrationHubService.UrlProblem("https://localhost:8443/x", false));
     }
 }

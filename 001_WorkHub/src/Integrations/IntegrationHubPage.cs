@@ -6,14 +6,14 @@ using System.Threading.Tasks;
 using System.Windows;
 using Work_Hub.Addons;
 using Work_Hub.Services;
-using Hub = Work_Hub.Services.IxverentionHubService;
+using Hub = Work_Hub.Services.IntegrationHubService;
 
 namespace Work_Hub.Integrations
 {
     public enum IntegrationHubSection { ApiKeys, Webhooks, DeliveryHistory, Examples }
 
     /// <summary>Integration hub (add-on "ixverention_hub"): API keys, webhooks, the delivery log and the
-    /// developer guide — over IxverentionHubService (server side).</summary>
+    /// developer guide — over IntegrationHubService (server side).</summary>
     public class IntegrationHubPage : AddonPage
     {
         private static readonly (string Form, string Ar, string En)[] Sections =

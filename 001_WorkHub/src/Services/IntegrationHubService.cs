@@ -16,7 +16,7 @@ namespace Work_Hub.Services
     /// كل الكتابة على السيرفر عبر ExecuteOnServerAsync، ومفتاح الواجهة لا يظهر إلا عند
     /// إنشائه (تخزن بصمته فقط).
     /// </summary>
-    public static class IxverentionHubService
+    public static class IntegrationHubService
     {
         // الصلاحيات المسموح بها لمفاتيح الواجهة.
         public static readonly (string Key, string Ar, string En)[] Scopes =
