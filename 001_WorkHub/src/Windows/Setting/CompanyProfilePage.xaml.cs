@@ -1375,14 +1375,14 @@ namespace Work_Hub.Windows.Setting
                 return;
             }
 
-            string ixverentionToken = $"{companyId}|{publicCode}";
+            string integrationToken = $"{companyId}|{publicCode}";
             string copyError = "";
-            try { Clipboard.SetText(ixverentionToken); }
+            try { Clipboard.SetText(integrationToken); }
             catch (Exception ex) { copyError = ex.Message; }
 
             msgs.Show(ar
-                ? $"رمز ربط نكست ERP\n\nرقم الشركة: {companyId}\nالكود العلني: {publicCode}\nالرمز الكامل: {ixverentionToken}\n\n{(copyError == "" ? "نُسخ الرمز الكامل إلى الحافظة. أدخله في شاشة ربط الموارد البشرية في نكست ERP." : "تعذّر النسخ إلى الحافظة: " + copyError + "\nانسخ الرمز يدوياً.")}\n\nيمنح هذا الرمز نكست ERP صلاحية قراءة بيانات المسير والحضور لهذه الشركة فقط، ولا يمنحه أي صلاحية تعديل."
-                : $"Next ERP link code\n\nCompany number: {companyId}\nPublic code: {publicCode}\nFull code: {ixverentionToken}\n\n{(copyError == "" ? "The full code has been copied to the clipboard. Enter it in the HR link screen in Next ERP." : "Could not copy to the clipboard: " + copyError + "\nCopy the code manually.")}\n\nThis code gives Next ERP read-only access to this company's payroll and attendance data; it grants no write access.");
+                ? $"رمز ربط نكست ERP\n\nرقم الشركة: {companyId}\nالكود العلني: {publicCode}\nالرمز الكامل: {integrationToken}\n\n{(copyError == "" ? "نُسخ الرمز الكامل إلى الحافظة. أدخله في شاشة ربط الموارد البشرية في نكست ERP." : "تعذّر النسخ إلى الحافظة: " + copyError + "\nانسخ الرمز يدوياً.")}\n\nيمنح هذا الرمز نكست ERP صلاحية قراءة بيانات المسير والحضور لهذه الشركة فقط، ولا يمنحه أي صلاحية تعديل."
+                : $"Next ERP link code\n\nCompany number: {companyId}\nPublic code: {publicCode}\nFull code: {integrationToken}\n\n{(copyError == "" ? "The full code has been copied to the clipboard. Enter it in the HR link screen in Next ERP." : "Could not copy to the clipboard: " + copyError + "\nCopy the code manually.")}\n\nThis code gives Next ERP read-only access to this company's payroll and attendance data; it grants no write access.");
             UpdateStatus(ar ? "تم عرض رمز ربط نكست ERP" : "Next ERP link code shown", copyError == "");
         }
 
