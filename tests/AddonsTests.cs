@@ -80,7 +80,7 @@ public class EmployeeVoiceTests
 }
 
 // Integration hub: a webhook only goes to an outside https address.
-public class IxverentionHubTests
+public class IntegrationHubTests
 {
     [Fact]
     public void WebhookUrlMustBeOutsideHttps()
