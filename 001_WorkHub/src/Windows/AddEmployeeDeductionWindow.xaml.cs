@@ -209,10 +209,10 @@ namespace Work_Hub.Windows
                 // are allowed ONLY if their effective_from..effective_to dates do NOT overlap.
                 string excludeClause = (_editId != "") ? $" AND code <> '{_editId.Replace("'", "''")}'" : "";
                 // Date-range overlap: open-ended (NULL) rows are always treated as covering.
-                string statrt = (effTo == "NULL")
+                string fromCheck = (effTo == "NULL")
                     ? "1=1"
                     : $"(effective_from IS NULL OR effective_from <= {effTo})";
-                string statend = (effFrom == "NULL")
+                string toCheck = (effFrom == "NULL")
                     ? "1=1"
                     : $"(effective_to   IS NULL OR effective_to   >= {effFrom})";
 
@@ -227,8 +227,8 @@ namespace Work_Hub.Windows
                           AND (ISNULL(LOWER(CONVERT(VARCHAR(10), is_active)), '1') IN ('1','true'))
                           AND ISNULL(LOWER(CONVERT(VARCHAR(10), is_deleted)), '0') NOT IN ('1','true')
                           {excludeClause}
-                          AND {statrt}
-                          AND {statend}");
+                          AND {fromCheck}
+                          AND {toCheck}");
 
                 if (chk.Rows.Count > 0)
                 {
@@ -262,13 +262,13 @@ namespace Work_Hub.Windows
                 }
                 else
                 {
-                    string liccode = _editId == "" ? GetNextCode().ToString() : _editId;
+                    string newCode = _editId == "" ? GetNextCode().ToString() : _editId;
 
                     DatabaseHelper.ExecuteNonQuery($@"INSERT INTO employee_deductions
                         (code,emp_id, deduction_type_id, amount, percentage,
                          effective_from, effective_to, is_recurring, is_active,
                          notes, company_id, created_by, created_date, Iding, pc_nm)
-                        VALUES ('{liccode}','{empId.Replace("'", "''")}', {typeId}, {amount.ToString(System.Globalization.CultureInfo.InvariantCulture)}, {percentage.ToString(System.Globalization.CultureInfo.InvariantCulture)},
+                        VALUES ('{newCode}','{empId.Replace("'", "''")}', {typeId}, {amount.ToString(System.Globalization.CultureInfo.InvariantCulture)}, {percentage.ToString(System.Globalization.CultureInfo.InvariantCulture)},
                         {effFrom}, {effTo}, {(recurring ? 1 : 0)}, {(active ? 1 : 0)},
                         N'{notes.Replace("'", "''")}', {App.CompanyId}, {App.UserCode}, GETDATE(),
                         {App.UserCode}, N'{Environment.MachineName}')");
@@ -278,7 +278,7 @@ namespace Work_Hub.Windows
 
                     if (_syncService != null)
                     {
-                        var data = new { Code= liccode, emp_id = empId, deduction_type_id = typeId, amount, percentage, effective_from = CleanStr(effFrom), effective_to = CleanStr(effTo), is_recurring = recurring, is_active = active, notes };
+                        var data = new { Code= newCode, emp_id = empId, deduction_type_id = typeId, amount, percentage, effective_from = CleanStr(effFrom), effective_to = CleanStr(effTo), is_recurring = recurring, is_active = active, notes };
                         _syncService.TrackInsert("employee_deductions", 0, data);
                     }
                 }

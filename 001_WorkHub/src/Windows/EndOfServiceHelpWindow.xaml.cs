@@ -110,12 +110,12 @@ namespace Work_Hub.Windows
                         $"1,142 يوم خدمة حتى 31 أكتوبر — بلا إجازات سابقة — بقواعد {country}:\n\n" +
                     (earned
                         ? $"• المكافأة: (1,000 ÷ 30) × {LawHelpText.N(Math.Round(eosDays, 2))} " +
-                            $"يوم مكافأة مستحق = {lrc(eos)}\n"
+                            $"يوم مكافأة مستحق = {Money(eos)}\n"
                         : $"• المكافأة: لا شيء (الخدمة أقل من الحد الأدنى {LawHelpText.N(rule.EosMinYears)} سنة)\n") +
                     $"• مستحقات الإجازة: (1,000 ÷ 30) × {LawHelpText.N(Math.Round(leaveDays, 2))} " +
-                        $"يوم مستحق = {lrc(leave)}\n" +
-                    "• مستحقات الراتب: 1,300 × 31 ÷ 31 = " + lrc(salDues) + "\n" +
-                    $"• الصافي: {lrc(eos)} + {lrc(leave)} + {lrc(salDues)} = {lrc(net)} {cur}";
+                        $"يوم مستحق = {Money(leave)}\n" +
+                    "• مستحقات الراتب: 1,300 × 31 ÷ 31 = " + Money(salDues) + "\n" +
+                    $"• الصافي: {Money(eos)} + {Money(leave)} + {Money(salDues)} = {Money(net)} {cur}";
                 txtC3Title.Text = "البطاقات ونصائح";
                 txtC3Body.Text  =
                     "• 4 بطاقات: عدد الموظفين + إجمالي التسويات + أكثر من 5 سنوات + متوسط الصافي\n" +
@@ -162,12 +162,12 @@ namespace Work_Hub.Windows
                         $"1,142 service days up to 31 October — no previous leave — {country} rules:\n\n" +
                     (earned
                         ? $"• EOS: (1,000 ÷ 30) × {LawHelpText.N(Math.Round(eosDays, 2))} " +
-                            $"accrued gratuity days = {lrc(eos)}\n"
+                            $"accrued gratuity days = {Money(eos)}\n"
                         : $"• EOS: none (service below the {LawHelpText.N(rule.EosMinYears)}-year minimum)\n") +
                     $"• Leave Dues: (1,000 ÷ 30) × {LawHelpText.N(Math.Round(leaveDays, 2))} " +
-                        $"accrued days = {lrc(leave)}\n" +
-                    "• Salary Dues: 1,300 × 31 ÷ 31 = " + lrc(salDues) + "\n" +
-                    $"• Net: {lrc(eos)} + {lrc(leave)} + {lrc(salDues)} = {lrc(net)} {cur}";
+                        $"accrued days = {Money(leave)}\n" +
+                    "• Salary Dues: 1,300 × 31 ÷ 31 = " + Money(salDues) + "\n" +
+                    $"• Net: {Money(eos)} + {Money(leave)} + {Money(salDues)} = {Money(net)} {cur}";
                 txtC3Title.Text = "Cards & Tips";
                 txtC3Body.Text  =
                     "• 4 cards: Employees + Total Settlement + Over 5 Years + Average Net\n" +
@@ -185,6 +185,6 @@ namespace Work_Hub.Windows
             }
         }
 
-        internal static string lrc(decimal v) => Work_Hub.Services.LawHelpText.M(v);
+        internal static string Money(decimal v) => Work_Hub.Services.LawHelpText.M(v);
     }
 }

@@ -443,11 +443,11 @@ namespace Work_Hub.Windows
                             0, 0, 0, 0, N'Absent', 1, N'{reason}', N'{notes}', {App.CompanyId},
                             {App.UserCode}, GETDATE(), {App.UserCode}, N'{Environment.MachineName}')");
                     DatabaseHelper.ExecuteNonQuery($"DELETE FROM absences WHERE emp_id = '{empId}' AND absence_date = '{attDate}'");
-                    int nam4 = 0; try { nam4 = DatabaseHelper.ExecuteScalar<int>("SELECT ISNULL(MAX(CAST(REPLACE(code,'ABS-','') AS INT)),0) FROM absences"); } catch { }
+                    int lastAbsNo = 0; try { lastAbsNo = DatabaseHelper.ExecuteScalar<int>("SELECT ISNULL(MAX(CAST(REPLACE(code,'ABS-','') AS INT)),0) FROM absences"); } catch { }
                     DatabaseHelper.ExecuteNonQuery($@"INSERT INTO absences 
                         (code, emp_id, absence_date, absence_type, days_count, is_excused, reason, deduction_amount,
                          company_id, created_by, created_date, Iding, pc_nm)
-                        VALUES (N'ABS-{nam4 + 1:D5}', '{empId}', '{attDate}', N'FullDay', 1, 0, N'{reason}', 0,
+                        VALUES (N'ABS-{lastAbsNo + 1:D5}', '{empId}', '{attDate}', N'FullDay', 1, 0, N'{reason}', 0,
                             {App.CompanyId}, {App.UserCode}, GETDATE(), {App.UserCode}, N'{Environment.MachineName}')");
                 }
                 else if (finalStatus == "OnLeave")

@@ -967,9 +967,9 @@ SELECT TOP 1 CASE WHEN ISNULL(LOWER(CONVERT(VARCHAR(10), bio_qr_override)), '0')
         // Helpers
         private static string ExtractCurrencySymbol(string item)
         {
-            int hi = item.IndexOf("- ") + 2;
-            int lo = item.IndexOf(" (");
-            return hi > 1 && lo > hi ? item.Substring(hi, lo - hi).Trim() : "ر.ق";
+            int start = item.IndexOf("- ") + 2;
+            int end = item.IndexOf(" (");
+            return start > 1 && end > start ? item.Substring(start, end - start).Trim() : "ر.ق";
         }
 
         private static string ExtractCountryCode(string? item)
