@@ -80,8 +80,8 @@ namespace Work_Hub.Projects.Projects3
                 foreach (DataRow row in dt.Rows)
                 {
                     var code = row["emp_code"]?.ToString() ?? "";
-                    var zk = EmployeeNoCache.Get(code);
-                    var label = $"{(zk.Length > 0 ? zk : code)} — {row["ename"]}";   // الإدخال بالرقم الوظيفى أو الكود
+                    var empNo = EmployeeNoCache.Get(code);
+                    var label = $"{(empNo.Length > 0 ? empNo : code)} — {row["ename"]}";   // الإدخال بالرقم الوظيفى أو الكود
                     _empNames[code] = label;
                     _plainNames[code] = row["ename"]?.ToString() ?? "";
                     _allEmployees.Add((code, label));
@@ -951,8 +951,8 @@ namespace Work_Hub.Projects.Projects3
                     FROM project_manpower_plan WHERE position_code=N'{pc}'");
                 if (dt.Rows.Count == 0) return;
                 int hc = dt.Rows[0]["headcount"] != DBNull.Value ? Convert.ToInt32(dt.Rows[0]["headcount"]) : 0;
-                int ass = Convert.ToInt32(dt.Rows[0]["assigned"]);
-                string st = ass >= hc ? "Filled" : "Open";
+                int assignedCount = Convert.ToInt32(dt.Rows[0]["assigned"]);
+                string st = assignedCount >= hc ? "Filled" : "Open";
                 DatabaseHelper.ExecuteNonQuery($"UPDATE project_manpower_plan SET status=N'{st}', modified_by={App.UserCode}, modified_date=GETDATE() WHERE position_code=N'{pc}'");
                 if (_syncService != null)
                 {
@@ -1033,28 +1033,28 @@ namespace Work_Hub.Projects.Projects3
                 App.rep_cols[9] = colBudget.Header?.ToString() ?? "";
                 App.rep_cols[10] = colVariance.Header?.ToString() ?? "";
                 App.rep_cols[11] = colStartDate.Header?.ToString() ?? "";
-                int pdp = rows.Count + 1;
-                App.data1 = new string[pdp]; App.data2 = new string[pdp]; App.data3 = new string[pdp];
-                App.data4 = new string[pdp]; App.data5 = new string[pdp]; App.data6 = new string[pdp];
-                App.data7 = new string[pdp]; App.data8 = new string[pdp]; App.data9 = new string[pdp];
-                App.data10 = new string[pdp]; App.data11 = new string[pdp]; App.data12 = new string[pdp];
-                App.data13 = new string[pdp]; App.data14 = new string[pdp]; App.data15 = new string[pdp];
-                App.data16 = new string[pdp]; App.data17 = new string[pdp]; App.data18 = new string[pdp];
-                App.data19 = new string[pdp]; App.data20 = new string[pdp]; App.data21 = new string[pdp];
-                App.data22 = new string[pdp]; App.data23 = new string[pdp]; App.data24 = new string[pdp];
-                App.data25 = new string[pdp]; App.data26 = new string[pdp];
-                App.datasignature1 = new string[pdp]; App.datasignature2 = new string[pdp]; App.datasignature3 = new string[pdp];
-                App.datasignature4 = new string[pdp]; App.datasignature5 = new string[pdp]; App.datasignature6 = new string[pdp];
-                App.datasignature7 = new string[pdp]; App.datasignature8 = new string[pdp]; App.datasignature9 = new string[pdp];
-                App.datasignature10 = new string[pdp]; App.datasignature11 = new string[pdp]; App.datasignature12 = new string[pdp];
-                App.datasignature13 = new string[pdp]; App.datasignature14 = new string[pdp];
-                App.datalast1 = new string[pdp]; App.datalast2 = new string[pdp]; App.datalast3 = new string[pdp];
-                App.datalast4 = new string[pdp]; App.datalast5 = new string[pdp]; App.datalast6 = new string[pdp];
-                App.datalast7 = new string[pdp]; App.datalast8 = new string[pdp]; App.datalast9 = new string[pdp];
-                App.datalast10 = new string[pdp]; App.datalast11 = new string[pdp]; App.datalast12 = new string[pdp];
-                App.datalast13 = new string[pdp]; App.datalast14 = new string[pdp];
-                App.data_back_color = new System.Drawing.Color[pdp];
-                App.data_Fore_color = new System.Drawing.Color[pdp];
+                int rowCount = rows.Count + 1;
+                App.data1 = new string[rowCount]; App.data2 = new string[rowCount]; App.data3 = new string[rowCount];
+                App.data4 = new string[rowCount]; App.data5 = new string[rowCount]; App.data6 = new string[rowCount];
+                App.data7 = new string[rowCount]; App.data8 = new string[rowCount]; App.data9 = new string[rowCount];
+                App.data10 = new string[rowCount]; App.data11 = new string[rowCount]; App.data12 = new string[rowCount];
+                App.data13 = new string[rowCount]; App.data14 = new string[rowCount]; App.data15 = new string[rowCount];
+                App.data16 = new string[rowCount]; App.data17 = new string[rowCount]; App.data18 = new string[rowCount];
+                App.data19 = new string[rowCount]; App.data20 = new string[rowCount]; App.data21 = new string[rowCount];
+                App.data22 = new string[rowCount]; App.data23 = new string[rowCount]; App.data24 = new string[rowCount];
+                App.data25 = new string[rowCount]; App.data26 = new string[rowCount];
+                App.datasignature1 = new string[rowCount]; App.datasignature2 = new string[rowCount]; App.datasignature3 = new string[rowCount];
+                App.datasignature4 = new string[rowCount]; App.datasignature5 = new string[rowCount]; App.datasignature6 = new string[rowCount];
+                App.datasignature7 = new string[rowCount]; App.datasignature8 = new string[rowCount]; App.datasignature9 = new string[rowCount];
+                App.datasignature10 = new string[rowCount]; App.datasignature11 = new string[rowCount]; App.datasignature12 = new string[rowCount];
+                App.datasignature13 = new string[rowCount]; App.datasignature14 = new string[rowCount];
+                App.datalast1 = new string[rowCount]; App.datalast2 = new string[rowCount]; App.datalast3 = new string[rowCount];
+                App.datalast4 = new string[rowCount]; App.datalast5 = new string[rowCount]; App.datalast6 = new string[rowCount];
+                App.datalast7 = new string[rowCount]; App.datalast8 = new string[rowCount]; App.datalast9 = new string[rowCount];
+                App.datalast10 = new string[rowCount]; App.datalast11 = new string[rowCount]; App.datalast12 = new string[rowCount];
+                App.datalast13 = new string[rowCount]; App.datalast14 = new string[rowCount];
+                App.data_back_color = new System.Drawing.Color[rowCount];
+                App.data_Fore_color = new System.Drawing.Color[rowCount];
 
                 for (int i = 0; i < rows.Count; i++)
                 {

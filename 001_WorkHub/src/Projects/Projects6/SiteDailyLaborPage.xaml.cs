@@ -114,10 +114,10 @@ FROM employees WHERE is_active=1 ORDER BY emp_code");
             // Supervisors (project engineers)
             try
             {
-                string nc3 = _language == 0 ? "full_name_ar" : "full_name_en";
+                string empNameCol = _language == 0 ? "full_name_ar" : "full_name_en";
                 var dt3 = DatabaseHelper.ExecuteQuery(
                     $@"
-SELECT e.emp_code, ISNULL(e.{nc3}, e.full_name_en) AS ename
+SELECT e.emp_code, ISNULL(e.{empNameCol}, e.full_name_en) AS ename
 FROM project_engineers pe
 INNER JOIN employees e ON LTRIM(RTRIM(pe.emp_code)) = LTRIM(RTRIM(e.emp_code))
 WHERE pe.is_deleted = 0 AND pe.is_active = 1 AND e.is_active = 1
