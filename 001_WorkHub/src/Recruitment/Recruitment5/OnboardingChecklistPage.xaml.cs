@@ -654,7 +654,7 @@ namespace Work_Hub.Recruitment.Recruitment5
 
                 // ── 2. حفظ التهيئة
                 bool isEditAll = !string.IsNullOrEmpty(_editingCode);
-                var busN = new
+                var onboardData = new
                 {
                     onboard_code = safe,
                     emp_id = empSafe,
@@ -680,7 +680,7 @@ namespace Work_Hub.Recruitment.Recruitment5
                             Iding          = {App.UserCode},
                             pc_nm          = N'{Environment.MachineName}'
                         WHERE onboard_code = N'{oc}'  ");
-                    _syncService?.TrackUpdate("onboarding", 0, busN, busN);
+                    _syncService?.TrackUpdate("onboarding", 0, onboardData, onboardData);
                 }
                 else
                 {
@@ -695,7 +695,7 @@ namespace Work_Hub.Recruitment.Recruitment5
                     if (_syncService != null)
                     {
                         int insertId = DatabaseHelper.ExecuteScalar<int>("SELECT MAX(Id) FROM onboarding");
-                        _syncService.TrackInsert("onboarding", insertId, busN);
+                        _syncService.TrackInsert("onboarding", insertId, onboardData);
                     }
                 }
 

@@ -336,9 +336,9 @@ namespace Work_Hub.Recruitment.Recruitment6
                 {
                     DatabaseHelper.ExecuteNonQuery(
                         $"UPDATE recruitment_costs SET " +
-                        $"job_ads_cost={kfl(ja)}, agency_cost={kfl(ag)}, tools_cost={kfl(tl)}, " +
-                        $"events_cost={kfl(ev)}, other_cost={kfl(ot)}, total_cost={kfl(total)}, " +
-                        $"budget={kfl(budget)}, Iding={App.UserCode}, " +
+                        $"job_ads_cost={Inv(ja)}, agency_cost={Inv(ag)}, tools_cost={Inv(tl)}, " +
+                        $"events_cost={Inv(ev)}, other_cost={Inv(ot)}, total_cost={Inv(total)}, " +
+                        $"budget={Inv(budget)}, Iding={App.UserCode}, " +
                         $"pc_nm=N'{Environment.MachineName}' " +
                         $"WHERE  cost_year={year} AND cost_month={month}");
                     _syncService?.TrackUpdate("recruitment_costs", 0, newData, newData);
@@ -350,8 +350,8 @@ namespace Work_Hub.Recruitment.Recruitment6
                         $"(cost_year, cost_month, job_ads_cost, agency_cost, tools_cost, " +
                         $" events_cost, other_cost, total_cost, budget, " +
                         $" company_id, Iding, pc_nm) " +
-                        $"VALUES ({year}, {month}, {kfl(ja)}, {kfl(ag)}, {kfl(tl)}, " +
-                        $" {kfl(ev)}, {kfl(ot)}, {kfl(total)}, {kfl(budget)}, " +
+                        $"VALUES ({year}, {month}, {Inv(ja)}, {Inv(ag)}, {Inv(tl)}, " +
+                        $" {Inv(ev)}, {Inv(ot)}, {Inv(total)}, {Inv(budget)}, " +
                         $" {cid}, {App.UserCode}, N'{Environment.MachineName}')");
 
                     if (_syncService != null)
@@ -368,7 +368,7 @@ namespace Work_Hub.Recruitment.Recruitment6
         // ══════════════════════════════════════════════════════════
         // PRINT & HELP
         // ══════════════════════════════════════════════════════════
-        internal static string kfl(double v) => v.ToString(System.Globalization.CultureInfo.InvariantCulture);
+        internal static string Inv(double v) => v.ToString(System.Globalization.CultureInfo.InvariantCulture);
 
         private void BtnPrint_Click(object sender, RoutedEventArgs e)
         {
