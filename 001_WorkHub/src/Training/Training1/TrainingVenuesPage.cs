@@ -146,9 +146,9 @@ namespace Work_Hub.Training.Training1
                 {
                     DatabaseHelper.ExecuteNonQuery($@"
                         UPDATE training_venues SET
-                            aname=N'{kcp(txtAName)}', ename=N'{kcp(txtEName)}',
-                            venue_type=N'{vt}', address=N'{kcp(txtAddress)}',
-                            capacity={cap}, contact_phone=N'{kcp(txtPhone)}',
+                            aname=N'{EscapeText(txtAName)}', ename=N'{EscapeText(txtEName)}',
+                            venue_type=N'{vt}', address=N'{EscapeText(txtAddress)}',
+                            capacity={cap}, contact_phone=N'{EscapeText(txtPhone)}',
                             has_projector={(proj ? 1 : 0)}, has_internet={(inet ? 1 : 0)},
                             is_active={(active ? 1 : 0)},
                             Iding={App.UserCode}, pc_nm=N'{Environment.MachineName}'
@@ -171,8 +171,8 @@ namespace Work_Hub.Training.Training1
                             (code, aname, ename, venue_type, address, capacity, contact_phone,
                              has_projector, has_internet, is_active, company_id, Iding, pc_nm)
                         VALUES
-                            (N'{nextCode}', N'{kcp(txtAName)}', N'{kcp(txtEName)}', N'{vt}', N'{kcp(txtAddress)}',
-                             {cap}, N'{kcp(txtPhone)}', {(proj ? 1 : 0)}, {(inet ? 1 : 0)},
+                            (N'{nextCode}', N'{EscapeText(txtAName)}', N'{EscapeText(txtEName)}', N'{vt}', N'{EscapeText(txtAddress)}',
+                             {cap}, N'{EscapeText(txtPhone)}', {(proj ? 1 : 0)}, {(inet ? 1 : 0)},
                              {(active ? 1 : 0)}, {App.CompanyId}, {App.UserCode}, N'{Environment.MachineName}')");
                     if (_syncService != null)
                     {
@@ -362,6 +362,6 @@ namespace Work_Hub.Training.Training1
         }
 
         // ── Helper ──
-        internal static string kcp(TextBox t) => t.Text?.Trim().Replace("'", "''") ?? "";
+        internal static string EscapeText(TextBox t) => t.Text?.Trim().Replace("'", "''") ?? "";
     }
 }

@@ -130,10 +130,10 @@ namespace Work_Hub.Training.Training1
                 {
                     DatabaseHelper.ExecuteNonQuery($@"
                         UPDATE training_providers SET
-                            aname=N'{kcn(txtAName)}', ename=N'{kcn(txtEName)}',
-                            contact_person=N'{kcn(txtContact)}', phone=N'{kcn(txtPhone)}',
-                            email=N'{kcn(txtEmail)}', website=N'{kcn(txtWebsite)}',
-                            address=N'{kcn(txtAddress)}', specialization=N'{kcn(txtSpec)}',
+                            aname=N'{EscapeText(txtAName)}', ename=N'{EscapeText(txtEName)}',
+                            contact_person=N'{EscapeText(txtContact)}', phone=N'{EscapeText(txtPhone)}',
+                            email=N'{EscapeText(txtEmail)}', website=N'{EscapeText(txtWebsite)}',
+                            address=N'{EscapeText(txtAddress)}', specialization=N'{EscapeText(txtSpec)}',
                             rating={rating}, is_active={(isActive ? 1 : 0)},
                             Iding={App.UserCode}, pc_nm=N'{Environment.MachineName}'
                         WHERE code=N'{_editCode.Replace("'", "''")}'  ");
@@ -156,9 +156,9 @@ namespace Work_Hub.Training.Training1
                             (code, aname, ename, contact_person, phone, email, website,
                              address, specialization, rating, is_active, company_id, Iding, pc_nm)
                         VALUES
-                            (N'{newCode}', N'{kcn(txtAName)}', N'{kcn(txtEName)}', N'{kcn(txtContact)}',
-                             N'{kcn(txtPhone)}', N'{kcn(txtEmail)}', N'{kcn(txtWebsite)}',
-                             N'{kcn(txtAddress)}', N'{kcn(txtSpec)}', {rating}, {(isActive ? 1 : 0)},
+                            (N'{newCode}', N'{EscapeText(txtAName)}', N'{EscapeText(txtEName)}', N'{EscapeText(txtContact)}',
+                             N'{EscapeText(txtPhone)}', N'{EscapeText(txtEmail)}', N'{EscapeText(txtWebsite)}',
+                             N'{EscapeText(txtAddress)}', N'{EscapeText(txtSpec)}', {rating}, {(isActive ? 1 : 0)},
                              {App.CompanyId}, {App.UserCode}, N'{Environment.MachineName}')");
                     if (_syncService != null)
                     {
@@ -381,6 +381,6 @@ namespace Work_Hub.Training.Training1
             txtStatus.Text       = ar ? "جاهز" : "Ready";
         }
 
-        internal static string kcn(TextBox t) => t.Text?.Trim().Replace("'", "''") ?? "";
+        internal static string EscapeText(TextBox t) => t.Text?.Trim().Replace("'", "''") ?? "";
     }
 }

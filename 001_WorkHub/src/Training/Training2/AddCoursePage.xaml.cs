@@ -275,18 +275,18 @@ namespace Work_Hub.Training.Training2
                     }
                     DatabaseHelper.ExecuteNonQuery($@"
                         UPDATE training_courses SET
-                            aname=N'{kce(txtAName)}', ename=N'{kce(txtEName)}',
-                            category_id={kcf(catId)} ,   type_id={kcf(typeId)} ,
-                            provider_id={kcf(provId)}, venue_id={kcf(venId)},
-                            trainer_name=N'{kce(txtTrainer)}',
+                            aname=N'{EscapeText(txtAName)}', ename=N'{EscapeText(txtEName)}',
+                            category_id={CodeOrNull(catId)} ,   type_id={CodeOrNull(typeId)} ,
+                            provider_id={CodeOrNull(provId)}, venue_id={CodeOrNull(venId)},
+                            trainer_name=N'{EscapeText(txtTrainer)}',
                             start_date={startDate}, end_date={endDate},
                             start_time={stime}, end_time={etime},
                             total_hours={hours}, max_participants={maxPart},
                             cost_per_person={costPer}, total_cost={totalCost},
                             currency_code=N'{currency}',
-                            description=N'{kce(txtDesc)}', objectives=N'{kce(txtObjectives)}',
-                            prerequisites=N'{kce(txtPrereq)}', certification_provided={(cert ? 1:0)},
-                            status=N'{status}', notes=N'{kce(txtNotes)}',
+                            description=N'{EscapeText(txtDesc)}', objectives=N'{EscapeText(txtObjectives)}',
+                            prerequisites=N'{EscapeText(txtPrereq)}', certification_provided={(cert ? 1:0)},
+                            status=N'{status}', notes=N'{EscapeText(txtNotes)}',
                             modified_by={App.UserCode}, modified_date=GETDATE(),
                             Iding={App.UserCode}, pc_nm=N'{Environment.MachineName}'
                         WHERE course_code=N'{_editCourseCode.Replace("'", "''")}'  ");
@@ -311,12 +311,12 @@ namespace Work_Hub.Training.Training2
                              description, objectives, prerequisites, certification_provided,
                              status, notes, company_id, created_by, Iding, pc_nm)
                         VALUES
-                            (N'{newCode}', N'{kce(txtAName)}', N'{kce(txtEName)}',
-                             {kcf(catId)}, {kcf(typeId)}, {kcf(provId)}, {kcf(venId)},
-                             N'{kce(txtTrainer)}', {startDate}, {endDate}, {stime}, {etime},
+                            (N'{newCode}', N'{EscapeText(txtAName)}', N'{EscapeText(txtEName)}',
+                             {CodeOrNull(catId)}, {CodeOrNull(typeId)}, {CodeOrNull(provId)}, {CodeOrNull(venId)},
+                             N'{EscapeText(txtTrainer)}', {startDate}, {endDate}, {stime}, {etime},
                              {hours}, {maxPart}, {costPer}, {totalCost}, N'{currency}',
-                             N'{kce(txtDesc)}', N'{kce(txtObjectives)}', N'{kce(txtPrereq)}',
-                             {(cert ? 1:0)}, N'{status}', N'{kce(txtNotes)}',
+                             N'{EscapeText(txtDesc)}', N'{EscapeText(txtObjectives)}', N'{EscapeText(txtPrereq)}',
+                             {(cert ? 1:0)}, N'{status}', N'{EscapeText(txtNotes)}',
                              {App.CompanyId}, {App.UserCode}, {App.UserCode}, N'{Environment.MachineName}')");
 
                     if (_syncService != null)
@@ -488,8 +488,8 @@ namespace Work_Hub.Training.Training2
         private void txtEndTime_TimeChanged(object sender, TimeSpan e)  => AutoCalcHours();
         private void txtEndTime_EnterPressed(object sender, EventArgs e)   => AutoCalcHours();
 
-        internal static string kce(TextBox t) => t.Text?.Trim().Replace("'", "''") ?? "";
-        internal static string kcf(string code) => string.IsNullOrEmpty(code) ? "NULL" : $"N'{code.Replace("'", "''")}'";
+        internal static string EscapeText(TextBox t) => t.Text?.Trim().Replace("'", "''") ?? "";
+        internal static string CodeOrNull(string code) => string.IsNullOrEmpty(code) ? "NULL" : $"N'{code.Replace("'", "''")}'";
 
 
     }

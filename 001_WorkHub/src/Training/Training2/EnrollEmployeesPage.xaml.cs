@@ -228,9 +228,9 @@ namespace Work_Hub.Training.Training2
                 WHERE course_code=N'{c}'");
                     if (_syncService != null)
                     {
-                        int _upEId = DatabaseHelper.ExecuteScalar<int>(
+                        int enrolledCount = DatabaseHelper.ExecuteScalar<int>(
                             "SELECT COUNT(*) FROM training_enrollments WHERE course_id=N'" + c + "'");
-                        var _upE = new { course_code = c, enrolled_count = _upEId };
+                        var _upE = new { course_code = c, enrolled_count = enrolledCount };
                         _syncService.TrackUpdate("training_courses", 0, _upE, _upE);
                     }
                 }
@@ -303,9 +303,9 @@ namespace Work_Hub.Training.Training2
                         WHERE course_code=N'{c}'  ");
                     if (_syncService != null)
                     {
-                        int _upId2 = DatabaseHelper.ExecuteScalar<int>(
+                        int enrolledCount = DatabaseHelper.ExecuteScalar<int>(
                             "SELECT COUNT(*) FROM training_enrollments WHERE course_id=N'" + c + "'");
-                        var _up2 = new { course_code = c, enrolled_count = _upId2 };
+                        var _up2 = new { course_code = c, enrolled_count = enrolledCount };
                         _syncService.TrackUpdate("training_courses", 0, _up2, _up2);
                     }
                 }

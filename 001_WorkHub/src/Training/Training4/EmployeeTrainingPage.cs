@@ -390,7 +390,7 @@ namespace Work_Hub.Training.Training4
                 for (int i = 0; i <= 20; i++) { App.ssrep_cols_w[i] = 0; App.ssrep_cols_h[i] = -30; App.srep_cols[i] = ""; }
                 for (int i = 0; i <= 2; i++) { App.rep_cols_l[i] = 0; App.rep_cols_wl[i] = 0; App.rep_cols_l2[i] = 0; App.rep_cols_wl2[i] = 0; }
                 for (int i = 1; i <= 6; i++) { App.rep_cols_h[i] = 0; }
-                int ccc = 7;
+                int firstUnusedCol = 7;
                 App.rep_cols[1] = isAr ? "الدورة" : "Course";
                 App.rep_cols[2] = isAr ? "المزوّد" : "Provider";
                 App.rep_cols[3] = isAr ? "التاريخ" : "Date";
@@ -398,7 +398,7 @@ namespace Work_Hub.Training.Training4
                 App.rep_cols[5] = isAr ? "شهادة" : "Cert";
                 App.rep_cols[6] = isAr ? "الحالة" : "Status";
                 App.rep_cols_w[1] = 7; App.rep_cols_w[2] = 3; App.rep_cols_w[3] = 2.5; App.rep_cols_w[4] = 3; App.rep_cols_w[5] = 2; App.rep_cols_w[6] = 2.5;
-                for (int i = ccc; i <= 26; i++) { App.rep_cols_h[i] = -10; App.rep_cols_w[i] = 0; }
+                for (int i = firstUnusedCol; i <= 26; i++) { App.rep_cols_h[i] = -10; App.rep_cols_w[i] = 0; }
                 int arr = _courses.Count + 1;
                 App.data1 = new string[arr]; App.data2 = new string[arr]; App.data3 = new string[arr]; App.data4 = new string[arr];
                 App.data5 = new string[arr]; App.data6 = new string[arr]; App.data7 = new string[arr]; App.data8 = new string[arr];
