@@ -644,7 +644,7 @@ namespace Work_Hub.Performance.Performance2
                          previous_status, new_status, comments, logged_by,
                          company_id, Iding, pc_nm)
                     VALUES
-                        (@code, {goalId}, N'{Safe(goalCode)}', N'{Safe(goalType)}', {kpq(prevPct)}, {kpq(newPct)},
+                        (@code, {goalId}, N'{Safe(goalCode)}', N'{Safe(goalType)}', {Inv(prevPct)}, {Inv(newPct)},
                          N'{Safe(prevStatus)}', N'{Safe(newStatus)}', N'{Safe(comments)}',
                          N'{Safe(loggedByCode)}', {companyId},
                          {App.UserCode}, N'{Safe(System.Environment.MachineName)}')");
@@ -671,7 +671,7 @@ namespace Work_Hub.Performance.Performance2
             catch { }
         }
         // InvariantCulture for decimal SQL values
-        internal static string kpq(decimal d) =>
+        internal static string Inv(decimal d) =>
             d.ToString(System.Globalization.CultureInfo.InvariantCulture);
         private class TrackLog
         {
