@@ -245,8 +245,8 @@ LEFT JOIN employees e ON p.manager_code=e.emp_code
                         modified_by={App.UserCode}, modified_date=GETDATE() WHERE code='{DatabaseHelper.SafeString(_editId)}'");
                     if (_syncService != null)
                         _syncService.TrackUpdate(TABLE_NAME, 0,
-                            new { code = _editId, aname = nameAr, ename = nameEn, category_id = CleanInt(catVal.ToString()), status_id = CleanInt(statVal.ToString()), manager_code = mgr, client_name = txtClient.Text?.Trim() ?? "", budget, start_date = CleanStr(start.ToString()), end_date = CleanStr(end.ToString()), notes = txtNotes.Text?.Trim() ?? "" },
-                            new { code = _editId, aname = nameAr, ename = nameEn, category_id = CleanInt(catVal.ToString()), status_id = CleanInt(statVal.ToString()), manager_code = mgr, client_name = txtClient.Text?.Trim() ?? "", budget, start_date = CleanStr(start.ToString()), end_date = CleanStr(end.ToString()), notes = txtNotes.Text?.Trim() ?? "" });
+                            new { code = _editId, aname = nameAr, ename = nameEn, category_id = CleanInt(catVal), status_id = CleanInt(statVal), manager_code = mgr, client_name = txtClient.Text?.Trim() ?? "", budget, start_date = CleanStr(start), end_date = CleanStr(end), notes = txtNotes.Text?.Trim() ?? "" },
+                            new { code = _editId, aname = nameAr, ename = nameEn, category_id = CleanInt(catVal), status_id = CleanInt(statVal), manager_code = mgr, client_name = txtClient.Text?.Trim() ?? "", budget, start_date = CleanStr(start), end_date = CleanStr(end), notes = txtNotes.Text?.Trim() ?? "" });
                     UpdateStatus(_language == 0 ? "✅ تم التحديث" : "✅ Updated", true);
                 }
                 else
@@ -272,7 +272,7 @@ LEFT JOIN employees e ON p.manager_code=e.emp_code
                     DatabaseHelper.ExecuteScalar<int>($"SELECT MAX(Id) FROM projects");
                     if (_syncService != null)
                         _syncService.TrackInsert(TABLE_NAME, 0,
-                            new { code = gen, aname = nameAr, ename = nameEn, category_id = CleanInt(catVal.ToString()), status_id = CleanInt(statVal.ToString()), manager_code = mgr, client_name = txtClient.Text?.Trim() ?? "", budget, start_date = CleanStr(start.ToString()), end_date = CleanStr(end.ToString()), completion_pct = 0, is_active = true, notes = txtNotes.Text?.Trim() ?? "" });
+                            new { code = gen, aname = nameAr, ename = nameEn, category_id = CleanInt(catVal), status_id = CleanInt(statVal), manager_code = mgr, client_name = txtClient.Text?.Trim() ?? "", budget, start_date = CleanStr(start), end_date = CleanStr(end), completion_pct = 0, is_active = true, notes = txtNotes.Text?.Trim() ?? "" });
                     UpdateStatus(_language == 0 ? "✅ تم الحفظ: " + gen : "✅ Saved: " + gen, true);
                 }
 

@@ -44,7 +44,7 @@ namespace Work_Hub.Projects.Projects5
             InitializeComponent();
             if (!PermissionGate.RequireAccess(this, "projects", FEATURE, true)) return;
             Loaded += (s, e) => PermissionGate.ApplyToButtons(this, "projects", FEATURE);
-            _language = (int)App.Language;
+            _language = App.Language;
             _isDarkMode = App.IsDarkMode;
             VoucherItem.SetLanguage(_language);
             try { if (!string.IsNullOrEmpty(App.dbConns)) _syncService = new SyncService(App.dbConns); } catch { }

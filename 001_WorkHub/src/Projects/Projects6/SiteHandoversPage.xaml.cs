@@ -160,7 +160,7 @@ LEFT JOIN employees e ON LTRIM(RTRIM(m.responsible)) = LTRIM(RTRIM(e.emp_code))
             txtCount.Text = _items.Count.ToString();
             txtOpen.Text = _items.Count(x => x.Status == "Open").ToString();
             txtOverdue.Text = _items.Count(x => x.DueDate.HasValue && x.DueDate.Value.Date < DateTime.Today && x.Status != "Closed").ToString();
-            txtAvgPct.Text = _items.Count > 0 ? Math.Round((double)_items.Average(x => (double)x.HandoverPct)).ToString("F0") : "0";
+            txtAvgPct.Text = _items.Count > 0 ? Math.Round(_items.Average(x => (double)x.HandoverPct)).ToString("F0") : "0";
             txtClosed.Text = _items.Count(x => x.Status == "Closed").ToString();
         }
 
