@@ -24,11 +24,11 @@ namespace Work_Hub.Performance.Performance4
         string _activeTab = "goals"; // goals, reviews, summary
         string _mgrName = ""; string _mgrDept = ""; int _teamCount;
 
-        List<DataRow2> _goalRows = new();
-        List<DataRow2> _reviewRows = new();
-        List<DataRow2> _summaryRows = new();
+        List<TeamReportRow> _goalRows = new();
+        List<TeamReportRow> _reviewRows = new();
+        List<TeamReportRow> _summaryRows = new();
 
-        public class DataRow2 { public string Col1 { get; set; } = ""; public string Col2 { get; set; } = ""; public string Col3 { get; set; } = ""; public string Col4 { get; set; } = ""; public string Col5 { get; set; } = ""; public string Col6 { get; set; } = ""; public string Col7 { get; set; } = ""; public string Col8 { get; set; } = ""; public string Status { get; set; } = "NotStarted"; public string Priority { get; set; } = "Medium"; public decimal Progress { get; set; } public DateTime? TargetDate { get; set; } public bool IsOverdue => TargetDate.HasValue && TargetDate.Value < DateTime.Today && Status is not ("Completed" or "Cancelled"); }
+        public class TeamReportRow { public string Col1 { get; set; } = ""; public string Col2 { get; set; } = ""; public string Col3 { get; set; } = ""; public string Col4 { get; set; } = ""; public string Col5 { get; set; } = ""; public string Col6 { get; set; } = ""; public string Col7 { get; set; } = ""; public string Col8 { get; set; } = ""; public string Status { get; set; } = "NotStarted"; public string Priority { get; set; } = "Medium"; public decimal Progress { get; set; } public DateTime? TargetDate { get; set; } public bool IsOverdue => TargetDate.HasValue && TargetDate.Value < DateTime.Today && Status is not ("Completed" or "Cancelled"); }
 
         public TeamReportPage()
         {
@@ -173,7 +173,7 @@ namespace Work_Hub.Performance.Performance4
                 foreach (DataRow dr in dt.Rows)
                 {
                     string status = dr["goal_status"]?.ToString() ?? "NotStarted";
-                    _goalRows.Add(new DataRow2
+                    _goalRows.Add(new TeamReportRow
                     {
                         Col1 = dr["ename"]?.ToString() ?? "",
                         Col2 = dr["goal_title"]?.ToString() ?? "",
@@ -215,7 +215,7 @@ namespace Work_Hub.Performance.Performance4
 
                 foreach (DataRow dr in dt.Rows)
                 {
-                    _reviewRows.Add(new DataRow2
+                    _reviewRows.Add(new TeamReportRow
                     {
                         Col1 = dr["ename"]?.ToString() ?? "",
                         Col2 = dr["reviewer"]?.ToString() ?? "—",
@@ -281,7 +281,7 @@ namespace Work_Hub.Performance.Performance4
                                     avgProg >= 50 ? (_language == 0 ? "👍 جيد" : "👍 Good") :
                                     (_language == 0 ? "⚠️ ضعيف" : "⚠️ Low");
 
-                    _summaryRows.Add(new DataRow2
+                    _summaryRows.Add(new TeamReportRow
                     {
                         Col1 = name, Col2 = goalCnt.ToString(), Col3 = goalDone.ToString(),
                         Col4 = $"{avgProg:F0}%", Col5 = revCnt.ToString(),
