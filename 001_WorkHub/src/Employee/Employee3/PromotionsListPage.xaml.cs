@@ -67,7 +67,7 @@ namespace Work_Hub.Employee.Employee3
 
         private bool _fillingProjects;
 
-        // #168: تعبئة فلتر المشاريع (من بيانات الترقيات نفسها — المشاريع اللى عندها ترقيات بس)
+        // تعبئة فلتر المشاريع (من بيانات الترقيات نفسها — المشاريع اللى عندها ترقيات بس)
         private void FillProjectFilter()
         {
             _fillingProjects = true;
@@ -93,7 +93,7 @@ namespace Work_Hub.Employee.Employee3
         private void UpdateStats()
         {
             int all = _filteredData.Count;
-            // #220: متوسط الزيادة على الترقيات اللى ليها راتب جديد
+            // متوسط الزيادة على الترقيات اللى ليها راتب جديد
             decimal totalInc = 0; int incCount = 0;
             foreach (var r in _filteredData) { if (r.new_salary > 0) { totalInc += r.new_salary - r.old_salary; incCount++; } }
             txtStatAll.Text = all.ToString(); txtTotalCount.Text = all.ToString();
@@ -103,7 +103,7 @@ namespace Work_Hub.Employee.Employee3
         private void ApplyFilters()
         {
             string search = txtSearch.Text?.Trim().ToLower() ?? "";
-            // #221: فلتر الفترة (من/إلى/اختيارى) على تاريخ الترقية — صف فى الفترة لو تاريخه داخل النطاق
+            // فلتر الفترة (من/إلى/اختيارى) على تاريخ الترقية — صف فى الفترة لو تاريخه داخل النطاق
             var range = PeriodFilter.Range(cmbPeriod, dpFrom, dpTo);
             _filteredData = new List<PromotionRow>();
             foreach (DataRow row in _allData.Rows)
@@ -113,7 +113,7 @@ namespace Work_Hub.Employee.Employee3
                 string Memp_code = row["emp_code"]?.ToString()?.ToLower() ?? "";
                 string projName = row["project_name"]?.ToString()?.ToLower() ?? "";     // SQL column, not i18n
                 if (!string.IsNullOrEmpty(search) && !name.Contains(search) && !code.Contains(search) && !Memp_code.Contains(search) && !projName.Contains(search)) continue;
-                if (_filterProject != "All")                                    // #168: فلتر المشروع (الحالى للموظف)
+                if (_filterProject != "All")                                    // فلتر المشروع (الحالى للموظف)
                 {
                     string pc = row["project_code"]?.ToString() ?? "";
                     if (pc != _filterProject) continue;
@@ -255,7 +255,7 @@ namespace Work_Hub.Employee.Employee3
             {
                 if (_filteredData == null || _filteredData.Count == 0) { UpdateStatus(_language == 0 ? "لا توجد بيانات فى الفترة المحددة" : "No data in the selected period", false); return; }
                 App.rep_hed1 = txtPageTitle.Text;
-                App.rep_sub_hed1 = PeriodFilter.Caption(PeriodFilter.Range(cmbPeriod, dpFrom, dpTo), _language);   // #223
+                App.rep_sub_hed1 = PeriodFilter.Caption(PeriodFilter.Range(cmbPeriod, dpFrom, dpTo), _language);
                 App.rep_sub_hed2 = $"{lblStatAll.Text}: {txtStatAll.Text} | {lblStatAvgIncrease.Text}: {txtStatAvgIncrease.Text}";
                 App.rep_sub_hed3 = ""; App.rep_sub_hed4 = "";
                 for (int i = 1; i <= 9; i++) App.rep_cols_w[i] = 0;
