@@ -31,7 +31,7 @@ namespace Work_Hub.Payroll.Payroll3
             _language = App.Language;
             _isDarkMode = App.IsDarkMode;
 
-            // 🔒 #2 — الصفحة دى بتتعامل مع بيانات الرواتب/التحويلات البنكية (حساسة): لازم يكون عنده صلاحية تعديل payroll
+            // 🔒 الصفحة دى بتتعامل مع بيانات الرواتب/التحويلات البنكية (حساسة): لازم يكون عنده صلاحية تعديل payroll
             if (!Work_Hub.Services.PermissionGate.CanEdit("payroll")) { Work_Hub.Services.PermissionGate.DenyAndClose(this, null); return; }
             this.Loaded += (s, e) => Work_Hub.Services.PermissionGate.ApplyToButtons(this, "payroll");
             try { if (!string.IsNullOrEmpty(App.dbConns)) _syncService = new SyncService(App.dbConns); } catch { }
@@ -44,7 +44,7 @@ namespace Work_Hub.Payroll.Payroll3
             LoadBanks();
             _loaded = true;
 
-            // default التحويل اتنقل لجوّه الـ Loaded أدناه (await فور الفتح #157) — بدون استعلام مكرّر.
+            // default التحويل اتنقل لجوّه الـ Loaded أدناه (await فور الفتح) — بدون استعلام مكرّر.
             this.Loaded += async (s, e) =>
             {
                 try { await Work_Hub.Services.CompanyBankDefault.ApplyAsync(); } catch { }
@@ -119,7 +119,7 @@ namespace Work_Hub.Payroll.Payroll3
             try
             {
                 string n = _language == 0 ? "aname" : "ename";
-                // 🔒 #71: bank_accounts اتعيد كتابته بالكامل (أعمدة جديدة) — الاستعلامان القديمان كانا بيفشلوا صامتين
+                // 🔒 bank_accounts اتعيد كتابته بالكامل (أعمدة جديدة) — الاستعلامان القديمان كانا بيفشلوا صامتين
                 //   فالفلتر كان فاضي كل الصفحة («كل البنوك» فقط) ويستحيل اختيار بنك فيها.
                 var dt_bk = DatabaseHelper.ExecuteQuery($"SELECT code, ISNULL(short_name, ISNULL({n}, aname)) AS bname FROM bank_accounts WHERE  is_active=1 ORDER BY {n}");
                 foreach (DataRow r in dt_bk.Rows)

@@ -25,7 +25,7 @@ namespace Work_Hub.Payroll.Payroll4
         {
             InitializeComponent();
             _language = App.Language; _isDarkMode = App.IsDarkMode;
-            if (!PermissionGate.RequireReportAccess(this, "payroll", true)) return; // #26: رواتب - سجل الرواتب
+            if (!PermissionGate.RequireReportAccess(this, "payroll", true)) return; // رواتب - سجل الرواتب
             ApplyLanguage(); ApplyTheme(_isDarkMode);
             LoadFilters(); LoadData();
             _loaded = true;
@@ -282,7 +282,7 @@ namespace Work_Hub.Payroll.Payroll4
         private void BtnClose_Click(object s, RoutedEventArgs e)
         { var d = Window.GetWindow(this) as desktop; if (d != null) d.CloseCurrentPage(); else if (Parent is ContentControl cc) cc.Content = null; }
 
-        // #18: شريط الحالة الموحّد + رسالة موجزة.
+        // شريط الحالة الموحّد + رسالة موجزة.
         private void UpdateStatus(string msg, bool ok)
         {
             try { Helpers.Toast.Status(this, msg, ok); } catch { }

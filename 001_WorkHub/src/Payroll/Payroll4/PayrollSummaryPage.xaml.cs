@@ -20,7 +20,7 @@ namespace Work_Hub.Payroll.Payroll4
         int _language;
         bool _isDarkMode;
         List<PayrollSummaryRow> _allRows = new();
-        /// <summary>#96: الكشوف مالكة للشركة — فلترة حسب شركة موظفها.</summary>
+        /// <summary>الكشوف مالكة للشركة — فلترة حسب شركة موظفها.</summary>
         private bool _hasSub;
         private string _filterSubsidiaryId = "";
         public PayrollSummaryPage()

@@ -139,7 +139,7 @@ namespace Work_Hub.Payroll.Payroll4
                         tax = lastSlab.@fixed + ((gross - lastSlab.from) * (lastSlab.rate / 100));
                     }
                     tax = Math.Max(0, Math.Round(tax, 2));
-                    // #68: الخاضع للضريبة دائماً = الإجمالي (لم تعد تُطرح الحصة العامة).
+                    // الخاضع للضريبة دائماً = الإجمالي (لم تعد تُطرح الحصة العامة).
                     decimal taxable = gross;
 
                     _allRows.Add(new TaxReportRow

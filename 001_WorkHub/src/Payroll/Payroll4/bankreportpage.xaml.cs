@@ -123,7 +123,7 @@ namespace Work_Hub.Payroll.Payroll4
                 // بنك الراتب من جدول البنوك — كل موظف واحد براتب واحد
                 string nameCol = _language == 0 ? "ba.aname" : "ba.ename";
                 string noneLabel = _language == 0 ? "غير محدد" : "Unspecified";
-                string subWhere = SubsidiaryFilter.Where(_filterSubsidiaryId, _hasSub, "e");  // #24: فلتر شركة موحّد
+                string subWhere = SubsidiaryFilter.Where(_filterSubsidiaryId, _hasSub, "e");  // فلتر شركة موحّد
 
                 string latestJoin = ""; // تم دمج أحدث راتب داخل الاستعلام الرئيسي
 

@@ -29,10 +29,10 @@ namespace Work_Hub.Payroll.Payroll5
 
         private int _language; private bool _isDarkMode;
         private SyncService _syncService;
-        private bool _loaded; // ✅ #250 — must exist BEFORE any LoadData can fire
+        private bool _loaded; // ✅ must exist BEFORE any LoadData can fire
         private readonly List<EndOfServiceRow> _allRows = new();
         private string _empFilter = "";
-        private bool _settingLastDay; // #250 — true while SetLastDayBox programmatically sets the date picker so its handler skips
+        private bool _settingLastDay; // true while SetLastDayBox programmatically sets the date picker so its handler skips
 
         public EndOfServicePage()
         {
@@ -89,7 +89,7 @@ namespace Work_Hub.Payroll.Payroll5
                 ? (_language == 0 ? "— كل الموظفين —" : "— All Employees —")
                 : e.Name;
             popupEmployee.IsOpen = false;
-            // #250 — a different employee (or "all"): let LoadData seed the new one's own "last working day", instead of
+            // a different employee (or "all"): let LoadData seed the new one's own "last working day", instead of
             // carrying the previous employee's date into this one. An isolated deliberate edit afterwards still wins
             // (DpLastDay_Changed re-LoadData -> _empFilter set -> keeps it).
             SetLastDayBox(null);
@@ -100,9 +100,9 @@ namespace Work_Hub.Payroll.Payroll5
         { popupEmployee.IsOpen = false; }
 
         private void DpLastDay_Changed(object s, SelectionChangedEventArgs e)
-        { if (_loaded && IsLoaded && !_settingLastDay) LoadData(); } // #250 — skip programmatic refreshes from SetLastDayBox (the real edit re-loads)
+        { if (_loaded && IsLoaded && !_settingLastDay) LoadData(); } // skip programmatic refreshes from SetLastDayBox (the real edit re-loads)
 
-        /// <summary>#250 — programmatically set the "last working day" box without its SelectionChanged handler feeding
+        /// <summary>programmatically set the "last working day" box without its SelectionChanged handler feeding
         /// back into a recalculation. <paramref name="d"/> null clears it back to the "today" default.</summary>
         private void SetLastDayBox(DateTime? d)
         {
@@ -122,7 +122,7 @@ namespace Work_Hub.Payroll.Payroll5
                 selectedEmp = _empFilter.Replace("'", "''");
                 string nameCol = _language == 0 ? "full_name_ar" : "full_name_en";
                 string empWhere = !string.IsNullOrEmpty(selectedEmp) ? $"AND e.emp_code = N'{selectedEmp}'" : "";
-                // #250 — Mode filter, evaluated against the RESOLVED end date (termination row ?? employee file).
+                // Mode filter, evaluated against the RESOLVED end date (termination row ?? employee file).
                 string mode = (cmbMode?.SelectedItem as System.Windows.Controls.ComboBoxItem)?.Tag?.ToString() ?? "all";
                 string effExpr = "COALESCE(t.termination_date, e.termination_date)";
                 string modeWhere = mode switch
@@ -133,7 +133,7 @@ namespace Work_Hub.Payroll.Payroll5
                 };
                 if (!string.IsNullOrEmpty(selectedEmp)) modeWhere = ""; // a specific employee overrides the mode
 
-                // #250 — the "last working day" picked in the date box (null = none picked).
+                // the "last working day" picked in the date box (null = none picked).
                 DateTime? pickedLastDay = dpLastDay?.SelectedDate?.Date;
                 bool singleEmp = !string.IsNullOrEmpty(selectedEmp);
                 var dt = DatabaseHelper.ExecuteQuery($@"
@@ -183,7 +183,7 @@ namespace Work_Hub.Payroll.Payroll5
                       {modeWhere}
                     ORDER BY e.{nameCol}");
 
-                // ✅ #152 — One preloaded cache instead of several extra SELECTs per employee inside this loop.
+                // ✅ One preloaded cache instead of several extra SELECTs per employee inside this loop.
                 var C = EosCache.Load();
                 bool noLeaveDuesBlocked = EOSCalculator.NoLeaveDuesUnderYear; // read once, not per row
 
@@ -194,10 +194,10 @@ namespace Work_Hub.Payroll.Payroll5
                     DateTime? jDate = dr["join_date"] == DBNull.Value ? null : Convert.ToDateTime(dr["join_date"]);
                     DateTime? eDate = dr["termination_date"] == DBNull.Value ? null : Convert.ToDateTime(dr["termination_date"]);
                     bool eDateFromResign = false;
-                    // #249 — an approved resignation supplies the Last Working Day when nothing else is recorded.
+                    // an approved resignation supplies the Last Working Day when nothing else is recorded.
                     if (!eDate.HasValue && C.ResignLastDay.TryGetValue(code, out var resAppLwd))
                     { eDate = resAppLwd; eDateFromResign = true; }
-                    // #250 — the picked "last working day" replaces the selected employee's end date;
+                    // the picked "last working day" replaces the selected employee's end date;
                     // with all employees it only fills in those that have no end date.
                     if (pickedLastDay.HasValue && (singleEmp || !eDate.HasValue))
                     { eDate = pickedLastDay.Value; eDateFromResign = false; }
@@ -220,7 +220,7 @@ namespace Work_Hub.Payroll.Payroll5
                     serviceDays -= unpaidDays;
                     if (serviceDays < 0) serviceDays = 0;
 
-                    // #249 — non-accruing days: emergency (unaccruedOvr) and over-vacation (unaccrued).
+                    // non-accruing days: emergency (unaccruedOvr) and over-vacation (unaccrued).
                     // Over-vacation days are taken out of the service days as well.
                     decimal unaccrued = 0m, unaccruedOvr = 0m;
                     try { C.Unaccrued(code, endBase, out unaccruedOvr, out unaccrued); } catch { }
@@ -268,12 +268,12 @@ namespace Work_Hub.Payroll.Payroll5
                         : (termType == "Dismissal" && !isMisconduct) ? (_language == 0 ? "تحقق من السبب (احتمال فصل تأديبي)" : "Verify reason (possible misconduct)")
                         : (eDateFromResign
                             ? (string)(_language == 0 ? "حسب طلب الاستقالة المعتمد" : "Per approved resignation request")
-                            : (eDate is null ? (string)(_language == 0 ? "تقديري (نشط)" : "Projected (active)") : (string)(_language == 0 ? "حساب فعلي" : "Actual"))); // #249
+                            : (eDate is null ? (string)(_language == 0 ? "تقديري (نشط)" : "Projected (active)") : (string)(_language == 0 ? "حساب فعلي" : "Actual")));
 
                     // ✅ رصيد الإجازة السنوية للسنة الحالية × (الأساسي ÷ 30)
                     decimal leaveBalDays = C.Get(C.LeaveBal, code);
 
-                    // ✅ #229 — عدم احتساب مستحق الإجازة لمن لم يكمل سنة خدمة (إعداد الشركة).
+                    // ✅ عدم احتساب مستحق الإجازة لمن لم يكمل سنة خدمة (إعداد الشركة).
                     bool leaveDuesBlocked = noLeaveDuesBlocked && years < 1;
 
                     decimal leaveEncash = leaveDuesBlocked ? 0m : leaveBalDays * (salary / 30m);
@@ -290,17 +290,17 @@ namespace Work_Hub.Payroll.Payroll5
                     int monthDays = eDate.HasValue ? DateTime.DaysInMonth(eDate.Value.Year, eDate.Value.Month) : 30;
                     decimal salaryDues = monthDays > 0 ? Math.Round(grossSalary * salaryDays / monthDays, 2) : 0;
 
-                    // #249 — annual leave accrues continuously from the last return from leave (or joining)
+                    // annual leave accrues continuously from the last return from leave (or joining)
                     // up to the calculation end, tier by tier.
                     string lc = empCountry;
                     int leaveDaysPerYear = EOSCalculator.GetAnnualLeaveDays(lc, years, "Default");
-                    DateTime? lastReturned = null; try { lastReturned = C.LastLeaveReturned(code); } catch { } // #168
+                    DateTime? lastReturned = null; try { lastReturned = C.LastLeaveReturned(code); } catch { }
                     DateTime realBase = lastReturned ?? jDate.GetValueOrDefault(endBase);
                     DateTime start = jDate.GetValueOrDefault(realBase);
                     DateTime end = endBase.AddDays(1); if (end < realBase) end = realBase;
                     var segs = EOSCalculator.GetLeaveTierSegments(lc, empWorkerCat, start, realBase, end, empLeaveDaysOverride, (double)unaccrued);
                     EOSCalculator.DeductDaysFromFirstSegment(segs, (double)unaccruedOvr);
-                    if (leaveDuesBlocked) segs.Clear(); // #229 — no annual-leave dues under a year
+                    if (leaveDuesBlocked) segs.Clear(); // no annual-leave dues under a year
                     double accruedLeaveSum = segs.Sum(s => s.Days * s.Rate / 365.0);
                     decimal accruedLeaveDays = (decimal)Math.Round(accruedLeaveSum, 2);
                     double eosDays = (endBase - realBase).TotalDays + 1 - (double)unaccruedOvr;
@@ -308,13 +308,13 @@ namespace Work_Hub.Payroll.Payroll5
                     decimal accruedLeaveAmount = Math.Round(salary * (decimal)accruedLeaveSum / 30m, 2);
 
                     decimal otNotHours = 0m, otNotAmount = 0m, otFriHours = 0m, otFriAmount = 0m;
-                    // ✅ PERF #152: preloaded instead of 4 per-employee SELECTs
+                    // ✅ preloaded instead of 4 per-employee SELECTs
                     if (C.Ot.TryGetValue($"{code.Trim()}|{endBase.Year}|{endBase.Month}", out var ot))
                     { otNotHours = ot.nh; otNotAmount = ot.na; otFriHours = ot.fh; otFriAmount = ot.fa; }
 
                     decimal eosAdvTaken = C.Get(C.EosAdv, code);
 
-                    // ✅ #152 — Deductions: recurring employee deductions still running in the settlement month.
+                    // ✅ Deductions: recurring employee deductions still running in the settlement month.
                     var dq = C.DedFor(code, endBase);
                     decimal totalDeduct = dq.Item1;
                     string dedDetail = dq.Item2;
@@ -332,7 +332,7 @@ namespace Work_Hub.Payroll.Payroll5
                         service_years = FormatServiceYears(jDate, endBase, unpaidDays, _language),
                         years_num = years,
                         service_days = serviceDays,
-                        calc_end = endBase, // #250 — calculation cut-off date
+                        calc_end = endBase, // calculation cut-off date
                         eos_rate = termRate,
                         last_salary = salary,
                         eos_amount = Math.Round(eosAmount, 2),
@@ -344,7 +344,7 @@ namespace Work_Hub.Payroll.Payroll5
                         termination_type = termType,
                         termination_reason = dr["termination_reason"]?.ToString() ?? "",
                         unpaid_leave_days = unpaidDays,
-                        note = WithNoLeaveDuesNote(note, leaveDuesBlocked), // #229 — explain the zero column
+                        note = WithNoLeaveDuesNote(note, leaveDuesBlocked), // explain the zero column
                         law_reference = eosResult.LawReference,
                         leave_balance_days = Math.Round(leaveBalDays, 2),
                         leave_encashment = Math.Round(leaveEncash, 2),
@@ -363,8 +363,8 @@ namespace Work_Hub.Payroll.Payroll5
                         accrued_leave_days_total = accruedLeaveDays,
                         accrued_leave_amount = accruedLeaveAmount,
                         leave_days_per_year = leaveDaysPerYear,
-                        last_leave_returned = lastReturned, // #168: report shows real rejoin date
-                        open_leave_days = eosDays, // #229 — days in the leave window (settlement form)
+                        last_leave_returned = lastReturned, // report shows real rejoin date
+                        open_leave_days = eosDays, // days in the leave window (settlement form)
                         over_vacation_days = Math.Round(unaccrued, 2),
                         emergency_days = Math.Round(unaccruedOvr, 2), // emergency leave — separate line in the print
                         unaccrued_days = Math.Round(unaccrued, 2),
@@ -379,7 +379,7 @@ namespace Work_Hub.Payroll.Payroll5
                 else
                     RenderSummary(dgMain.SelectedItem as EndOfServiceRow);
 
-                // #250 — موظف واحد: ضع آخر يوم عمل المحسوب في صندوق التاريخ = نفس القيمة في الجدول.
+                // موظف واحد: ضع آخر يوم عمل المحسوب في صندوق التاريخ = نفس القيمة في الجدول.
                 if (!string.IsNullOrEmpty(_empFilter) && _allRows.Count == 1 && _allRows[0].end_date.HasValue)
                     SetLastDayBox(_allRows[0].end_date);
 
@@ -391,7 +391,7 @@ namespace Work_Hub.Payroll.Payroll5
             catch (Exception ex) { UpdateStatus(ex.Message, false); }
         }
 
-        // #229 — note for the zero column when NoLeaveDuesUnderYear blocks the dues. The checkbox can be toggled
+        // note for the zero column when NoLeaveDuesUnderYear blocks the dues. The checkbox can be toggled
         // back and forth, so the note is restored/removed idempotently on EVERY LoadData.
         private string WithNoLeaveDuesNote(string note, bool blocked)
         {
@@ -573,7 +573,7 @@ namespace Work_Hub.Payroll.Payroll5
                 string ed = selected.end_date.HasValue ? $"'{selected.end_date.Value:yyyy-MM-dd}'" : "NULL";
                 var inv = System.Globalization.CultureInfo.InvariantCulture;
 
-                // ✅ PHASE 1 HARDENING: sequential code for eos_calculations + sync hook.
+                // ✅ sequential code for eos_calculations + sync hook.
                 // (كان MAX(Id)+1 من غير lock — اتنين تسوية متزامنين كانوا هياخدوا نفس الكود.)
                 var calcCode = DatabaseHelper.GenerateSequentialCode("eos_calculations", "calc_code", "EOS-", 5,
                     $@"
@@ -954,7 +954,7 @@ namespace Work_Hub.Payroll.Payroll5
             ShowEosDatePopup(btn, row.end_date, picked =>
             {
                 row.end_date = picked;
-                // #250 — an isolated deliberate edit on the selected employee also moves the "last working day" box.
+                // an isolated deliberate edit on the selected employee also moves the "last working day" box.
                 if (!string.IsNullOrEmpty(_empFilter)) SetLastDayBox(picked);
                 // ⚠️ defer past CommitEdit so the grid is not refreshed while the cell is still committing.
                 Dispatcher.BeginInvoke(new Action(() =>
@@ -993,7 +993,7 @@ namespace Work_Hub.Payroll.Payroll5
             cal.SelectedDatesChanged += (s, e) => { if (cal.SelectedDate.HasValue) { popup.IsOpen = false; onPicked(cal.SelectedDate); } };
         }
 
-        // ✅ #259.11 — إعادة حساب صف EOS بعد تغيير التواريخ المعدلة يدوياً
+        // ✅ إعادة حساب صف EOS بعد تغيير التواريخ المعدلة يدوياً
         private void RecalculateEosRow(EndOfServiceRow row)
         {
             if (row.join_date == null || row.end_date == null) return;
@@ -1005,7 +1005,7 @@ namespace Work_Hub.Payroll.Payroll5
             row.years_num = years;
             row.service_years = FormatServiceYears(row.join_date, end, row.unpaid_leave_days, _language);
 
-            // ✅ #259.11 — تحديث القانون والأيام من DB (زي LoadData)
+            // ✅ تحديث القانون والأيام من DB (زي LoadData)
             string eosCountry = RegionalHelper.CountryCode ?? "QA";
             string eosWorkerCategory = "Default";
             double? eosOvr = row.eos_days_override;
@@ -1044,7 +1044,7 @@ namespace Work_Hub.Payroll.Payroll5
                     EosDaysPerYearOverride = eosOvr
                 });
                 row.service_days = serviceDays; // follows the edited service days
-                row.calc_end = end; // #250 — keep the cut-off aligned with the edited last-working-day
+                row.calc_end = end; // keep the cut-off aligned with the edited last-working-day
                 row.eos_amount = Math.Round(eosResult.Amount, 2);
                 row.eos_rate = eosResult.Eligibility == "NotEligible" ? 0
                     : EOSCalculator.EffectiveRate(row.eos_amount, row.last_salary, years, eosOvr ?? EOSCalculator.GetRule(eosCountry, eosWorkerCategory).EosTier1Days);
@@ -1053,27 +1053,27 @@ namespace Work_Hub.Payroll.Payroll5
                 var realBase = row.last_leave_returned ?? row.join_date.GetValueOrDefault(end);
                 var start = row.join_date.GetValueOrDefault(realBase);
                 var end2 = end.AddDays(1);
-                if (end2 < realBase) end2 = realBase; // #178 — settlement cut-off terminates accrual (see LoadData)
+                if (end2 < realBase) end2 = realBase; // settlement cut-off terminates accrual (see LoadData)
                 // Idempotent recompute: segments & dues come FROM the edited dates alone — never accumulated.
-                var segs2 = EOSCalculator.GetLeaveTierSegments(eosCountry, eosWorkerCategory, start, realBase, end2, eosLvOvr, (double)row.unaccrued_days); // #232
-                EOSCalculator.DeductDaysFromFirstSegment(segs2, (double)row.emergency_days); // #229
-                // #229 — حجب اختياري لمستحق الإجازة لمن لم يكمل سنة خدمة، مع تحديث الملاحظة
+                var segs2 = EOSCalculator.GetLeaveTierSegments(eosCountry, eosWorkerCategory, start, realBase, end2, eosLvOvr, (double)row.unaccrued_days);
+                EOSCalculator.DeductDaysFromFirstSegment(segs2, (double)row.emergency_days);
+                // حجب اختياري لمستحق الإجازة لمن لم يكمل سنة خدمة، مع تحديث الملاحظة
                 bool noLeaveDues = EOSCalculator.NoLeaveDuesUnderYear;
                 bool blockLeave = noLeaveDues && years < 1;
                 if (blockLeave) segs2.Clear();
                 if (noLeaveDues)
                     row.leave_encashment = blockLeave ? 0m : Math.Round(row.leave_balance_days * (row.last_salary / 30m), 2);
-                row.note = WithNoLeaveDuesNote(row.note, blockLeave); // #229 — keep the zero column explained
+                row.note = WithNoLeaveDuesNote(row.note, blockLeave); // keep the zero column explained
                 double accruedSum = segs2.Sum(s => s.Days * s.Rate / 365.0);
                 row.accrued_leave_days_total = (decimal)Math.Round(accruedSum, 2);
                 double openN = (end - realBase).TotalDays + 1 - (double)row.emergency_days;
                 if (openN < 0) openN = 0;
                 row.accrued_leave_amount = Math.Round(row.last_salary * (decimal)accruedSum / 30m, 2);
                 row.leave_days_per_year = leaveDaysPerYear;
-                row.open_leave_days = openN; // #229 — عدد الأيام في فترة الإجازة (نموذج التسوية)
+                row.open_leave_days = openN; // عدد الأيام في فترة الإجازة (نموذج التسوية)
                 row.leave_segments = segs2; // مُستبدَل بالكامل — لا يُضاف فوقه
 
-                // ✅ #237 — نفس تقدير أجر أيام الشهر (العمل الإضافي يعاد من قاعدة البيانات) كي لا يبقى صف معدَّل
+                // ✅ نفس تقدير أجر أيام الشهر (العمل الإضافي يعاد من قاعدة البيانات) كي لا يبقى صف معدَّل
                 // بالمنتقي على رقم قديم حتى إعادة التحميل.
                 decimal rowGross = row.gross_salary > 0 ? row.gross_salary : row.last_salary + row.total_allowances;
                 int rowApplied = end.Day;
@@ -1095,12 +1095,12 @@ namespace Work_Hub.Payroll.Payroll5
                     row.ot_fri_amount = DatabaseHelper.ExecuteScalar<decimal>("SELECT ISNULL(SUM(ot_amount),0) " + otWhere + " AND ISNULL(multiplier,1.0) >= 1.5");
                 }
                 catch { }
-                // #250 — re-sum the recurring deductions against the edited end date
+                // re-sum the recurring deductions against the edited end date
                 try
                 {
                     var (expDed, expDetail) = EosCache.SumDeductions(EosCache.QueryDeductions(row.emp_code).TryGetValue(row.emp_code.Trim(), out var dl) ? dl : null, end);
                     row.deductions = Math.Round(expDed, 2);
-                    row.deductions_detail = expDetail; // #237 — label reads from the model
+                    row.deductions_detail = expDetail; // label reads from the model
                 }
                 catch { }
                 row.net_settlement = Math.Round(row.salary_dues + row.ot_not_amount + row.ot_fri_amount + row.accrued_leave_amount + row.eos_amount + row.notice_pay - row.eos_advance_taken - row.deductions, 2);
@@ -1229,7 +1229,7 @@ namespace Work_Hub.Payroll.Payroll5
             txtHint.ToolTip = txtHint.Text;
         }
 
-        // ============ ✅ #152 — كاش محمَّل مرة واحدة لكل LoadData ============
+        // ============ ✅ كاش محمَّل مرة واحدة لكل LoadData ============
         private sealed class EosCache
         {
             private const string NotDel = "ISNULL(LOWER(CONVERT(VARCHAR(10), is_deleted)), '0') NOT IN ('1','true')";
@@ -1454,7 +1454,7 @@ namespace Work_Hub.Payroll.Payroll5
                 }
                 catch { }
 
-                // #249 — last working day of the latest approved resignation
+                // last working day of the latest approved resignation
                 try
                 {
                     foreach (DataRow r in DatabaseHelper.ExecuteQuery(@"
