@@ -1298,7 +1298,7 @@ namespace Work_Hub.Employee.Employee2
                 // كل الأعمدة بترتيبها الحالي في الجدول
                 var columns = _layoutCols
                     .OrderBy(kv => kv.Value.DisplayIndex)
-                    .Select(kv => (kv.Key, (string)(kv.Value.Header?.ToString() ?? kv.Key),
+                    .Select(kv => (kv.Key, (kv.Value.Header?.ToString() ?? kv.Key),
                                    kv.Value.Visibility == Visibility.Visible))
                     .ToList();
                 bool hasUser = Services.GridColumnLayout.GetUser(LayoutKey) != null;
