@@ -267,8 +267,8 @@ namespace Work_Hub.Payroll.Payroll5
                     string note = eosResult.Eligibility == "NotEligible" ? eosResult.Note
                         : (termType == "Dismissal" && !isMisconduct) ? (_language == 0 ? "تحقق من السبب (احتمال فصل تأديبي)" : "Verify reason (possible misconduct)")
                         : (eDateFromResign
-                            ? (string)(_language == 0 ? "حسب طلب الاستقالة المعتمد" : "Per approved resignation request")
-                            : (eDate is null ? (string)(_language == 0 ? "تقديري (نشط)" : "Projected (active)") : (string)(_language == 0 ? "حساب فعلي" : "Actual")));
+                            ? (_language == 0 ? "حسب طلب الاستقالة المعتمد" : "Per approved resignation request")
+                            : (eDate is null ? (_language == 0 ? "تقديري (نشط)" : "Projected (active)") : (_language == 0 ? "حساب فعلي" : "Actual")));
 
                     // ✅ رصيد الإجازة السنوية للسنة الحالية × (الأساسي ÷ 30)
                     decimal leaveBalDays = C.Get(C.LeaveBal, code);
