@@ -494,11 +494,11 @@ namespace Work_Hub.Employee.Employee1
 
                 for (int i = 0; i <= _items.Count - 1; i++)
                 {
-                    if (_items[i].ArabicName.ToString().Trim() == "" && _items[i].EnglishName.ToString().Trim() == "")
+                    if (_items[i].ArabicName.Trim() == "" && _items[i].EnglishName.Trim() == "")
                         break;
                     App.data1[i] = _items[i].Code.ToString().Trim();
-                    App.data2[i] = _items[i].ArabicName.ToString().Trim();
-                    App.data3[i] = _items[i].EnglishName.ToString().Trim();
+                    App.data2[i] = _items[i].ArabicName.Trim();
+                    App.data3[i] = _items[i].EnglishName.Trim();
                     var country = _countries.FirstOrDefault(c => c.Code == _items[i].CountryCode);
                     App.data4[i] = country?.DisplayName ?? "";
                     App.data5[i] = ""; App.data6[i] = ""; App.data7[i] = ""; App.data8[i] = ""; App.data9[i] = ""; App.data10[i] = "";
