@@ -110,9 +110,9 @@ namespace Work_Hub.Employee.Employee3
             {
                 string name = row["emp_name"]?.ToString()?.ToLower() ?? "";
                 string code = row["promo_code"]?.ToString()?.ToLower() ?? "";
-                string Memp_code = row["emp_code"]?.ToString()?.ToLower() ?? "";
+                string empCode = row["emp_code"]?.ToString()?.ToLower() ?? "";
                 string projName = row["project_name"]?.ToString()?.ToLower() ?? "";     // SQL column, not i18n
-                if (!string.IsNullOrEmpty(search) && !name.Contains(search) && !code.Contains(search) && !Memp_code.Contains(search) && !projName.Contains(search)) continue;
+                if (!string.IsNullOrEmpty(search) && !name.Contains(search) && !code.Contains(search) && !empCode.Contains(search) && !projName.Contains(search)) continue;
                 if (_filterProject != "All")                                    // فلتر المشروع (الحالى للموظف)
                 {
                     string pc = row["project_code"]?.ToString() ?? "";
