@@ -98,11 +98,11 @@ namespace Work_Hub.Organization
             pnlDetails.Children.Clear();
             if (!(dgData.SelectedItem is InboxRow r)) return;
             // التفاصيل بدل الجدول العريض — مقروءة ومنظمة
-            kvv(_language == 0 ? "مقدّم الطلب" : "Requester", r.Requester);
-            kvv(_language == 0 ? "النوع" : "Type", r.TypeName);
-            kvv(_language == 0 ? "العنوان" : "Title", r.Title);
-            kvv(_language == 0 ? "التفاصيل" : "Details", r.Details);
-            kvv(_language == 0 ? "الخطوة الحالية" : "Current Step", r.StepName);
+            AddDetailRow(_language == 0 ? "مقدّم الطلب" : "Requester", r.Requester);
+            AddDetailRow(_language == 0 ? "النوع" : "Type", r.TypeName);
+            AddDetailRow(_language == 0 ? "العنوان" : "Title", r.Title);
+            AddDetailRow(_language == 0 ? "التفاصيل" : "Details", r.Details);
+            AddDetailRow(_language == 0 ? "الخطوة الحالية" : "Current Step", r.StepName);
             btnReject.IsEnabled = r.AllowReject;
             btnReturn.IsEnabled = r.AllowReturn;
         }
@@ -201,7 +201,7 @@ namespace Work_Hub.Organization
         #endregion
 
         #region --- بطاقة تفاصيل: خلية تسمية + قيمة ---
-        private void kvv(string label, string val)
+        private void AddDetailRow(string label, string val)
         {
             if (string.IsNullOrWhiteSpace(val)) return;
             pnlDetails.Children.Add(new TextBlock { Text = label, FontSize = 11, Foreground = TB("#64748B"), Margin = new Thickness(0, 6, 0, 0) });
