@@ -147,9 +147,9 @@ namespace Work_Hub.Payroll.Payroll1
 
             try
             {
-                string en = (txtAName.Text ?? "").Trim().Replace("'", "''");
-                string enn = (txtEName.Text ?? "").Trim().Replace("'", "''");
-                if (string.IsNullOrEmpty(en) && string.IsNullOrEmpty(enn)) { UpdateStatus(_language == 0 ? "أدخل الاسم" : "Enter name", false); return; }
+                string an = (txtAName.Text ?? "").Trim().Replace("'", "''");
+                string en = (txtEName.Text ?? "").Trim().Replace("'", "''");
+                if (string.IsNullOrEmpty(an) && string.IsNullOrEmpty(en)) { UpdateStatus(_language == 0 ? "أدخل الاسم" : "Enter name", false); return; }
 
                 string c = _editId > 0 ? txtCode.Text : GetNextCode().ToString() ?? "";
                 string cm = (cmbCalcMethod.SelectedItem as ComboBoxItem)?.Tag?.ToString() ?? "Fixed";
@@ -163,14 +163,14 @@ namespace Work_Hub.Payroll.Payroll1
                 {
                     DatabaseHelper.ExecuteNonQuery($@"
                         UPDATE allowance_types SET
-                            code={c}, aname=N'{en}', ename=N'{enn}',
+                            code={c}, aname=N'{an}', ename=N'{en}',
                             calc_method=N'{cm}', default_value={dv.ToString(CultureInfo.InvariantCulture)}, max_value={mv.ToString(CultureInfo.InvariantCulture)},
                             is_taxable={(tax ? 1 : 0)}, is_attendance_dependent={(attDep ? 1 : 0)},
                             is_active={(act ? 1 : 0)},
                             modified_by={App.UserCode}, modified_date=GETDATE(),
                             Iding={App.UserCode}, pc_nm=N'{Environment.MachineName}'
                         WHERE code='{_editCode}'");
-                    if (_syncService != null) _syncService.TrackUpdate("allowance_types", _editId, null, BuildSyncData(c, en, enn, cm, dv, mv, tax, attDep, act));
+                    if (_syncService != null) _syncService.TrackUpdate("allowance_types", _editId, null, BuildSyncData(c, an, en, cm, dv, mv, tax, attDep, act));
                 }
                 else
                 {
@@ -180,14 +180,14 @@ namespace Work_Hub.Payroll.Payroll1
                             is_taxable, is_attendance_dependent, is_active,
                             company_id, created_by, created_date, Iding, pc_nm)
                         VALUES(
-                            {c}, N'{en}', N'{enn}', N'{cm}', {dv.ToString(CultureInfo.InvariantCulture)}, {mv.ToString(CultureInfo.InvariantCulture)},
+                            {c}, N'{an}', N'{en}', N'{cm}', {dv.ToString(CultureInfo.InvariantCulture)}, {mv.ToString(CultureInfo.InvariantCulture)},
                             {(tax ? 1 : 0)}, {(attDep ? 1 : 0)}, {(act ? 1 : 0)},
                             {App.CompanyId},
                             {App.UserCode}, GETDATE(), {App.UserCode}, N'{Environment.MachineName}')");
                     if (_syncService != null)
                     {
                         int newId = DatabaseHelper.ExecuteScalar<int>("SELECT MAX(Id) FROM allowance_types");
-                        _syncService.TrackInsert("allowance_types", newId, BuildSyncData(c, en, enn, cm, dv, mv, tax, attDep, act));
+                        _syncService.TrackInsert("allowance_types", newId, BuildSyncData(c, an, en, cm, dv, mv, tax, attDep, act));
                     }
                 }
                 ClearForm(); LoadData(); UpdateStatus(_language == 0 ? "تم الحفظ ✅" : "Saved ✅", true);

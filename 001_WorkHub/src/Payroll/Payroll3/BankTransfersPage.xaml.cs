@@ -382,7 +382,7 @@ namespace Work_Hub.Payroll.Payroll3
             var sb = new StringBuilder();
             // Header
             sb.AppendLine($"DEST-ID\tESTB-ID\tBANK-ACC\t32A-CCY\t32A-VAL\t32A-AMT\tD-DATE\tFILE-REF\tFILE-REJCDE\tMOL-ESTBID");
-            sb.AppendLine($"{bankName}\t{eid}\t{iban}\tSAR\t{valueDate}\t{ktb(totalSalary)}\t{valueDate}\tWPS{valueDate}{_filteredRows.Count:D4}\t\t{molId}");
+            sb.AppendLine($"{bankName}\t{eid}\t{iban}\tSAR\t{valueDate}\t{SaudiWpsAmount(totalSalary)}\t{valueDate}\tWPS{valueDate}{_filteredRows.Count:D4}\t\t{molId}");
 
             // Columns
             sb.AppendLine("32B-AMT\t59-ACC\t59-NAME\t57-BANK\t70-DET\tRET-CODE\tMOL-BAS\tMOL-HAL\tMOL-OEA\tMOL-DED\tMOL-ID\tTRN-REF\tTRN-STATUS\tTRN-DATE");
@@ -391,7 +391,7 @@ namespace Work_Hub.Payroll.Payroll3
             foreach (var r in _filteredRows)
             {
                 decimal totalAllow = r.overtime_amount + r.other_income + r.transport_allowance + r.food_allowance;
-                sb.AppendLine($"{ktb(r.net_salary)}\t{r.iban}\t{r.emp_name_en}\t{r.bank_short_name}\tSalary\t\t{ktb(r.basic_salary)}\t{ktb(r.housing_allowance)}\t{ktb(totalAllow)}\t{ktb(r.total_deductions)}\t{r.national_id}\t\t\t");
+                sb.AppendLine($"{SaudiWpsAmount(r.net_salary)}\t{r.iban}\t{r.emp_name_en}\t{r.bank_short_name}\tSalary\t\t{SaudiWpsAmount(r.basic_salary)}\t{SaudiWpsAmount(r.housing_allowance)}\t{SaudiWpsAmount(totalAllow)}\t{SaudiWpsAmount(r.total_deductions)}\t{r.national_id}\t\t\t");
             }
             sb.AppendLine("-"); // End marker
 
@@ -424,8 +424,8 @@ namespace Work_Hub.Payroll.Payroll3
             }
 
             // SCR Record (one at end)
-            string empEid15 = eid.PadLeft(13, '0');
-            sb.AppendLine($"SCR,{empEid15},{sEid},{creationDate},{creationTime},{pMonth:D2}{pYear},{_filteredRows.Count},{totalSalary:F2},AED,Payroll-{pYear}-{pMonth:D2}");
+            string paddedEid = eid.PadLeft(13, '0');
+            sb.AppendLine($"SCR,{paddedEid},{sEid},{creationDate},{creationTime},{pMonth:D2}{pYear},{_filteredRows.Count},{totalSalary:F2},AED,Payroll-{pYear}-{pMonth:D2}");
 
             return sb.ToString();
         }
@@ -642,6 +642,6 @@ namespace Work_Hub.Payroll.Payroll3
         }
 
         // ✅ Helper for Saudi: money x1000 as 15-digit string
-        internal static string ktb(decimal amt) => ((long)(amt * 1000)).ToString("D15");
+        internal static string SaudiWpsAmount(decimal amt) => ((long)(amt * 1000)).ToString("D15");
     }
 }
