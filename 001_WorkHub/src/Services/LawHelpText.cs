@@ -18,7 +18,7 @@ namespace Work_Hub.Services
 
         public static string CountryName(bool ar) => EOSCalculator.CountryName(Country, ar ? 0 : 1);
 
-        // #224: عملة الدولة لا QAR — كان السودانى بيشوف £SD أينما شغّل
+        // عملة الدولة لا QAR — كان السودانى بيشوف £SD أينما شغّل
         public static string Currency(bool ar) => ar ? (Work_Hub.Helpers.RegionalHelper.CurrencySymbol ?? "") : (Work_Hub.Helpers.RegionalHelper.CurrencyCode ?? "");
 
         public static string N(double v) => v.ToString("0.##", System.Globalization.CultureInfo.InvariantCulture);

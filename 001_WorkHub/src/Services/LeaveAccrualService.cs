@@ -20,7 +20,7 @@ namespace Work_Hub.Services
                 if (empDt.Rows.Count == 0 || empDt.Rows[0]["hire_date"] == DBNull.Value) return 0;
 
                 var hireDate = Convert.ToDateTime(empDt.Rows[0]["hire_date"]);
-                // #209: قاعدة الدرجة تخص موظفيها فقط — درجته أولاً، وبعدها القواعد العامة
+                // قاعدة الدرجة تخص موظفيها فقط — درجته أولاً، وبعدها القواعد العامة
                 var gradeId = empDt.Rows[0]["job_grade_id"] != DBNull.Value ? Convert.ToInt32(empDt.Rows[0]["job_grade_id"]) : 0;
                 double serviceYears = (asOfDate - hireDate).TotalDays / 365.25;
                 if (serviceYears < 0) serviceYears = 0;
@@ -68,7 +68,7 @@ namespace Work_Hub.Services
                 decimal entitledDays = GetEntitledDays(empCode, leaveTypeCode, periodStart);
                 DateTime periodEnd = periodStart.AddYears(1).AddDays(-1);
 
-                // #161/#36: a carried-over balance never counts past the leave type's
+                // A carried-over balance never counts past the leave type's
                 // max_carry_days (the column exists and is edited in the Leave Types screen).
                 var maxCarry = DatabaseHelper.ExecuteScalar<object>($@"
                     SELECT max_carry_days FROM leave_types
@@ -90,8 +90,8 @@ namespace Work_Hub.Services
                 int existingId = existRaw != null && existRaw != DBNull.Value ? Convert.ToInt32(existRaw) : 0;
                 if (existingId > 0)
                 {
-                    // #144/#120/#121: الفترة تُصفّر مرة واحدة فقط؛ أي تكرار (#144) صفوف زائدة (#120)
-                    // أو أرصدة مستنزفة من دورة ناقصة (#121) ما يقدرش ينفذ "يصفّر"
+                    // الفترة تُصفّر مرة واحدة فقط؛ أي تكرار صفوف زائدة
+                    // أو أرصدة مستنزفة من دورة ناقصة ما يقدرش ينفذ "يصفّر"
                     DatabaseHelper.ExecuteNonQuery($"DELETE FROM leave_balances WHERE {scope} AND Id <> {existingId}");
                     DatabaseHelper.ExecuteNonQuery($@"
                         UPDATE leave_balances SET entitled_days = {inv(entitledDays)}, carried_forward = {inv(carryForward)}, adjustment_days = 0, taken_days = 0, pending_days = 0,
@@ -134,7 +134,7 @@ namespace Work_Hub.Services
             catch { return false; }
         }
 
-        /// <summary>#144: أول فترة رصيد لموظف مالهوش فترات (مثلاً وصل من سحب بيانات) — من إنشاء الموظف.</summary>
+        /// <summary>أول فترة رصيد لموظف مالهوش فترات (مثلاً وصل من سحب بيانات) — من إنشاء الموظف.</summary>
         public static bool InitialPeriod(string empCode, string leaveTypeCode, DateTime hireDate,
             SyncService syncSvc = null)
             => CreateNextPeriod(empCode, leaveTypeCode, hireDate, 0, 0, syncSvc);
@@ -169,7 +169,7 @@ namespace Work_Hub.Services
         }
 
         /// <summary>
-        /// #150: ينقل بداية فترة الرصيد (ونهايتها بعد سنة) من <paramref name="oldStart"/> إلى
+        /// ينقل بداية فترة الرصيد (ونهايتها بعد سنة) من <paramref name="oldStart"/> إلى
         /// <paramref name="newStart"/> — لما يوم العودة الحقيقي يختلف عن التاريخ اللى اتفتحت بيه الفترة.
         /// </summary>
         public static bool ShiftPeriodStart(string empCode, string leaveTypeCode, DateTime oldStart, DateTime newStart,

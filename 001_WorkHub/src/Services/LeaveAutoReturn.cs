@@ -6,7 +6,7 @@ using Work_Hub.Data;
 namespace Work_Hub.Services
 {
     /// <summary>
-    /// #201/#125: تسجيل العودة من الإجازة تلقائيًا من بيانات الحضور.
+    /// تسجيل العودة من الإجازة تلقائيًا من بيانات الحضور.
     /// أول يوم حضور فعلي (Present / Late / EarlyLeave) بعد بداية إجازة معتمدة مالهاش تاريخ عودة
     /// يعتبر يوم العودة (actual_return_date)، ولو نوع الإجازة رصيده بيترحّل
     /// بيتقفل الرصيد ويتفتح فترة جديدة من يوم العودة بـ LeaveAccrualService.OnReturnFromLeave.
@@ -18,7 +18,7 @@ namespace Work_Hub.Services
         public static List<(string empCode, DateTime returnDate)> Apply(SyncService sync)
         {
             var applied = new List<(string empCode, DateTime returnDate)>();
-            if (ApprovalFlow.Enabled("Rejoin")) return applied; // #241
+            if (ApprovalFlow.Enabled("Rejoin")) return applied;
             DataTable dt;
             try
             {
@@ -38,7 +38,7 @@ namespace Work_Hub.Services
             catch { return applied; } // الجدول ناقص أو SQL مش جاهز — نتجاوز وما نوقّعش الحالة
             if (dt.Rows.Count == 0) return applied;
 
-            var carry = new Dictionary<string, bool>(StringComparer.OrdinalIgnoreCase); // #203
+            var carry = new Dictionary<string, bool>(StringComparer.OrdinalIgnoreCase);
             foreach (DataRow r in dt.Rows)
             {
                 try
@@ -58,7 +58,7 @@ namespace Work_Hub.Services
                         var data = new { request_code = code, actual_return_date = fp.ToString("yyyy-MM-dd") };
                         sync.TrackUpdate("leave_requests", idNum, data, data);
                     }
-                    // #203: ترحيل الرصيد بس لأنواع الإجازة اللى رصيدها بيترحّل (is_carry_forward).
+                    // ترحيل الرصيد بس لأنواع الإجازة اللى رصيدها بيترحّل (is_carry_forward).
                     if (lt.Length > 0 && emp.Length > 0)
                     {
                         if (!carry.TryGetValue(lt, out var carries))
@@ -80,7 +80,7 @@ namespace Work_Hub.Services
                             $"{emp} | {fp:yyyy-MM-dd} (attendance)", ""); } catch { }
                     applied.Add((emp, fp));
                 }
-                catch { /* #185: one row's failure never kills the rest of the pull */ }
+                catch { /* one row's failure never kills the rest of the pull */ }
             }
             if (applied.Count > 0)
                 try { LeaveStatusService.ReconcileAll(); } catch { }
