@@ -202,8 +202,7 @@ namespace Work_Hub.Services
             {
                 string expiryCode = ParseDateToCode(item.ExpiryDate);
                 string itemCode = item.ItemCode.PadLeft(5, '0');
-                string barcodeValue = ("9" + itemCode + expiryCode).PadLeft(12, '0');
-                return barcodeValue;
+                return ("9" + itemCode + expiryCode).PadLeft(12, '0');
             }
 
             return item.ItemCode.PadLeft(12, '0');

@@ -62,14 +62,13 @@ public static class LeaveDecision
                 WHERE r.request_code = N'{S(requestCode)}'");
         if (t.Rows.Count == 0) return null;
         DataRow r = t.Rows[0];
-        var it = new LeaveRequestItem { RequestId = Convert.ToInt32(r["Id"]),
+        return new LeaveRequestItem { RequestId = Convert.ToInt32(r["Id"]),
             RequestCode = r["request_code"]?.ToString() ?? "", EmployeeId = r["emp_id"]?.ToString() ?? "",
             LeaveTypeId = r["leave_type_id"]?.ToString() ?? "", LeaveTypeName = r["lt_name"]?.ToString() ?? "",
             StartDate = r["start_date"] == DBNull.Value ? null : Convert.ToDateTime(r["start_date"]),
             EndDate = r["end_date"] == DBNull.Value ? null : Convert.ToDateTime(r["end_date"]),
             TotalDays = Convert.ToDecimal(r["total_days"]), Status = r["status"]?.ToString() ?? "",
             DelegateEmpId = r["del_emp"]?.ToString() ?? "" };
-        return it;
     }
 
     /// <summary>Re-read the status straight from SQL so a decision based on a stale row can

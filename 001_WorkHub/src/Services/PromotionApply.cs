@@ -163,10 +163,9 @@ namespace Work_Hub.Services
                 catch (Exception ex) { issues.Add((Ar ? "المشروع: " : "Project: ") + ex.Message); }
 
             Stamp(promoCode, sync);
-                        string msg = (Ar ? "✅ " + promoCode + ": طُبّقت على ملف " + emp : $"✅ {promoCode}: applied to {emp}'s file")
+                        return (Ar ? "✅ " + promoCode + ": طُبّقت على ملف " + emp : $"✅ {promoCode}: applied to {emp}'s file")
                          + (done.Count > 0 ? " (" + string.Join(Ar ? "، " : ", ", done) + ")" : "")
                          + (issues.Count > 0 ? " — ⚠ " + string.Join(" · ", issues) : "");
-            return msg;
         }
 
         private static void ApplySalary(string emp, decimal newSal, DateTime eff, SyncService sync)
