@@ -20,7 +20,7 @@ namespace Work_Hub.Services
         }
 
         /// <summary>(خيارات «الكل» + الشركات الفرعية، أكثر من شركة؟، العمود والجدول موجودان؟).</summary>
-        public static (List<LookupOption> opts, bool smany, bool has) Load(int language)
+        public static (List<LookupOption> opts, bool multi, bool has) Load(int language)
         {
             var opts = new List<LookupOption> { new LookupOption { Id = "", Name = language == 0 ? "— الكل —" : "— All —" } };
             bool has = false;
@@ -43,8 +43,8 @@ namespace Work_Hub.Services
                 }
             }
             catch { }
-            bool smany = opts.Count - 1 > 1;
-            return (opts, smany, has);
+            bool multi = opts.Count - 1 > 1;
+            return (opts, multi, has);
         }
 
         /// <summary>SELECT إضافي لجلب الشركة في التقارير.</summary>

@@ -51,11 +51,11 @@ namespace Work_Hub.Services
             //     Core tour.json is overlaid first (replaces embedded tours by id), extra /tours/*.json after.
             try
             {
-                var base0 = AppContext.BaseDirectory;
+                var baseDir = AppContext.BaseDirectory;
                 var files = new List<string>();
-                var core0 = Path.Combine(base0, "tour.json");
-                if (File.Exists(core0)) files.Add(core0);
-                var toursDir = Path.Combine(base0, "tours");
+                var coreFile = Path.Combine(baseDir, "tour.json");
+                if (File.Exists(coreFile)) files.Add(coreFile);
+                var toursDir = Path.Combine(baseDir, "tours");
                 if (Directory.Exists(toursDir)) files.AddRange(Directory.GetFiles(toursDir, "*.json").OrderBy(x => x, StringComparer.OrdinalIgnoreCase));
                 foreach (var f in files)
                 {

@@ -460,7 +460,7 @@ namespace Work_Hub.Services.Devices
                     return;
                 }
 
-                int sucessCount = 0, failCount = 0;
+                int successCount = 0, failCount = 0;
                 var family = BiometricDeviceFactory.GetFamily(devType);
                 string formatForFamily = BiometricDeviceFactory.GetTemplateFormat(family);
 
@@ -515,7 +515,7 @@ namespace Work_Hub.Services.Devices
                     if (ok)
                     {
                         MarkTaskStatus(taskId, "success", "");
-                        sucessCount++;
+                        successCount++;
                         OnTemplateDistributed?.Invoke(empCode, deviceId, action);
                     }
                     else
@@ -532,7 +532,7 @@ namespace Work_Hub.Services.Devices
                     }
                 }
 
-                Log($"✓ Device {deviceId} ({devType}): {sucessCount} success, {failCount} failed");
+                Log($"✓ Device {deviceId} ({devType}): {successCount} success, {failCount} failed");
 
                 // Update device sync timestamp
                 DatabaseHelper.ExecuteNonQuery($"UPDATE attendance_devices SET last_fp_sync = GETDATE() WHERE code = {deviceId}");
