@@ -141,10 +141,10 @@ SELECT  OBJECT_SCHEMA_NAME(d.object_id)               AS sch,
     private static void Vet(Candidate c)
     {
         if (c.KeyCols.Count() == 0) { c.Reason = "بلا أعمدة مفتاح"; return; }
-        if (c.Seeks < 50) { c.Reason = $"عدد البحث قليل ({c.Seeks}) — عيّنة مش كافية"; return; }
-        if (c.Impact < 30) { c.Reason = $"التحسّن المتوقَّع واطى ({c.Impact:F0}٪)"; return; }
-        if (c.KeyCols.Count() > 4) { c.Reason = "أعمدة المفتاح كتير"; return; }
-        if (c.Include.Count > 8) c.Include = c.Include.Take(8).ToList();
+        if (c.Seeks < MinSeeks) { c.Reason = $"عدد البحث قليل ({c.Seeks}) — عيّنة مش كافية"; return; }
+        if (c.Impact < MinImpact) { c.Reason = $"التحسّن المتوقَّع واطى ({c.Impact:F0}٪)"; return; }
+        if (c.KeyCols.Count() > MaxKeyCols) { c.Reason = "أعمدة المفتاح كتير"; return; }
+        if (c.Include.Count > MaxIncludeCols) c.Include = c.Include.Take(MaxIncludeCols).ToList();
     }
 
     /// <summary>أول عمودين من كل فهرس موجود — لمقارنة سريعة مع الاقتراحات</summary>
