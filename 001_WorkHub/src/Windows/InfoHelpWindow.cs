@@ -7,10 +7,10 @@ using System.Windows.Media;
 namespace Work_Hub.Windows
 {
     /// <summary>قيم اللغة كما تمررها شاشات العلاقات الحكومية (ProHelp): 0 عربى، 1 إنجليزى.</summary>
-    public static class InfoHelpBrand
+    public static class InfoHelpLanguage
     {
-        public const int MyData = 0;
-        public const int Payroll = 1;
+        public const int Arabic = 0;
+        public const int English = 1;
     }
 
     /// <summary>

@@ -54,7 +54,7 @@ namespace Work_Hub.Employee.EmployeePro
         public static void Show(FrameworkElement owner, string key, bool ar)
         {
             var (title, desc, accent, sections) = Content(key, ar);
-            var w = new InfoHelpWindow(ar ? InfoHelpBrand.MyData : InfoHelpBrand.Payroll, title, desc, accent, sections, styled: false);
+            var w = new InfoHelpWindow(ar ? InfoHelpLanguage.Arabic : InfoHelpLanguage.English, title, desc, accent, sections, styled: false);
             try { w.Owner = owner as Window ?? Window.GetWindow(owner); } catch { }
             w.ShowDialog();
         }
