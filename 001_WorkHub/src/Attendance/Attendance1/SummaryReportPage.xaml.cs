@@ -35,7 +35,7 @@ namespace Work_Hub.Attendance.Attendance1
             dgReport.ItemsSource = _items; GenerateReport(); _isLoaded = true;
         }
 
-        // #10 multi-subsidiary scope for this report
+        // multi-subsidiary scope for this report
         private string _filterSubsidiaryId = ""; // "" = All subsidiaries
         private bool _hasMultipleSubs = false;
         private void LoadSubsidiariesFilter()
@@ -137,7 +137,7 @@ namespace Work_Hub.Attendance.Attendance1
                 DateTime dtFrom = DateTime.Parse(dateFrom); DateTime dtTo = DateTime.Parse(dateTo);
                 bool hasSubCol = HasEmpSubsidiaryCol();
                 bool useSubFilter = _filterSubsidiaryId != "" && hasSubCol;
-                // #10: employee-scoped queries join employees as "e"
+                // employee-scoped queries join employees as "e"
                 string subFilterE = (useSubFilter ? " AND e.subsidiary_id = '" + _filterSubsidiaryId.Replace("'", "''") + "'" : "")
                                   + ProjLocFilter.Cond(cmbProjectF, cmbLocationF, dateFrom, dateTo, "e");
 
@@ -342,7 +342,7 @@ namespace Work_Hub.Attendance.Attendance1
                 App.rep_hed1 = txtPageTitle.Text;
                 App.rep_sub_hed1 = $"{lblAttRate.Text}: {txtAttRate.Text} | {lblAbsRate.Text}: {txtAbsRate.Text} | {lblTotalEmp.Text}: {txtTotalEmp.Text}";
                 App.rep_sub_hed2 = $"{lblOTHours.Text}: {txtOTHours.Text} | {lblDeductions.Text}: {txtDeductions.Text} | {lblTotalCost.Text}: {txtTotalCost.Text}";
-                // #10 — subsidiary filter caption (only when multiple subsidiaries and a specific one is chosen)
+                // subsidiary filter caption (only when multiple subsidiaries and a specific one is chosen)
                 if (_filterSubsidiaryId != "" && _hasMultipleSubs)
                 {
                     string subName = (cmbSubsidiary.SelectedItem as LookupOption)?.Name ?? "";
