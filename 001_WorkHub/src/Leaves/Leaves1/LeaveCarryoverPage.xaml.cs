@@ -213,8 +213,7 @@ namespace Work_Hub.Leaves.Leaves1
         {
             try
             {
-                int max = DatabaseHelper.ExecuteScalar<int>("SELECT ISNULL(MAX(CAST(code AS INT)), 0) + 1 FROM leave_policies");
-                return max;
+                return DatabaseHelper.ExecuteScalar<int>("SELECT ISNULL(MAX(CAST(code AS INT)), 0) + 1 FROM leave_policies");
             }
             catch { return 1; }
         }

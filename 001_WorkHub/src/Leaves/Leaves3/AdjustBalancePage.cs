@@ -389,7 +389,7 @@ namespace Work_Hub.Leaves.Leaves3 {
             this.cmbReason.SelectedIndex = 0;
             this.txtNotes.Text = "";
             this.txtPreview.Text = "—";
-            this.dgAdjust.SelectedItem = (object)null;
+            this.dgAdjust.SelectedItem = null;
         }
 
         /// <summary>يطبّق فرق التعديل على رصيد الموظف والسنة (يرفع adjustment_days ويعدّل remaining)</summary>
