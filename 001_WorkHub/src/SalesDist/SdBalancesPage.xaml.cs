@@ -230,7 +230,7 @@ ORDER BY d", Sd.P("@c", c.Code));
         {
             var c = Current;
             if (c == null) return;
-            if (!PermissionGate.CanEditScreen("salesdist", SCREEN)) { msgs.Show(_language == 0 ? "❌ ليس لديك صلاحية" : "❌ You don't have permission"); return; }
+            if (!PermissionGate.CanEditScreen(Sd.Module, SCREEN)) { msgs.Show(_language == 0 ? "❌ ليس لديك صلاحية" : "❌ You don't have permission"); return; }
             decimal amt = Sd.ParseDec(txtOpening.Text);
             var asOf = (dpAsOf.SelectedDate ?? DateTime.Today).Date;
             try

@@ -172,7 +172,7 @@ SELECT x.code, x.coll_date, x.client_code, {nameCol} AS client_name, x.order_cod
         private void BtnSave_Click(object s, RoutedEventArgs e)
         {
             var editing = _editCode.Length > 0;
-            if (!(editing ? PermissionGate.CanEditScreen("salesdist", SCREEN) : PermissionGate.CanAddScreen("salesdist", SCREEN)))
+            if (!(editing ? PermissionGate.CanEditScreen(Sd.Module, SCREEN) : PermissionGate.CanAddScreen(Sd.Module, SCREEN)))
             {
                 msgs.Show(_language == 0 ? "❌ ليس لديك صلاحية" : "❌ You don't have permission");
                 return;
@@ -217,7 +217,7 @@ SELECT x.code, x.coll_date, x.client_code, {nameCol} AS client_name, x.order_cod
         private void BtnDelete_Click(object s, RoutedEventArgs e)
         {
             if (_editCode.Length == 0) return;
-            if (!PermissionGate.CanDeleteScreen("salesdist", SCREEN))
+            if (!PermissionGate.CanDeleteScreen(Sd.Module, SCREEN))
             { msgs.Show(_language == 0 ? "❌ ليس لديك صلاحية" : "❌ You don't have permission"); return; }
             if (!msk_ask.Show(_language == 0 ? "حذف التحصيل " + _editCode + "؟ سيعود المبلغ إلى مديونية العميل." : "Delete collection " + _editCode + "? The amount returns to the client's balance.")) return;
             try

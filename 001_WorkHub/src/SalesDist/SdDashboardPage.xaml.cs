@@ -108,12 +108,12 @@ namespace Work_Hub.SalesDist
                 foreach (DataRow r in orders.Rows)
                 {
                     string st = Sd.Str(r["status"]);
-                    if (st == "Cancelled") continue;
+                    if (st == Sd.StCancelled) continue;
                     Agg a = Ensure(map, Sd.Str(r["k"]), names, ar);
                     a.Orders++;
                     a.Ordered += Sd.Dec(r["total"]);
                     if (Sd.IsBillable(st)) { a.DeliveredCount++; a.Delivered += Sd.Dec(r["delivered"]); }
-                    if (st == "NotDelivered")
+                    if (st == Sd.StNotDelivered)
                     {
                         a.NotDelivered++;
                         string reason = Sd.Str(r["not_delivered_reason"]);

@@ -143,8 +143,8 @@ SELECT o.order_code, o.ordered_at, o.client_code, o.client_name, o.territory_id,
         dgOrders.ItemsSource = f;
         bool ar = _language == 0;
         int open = f.Count(o => Sd.IsOpen(o.Status)), overdue = f.Count(o => o.Overdue),
-            billable = f.Count(o => Sd.IsBillable(o.Status)), notDone = f.Count(o => o.Status == "NotDelivered");
-        decimal sum = f.Where(o => o.Status != "Cancelled").Sum(o => o.Total),
+            billable = f.Count(o => Sd.IsBillable(o.Status)), notDone = f.Count(o => o.Status == Sd.StNotDelivered);
+        decimal sum = f.Where(o => o.Status != Sd.StCancelled).Sum(o => o.Total),
                 del = f.Where(o => Sd.IsBillable(o.Status)).Sum(o => o.InvoiceAmt ?? o.DeliveredAmt);
         txtKpis.Text = ar
             ? $"📋 {f.Count} أوردر   •   ⏳ مفتوح {open}   •   ⚠️ ساقط {overdue}   •   ✅ مُسلَّم {billable}   •   ❌ لم يُسلَّم {notDone}   •   💰 المطلوب {sum:N2}   •   المُسلَّم {del:N2}"
@@ -196,7 +196,7 @@ SELECT o.order_code, o.ordered_at, o.client_code, o.client_name, o.territory_id,
 
     private bool CanEdit()
     {
-        if (Services.PermissionGate.CanEditScreen("salesdist", SCREEN)) return true;
+        if (Services.PermissionGate.CanEditScreen(Sd.Module, SCREEN)) return true;
         msgs.Show(_language == 0 ? "❌ ليس لديك صلاحية" : "❌ You don't have permission");
         return false;
     }
@@ -223,8 +223,8 @@ SELECT o.order_code, o.ordered_at, o.client_code, o.client_name, o.territory_id,
         if (!Sd.IsOpen(o.Status)) { msgs.Show(_language == 0 ? "الأوردر مُغلق ولا يقبل الإسناد" : "The order is closed"); return; }
         try
         {
-            UpdateOrder(o.Code, "dist_rep = @d, status = @s", new { o.Code, dist, status = "Assigned" },
-                Sd.P("@d", dist), Sd.P("@s", "Assigned"));
+            UpdateOrder(o.Code, "dist_rep = @d, status = @s", new { o.Code, dist, status = Sd.StAssigned },
+                Sd.P("@d", dist), Sd.P("@s", Sd.StAssigned));
             Reselect(o.Code); St(_language == 0 ? "✅ تم الإسناد" : "✅ Assigned", true);
         }
         catch (Exception ex) { St(ex.Message, false); }
@@ -248,7 +248,7 @@ SELECT o.order_code, o.ordered_at, o.client_code, o.client_name, o.territory_id,
     private void Deliver(bool full)
     {
         var o = Current; if (o is null || !CanEdit()) return;
-        if (!Sd.IsOpen(o.Status) && o.Status != "NotDelivered")
+        if (!Sd.IsOpen(o.Status) && o.Status != Sd.StNotDelivered)
         { msgs.Show(_language == 0 ? "لا يمكن تعديل تسليم أوردر مُغلق" : "Cannot change a closed order"); return; }
         dgLines.CommitEdit(DataGridEditingUnit.Row, true);
         decimal amount = 0;
@@ -261,7 +261,7 @@ SELECT o.order_code, o.ordered_at, o.client_code, o.client_name, o.territory_id,
         }
         if (!full && updates.All(u => u.qty == 0))
         { msgs.Show(_language == 0 ? "أدخل الكميات المُسلَّمة في عمود «المُسلَّم» أولاً" : "Enter delivered quantities first"); return; }
-        string status = full || updates.All(u => _lines.First(l => l.LineNo == u.line).Qty == u.qty) ? "Delivered" : "Partial";
+        string status = full || updates.All(u => _lines.First(l => l.LineNo == u.line).Qty == u.qty) ? Sd.StDelivered : Sd.StPartial;
         try
         {
             foreach (var (line, q) in updates)
@@ -291,8 +291,8 @@ SELECT o.order_code, o.ordered_at, o.client_code, o.client_name, o.territory_id,
         if (!Sd.IsOpen(o.Status)) { msgs.Show(_language == 0 ? "الأوردر مُغلق" : "The order is closed"); return; }
         try
         {
-            UpdateOrder(o.Code, "status = @s, not_delivered_reason = @r", new { o.Code, status = "NotDelivered", reason },
-                Sd.P("@s", "NotDelivered"), Sd.P("@r", reason));
+            UpdateOrder(o.Code, "status = @s, not_delivered_reason = @r", new { o.Code, status = Sd.StNotDelivered, reason },
+                Sd.P("@s", Sd.StNotDelivered), Sd.P("@r", reason));
             Reselect(o.Code); St(_language == 0 ? "تم التسجيل" : "Recorded", true);
         }
         catch (Exception ex) { St(ex.Message, false); }
@@ -307,8 +307,8 @@ SELECT o.order_code, o.ordered_at, o.client_code, o.client_name, o.territory_id,
         string reason = (txtReason.Text ?? "").Trim();
         try
         {
-            UpdateOrder(o.Code, "status = @s, not_delivered_reason = @r", new { o.Code, status = "Cancelled", reason },
-                Sd.P("@s", "Cancelled"), Sd.P("@r", reason));
+            UpdateOrder(o.Code, "status = @s, not_delivered_reason = @r", new { o.Code, status = Sd.StCancelled, reason },
+                Sd.P("@s", Sd.StCancelled), Sd.P("@r", reason));
             Reselect(o.Code); St(_language == 0 ? "تم الإلغاء" : "Cancelled", true);
         }
         catch (Exception ex) { St(ex.Message, false); }

@@ -121,8 +121,8 @@ namespace Work_Hub.SalesDist
         void BtnSave_Click(object s, RoutedEventArgs e)
         {
             bool editing = _editCode.Length > 0;
-            if (editing ? !PermissionGate.CanEditScreen("salesdist", SCREEN)
-                        : !PermissionGate.CanAddScreen("salesdist", SCREEN))
+            if (editing ? !PermissionGate.CanEditScreen(Sd.Module, SCREEN)
+                        : !PermissionGate.CanAddScreen(Sd.Module, SCREEN))
             { msgs.Show(_language == 0 ? "❌ ليس لديك صلاحية" : "❌ You don't have permission"); return; }
             string code = (txtCode.Text ?? "").Trim();
             string nameAr = (txtNameAr.Text ?? "").Trim();
@@ -164,7 +164,7 @@ namespace Work_Hub.SalesDist
         void BtnDelete_Click(object s, RoutedEventArgs e)
         {
             if (_editCode.Length == 0) return;
-            if (!PermissionGate.CanDeleteScreen("salesdist", SCREEN)) { msgs.Show(_language == 0 ? "❌ ليس لديك صلاحية" : "❌ You don't have permission"); return; }
+            if (!PermissionGate.CanDeleteScreen(Sd.Module, SCREEN)) { msgs.Show(_language == 0 ? "❌ ليس لديك صلاحية" : "❌ You don't have permission"); return; }
             if (!msk_ask.Show(_language == 0 ? $"حذف الصنف «{_editCode}»؟ الأوردرات السابقة تحتفظ باسمه وسعره." : $"Delete item '{_editCode}'? Past orders keep its name and price.")) return;
             try
             {

@@ -197,7 +197,7 @@ SELECT x.code, x.ret_date, x.client_code, {an} AS client_name, x.order_code, x.r
     private void BtnSave_Click(object s, RoutedEventArgs e)
     {
         bool editing = _editCode.Length > 0;
-        if (editing ? !PermissionGate.CanEditScreen("salesdist", SCREEN) : !PermissionGate.CanAddScreen("salesdist", SCREEN))
+        if (editing ? !PermissionGate.CanEditScreen(Sd.Module, SCREEN) : !PermissionGate.CanAddScreen(Sd.Module, SCREEN))
         { msgs.Show(_language == 0 ? "❌ ليس لديك صلاحية" : "❌ You don't have permission"); return; }
 
         bool ar = _language == 0;
@@ -240,7 +240,7 @@ SELECT x.code, x.ret_date, x.client_code, {an} AS client_name, x.order_code, x.r
     private void BtnDelete_Click(object s, RoutedEventArgs e)
     {
         if (_editCode.Length == 0) return;
-        if (!PermissionGate.CanDeleteScreen("salesdist", SCREEN))
+        if (!PermissionGate.CanDeleteScreen(Sd.Module, SCREEN))
         { msgs.Show(_language == 0 ? "❌ ليس لديك صلاحية" : "❌ You don't have permission"); return; }
         if (!msk_ask.Show(_language == 0 ? "حذف المرتجع " + _editCode + "؟" : "Delete return " + _editCode + "?")) return;
         try

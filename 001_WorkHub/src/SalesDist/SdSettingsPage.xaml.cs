@@ -42,7 +42,7 @@ namespace Work_Hub.SalesDist
 
         bool CanEdit()
         {
-            if (PermissionGate.CanEditScreen("salesdist", SCREEN)) return true;
+            if (PermissionGate.CanEditScreen(Sd.Module, SCREEN)) return true;
             msgs.Show(_language == 0 ? "❌ ليس لديك صلاحية" : "❌ You don't have permission");
             return false;
         }

@@ -63,7 +63,7 @@ namespace Work_Hub.Attendance.Attendance1
                 // -1 = إجازة
                 WorkScheduleItem.ShiftsList.Add(new ShiftLookupItem
                 {
-                    Code = -1,
+                    Code = WorkScheduleItem.OFF_VALUE,
                     DisplayName = _language == 0 ? "🔴 — إجازة —" : "🔴 — Off —"
                 });
 

@@ -192,7 +192,7 @@ namespace Work_Hub.Attendance.Attendance2
         {
             if (!_canEdit) return;
             var on = chkRestW.IsChecked == true;
-            if (!GridColumnLayout.SetCompany("sheet_rest_w", on ? "1" : null, _syncService, out var m))
+            if (!GridColumnLayout.SetCompany(AttendanceSheetBuilder.RestWKey, on ? "1" : null, _syncService, out var m))
             { chkRestW.IsChecked = !on; UpdateStatus(m, false); return; }
             LoadCalendar();
         }

@@ -532,8 +532,8 @@ namespace Work_Hub.Leaves.Leaves2
 
         #region Save
 
-        private void BtnSubmit_Click(object s, RoutedEventArgs e) { SaveRequest("Pending"); }
-        private void BtnSaveDraft_Click(object s, RoutedEventArgs e) { SaveRequest("Draft"); }
+        private void BtnSubmit_Click(object s, RoutedEventArgs e) { SaveRequest(StPending); }
+        private void BtnSaveDraft_Click(object s, RoutedEventArgs e) { SaveRequest(StDraft); }
 
         private void BtnReset_Click(object s, RoutedEventArgs e)
         {
