@@ -280,13 +280,13 @@ namespace Work_Hub.Attendance.Attendance1
                 {
                     dgItems.SelectedItem = _items[_items.Count - 1];
                     dgItems.ScrollIntoView(dgItems.SelectedItem);
-                    int c = FEC();
+                    int c = FirstEditableColumn();
                     if (c >= 0) { dgItems.CurrentCell = new DataGridCellInfo(dgItems.SelectedItem, dgItems.Columns[c]); dgItems.BeginEdit(); }
                 }
             }), System.Windows.Threading.DispatcherPriority.Background);
         }
 
-        private int FEC()
+        private int FirstEditableColumn()
         {
             for (int i = 0; i < dgItems.Columns.Count; i++)
                 if (!dgItems.Columns[i].IsReadOnly && dgItems.Columns[i].Visibility == Visibility.Visible) return i;
@@ -306,14 +306,14 @@ namespace Work_Hub.Attendance.Attendance1
                 if (e.Row.Item is AttendanceDeviceItem item)
                 {
                     SaveItem(item);
-                    if (_items.IndexOf(item) == _items.Count - 1 && IsLC(e.Column) &&
+                    if (_items.IndexOf(item) == _items.Count - 1 && IsLastEditableColumn(e.Column) &&
                         !string.IsNullOrWhiteSpace(item.DeviceName))
                         AddEmptyRow();
                 }
             }), System.Windows.Threading.DispatcherPriority.Background);
         }
 
-        private bool IsLC(DataGridColumn col)
+        private bool IsLastEditableColumn(DataGridColumn col)
         {
             int idx = dgItems.Columns.IndexOf(col);
             for (int i = idx + 1; i < dgItems.Columns.Count; i++)
@@ -353,7 +353,7 @@ namespace Work_Hub.Attendance.Attendance1
                     int nr = rowNow + 1;
                     if (nr < dgItems.Items.Count)
                     {
-                        int first = FEC();
+                        int first = FirstEditableColumn();
                         if (first >= 0)
                         {
                             dgItems.SelectedIndex = nr;
@@ -373,7 +373,7 @@ namespace Work_Hub.Attendance.Attendance1
                 dgItems.SelectedItem = _items[_items.Count - 1];
                 dgItems.ScrollIntoView(dgItems.SelectedItem);
                 dgItems.Focus();
-                int c = FEC();
+                int c = FirstEditableColumn();
                 if (c >= 0) dgItems.CurrentCell = new DataGridCellInfo(dgItems.SelectedItem, dgItems.Columns[c]);
                 Dispatcher.BeginInvoke(new Action(() => dgItems.BeginEdit()), System.Windows.Threading.DispatcherPriority.Input);
             }

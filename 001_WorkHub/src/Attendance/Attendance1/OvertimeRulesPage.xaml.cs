@@ -246,7 +246,7 @@ namespace Work_Hub.Attendance.Attendance1
                 {
                     dgItems.SelectedItem = _items[^1];
                     dgItems.ScrollIntoView(dgItems.SelectedItem);
-                    int col = FEC();
+                    int col = FirstEditableColumn();
                     if (col >= 0)
                     {
                         dgItems.CurrentCell = new DataGridCellInfo(dgItems.SelectedItem, dgItems.Columns[col]);
@@ -256,7 +256,7 @@ namespace Work_Hub.Attendance.Attendance1
             }, DispatcherPriority.Background);
         }
 
-        private int FEC()
+        private int FirstEditableColumn()
         {
             for (int i = 0; i < dgItems.Columns.Count; i++)
                 if (!dgItems.Columns[i].IsReadOnly && dgItems.Columns[i].Visibility == Visibility.Visible) return i;
@@ -284,14 +284,14 @@ namespace Work_Hub.Attendance.Attendance1
 
                     SaveItem(item);
 
-                    if (_items.IndexOf(item) == _items.Count - 1 && IsLC(e.Column))
+                    if (_items.IndexOf(item) == _items.Count - 1 && IsLastEditableColumn(e.Column))
                         if (!string.IsNullOrWhiteSpace(item.ArabicName) || !string.IsNullOrWhiteSpace(item.EnglishName))
                             AddEmptyRow();
                 }
             }, System.Windows.Threading.DispatcherPriority.Background);
         }
 
-        private bool IsLC(DataGridColumn col)
+        private bool IsLastEditableColumn(DataGridColumn col)
         {
             for (int i = dgItems.Columns.IndexOf(col) + 1; i < dgItems.Columns.Count; i++)
                 if (!dgItems.Columns[i].IsReadOnly && dgItems.Columns[i].Visibility == Visibility.Visible) return false;
@@ -329,7 +329,7 @@ namespace Work_Hub.Attendance.Attendance1
                     int nr = ri + 1;
                     if (nr < dgItems.Items.Count)
                     {
-                        int fc = FEC();
+                        int fc = FirstEditableColumn();
                         if (fc >= 0)
                         {
                             dgItems.SelectedIndex = nr;
@@ -346,7 +346,7 @@ namespace Work_Hub.Attendance.Attendance1
 
         #region Buttons
 
-        private void BtnNew_Click(object s, RoutedEventArgs e) { if (_items.Count > 0) { dgItems.SelectedItem = _items[^1]; dgItems.ScrollIntoView(dgItems.SelectedItem); dgItems.Focus(); int c = FEC(); if (c >= 0) dgItems.CurrentCell = new DataGridCellInfo(dgItems.SelectedItem, dgItems.Columns[c]); Dispatcher.BeginInvoke(() => dgItems.BeginEdit(), DispatcherPriority.Input); } }
+        private void BtnNew_Click(object s, RoutedEventArgs e) { if (_items.Count > 0) { dgItems.SelectedItem = _items[^1]; dgItems.ScrollIntoView(dgItems.SelectedItem); dgItems.Focus(); int c = FirstEditableColumn(); if (c >= 0) dgItems.CurrentCell = new DataGridCellInfo(dgItems.SelectedItem, dgItems.Columns[c]); Dispatcher.BeginInvoke(() => dgItems.BeginEdit(), DispatcherPriority.Input); } }
 
         private void BtnPrint_Click(object s, RoutedEventArgs e)
         {

@@ -493,7 +493,7 @@ namespace Work_Hub.Attendance.Attendance1
                 {
                     dgItems.SelectedItem = _items[^1];
                     dgItems.ScrollIntoView(dgItems.SelectedItem);
-                    int colIndex = FEC();
+                    int colIndex = FirstEditableColumn();
                     if (colIndex >= 0)
                     {
                         dgItems.CurrentCell = new DataGridCellInfo(dgItems.SelectedItem, dgItems.Columns[colIndex]);
@@ -503,7 +503,7 @@ namespace Work_Hub.Attendance.Attendance1
             }), System.Windows.Threading.DispatcherPriority.Loaded);
         }
 
-        private int FEC()
+        private int FirstEditableColumn()
         {
             for (int i = 0; i < dgItems.Columns.Count; i++)
                 if (!dgItems.Columns[i].IsReadOnly && dgItems.Columns[i].Visibility == Visibility.Visible)
@@ -589,7 +589,7 @@ namespace Work_Hub.Attendance.Attendance1
                     int nextRow = currentRowIndex + 1;
                     if (nextRow < dgItems.Items.Count)
                     {
-                        int firstCol = FEC();
+                        int firstCol = FirstEditableColumn();
                         if (firstCol >= 0)
                         {
                             dgItems.SelectedIndex = nextRow;
@@ -613,7 +613,7 @@ namespace Work_Hub.Attendance.Attendance1
                 dgItems.SelectedItem = _items[^1];
                 dgItems.ScrollIntoView(dgItems.SelectedItem);
                 dgItems.Focus();
-                int colIndex = FEC();
+                int colIndex = FirstEditableColumn();
                 if (colIndex >= 0)
                     dgItems.CurrentCell = new DataGridCellInfo(dgItems.SelectedItem, dgItems.Columns[colIndex]);
                 Dispatcher.BeginInvoke(new Action(() => { dgItems.BeginEdit(); }), System.Windows.Threading.DispatcherPriority.Input);

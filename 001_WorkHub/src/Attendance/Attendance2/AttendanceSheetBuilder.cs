@@ -194,7 +194,7 @@ SELECT e.emp_code,
             }
 
             // ---- ساعات الإضافى: عادى / عطلة
-            var day10 = new Dictionary<string, Dictionary<int, (decimal normal, decimal holiday)>>(StringComparer.OrdinalIgnoreCase);
+            var otByDay = new Dictionary<string, Dictionary<int, (decimal normal, decimal holiday)>>(StringComparer.OrdinalIgnoreCase);
             var otRows = SafeQuery($@"SELECT emp_id, DAY(ot_date) AS d, ISNULL(total_hours,0) AS hrs, ISNULL(ot_type,'') AS ot_type, ot_date
                      FROM overtime_entries
                     -- ot_date نوعه DATETIME لا DATE: BETWEEN إلى '{de}' تعنى منتصف ليل
@@ -215,12 +215,12 @@ SELECT e.emp_code,
                 DateTime d = new DateTime(o.Year, o.Month, day);
                 bool fri = restMap.IsRest(e, d) || res.HolidayDays.Contains(day) ||
                            Txt(r["ot_type"]).Equals("Holiday", StringComparison.OrdinalIgnoreCase);
-                if (!day10.TryGetValue(e, out var od))
+                if (!otByDay.TryGetValue(e, out var od))
                 {
-                    day10[e] = od = new Dictionary<int, (decimal, decimal)>();
+                    otByDay[e] = od = new Dictionary<int, (decimal, decimal)>();
                 }
                 od.TryGetValue(day, out var cur);
-                day10[e][day] = fri ? (cur.normal, cur.holiday + rawHrs) : (cur.normal + rawHrs, cur.holiday);
+                otByDay[e][day] = fri ? (cur.normal, cur.holiday + rawHrs) : (cur.normal + rawHrs, cur.holiday);
             }
 
             // ---- الإجازات المعتمدة: رمز + أيام كل إجازة داخل الشهر
@@ -325,7 +325,7 @@ SELECT e.emp_code,
                 };
 
                 manual.TryGetValue(emp, out var empManual);
-                day10.TryGetValue(emp, out var empOt);
+                otByDay.TryGetValue(emp, out var empOt);
                 leaveDays.TryGetValue(emp, out var empLeave);
                 DateTime hire = Dt(employee["hire_date"]);
                 DateTime term = Dt(employee["termination_date"]);

@@ -236,8 +236,8 @@ public partial class DailyAttendancePage : UserControl, IThemeable
                 return (known.Code, _language == 0 ? $"⚠ خارج {known.Label} ({d0:F0}م)" : $"⚠ Outside {known.Label} ({d0:F0}m)", false);
             }
             EnsureAllLocs();
-            var any0 = _allLocs.FirstOrDefault(x => x.Code == recordedCode);
-            if (any0.Code > 0) return (any0.Code, any0.Proj.Length > 0 && any0.Name.IndexOf(any0.Proj, StringComparison.OrdinalIgnoreCase) < 0 ? any0.Name + " · " + any0.Proj : any0.Name, true);
+            var recordedLoc = _allLocs.FirstOrDefault(x => x.Code == recordedCode);
+            if (recordedLoc.Code > 0) return (recordedLoc.Code, recordedLoc.Proj.Length > 0 && recordedLoc.Name.IndexOf(recordedLoc.Proj, StringComparison.OrdinalIgnoreCase) < 0 ? recordedLoc.Name + " · " + recordedLoc.Proj : recordedLoc.Name, true);
         }
         // 2) تحديد بالأقرب ضمن النطاق
         if (lat == 0 || lng == 0) return (null, "", false);
@@ -755,8 +755,8 @@ public partial class DailyAttendancePage : UserControl, IThemeable
                 // فلتر المشروع: الموظف موزع على هذا المشروع (عبر الإسناد) أو أحد أيامه فى موقع مرتبط به
                 if (_filterProject.Length > 0
                     && !_projEmps.Contains(item.EmpId ?? "") && !_projEmps.Contains(item.EmpCode ?? "")
-                    && !string.Equals(lvv(item.CheckInLocationResolvedId), _filterProject, StringComparison.OrdinalIgnoreCase)
-                    && !string.Equals(lvv(item.CheckOutLocationResolvedId), _filterProject, StringComparison.OrdinalIgnoreCase))
+                    && !string.Equals(LocationProject(item.CheckInLocationResolvedId), _filterProject, StringComparison.OrdinalIgnoreCase)
+                    && !string.Equals(LocationProject(item.CheckOutLocationResolvedId), _filterProject, StringComparison.OrdinalIgnoreCase))
                     continue;
 
                 // فلتر الموقع (الدخول أو الخروج)
@@ -1597,7 +1597,7 @@ public partial class DailyAttendancePage : UserControl, IThemeable
     }
 
     // مشروع الموقع المحسوب (لفلتر المشروع)
-    private string lvv(short? id)
+    private string LocationProject(short? id)
         => id.HasValue ? (_workLocations.FirstOrDefault(w => w.Code == id.Value)?.Project ?? "") : "";
 
 }

@@ -751,12 +751,12 @@ namespace Work_Hub.Attendance.Attendance2
 
             // تخطّي سجلات داخل فترة رواتب مقفلة (حفظ الحالة التاريخية)
             {
-                var __lr = PayrollLock.ClosedRanges();
-                int __skipped = selected.RemoveAll(r => __lr.Any(x => x.Contains(r.AttDate)));
-                if (__skipped > 0)
+                var lockedRanges = PayrollLock.ClosedRanges();
+                int skipped = selected.RemoveAll(r => lockedRanges.Any(x => x.Contains(r.AttDate)));
+                if (skipped > 0)
                     Tools.msgs.Show(_language == 0
-                        ? $"🔒 تم تخطّي {__skipped} سجلاً لوقوعها في فترة رواتب مقفلة."
-                        : $"🔒 {__skipped} record(s) skipped: they fall in a locked payroll period.");
+                        ? $"🔒 تم تخطّي {skipped} سجلاً لوقوعها في فترة رواتب مقفلة."
+                        : $"🔒 {skipped} record(s) skipped: they fall in a locked payroll period.");
             }
 
             if (selected.Count == 0)

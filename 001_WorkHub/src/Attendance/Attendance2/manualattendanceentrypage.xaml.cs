@@ -627,7 +627,7 @@ namespace Work_Hub.Attendance.Attendance2
                 {
                     dgItems.SelectedItem = _items[_items.Count - 1];
                     dgItems.ScrollIntoView(dgItems.SelectedItem);
-                    var editCol = FEC();
+                    var editCol = FirstEditableColumn();
                     if (editCol >= 0)
                     {
                         dgItems.CurrentCell = new DataGridCellInfo(dgItems.SelectedItem, dgItems.Columns[editCol]);
@@ -637,7 +637,7 @@ namespace Work_Hub.Attendance.Attendance2
             }), System.Windows.Threading.DispatcherPriority.Background);
         }
 
-        private int FEC()
+        private int FirstEditableColumn()
         {
             for (int i = 0; i < dgItems.Columns.Count; i++)
                 if (!dgItems.Columns[i].IsReadOnly && dgItems.Columns[i].Visibility == Visibility.Visible) return i;
@@ -660,13 +660,13 @@ namespace Work_Hub.Attendance.Attendance2
                     if (e.Row.Item is DailyAttendanceItem it)
                     {
                         SaveItem(it);
-                        if (_items.IndexOf(it) == _items.Count - 1 && ILC(e.Column) && !string.IsNullOrEmpty(it.EmpId)) AddEmptyRow();
+                        if (_items.IndexOf(it) == _items.Count - 1 && IsLastEditableColumn(e.Column) && !string.IsNullOrEmpty(it.EmpId)) AddEmptyRow();
                     }
                 }), System.Windows.Threading.DispatcherPriority.Background);
             }
         }
 
-        private bool ILC(DataGridColumn col)
+        private bool IsLastEditableColumn(DataGridColumn col)
         {
             for (int i = dgItems.Columns.IndexOf(col) + 1; i < dgItems.Columns.Count; i++)
                 if (!dgItems.Columns[i].IsReadOnly && dgItems.Columns[i].Visibility == Visibility.Visible) return false;
@@ -710,7 +710,7 @@ namespace Work_Hub.Attendance.Attendance2
                     if (ni < dgItems.Items.Count)
                     {
                         // العثور على أول عمود مرئي وقابل للتعديل
-                        int firstCol = FEC();
+                        int firstCol = FirstEditableColumn();
                         if (firstCol >= 0)
                         {
                             dgItems.SelectedIndex = ni;

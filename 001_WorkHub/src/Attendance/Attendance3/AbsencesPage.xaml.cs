@@ -447,7 +447,7 @@ namespace Work_Hub.Attendance.Attendance3
                 {
                     dgItems.SelectedItem = _items[_items.Count - 1];
                     dgItems.ScrollIntoView(dgItems.SelectedItem);
-                    int firstColIdx = FEC();
+                    int firstColIdx = FirstEditableColumn();
                     if (firstColIdx >= 0)
                     {
                         dgItems.CurrentCell = new DataGridCellInfo(dgItems.SelectedItem, dgItems.Columns[firstColIdx]);
@@ -457,7 +457,7 @@ namespace Work_Hub.Attendance.Attendance3
             }), System.Windows.Threading.DispatcherPriority.Background);
         }
 
-        private int FEC()
+        private int FirstEditableColumn()
         {
             for (int i = 0; i < dgItems.Columns.Count; i++)
                 if (!dgItems.Columns[i].IsReadOnly && dgItems.Columns[i].Visibility == Visibility.Visible)
@@ -481,14 +481,14 @@ namespace Work_Hub.Attendance.Attendance3
                     if (e.Row.Item is AbsenceItem item)
                     {
                         SaveItem(item);
-                        if (_items.IndexOf(item) == _items.Count - 1 && IsLC(e.Column))
+                        if (_items.IndexOf(item) == _items.Count - 1 && IsLastEditableColumn(e.Column))
                             if (item.EmpId > 0) AddEmptyRow();
                     }
                 }), System.Windows.Threading.DispatcherPriority.Background);
             }
         }
 
-        private bool IsLC(DataGridColumn col)
+        private bool IsLastEditableColumn(DataGridColumn col)
         {
             for (int i = dgItems.Columns.IndexOf(col) + 1; i < dgItems.Columns.Count; i++)
                 if (!dgItems.Columns[i].IsReadOnly && dgItems.Columns[i].Visibility == Visibility.Visible)
@@ -524,7 +524,7 @@ namespace Work_Hub.Attendance.Attendance3
                     int nr = cr + 1;
                     if (nr < dgItems.Items.Count)
                     {
-                        int fc = FEC();
+                        int fc = FirstEditableColumn();
                         if (fc >= 0)
                         {
                             dgItems.SelectedIndex = nr;
@@ -553,7 +553,7 @@ namespace Work_Hub.Attendance.Attendance3
                 dgItems.SelectedItem = _items[_items.Count - 1];
                 dgItems.ScrollIntoView(dgItems.SelectedItem);
                 dgItems.Focus();
-                int firstColIdx = FEC();
+                int firstColIdx = FirstEditableColumn();
                 if (firstColIdx >= 0)
                     dgItems.CurrentCell = new DataGridCellInfo(dgItems.SelectedItem, dgItems.Columns[firstColIdx]);
                 Dispatcher.BeginInvoke(new Action(() => dgItems.BeginEdit()), System.Windows.Threading.DispatcherPriority.Input);

@@ -278,7 +278,7 @@ namespace Work_Hub.Leaves.Leaves1
                 {
                     dgItems.SelectedItem = _items[_items.Count - 1];
                     dgItems.ScrollIntoView(dgItems.SelectedItem);
-                    int firstEditableCol = FEC();
+                    int firstEditableCol = FirstEditableColumn();
                     if (firstEditableCol >= 0)
                     {
                         dgItems.CurrentCell = new DataGridCellInfo(dgItems.SelectedItem, dgItems.Columns[firstEditableCol]);
@@ -288,7 +288,7 @@ namespace Work_Hub.Leaves.Leaves1
             }), System.Windows.Threading.DispatcherPriority.Background);
         }
         
-        private int FEC()
+        private int FirstEditableColumn()
         {
             for (int i = 0; i < dgItems.Columns.Count; i++)
                 if (!dgItems.Columns[i].IsReadOnly && dgItems.Columns[i].Visibility == Visibility.Visible)
@@ -373,7 +373,7 @@ namespace Work_Hub.Leaves.Leaves1
                     int nextRowIndex = currentRowIndex + 1;
                     if (nextRowIndex < dgItems.Items.Count)
                     {
-                        int firstEditableCol = FEC();
+                        int firstEditableCol = FirstEditableColumn();
                         if (firstEditableCol >= 0)
                         {
                             dgItems.SelectedIndex = nextRowIndex;
@@ -401,7 +401,7 @@ namespace Work_Hub.Leaves.Leaves1
                 dgItems.ScrollIntoView(dgItems.SelectedItem);
                 dgItems.Focus();
 
-                int firstEditableCol = FEC();
+                int firstEditableCol = FirstEditableColumn();
                 if (firstEditableCol >= 0)
                 {
                     dgItems.CurrentCell = new DataGridCellInfo(dgItems.SelectedItem, dgItems.Columns[firstEditableCol]);

@@ -40,9 +40,9 @@ namespace Work_Hub.Leaves.Leaves2
             _editRequestId = editRequestId == "0" ? "" : editRequestId;
 
             // صلاحية سابقة قبل فتح الصفحة
-            bool isEdit0 = !string.IsNullOrEmpty(_editRequestId) && _editRequestId != "0";
-            bool can0 = isEdit0 ? PermissionGate.CanEdit("leaves") : PermissionGate.CanAdd("leaves");
-            if (!can0) { PermissionGate.DenyAndClose(this); return; }
+            bool isEdit = !string.IsNullOrEmpty(_editRequestId) && _editRequestId != "0";
+            bool canOpen = isEdit ? PermissionGate.CanEdit("leaves") : PermissionGate.CanAdd("leaves");
+            if (!canOpen) { PermissionGate.DenyAndClose(this); return; }
 
             try { if (!string.IsNullOrEmpty(App.dbConns)) { _syncService = new SyncService(App.dbConns); } } catch { }
 
@@ -61,7 +61,7 @@ namespace Work_Hub.Leaves.Leaves2
 
             cmbHalfDayPeriod.SelectedIndex = 0;
 
-            if (isEdit0)
+            if (isEdit)
             {
                 LoadExistingRequest(_editRequestId!);
             }
@@ -681,9 +681,9 @@ namespace Work_Hub.Leaves.Leaves2
                         {
                             string empName = DatabaseHelper.ExecuteScalar<string>($"SELECT TOP 1 ISNULL(NULLIF(full_name_en,''), full_name_ar) FROM employees WHERE emp_code = N'{empId}'") ?? "";
                             string summary = $"{empName} — {txtRequestCode.Text} ({totalDays:0.#} d)";
-                            var _ws = Work_Hub.Services.ApprovalFlow.Start("Leave", txtRequestCode.Text, empId, summary, "", "", null);
-                            if (_ws.Item1 == Work_Hub.Services.ApprovalFlow.Outcome.Final)
-                                Work_Hub.Services.ApprovalFlow.Cancel(_ws.Item2);
+                            var flow = Work_Hub.Services.ApprovalFlow.Start("Leave", txtRequestCode.Text, empId, summary, "", "", null);
+                            if (flow.Item1 == Work_Hub.Services.ApprovalFlow.Outcome.Final)
+                                Work_Hub.Services.ApprovalFlow.Cancel(flow.Item2);
                         }
                     }
                     catch { }

@@ -555,7 +555,7 @@ public partial class AnnualAllocationPage : UserControl, IThemeable
     }
 
     /// runs one statement on the batch's own connection and transaction
-    private static void X(string sql, SqlConnection conn, SqlTransaction tx)
+    private static void Exec(string sql, SqlConnection conn, SqlTransaction tx)
     { using var cmd = new SqlCommand(sql, conn, tx); cmd.CommandTimeout = 600; cmd.ExecuteNonQuery(); }
 
     private void DoAllocate(int yr, List<AllocRow> toCreate, List<AllocRow> toUpdate, IProgress<(int done, int total)> progress)
@@ -586,19 +586,19 @@ public partial class AnnualAllocationPage : UserControl, IThemeable
 
         DatabaseHelper.ExecuteTransaction((conn, tx) =>
         {
-            X(@"CREATE TABLE #alloc (emp_id NVARCHAR(50) COLLATE DATABASE_DEFAULT, leave_type_id NVARCHAR(50) COLLATE DATABASE_DEFAULT,
+            Exec(@"CREATE TABLE #alloc (emp_id NVARCHAR(50) COLLATE DATABASE_DEFAULT, leave_type_id NVARCHAR(50) COLLATE DATABASE_DEFAULT,
                         entitled DECIMAL(18,2), carried DECIMAL(18,2), is_new BIT)", conn, tx);
 
             using (var bulk = new SqlBulkCopy(conn, SqlBulkCopyOptions.Default, tx))
             { bulk.DestinationTableName = "#alloc"; bulk.BulkCopyTimeout = 600; bulk.WriteToServer(tbl); }
 
             // إنشاء: حذف أى صف لنفس السنة وأرشفة الفترات السابقة، ثم الإدراج النظيف
-            X($@"DELETE lb FROM leave_balances lb INNER JOIN #alloc a ON lb.emp_id = a.emp_id AND lb.leave_type_id = a.leave_type_id
+            Exec($@"DELETE lb FROM leave_balances lb INNER JOIN #alloc a ON lb.emp_id = a.emp_id AND lb.leave_type_id = a.leave_type_id
                         WHERE a.is_new = 1 AND lb.balance_year = {yr}", conn, tx);
-            X($@"UPDATE lb SET is_active_period = 0, modified_by = {App.UserCode}, modified_date = GETDATE()
+            Exec($@"UPDATE lb SET is_active_period = 0, modified_by = {App.UserCode}, modified_date = GETDATE()
                         FROM leave_balances lb INNER JOIN #alloc a ON lb.emp_id = a.emp_id AND lb.leave_type_id = a.leave_type_id
                         WHERE a.is_new = 1 AND lb.balance_year < {yr} AND ISNULL(lb.is_active_period, 1) = 1", conn, tx);
-            X($@"INSERT INTO leave_balances(emp_id,leave_type_id,balance_year,entitled_days,carried_forward,
+            Exec($@"INSERT INTO leave_balances(emp_id,leave_type_id,balance_year,entitled_days,carried_forward,
                             adjustment_days,taken_days,pending_days,remaining_days,
                             period_start_date, period_end_date, is_active_period,
                             company_id, created_by,created_date,Iding,pc_nm)
@@ -606,11 +606,11 @@ public partial class AnnualAllocationPage : UserControl, IThemeable
                             '{psS}', '{peS}', 1, {App.CompanyId}, {App.UserCode}, GETDATE(), {App.UserCode}, N'{pc}'
                         FROM #alloc a WHERE a.is_new = 1", conn, tx);
             // تحديث الرصيد الافتتاحى على الصفوف الموجودة الصفرية
-            X($@"UPDATE lb SET carried_forward = a.carried, remaining_days = ISNULL(lb.remaining_days, 0) + a.carried,
+            Exec($@"UPDATE lb SET carried_forward = a.carried, remaining_days = ISNULL(lb.remaining_days, 0) + a.carried,
                             modified_by = {App.UserCode}, modified_date = GETDATE()
                         FROM leave_balances lb INNER JOIN #alloc a ON lb.emp_id = a.emp_id AND lb.leave_type_id = a.leave_type_id
                         WHERE a.is_new = 0 AND lb.balance_year = {yr} AND ISNULL(lb.carried_forward, 0) = 0", conn, tx);
-            X("DROP TABLE #alloc", conn, tx);
+            Exec("DROP TABLE #alloc", conn, tx);
         });
 
         // ── queue the changes for sync ──

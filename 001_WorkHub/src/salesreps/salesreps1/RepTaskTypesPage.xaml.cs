@@ -124,8 +124,8 @@ namespace Work_Hub.salesreps.salesreps1
                         VALUES (@code, N'{DatabaseHelper.SafeString(nameAr)}', N'{DatabaseHelper.SafeString(nameEn)}',
                             {reqPhoto}, {reqSig}, {isActive}, N'{notes}', 0,
                             {App.CompanyId}, {App.UserCode}, GETDATE(), {App.UserCode}, N'{DatabaseHelper.SafeString(Environment.MachineName)}')");
-                    int sid2 = DatabaseHelper.ExecuteScalar<int>("SELECT MAX(Id) FROM rep_task_types");
-                    _syncService?.TrackInsert(TABLE_NAME, sid2, new { code = newCode, nameAr, nameEn, requiresPhoto = reqPhoto == 1, requiresSignature = reqSig == 1, isActive = isActive == 1, notes });
+                    int newId = DatabaseHelper.ExecuteScalar<int>("SELECT MAX(Id) FROM rep_task_types");
+                    _syncService?.TrackInsert(TABLE_NAME, newId, new { code = newCode, nameAr, nameEn, requiresPhoto = reqPhoto == 1, requiresSignature = reqSig == 1, isActive = isActive == 1, notes });
                     UpdateStatus(_language == 0 ? "✅ تم الحفظ: " + newCode : "✅ Saved: " + newCode, true);
                 }
                 LoadData(); BtnNew_Click(null, null);

@@ -231,18 +231,18 @@ public partial class ImportRepClientsPage : UserControl, IThemeable
 		{
 			RowIndex = 2u
 		};
-		string[] array = new string[12]
+		string[] sampleValues = new string[12]
 		{
 			"EMP-0001", "أحمد محمد علي", "محل العميل الأول", "First Client Store", "0509999999", "شارع الملك فهد، الرياض", "الرياض", "24.7136", "46.6753", "High",
 			"Active", ""
 		};
-		foreach (string text in array)
+		foreach (string value in sampleValues)
 		{
 			row2.Append(new OpenXmlElement[1]
 			{
 				new Cell
 				{
-					CellValue = new CellValue(text),
+					CellValue = new CellValue(value),
 					DataType = CellValues.String
 				}
 			});
@@ -252,7 +252,7 @@ public partial class ImportRepClientsPage : UserControl, IThemeable
 		{
 			RowIndex = 3u
 		};
-		string[] array2 = new string[12]
+		string[] hints = new string[12]
 		{
 			"كود المندوب (الموظف) — الأفضل، يُطابق مباشرة",
 			"اسم المندوب الكامل — يُستخدم لو الكود فاضي (مطابقة مضبوطة)",
@@ -267,13 +267,13 @@ public partial class ImportRepClientsPage : UserControl, IThemeable
 			"Active / Inactive",
 			"ملاحظات اختيارية"
 		};
-		foreach (string text2 in array2)
+		foreach (string hint in hints)
 		{
 			row3.Append(new OpenXmlElement[1]
 			{
 				new Cell
 				{
-					CellValue = new CellValue(text2),
+					CellValue = new CellValue(hint),
 					DataType = CellValues.String
 				}
 			});
@@ -297,39 +297,39 @@ public partial class ImportRepClientsPage : UserControl, IThemeable
 		}
 		WorksheetPart worksheetPart = (WorksheetPart)workbookPart.GetPartById(sheet.Id);
 		SharedStringTable sst = workbookPart.SharedStringTablePart?.SharedStringTable;
-		List<Row> list = worksheetPart.Worksheet.Descendants<Row>().ToList();
-		if (list.Count < 2)
+		List<Row> rows = worksheetPart.Worksheet.Descendants<Row>().ToList();
+		if (rows.Count < 2)
 		{
 			AppendLog("⚠️ Empty");
 			return;
 		}
-		Row row = list[0];
-		Dictionary<string, int> dictionary = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
-		foreach (var (num, cell2) in BuildCellMap(row))
+		Row row = rows[0];
+		Dictionary<string, int> hdrMap = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
+		foreach (var (index, headerCell) in BuildCellMap(row))
 		{
-			string cell = GetCellValue(cell2, sst).Trim();
-			if (!string.IsNullOrEmpty(cell) && !dictionary.ContainsKey(cell))
+			string header = GetCellValue(headerCell, sst).Trim();
+			if (!string.IsNullOrEmpty(header) && !hdrMap.ContainsKey(header))
 			{
-				dictionary[cell] = num;
+				hdrMap[header] = index;
 			}
 		}
-		var (dictionary2, hashSet) = BuildRepMaps();
-		for (int num2 = 1; num2 < list.Count; num2++)
+		var (nameToCode, repCodes) = BuildRepMaps();
+		for (int i = 1; i < rows.Count; i++)
 		{
-			if (IsEmptyOrNote(list[num2], sst, dictionary))
+			if (IsEmptyOrNote(rows[i], sst, hdrMap))
 			{
 				continue;
 			}
 			_totalRows++;
 			try
 			{
-				ProcessRow(list[num2], sst, dictionary, dictionary2, hashSet);
+				ProcessRow(rows[i], sst, hdrMap, nameToCode, repCodes);
 				_importedRows++;
 			}
 			catch (Exception ex)
 			{
 				_errors++;
-				AppendLog($"❌ Row {num2 + 1}: {ex.Message}");
+				AppendLog($"❌ Row {i + 1}: {ex.Message}");
 			}
 			if (_totalRows % 5 == 0)
 			{
@@ -343,25 +343,25 @@ public partial class ImportRepClientsPage : UserControl, IThemeable
 	/// </summary>
 	private (Dictionary<string, string> nameToCode, HashSet<string> codes) BuildRepMaps()
 	{
-		Dictionary<string, string> dictionary = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-		HashSet<string> hashSet = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+		Dictionary<string, string> nameToCode = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+		HashSet<string> codes = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
 		try
 		{
 			foreach (DataRow row in DatabaseHelper.ExecuteQuery("SELECT sr.emp_code, ISNULL(e.full_name_ar,'') AS ar, ISNULL(e.full_name_en,'') AS en\n                      FROM sales_reps sr\n                      INNER JOIN employees e ON sr.emp_code = e.emp_code\n                      WHERE sr.is_active = 1 AND sr.is_deleted = 0").Rows)
 			{
-				string text = row["emp_code"]?.ToString()?.Trim() ?? "";
-				if (!string.IsNullOrEmpty(text))
+				string empCode = row["emp_code"]?.ToString()?.Trim() ?? "";
+				if (!string.IsNullOrEmpty(empCode))
 				{
-					hashSet.Add(text);
-					string text2 = row["ar"]?.ToString()?.Trim() ?? "";
-					string text3 = row["en"]?.ToString()?.Trim() ?? "";
-					if (!string.IsNullOrEmpty(text2))
+					codes.Add(empCode);
+					string nameAr = row["ar"]?.ToString()?.Trim() ?? "";
+					string nameEn = row["en"]?.ToString()?.Trim() ?? "";
+					if (!string.IsNullOrEmpty(nameAr))
 					{
-						dictionary[text2] = text;
+						nameToCode[nameAr] = empCode;
 					}
-					if (!string.IsNullOrEmpty(text3) && !dictionary.ContainsKey(text3))
+					if (!string.IsNullOrEmpty(nameEn) && !nameToCode.ContainsKey(nameEn))
 					{
-						dictionary[text3] = text;
+						nameToCode[nameEn] = empCode;
 					}
 				}
 			}
@@ -369,7 +369,7 @@ public partial class ImportRepClientsPage : UserControl, IThemeable
 		catch
 		{
 		}
-		return (nameToCode: dictionary, codes: hashSet);
+		return (nameToCode, codes);
 	}
 
 	private void ProcessRow(Row row, SharedStringTable sst, Dictionary<string, int> hdrMap, Dictionary<string, string> repNameToCode, HashSet<string> validRepCodes)
@@ -449,12 +449,12 @@ public partial class ImportRepClientsPage : UserControl, IThemeable
 	/// <summary>تكويد تلقائي: أكبر رقم + 1 — للعملاء (CLI-)</summary>
 	private string GenerateNextClientCode()
 	{
-		int num = DatabaseHelper.ExecuteScalar<int>("SELECT ISNULL(MAX(TRY_CAST(SUBSTRING(code, 5, 50) AS INT)), 0) + 1\n                   FROM rep_clients\n                   WHERE   code LIKE 'CLI-%'");
-		if (num <= 0)
+		int next = DatabaseHelper.ExecuteScalar<int>("SELECT ISNULL(MAX(TRY_CAST(SUBSTRING(code, 5, 50) AS INT)), 0) + 1\n                   FROM rep_clients\n                   WHERE   code LIKE 'CLI-%'");
+		if (next <= 0)
 		{
-			num = 1;
+			next = 1;
 		}
-		return $"CLI-{num:D5}";
+		return $"CLI-{next:D5}";
 	}
 
 	/// <summary>منطقة: مطابقة بالاسم أو تكويد عند الغياب</summary>
@@ -465,25 +465,25 @@ public partial class ImportRepClientsPage : UserControl, IThemeable
 			return null;
 		}
 		name = name.Trim();
-		string text = S(name);
-		string text2 = DatabaseHelper.ExecuteScalar<string>($"SELECT TOP 1 code FROM territories WHERE (aname = N'{text}' OR ename = N'{text}') AND ISNULL(is_deleted,0) = 0 ORDER BY Id") ?? "";
-		if (text2.Trim() != "")
+		string safeName = S(name);
+		string existing = DatabaseHelper.ExecuteScalar<string>($"SELECT TOP 1 code FROM territories WHERE (aname = N'{safeName}' OR ename = N'{safeName}') AND ISNULL(is_deleted,0) = 0 ORDER BY Id") ?? "";
+		if (existing.Trim() != "")
 		{
-			return text2.Trim();
+			return existing.Trim();
 		}
-		string text3 = DatabaseHelper.GenerateSequentialCode("territories", "code", "TER-", 4, $"INSERT INTO territories (code, aname, ename, is_active, is_deleted, company_id, created_by, created_date, Iding, pc_nm)\n                   VALUES (@code, N'{text}', N'{text}', 1, 0, {App.CompanyId}, {App.UserCode}, GETDATE(), {App.UserCode}, N'{Environment.MachineName}')");
-		if (string.IsNullOrWhiteSpace(text3))
+		string newCode = DatabaseHelper.GenerateSequentialCode("territories", "code", "TER-", 4, $"INSERT INTO territories (code, aname, ename, is_active, is_deleted, company_id, created_by, created_date, Iding, pc_nm)\n                   VALUES (@code, N'{safeName}', N'{safeName}', 1, 0, {App.CompanyId}, {App.UserCode}, GETDATE(), {App.UserCode}, N'{Environment.MachineName}')");
+		if (string.IsNullOrWhiteSpace(newCode))
 		{
 			throw new Exception((_language == 0) ? ("تعذّر إنشاء المنطقة: " + name) : ("Could not create territory: " + name));
 		}
-		AppendLog($"  🆕 territories ← '{name}' ({text3})");
+		AppendLog($"  🆕 territories ← '{name}' ({newCode})");
 		if (_syncService != null)
 		{
-			int recordId = DatabaseHelper.ExecuteScalar<int>("SELECT Id FROM territories WHERE code = N'" + S(text3) + "'");
-			var data = new { code = text3, aname = name, ename = name, is_active = true, is_deleted = false };
+			int recordId = DatabaseHelper.ExecuteScalar<int>("SELECT Id FROM territories WHERE code = N'" + S(newCode) + "'");
+			var data = new { code = newCode, aname = name, ename = name, is_active = true, is_deleted = false };
 			_syncService.TrackInsert("territories", recordId, data);
 		}
-		return text3;
+		return newCode;
 	}
 
 	private bool IsEmptyOrNote(Row row, SharedStringTable sst, Dictionary<string, int> hdrMap)
@@ -525,7 +525,7 @@ public partial class ImportRepClientsPage : UserControl, IThemeable
 		{
 			return -1;
 		}
-		int num = 0;
+		int index = 0;
 		string text = cellRef;
 		for (int i = 0; i < text.Length; i++)
 		{
@@ -534,29 +534,29 @@ public partial class ImportRepClientsPage : UserControl, IThemeable
 			{
 				break;
 			}
-			num = num * 26 + (char.ToUpper(c) - 65 + 1);
+			index = index * 26 + (char.ToUpper(c) - 65 + 1);
 		}
-		return num - 1;
+		return index - 1;
 	}
 
 	private static Dictionary<int, Cell> BuildCellMap(Row row)
 	{
-		Dictionary<int, Cell> dictionary = new Dictionary<int, Cell>();
-		int num = 0;
+		Dictionary<int, Cell> map = new Dictionary<int, Cell>();
+		int next = 0;
 		foreach (Cell item in ((OpenXmlElement)row).Elements<Cell>())
 		{
-			int num2 = ColLetterToIndex(item.CellReference?.Value ?? "");
-			if (num2 < 0)
+			int index = ColLetterToIndex(item.CellReference?.Value ?? "");
+			if (index < 0)
 			{
-				num2 = num;
+				index = next;
 			}
-			if (!dictionary.ContainsKey(num2))
+			if (!map.ContainsKey(index))
 			{
-				dictionary[num2] = item;
+				map[index] = item;
 			}
-			num = num2 + 1;
+			next = index + 1;
 		}
-		return dictionary;
+		return map;
 	}
 
 	private static string GetCellValue(Cell? c, SharedStringTable? sst)
@@ -656,15 +656,15 @@ public partial class ImportRepClientsPage : UserControl, IThemeable
 
 	private void BtnClose_Click(object s, RoutedEventArgs e)
 	{
-		object obj = Window.GetWindow(this);
-		desktop desktop = obj as desktop;
+		object window = Window.GetWindow(this);
+		desktop desktop = window as desktop;
 		if (desktop != null)
 		{
 			desktop.CloseCurrentPage();
 			return;
 		}
-		object obj2 = Parent;
-		ContentControl contentControl = obj2 as ContentControl;
+		object parent = Parent;
+		ContentControl contentControl = parent as ContentControl;
 		if (contentControl != null)
 		{
 			contentControl.Content = null;

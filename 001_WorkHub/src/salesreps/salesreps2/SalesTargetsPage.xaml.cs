@@ -200,7 +200,7 @@ namespace Work_Hub.salesreps.salesreps2
                           AND target_year = {year}
                           AND target_month = {month}
                           AND is_deleted = 0");
-                    if (_syncService != null) { var _f0 = new { rep_id = _editId, target_year = year, target_month = month, target_visits = tv, target_new_clients = tnc, target_amount = taS, notes = notes }; _syncService.TrackUpdate(TABLE_NAME, 0, _f0, _f0); }
+                    if (_syncService != null) { var vals = new { rep_id = _editId, target_year = year, target_month = month, target_visits = tv, target_new_clients = tnc, target_amount = taS, notes = notes }; _syncService.TrackUpdate(TABLE_NAME, 0, vals, vals); }
                     UpdateStatus(_language == 0 ? "✅ تم التحديث" : "✅ Updated", true);
                 }
                 else
@@ -216,7 +216,7 @@ namespace Work_Hub.salesreps.salesreps2
                         DatabaseHelper.ExecuteNonQuery($@"UPDATE {TABLE_NAME} SET target_visits={tv}, target_new_clients={tnc}, target_amount={taS},
                             notes=N'{notes}', is_deleted=0, modified_by={App.UserCode}, modified_date=GETDATE()
                             WHERE rep_id = N'{repSql}' AND target_year={year} AND target_month={month}");
-                        if (_syncService != null) { var _f1 = new { rep_id = repId, target_year = year, target_month = month, target_visits = tv, target_new_clients = tnc, target_amount = taS, notes = notes, is_deleted = false }; _syncService.TrackUpdate(TABLE_NAME, 0, _f1, _f1); }
+                        if (_syncService != null) { var vals = new { rep_id = repId, target_year = year, target_month = month, target_visits = tv, target_new_clients = tnc, target_amount = taS, notes = notes, is_deleted = false }; _syncService.TrackUpdate(TABLE_NAME, 0, vals, vals); }
                         UpdateStatus(_language == 0 ? "✅ تم الحفظ" : "✅ Saved", true);
                         LoadData();
                         return;
@@ -233,7 +233,7 @@ namespace Work_Hub.salesreps.salesreps2
                              {App.CompanyId}, {App.UserCode}, GETDATE(),
                              {App.UserCode}, N'{Environment.MachineName}')");
                     int nextIding = DatabaseHelper.ExecuteScalar<int>("SELECT MAX(Id) FROM sales_targets");
-                    if (_syncService != null) { var _f2 = new { rep_id = repId, target_year = year, target_month = month, target_visits = tv, target_new_clients = tnc, target_amount = taS, notes = notes }; _syncService.TrackInsert(TABLE_NAME, nextIding, _f2); }
+                    if (_syncService != null) { var vals = new { rep_id = repId, target_year = year, target_month = month, target_visits = tv, target_new_clients = tnc, target_amount = taS, notes = notes }; _syncService.TrackInsert(TABLE_NAME, nextIding, vals); }
                     UpdateStatus(_language == 0 ? "✅ تم الحفظ" : "✅ Saved", true);
                 }
                 LoadData();

@@ -317,20 +317,20 @@ namespace Work_Hub.salesreps.salesreps3
                 App.rep_cols[9] = colTotal.Header?.ToString() ?? ""; App.rep_cols[10] = colGrade.Header?.ToString() ?? "";
 
                 // تهيئة المصفوفات
-                int __cnt = _items.Count + 1;
-                App.data1=new string[__cnt];App.data2=new string[__cnt];App.data3=new string[__cnt];App.data4=new string[__cnt];App.data5=new string[__cnt];
-                App.data6=new string[__cnt];App.data7=new string[__cnt];App.data8=new string[__cnt];App.data9=new string[__cnt];App.data10=new string[__cnt];
-                App.data11=new string[__cnt];App.data12=new string[__cnt];App.data13=new string[__cnt];App.data14=new string[__cnt];App.data15=new string[__cnt];
-                App.data16=new string[__cnt];App.data17=new string[__cnt];App.data18=new string[__cnt];App.data19=new string[__cnt];App.data20=new string[__cnt];
-                App.data21=new string[__cnt];App.data22=new string[__cnt];App.data23=new string[__cnt];App.data24=new string[__cnt];App.data25=new string[__cnt];
-                App.data26=new string[__cnt];
-                App.datasignature1=new string[__cnt];App.datasignature2=new string[__cnt];App.datasignature3=new string[__cnt];App.datasignature4=new string[__cnt];App.datasignature5=new string[__cnt];
-                App.datasignature6=new string[__cnt];App.datasignature7=new string[__cnt];App.datasignature8=new string[__cnt];App.datasignature9=new string[__cnt];App.datasignature10=new string[__cnt];
-                App.datasignature11=new string[__cnt];App.datasignature12=new string[__cnt];App.datasignature13=new string[__cnt];App.datasignature14=new string[__cnt];
-                App.datalast1=new string[__cnt];App.datalast2=new string[__cnt];App.datalast3=new string[__cnt];App.datalast4=new string[__cnt];App.datalast5=new string[__cnt];
-                App.datalast6=new string[__cnt];App.datalast7=new string[__cnt];App.datalast8=new string[__cnt];App.datalast9=new string[__cnt];App.datalast10=new string[__cnt];
-                App.datalast11=new string[__cnt];App.datalast12=new string[__cnt];App.datalast13=new string[__cnt];App.datalast14=new string[__cnt];
-                App.data_back_color=new System.Drawing.Color[__cnt];App.data_Fore_color=new System.Drawing.Color[__cnt];
+                int rowCount = _items.Count + 1;
+                App.data1=new string[rowCount];App.data2=new string[rowCount];App.data3=new string[rowCount];App.data4=new string[rowCount];App.data5=new string[rowCount];
+                App.data6=new string[rowCount];App.data7=new string[rowCount];App.data8=new string[rowCount];App.data9=new string[rowCount];App.data10=new string[rowCount];
+                App.data11=new string[rowCount];App.data12=new string[rowCount];App.data13=new string[rowCount];App.data14=new string[rowCount];App.data15=new string[rowCount];
+                App.data16=new string[rowCount];App.data17=new string[rowCount];App.data18=new string[rowCount];App.data19=new string[rowCount];App.data20=new string[rowCount];
+                App.data21=new string[rowCount];App.data22=new string[rowCount];App.data23=new string[rowCount];App.data24=new string[rowCount];App.data25=new string[rowCount];
+                App.data26=new string[rowCount];
+                App.datasignature1=new string[rowCount];App.datasignature2=new string[rowCount];App.datasignature3=new string[rowCount];App.datasignature4=new string[rowCount];App.datasignature5=new string[rowCount];
+                App.datasignature6=new string[rowCount];App.datasignature7=new string[rowCount];App.datasignature8=new string[rowCount];App.datasignature9=new string[rowCount];App.datasignature10=new string[rowCount];
+                App.datasignature11=new string[rowCount];App.datasignature12=new string[rowCount];App.datasignature13=new string[rowCount];App.datasignature14=new string[rowCount];
+                App.datalast1=new string[rowCount];App.datalast2=new string[rowCount];App.datalast3=new string[rowCount];App.datalast4=new string[rowCount];App.datalast5=new string[rowCount];
+                App.datalast6=new string[rowCount];App.datalast7=new string[rowCount];App.datalast8=new string[rowCount];App.datalast9=new string[rowCount];App.datalast10=new string[rowCount];
+                App.datalast11=new string[rowCount];App.datalast12=new string[rowCount];App.datalast13=new string[rowCount];App.datalast14=new string[rowCount];
+                App.data_back_color=new System.Drawing.Color[rowCount];App.data_Fore_color=new System.Drawing.Color[rowCount];
 
                 // تعبئة البيانات
                 for (int i = 0; i < _items.Count; i++)
