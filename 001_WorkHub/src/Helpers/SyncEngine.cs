@@ -19,7 +19,7 @@ namespace Work_Hub.Helpers
     public partial class SyncEngine : IDisposable
     {
         private static SyncEngine _instance;
-        private int _fullScanResume = 0;       // z0069: شريط الـ scan الدوري
+        private int _fullScanResume = 0;       // شريط الـ scan الدوري
 
         // ── دفعات الـ push ──
         private bool _batchProved;             // أثبتت الدفعة نفسها على السيرفر
@@ -34,7 +34,7 @@ namespace Work_Hub.Helpers
         private string _deviceId;
         private const int PULL_OVERLAP_MINUTES = 2;
 
-        // مفتاح إعادة الدفع الكامل (z0044)
+        // مفتاح إعادة الدفع الكامل
         private const string ResyncRegPath = "Software\\Jalnetor\\Work_Hub_HR.13\\setting";
         private const string ResyncFlagName = "FullResyncAll";
 
@@ -70,7 +70,7 @@ namespace Work_Hub.Helpers
         private void ExitSync() => Interlocked.Exchange(ref _syncGate, 0);
 
         public event Action<string, int> OnDataUpdated;
-        public event Action<string, int, int> OnPullTableStart; // (table, index1based, total) — z0067
+        public event Action<string, int, int> OnPullTableStart; // (table, index1based, total)
         public event Action<string> OnSyncError;
         public event Action OnPermissionsReloaded;
 
@@ -100,7 +100,7 @@ namespace Work_Hub.Helpers
             try { EnsureLocalSchema(); } catch { }
             try { ResetFailedChanges(); } catch { }   // 0244: إعادة تأهيل صفوف فشلت سابقاً
 
-            // إثراء موحّد — الإقلاع + z0044: مرة واحدة (مع الـ backfill).
+            // إثراء موحّد — الإقلاع: مرة واحدة (مع الـ backfill).
             try { EnsureFullPushOnce(); } catch { }
             try { BackfillServerModifiedAtOnce(); } catch { }   // backfill لـ modified_at للصفوف القديمة
 
@@ -151,7 +151,7 @@ namespace Work_Hub.Helpers
             catch { return 0; }
         }
 
-        // ─── z0044: إثراء موحّد مرة واحدة لكل مثبّت ───
+        // ─── إثراء موحّد مرة واحدة لكل مثبّت ───
         public void EnsureFullPushOnce()
         {
             string already;
@@ -216,7 +216,7 @@ WHERE NOT EXISTS (SELECT 1 FROM local_change lc
             });
         }
 
-        // ─── z0058: تعبئة modified_at الفارغة على السيرفر مرة واحدة ───
+        // ─── تعبئة modified_at الفارغة على السيرفر مرة واحدة ───
         // الصفوف القديمة بلا modified_at لا يلتقطها السحب الجزئي؛ تُضبط على NOW() مرة واحدة.
         public void BackfillServerModifiedAtOnce()
         {
@@ -292,13 +292,13 @@ WHERE NOT EXISTS (SELECT 1 FROM local_change lc
                 try { await RepairTaskAssigneesOnceAsync(); } catch { } // إصلاح مسندي المهام (مرّة لكل جهاز)
                 // إصلاح الأرقام العشرية — يعيد السحب من السيرفر (مرّة/جهاز)
                 try { RepullDecimalFixOnce(); } catch { }
-                // مزامنة السجل المفرد (z0016): دفع صف الإعدادات دفعة واحدة مرة واحدة
+                // مزامنة السجل المفرد: دفع صف الإعدادات دفعة واحدة مرة واحدة
                 try { await RepushSingleRowSettingsOnceAsync(); } catch { }
-                // بنود الراتب الإضافية (§20x) — الدفع
-                await PushSalaryExtrasOnce();             // §20x
-                await PushTerminationNoticeOnce();        // §20ae
+                // بنود الراتب الإضافية — الدفع
+                await PushSalaryExtrasOnce();
+                await PushTerminationNoticeOnce();
                 await PushHrExtrasOnce();                // عنوان الوظيفة + أجر يومي
-                // الجسر المشروع↔القسم: z0090
+                // الجسر المشروع↔القسم
                 await PushOrgParentCodeOnce();
                 // رصد فجوات النبض — على فترات (HEARTBEAT_SCAN_EVERY)
                 if (DateTime.UtcNow - _lastHeartbeatScan >= HEARTBEAT_SCAN_EVERY)
