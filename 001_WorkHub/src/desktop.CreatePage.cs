@@ -750,7 +750,7 @@ namespace Work_Hub
                 // ── HR › المساعد الذكي (AI Assistant) — the نظرة عامة (overview) dashboard ──
                 case "AiReportsForm":       return new AI.AiReportsPage();
 
-                // ── HR › التكاملات (Ixverention Hub) — ONE consolidated tabbed page class
+                // ── HR › التكاملات (Integration Hub) — ONE consolidated tabbed page class
                 //   (IntegrationHubPage), one tab per section. ──
                 case "IntKeysForm":     return new Integrations.IntegrationHubPage(Integrations.IntegrationHubSection.ApiKeys);
                 case "IntHooksForm":    return new Integrations.IntegrationHubPage(Integrations.IntegrationHubSection.Webhooks);

@@ -272,7 +272,7 @@ IF NOT EXISTS (SELECT 1 FROM permission_screens WHERE screen_key=N'{key}' AND co
                 });
             }
 
-            // ── Add-on: Ixverention Hub (يتعرض بس لو الباقة/الإضافة فعّاله) ──
+            // ── Add-on: Integration Hub (يتعرض بس لو الباقة/الإضافة فعّاله) ──
             if (AddonGate.IsActive("ixverention_hub"))
             {
                 menu.Add(new NavCategory

@@ -1,7 +1,7 @@
 namespace Work_Hub.Services.Devices;
 
 /// <summary>
-/// ZKTeco device ixverention via zkemkeeper.dll COM.
+/// ZKTeco device integration via zkemkeeper.dll COM.
 /// Register once: regsvr32 zkemkeeper.dll.
 /// </summary>
 public partial class ZKTecoDevice : IBiometricDevice, IDisposable
