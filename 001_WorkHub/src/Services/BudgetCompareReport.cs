@@ -17,7 +17,7 @@ public static class BudgetCompareReport
         return Math.Round(p.DailyHours * days * (decimal)wd / 7m, 1);
     }
 
-    internal static string llt(DateTime? d) => d.HasValue ? d.Value.ToString("dd.MM.yyyy", Inv) : "";
+    internal static string FormatDate(DateTime? d) => d.HasValue ? d.Value.ToString("dd.MM.yyyy", Inv) : "";
 
     public static string K(string? s) => (s ?? "").Trim().ToUpperInvariant();
 
@@ -105,10 +105,10 @@ public static class BudgetCompareReport
                 { l.HasNet = true; l.NBasic = n.Basic; l.NAllow = n.Allow; l.NNor = n.NorOt; l.NHol = n.HolOt; l.NOther = n.Other; l.NTotal = n.Net; }
                 else if (mine) remark.Add(ar ? "لا توجد قسيمة في الفترة" : "No payslip in the period");
                 if (a.End.HasValue && a.End.Value.Date <= s.To.Date)
-                    remark.Add(a.TransferTo.Length > 0 ? (ar ? $"نُقل إلى {a.TransferTo} في {llt(a.End)}" : $"Transferred to {a.TransferTo} on {llt(a.End)}")
-                               : (ar ? $"انتهى التعيين في {llt(a.End)}" : $"Assignment ended on {llt(a.End)}"));
+                    remark.Add(a.TransferTo.Length > 0 ? (ar ? $"نُقل إلى {a.TransferTo} في {FormatDate(a.End)}" : $"Transferred to {a.TransferTo} on {FormatDate(a.End)}")
+                               : (ar ? $"انتهى التعيين في {FormatDate(a.End)}" : $"Assignment ended on {FormatDate(a.End)}"));
                 if (a.Start.HasValue && a.Start.Value.Date > s.From.Date)
-                    remark.Add(ar ? $"على الوظيفة من {llt(a.Start)}" : $"On position from {llt(a.Start)}");
+                    remark.Add(ar ? $"على الوظيفة من {FormatDate(a.Start)}" : $"On position from {FormatDate(a.Start)}");
                 if (!mine)
                     remark.Add(ar ? "الصافي محسوب على تعيينه الأحدث" : "Net counted on his latest assignment");
                 if (s.HasHours)
