@@ -320,6 +320,7 @@ namespace Work_Hub.Attendance.Attendance3
         private void DeleteItem(AbsenceItem item)
         {
             if (item.Code == 0) return;
+            if (!Work_Hub.Services.PermissionGate.CanDelete("attendance")) { msgs.Show(_language == 0 ? "❌ ليس لديك صلاحية الحذف" : "❌ You don't have delete permission"); return; }
             if (msk_ask.Show(_language == 0 ? "هل تريد حذف سجل الغياب؟" : "Delete this absence record?"))
             {
                 try
