@@ -366,8 +366,8 @@ namespace Work_Hub.Employee.Employee4
         private void Zone_Click(object sender, MouseButtonEventArgs e)
         {
             string zone = (sender as System.Windows.Controls.Border)?.Tag?.ToString() ?? "All";
-            _zoneFilter = zone == "All" ? "" : zone;
             cmbMonthFilter.SelectedIndex = 0;
+            _zoneFilter = zone == "All" ? "" : zone;
             _currentPage = 1;
             ApplyFilters();
         }
