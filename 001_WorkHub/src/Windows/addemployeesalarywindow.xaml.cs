@@ -304,15 +304,10 @@ namespace Work_Hub.Windows
                         return;
                     }
 
-                    // Demote the current salary rows; their dates are kept for sync
+                    // Demote the current salary rows (with the insert below, in one transaction); their dates are kept for sync
                     var oldCurrent = DatabaseHelper.ExecuteQuery($@"SELECT CONVERT(VARCHAR(10), effective_date, 120) AS d FROM employee_salaries WHERE emp_id=N'{Esc(empId)}' AND ISNULL(is_current,1)=1");
-                    DatabaseHelper.ExecuteNonQuery(
-                        $"UPDATE employee_salaries SET is_current=0 WHERE emp_id=N'{Esc(empId)}' AND ISNULL(is_current,1)=1");
-                    if (_syncService != null)
-                        foreach (DataRow rDem in oldCurrent.Rows)
-                            _syncService.TrackUpdate("employee_salaries", 0,
-                                new { emp_id = empId, effective_date = rDem["d"]?.ToString() ?? "", is_current = false },
-                                new { emp_id = empId, effective_date = rDem["d"]?.ToString() ?? "", is_current = false });
+                    string demoteSql =
+                        $"UPDATE employee_salaries SET is_current=0 WHERE emp_id=N'{Esc(empId)}' AND ISNULL(is_current,1)=1";
 
                     // Currency: the default one, never empty
                     string addCurrency = "QAR";
@@ -325,7 +320,7 @@ namespace Work_Hub.Windows
                     catch { }
                     if (string.IsNullOrWhiteSpace(addCurrency)) addCurrency = "QAR";
 
-                    DatabaseHelper.ExecuteNonQuery($@"INSERT INTO employee_salaries
+                    DatabaseHelper.ExecuteTransaction(demoteSql, $@"INSERT INTO employee_salaries
                         (emp_id, effective_date, salary_structure_id,
                          basic_salary, housing_allowance, transport_allowance,
                          phone_allowance, other_allowance, total_salary,
@@ -336,6 +331,11 @@ namespace Work_Hub.Windows
                         N'{Esc(addCurrency)}', N'{Esc(payMeth)}', {bankId}, N'{Esc(bankAcc)}', N'{Esc(iban)}',
                         N'{Esc(notes)}', {App.CompanyId}, {App.UserCode}, GETDATE(),
                         {App.UserCode}, N'{Environment.MachineName}')");
+                    if (_syncService != null)
+                        foreach (DataRow rDem in oldCurrent.Rows)
+                            _syncService.TrackUpdate("employee_salaries", 0,
+                                new { emp_id = empId, effective_date = rDem["d"]?.ToString() ?? "", is_current = false },
+                                new { emp_id = empId, effective_date = rDem["d"]?.ToString() ?? "", is_current = false });
 
                     int newId = DatabaseHelper.ExecuteScalar<int>($"SELECT MAX(Id) FROM employee_salaries");
                     if (_syncService != null)
