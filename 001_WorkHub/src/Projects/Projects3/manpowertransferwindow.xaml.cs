@@ -194,22 +194,12 @@ namespace Work_Hub.Projects.Projects3
                             : "No vacant position in the new project.\nPick a position from the list (a full position = over budget).";
                 }
 
-                // 1) أقفل الحركة الجارية فى المشروع القديم (Active → Transferred).
-                DatabaseHelper.ExecuteNonQuery(
+                // 1) أقفل الحركة الجارية فى المشروع القديم (Active → Transferred)،
+                //    فى معاملة واحدة مع السجل الجديد (4): لو فشل النقل تفضل الحركة القديمة Active.
+                string closeSql =
                     $@"UPDATE project_manpower_assign SET status='Transferred', end_date={transDate},
                     transfer_to_project=N'{newProject}', transfer_date={transDate}, notes=ISNULL(notes,'') + N' | نقل: {notesArg}',
-                    modified_by={App.UserCode}, modified_date=GETDATE() WHERE Id={assignId}");
-
-                if (sync != null)
-                {
-                    DataTable assignRow = DatabaseHelper.ExecuteQuery($"SELECT * FROM project_manpower_assign WHERE Id={assignId}");
-                    if (assignRow != null && assignRow.Rows.Count > 0)
-                    {
-                        var aRow = assignRow.Rows[0];
-                        sync.TrackUpdate("project_manpower_assign", assignId, new { Id = assignId },
-                            new { plan_code = aRow["plan_code"], project_code = aRow["project_code"], emp_code = aRow["emp_code"], actual_salary = aRow["actual_salary"], actual_allowances = aRow["actual_allowances"], actual_total = aRow["actual_total"], start_date = aRow["start_date"], end_date = aRow["end_date"], status = aRow["status"], transfer_to_project = aRow["transfer_to_project"], transfer_date = aRow["transfer_date"], notes = aRow["notes"], is_deleted = aRow["is_deleted"], company_id = aRow["company_id"] });
-                    }
-                }
+                    modified_by={App.UserCode}, modified_date=GETDATE() WHERE Id={assignId}";
 
                 // 2) سجل جديد فى المشروع الجديد للعضو نفسه بنفس الأسعار
                 //    (النقل لا يعيد التسعير).
@@ -242,18 +232,29 @@ namespace Work_Hub.Projects.Projects3
                     $"SELECT ISNULL(MAX(Id),0) FROM project_manpower_assign WHERE plan_code=N'{npcEsc}' AND emp_code=N'{empEsc}'");
                 if (existing > 0)
                 {
-                    DatabaseHelper.ExecuteNonQuery(
+                    DatabaseHelper.ExecuteTransaction(closeSql,
                         $@"UPDATE project_manpower_assign SET project_code=N'{newProject}', actual_salary={aSalary}, actual_allowances={aAllow}, actual_total={aTotal},
                         start_date={transDate}, end_date=NULL, status=N'Active', transfer_to_project=NULL, transfer_date=NULL, notes=N'منقول من {oldEsc}. {notesArg}', is_deleted=0,
                         modified_by={App.UserCode}, modified_date=GETDATE() WHERE Id={existing}");
                 }
                 else
                 {
-                    DatabaseHelper.ExecuteNonQuery(
+                    DatabaseHelper.ExecuteTransaction(closeSql,
                         $@"INSERT INTO project_manpower_assign (plan_code, project_code, emp_code, actual_salary, actual_allowances, actual_total,
                     start_date, status, notes, company_id, created_by, created_date, Iding, pc_nm)
                     VALUES (N'{npcEsc}', N'{newProject}', N'{empEsc}', {aSalary}, {aAllow}, {aTotal}, {transDate}, N'Active', N'منقول من {oldEsc}. {notesArg}',
                     {companyId}, {App.UserCode}, GETDATE(), {App.UserCode}, N'{Environment.MachineName}')");
+                }
+
+                if (sync != null)
+                {
+                    DataTable assignRow = DatabaseHelper.ExecuteQuery($"SELECT * FROM project_manpower_assign WHERE Id={assignId}");
+                    if (assignRow != null && assignRow.Rows.Count > 0)
+                    {
+                        var aRow = assignRow.Rows[0];
+                        sync.TrackUpdate("project_manpower_assign", assignId, new { Id = assignId },
+                            new { plan_code = aRow["plan_code"], project_code = aRow["project_code"], emp_code = aRow["emp_code"], actual_salary = aRow["actual_salary"], actual_allowances = aRow["actual_allowances"], actual_total = aRow["actual_total"], start_date = aRow["start_date"], end_date = aRow["end_date"], status = aRow["status"], transfer_to_project = aRow["transfer_to_project"], transfer_date = aRow["transfer_date"], notes = aRow["notes"], is_deleted = aRow["is_deleted"], company_id = aRow["company_id"] });
+                    }
                 }
                 if (sync != null)
                 {
