@@ -236,7 +236,7 @@ public partial class AddEmployeePage : UserControl, IThemeable
                 string empStatus = GetTag(cmbStatus);
                 bool isInactive = IsInactiveStatus(empStatus);
                 bool isActive = !isInactive;
-                DateTime? resDate = isInactive ? DateTime.Today : null;
+                DateTime? resDate = isInactive && !IsInactiveStatus(_originalEmpStatus) ? DateTime.Today : null;
                 bool wasInactive = !isInactive && IsInactiveStatus(_originalEmpStatus);
 
                 if (_syncService != null)
