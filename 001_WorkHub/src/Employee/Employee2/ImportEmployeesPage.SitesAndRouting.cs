@@ -214,6 +214,9 @@ namespace Work_Hub.Employee.Employee2
             if (latest != 0) list.Add((latest, GV(d, "latest_increment_date")));
             if (list.Count == 0) return;
             string e = DatabaseHelper.SafeString(empCode);
+            if (_syncService != null)
+                foreach (DataRow r in DatabaseHelper.ExecuteQuery("SELECT increment_code FROM salary_increments WHERE emp_id = N'" + e + "' AND increment_type = N'Imported'").Rows)
+                    _syncService.TrackDelete("salary_increments", 0, new { increment_code = r["increment_code"]?.ToString() ?? "" });
             DatabaseHelper.ExecuteNonQuery("DELETE FROM salary_increments WHERE emp_id = N'" + e + "' AND increment_type = N'Imported'");
             decimal running = DecV(GV(d, "original_gross_salary"));
             foreach (var it in list)
