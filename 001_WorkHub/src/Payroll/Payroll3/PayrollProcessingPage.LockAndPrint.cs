@@ -353,7 +353,8 @@ namespace Work_Hub.Payroll.Payroll3
                         remaining_amount = remaining_amount + installment_amount,
                         status = N'Active',
                         Iding={App.UserCode}, pc_nm=N'{Environment.MachineName}'
-                        WHERE emp_id='{empSql}' AND (status=N'Active' OR status=N'Completed')");
+                        WHERE emp_id='{empSql}' AND (status=N'Active' OR status=N'Completed')
+                          AND (start_date IS NULL OR start_date <= '{monEnd}')");
                     var loanCodes = DatabaseHelper.ExecuteQuery($"SELECT loan_code FROM loans WHERE emp_id='{empSql}'");
                     foreach (DataRow lr in loanCodes.Rows)
                         SyncFullRow("loans", "loan_code", lr["loan_code"]?.ToString() ?? "");
