@@ -291,7 +291,15 @@ namespace Work_Hub.Windows
 
             if (_shiftStart.HasValue && TryParseTime(txtCheckIn.Text, out TimeSpan tin))
             {
-                TimeSpan diff = tin - _shiftStart.Value;
+                // A morning half-day leave moves the expected arrival to the middle of the shift.
+                TimeSpan start = _shiftStart.Value;
+                if (_detectedStatus == "HalfDay" && _halfDayPeriod == "AM" && _shiftEnd.HasValue)
+                {
+                    TimeSpan dur = _shiftEnd.Value - start;
+                    if (dur.TotalHours < 0) dur = dur.Add(TimeSpan.FromHours(24));
+                    start += dur / 2;
+                }
+                TimeSpan diff = tin - start;
                 txtLateMin.Text = (diff.TotalMinutes > 0 ? (int)Math.Ceiling(diff.TotalMinutes) : 0).ToString();
             }
             else txtLateMin.Text = "0";
@@ -306,7 +314,15 @@ namespace Work_Hub.Windows
 
             if (_shiftEnd.HasValue && TryParseTime(txtCheckOut.Text, out TimeSpan tout))
             {
-                TimeSpan diff = _shiftEnd.Value - tout;
+                // An afternoon half-day leave moves the expected departure to the middle of the shift.
+                TimeSpan end = _shiftEnd.Value;
+                if (_detectedStatus == "HalfDay" && _halfDayPeriod == "PM" && _shiftStart.HasValue)
+                {
+                    TimeSpan dur = end - _shiftStart.Value;
+                    if (dur.TotalHours < 0) dur = dur.Add(TimeSpan.FromHours(24));
+                    end = _shiftStart.Value + dur / 2;
+                }
+                TimeSpan diff = end - tout;
                 txtEarlyLeave.Text = (diff.TotalMinutes > 0 ? (int)Math.Ceiling(diff.TotalMinutes) : 0).ToString();
             }
             else txtEarlyLeave.Text = "0";
