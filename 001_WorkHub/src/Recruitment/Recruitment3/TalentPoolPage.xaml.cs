@@ -83,7 +83,7 @@ namespace Work_Hub.Recruitment.Recruitment3
                            c.qualification_id, c.skills, c.source, c.cv_path, c.status
                     FROM   candidates c
                     WHERE  c.status NOT IN ('Hired','Rejected','Withdrawn')
-                      AND  (ISNULL(c.rating,0) >= 3 OR c.status IN ('ShortListed','Offered'))
+                      AND  (ISNULL(c.rating,0) >= 3 OR (c.status IN ('ShortListed','Offered') AND ISNULL(c.rating,0) <> 2))
                     ORDER  BY c.rating DESC, c.experience_years DESC");
 
                 _allRows = new List<PoolRow>();
