@@ -79,7 +79,7 @@ namespace Work_Hub.Performance.Performance2
                 var dt = DatabaseHelper.ExecuteQuery($@"
                     SELECT e.{nameCol} as mgr
                     FROM departments d
-                    LEFT JOIN employees e ON e.dept_id = d.code
+                    LEFT JOIN employees e ON e.emp_code = d.manager_emp_id
                     WHERE d.code = {_selectedDeptCode}");
                 txtDeptManager.Text = dt.Rows.Count > 0 && dt.Rows[0]["mgr"] != DBNull.Value
                     ? $"👔 {dt.Rows[0]["mgr"]}" : "";
