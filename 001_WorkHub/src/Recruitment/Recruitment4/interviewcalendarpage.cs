@@ -340,9 +340,8 @@ namespace Work_Hub.Recruitment.Recruitment4
         {
             try
             {
-                var page = presetDate.HasValue
-                    ? new ScheduleInterviewPage(code)
-                    : new ScheduleInterviewPage(code);
+                var page = new ScheduleInterviewPage(code);
+                if (presetDate.HasValue) page.dpDate.SelectedDate = presetDate.Value;
                 bool ar = _language == 0;
                 var win = new Window
                 {
