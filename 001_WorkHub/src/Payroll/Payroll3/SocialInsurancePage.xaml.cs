@@ -81,7 +81,7 @@ namespace Work_Hub.Payroll.Payroll3
                         ISNULL(si.company_share_pct, 12) AS comp_pct
                     FROM payslips ps
                     INNER JOIN employees e ON ps.emp_id = e.emp_code
-                    LEFT JOIN social_insurance si ON si.emp_id = e.emp_code
+                    INNER JOIN social_insurance si ON si.emp_id = e.emp_code
                         AND si.is_active=1
                     WHERE   ps.pay_period_id={periodId}
                     ORDER BY e.emp_code");
