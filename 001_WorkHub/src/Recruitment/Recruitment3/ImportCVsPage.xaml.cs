@@ -402,8 +402,8 @@ namespace Work_Hub.Recruitment.Recruitment3
                     string src = S(source);
                     int aiFlag = aiData.ParsedByAI ? 1 : 0;
 
-                    // INSERT candidate
-                    DatabaseHelper.ExecuteNonQuery($@"
+                    // INSERT candidate (its code is taken under lock, so two imports at once get different codes)
+                    fc = S(DatabaseHelper.GenerateSequentialCode("candidates", "candidate_code", "CND", 5, $@"
                         INSERT INTO candidates
                             (candidate_code,
                              full_name_ar, full_name_en,
@@ -418,7 +418,7 @@ namespace Work_Hub.Recruitment.Recruitment3
                              status, ai_parsed,
                              company_id, created_by, Iding, pc_nm)
                         VALUES
-                            (N'{fc}',
+                            (@code,
                              N'{nameAr}', N'{nameEn}',
                              N'{addr}', N'{nationality}', N'{natId}',
                              N'{gender}', {dtSql},
@@ -429,7 +429,7 @@ namespace Work_Hub.Recruitment.Recruitment3
                              N'{certs}', N'{exp}', N'{obj}',
                              N'{src}', N'{fp}',
                              N'New', {aiFlag},
-                             {cid}, {App.UserCode}, {App.UserCode}, N'{Environment.MachineName}')");
+                             {cid}, {App.UserCode}, {App.UserCode}, N'{Environment.MachineName}')"));
 
                     // Sync candidate
                     if (_syncService != null)
@@ -449,17 +449,15 @@ namespace Work_Hub.Recruitment.Recruitment3
                     if (!string.IsNullOrEmpty(postingCode))
                     {
                         string pc = S(postingCode);
-                        string appCode = S(GenerateApplicationCode(cid));
-
-                        DatabaseHelper.ExecuteNonQuery($@"
+                        string appCode = S(DatabaseHelper.GenerateSequentialCode("job_applications", "application_code", "APP", 5, $@"
                             INSERT INTO job_applications
                                 (application_code, candidate_id, posting_id,
                                  stage, status, applied_date,
                                  company_id, Iding, pc_nm)
                             VALUES
-                                (N'{appCode}', N'{fc}', N'{pc}',
+                                (@code, N'{fc}', N'{pc}',
                                  N'Applied', N'Active', GETDATE(),
-                                 {cid}, {App.UserCode}, N'{Environment.MachineName}')");
+                                 {cid}, {App.UserCode}, N'{Environment.MachineName}')"));
 
                         // Sync application
                         if (_syncService != null)
