@@ -576,8 +576,7 @@ SELECT e.emp_code,
 
         private static DataTable SafeQuery(string sql)
         {
-            try { return DatabaseHelper.ExecuteQuery(sql) ?? new DataTable(); }
-            catch { return new DataTable(); }
+            return DatabaseHelper.ExecuteQuery(sql) ?? new DataTable();
         }
 
         private static string Txt(object v)
