@@ -231,6 +231,7 @@ LEFT JOIN site_weather_types w ON LTRIM(RTRIM(r.weather_code)) = LTRIM(RTRIM(w.c
                         _syncService.TrackUpdate(TABLE_NAME, 0, new
                         {
                             code = _editId,
+                            report_date = dateVal == "NULL" ? (DateTime?)null : dt,
                             project_code = prjCode,
                             site_engineer = engCode,
                             weather_code = wcode,
@@ -248,6 +249,7 @@ LEFT JOIN site_weather_types w ON LTRIM(RTRIM(r.weather_code)) = LTRIM(RTRIM(w.c
                         }, new
                         {
                             code = _editId,
+                            report_date = dateVal == "NULL" ? (DateTime?)null : dt,
                             project_code = prjCode,
                             site_engineer = engCode,
                             weather_code = wcode,
@@ -279,6 +281,7 @@ LEFT JOIN site_weather_types w ON LTRIM(RTRIM(r.weather_code)) = LTRIM(RTRIM(w.c
                         _syncService.TrackInsert(TABLE_NAME, 0, new
                         {
                             code = newCode,
+                            report_date = dateVal == "NULL" ? (DateTime?)null : dt,
                             project_code = prjCode,
                             site_engineer = engCode,
                             weather_code = wcode,
