@@ -104,16 +104,18 @@ public partial class TrendAnalysisPage : UserControl, IThemeable
                     row.LastAvg = cur.Rows[0]["avg_now"] != DBNull.Value ? Convert.ToDecimal(cur.Rows[0]["avg_now"]) : 0;
                 }
 
-                // First avg in period (earliest progress in period)
+                // First avg in period: each active goal's earliest progress in period (its current one if not updated), averaged as avg_now is
                 try
                 {
                     var first = DatabaseHelper.ExecuteQuery($@"
-                            SELECT TOP 1 p.new_percent
-                            FROM goal_progress_log p
-                            INNER JOIN employee_goals g ON p.goal_code = g.goal_code AND p.goal_type = 'Employee'   -- ✅ كان Id المحلى
-                            WHERE g.employee_id = N'{safeId}'
-                              AND p.log_date >= '{Safe(from)}' AND p.log_date <= '{Safe(to)}'
-                            ORDER BY p.log_date ASC");
+                            SELECT AVG(ISNULL(f.new_percent, g.progress_percent)) AS new_percent
+                            FROM employee_goals g
+                            OUTER APPLY (SELECT TOP 1 p.new_percent
+                                         FROM goal_progress_log p
+                                         WHERE p.goal_code = g.goal_code AND p.goal_type = 'Employee'   -- ✅ كان Id المحلى
+                                           AND p.log_date >= '{Safe(from)}' AND p.log_date <= '{Safe(to)}'
+                                         ORDER BY p.log_date ASC) f
+                            WHERE g.employee_id = N'{safeId}' AND g.is_active = 1");
                     row.FirstAvg = first.Rows.Count > 0
                                    ? (first.Rows[0]["new_percent"] != DBNull.Value ? Convert.ToDecimal(first.Rows[0]["new_percent"]) : 0)
                                    : row.LastAvg;
