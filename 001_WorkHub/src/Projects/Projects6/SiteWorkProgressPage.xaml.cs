@@ -360,11 +360,12 @@ LEFT JOIN employees e ON LTRIM(RTRIM(w.responsible)) = LTRIM(RTRIM(e.emp_code))
                     // ========== سحابي: رفع UPDATE لصف موجود ==========
                     if (_syncService != null)
                     {
-                        var data = new { code = _editId, project_code = prj, activity_code = activity, item_desc = itemDesc,
+                        var data = new { code = _editId, entry_date = dateSql == "NULL" ? (DateTime?)null : d, project_code = prj, activity_code = activity, item_desc = itemDesc,
                             location = location, unit_code = unit, total_qty = total, planned_to_date = planned,
                             prev_qty = prev, today_qty = today, cumulative_qty = cumulative,
                             actual_pct = actual, planned_pct = planPct, deviation_pct = deviation,
-                            responsible = resp, progress_status = status, notes = notes };
+                            responsible = resp, progress_status = status, notes = notes,
+                            contract_item_code = cmbContractItem.SelectedValue?.ToString()?.Trim() is { Length: > 0 } ci ? ci : null, qty_approved = chkQtyApproved.IsChecked ?? false };
                         _syncService.TrackUpdate(TABLE_NAME, 0, data, data);
                     }
                     UpdateStatus(_language == 0 ? "✅ تم التحديث" : "✅ Updated", true);
@@ -384,11 +385,12 @@ LEFT JOIN employees e ON LTRIM(RTRIM(w.responsible)) = LTRIM(RTRIM(e.emp_code))
                     // ========== سحابي: رفع INSERT لصف جديد ==========
                     if (_syncService != null)
                     {
-                        var data = new { code = code, project_code = prj, activity_code = activity, item_desc = itemDesc,
+                        var data = new { code = code, entry_date = dateSql == "NULL" ? (DateTime?)null : d, project_code = prj, activity_code = activity, item_desc = itemDesc,
                             location = location, unit_code = unit, total_qty = total, planned_to_date = planned,
                             prev_qty = prev, today_qty = today, cumulative_qty = cumulative,
                             actual_pct = actual, planned_pct = planPct, deviation_pct = deviation,
-                            responsible = resp, progress_status = status, notes = notes, is_deleted = false };
+                            responsible = resp, progress_status = status, notes = notes,
+                            contract_item_code = cmbContractItem.SelectedValue?.ToString()?.Trim() is { Length: > 0 } ci ? ci : null, qty_approved = chkQtyApproved.IsChecked ?? false, is_deleted = false };
                         _syncService.TrackInsert(TABLE_NAME, 0, data);
                     }
                     UpdateStatus(_language == 0 ? "✅ تم الحفظ: " + code : "✅ Saved: " + code, true);
