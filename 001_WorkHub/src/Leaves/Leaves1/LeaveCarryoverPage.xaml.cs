@@ -254,6 +254,9 @@ namespace Work_Hub.Leaves.Leaves1
                     if (_syncService != null)
                     {
                         var syncData = BuildSyncData(ltId, yr, allowed, maxDays, expMonths, method, capPct, autoProc, nEmp, nHR, notes, active);
+                        // The server keys rules by leave type and year: an edit that changes them deletes the rule under the old ones
+                        if (ltId != _origLeaveTypeId || yr != _origYear)
+                            _syncService.TrackDelete("leave_carryover_rules", _origId, new { leave_type_id = _origLeaveTypeId, apply_year = _origYear });
                         _syncService?.TrackUpdate("leave_carryover_rules", _origId, syncData, syncData);
                     }
                 }
