@@ -97,7 +97,7 @@ namespace Work_Hub.Payroll.Payroll4
                         taxSlabs.Add((Convert.ToDecimal(tr["from_amount"]), Convert.ToDecimal(tr["to_amount"]),
                             Convert.ToDecimal(tr["tax_rate"]), Convert.ToDecimal(tr["fixed_amount"])));
                 }
-                catch { }
+                catch (Exception ex) { UpdateStatus(ex.Message, false); return; }
 
                 // لو مفيش شرائح، نستخدم الافتراضية
                 if (taxSlabs.Count == 0)
