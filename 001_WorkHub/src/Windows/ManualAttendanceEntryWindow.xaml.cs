@@ -292,13 +292,7 @@ namespace Work_Hub.Windows
             if (_shiftStart.HasValue && TryParseTime(txtCheckIn.Text, out TimeSpan tin))
             {
                 // A morning half-day leave moves the expected arrival to the middle of the shift.
-                TimeSpan start = _shiftStart.Value;
-                if (_detectedStatus == "HalfDay" && _halfDayPeriod == "AM" && _shiftEnd.HasValue)
-                {
-                    TimeSpan dur = _shiftEnd.Value - start;
-                    if (dur.TotalHours < 0) dur = dur.Add(TimeSpan.FromHours(24));
-                    start += dur / 2;
-                }
+                TimeSpan start = _detectedStatus == "HalfDay" && _halfDayPeriod == "AM" && _shiftEnd.HasValue ? ShiftMiddle() : _shiftStart.Value;
                 TimeSpan diff = tin - start;
                 txtLateMin.Text = (diff.TotalMinutes > 0 ? (int)Math.Ceiling(diff.TotalMinutes) : 0).ToString();
             }
@@ -315,13 +309,7 @@ namespace Work_Hub.Windows
             if (_shiftEnd.HasValue && TryParseTime(txtCheckOut.Text, out TimeSpan tout))
             {
                 // An afternoon half-day leave moves the expected departure to the middle of the shift.
-                TimeSpan end = _shiftEnd.Value;
-                if (_detectedStatus == "HalfDay" && _halfDayPeriod == "PM" && _shiftStart.HasValue)
-                {
-                    TimeSpan dur = end - _shiftStart.Value;
-                    if (dur.TotalHours < 0) dur = dur.Add(TimeSpan.FromHours(24));
-                    end = _shiftStart.Value + dur / 2;
-                }
+                TimeSpan end = _detectedStatus == "HalfDay" && _halfDayPeriod == "PM" && _shiftStart.HasValue ? ShiftMiddle() : _shiftEnd.Value;
                 TimeSpan diff = end - tout;
                 txtEarlyLeave.Text = (diff.TotalMinutes > 0 ? (int)Math.Ceiling(diff.TotalMinutes) : 0).ToString();
             }
@@ -356,6 +344,14 @@ namespace Work_Hub.Windows
             }
             else txtOvertime.Text = "0.00";
         }
+        /// <summary>The middle of the shift (one past midnight included).</summary>
+        private TimeSpan ShiftMiddle()
+        {
+            TimeSpan dur = _shiftEnd.Value - _shiftStart.Value;
+            if (dur.TotalHours < 0) dur = dur.Add(TimeSpan.FromHours(24));
+            return _shiftStart.Value + dur / 2;
+        }
+
         private bool TryParseTime(string text, out TimeSpan result) =>
             TimeSpan.TryParseExact(text?.Trim(), @"hh\:mm", CultureInfo.InvariantCulture, out result) ||
             TimeSpan.TryParseExact(text?.Trim(), @"h\:mm", CultureInfo.InvariantCulture, out result) ||
