@@ -255,9 +255,6 @@ namespace Work_Hub.Projects.Projects3
                         sync.TrackUpdate("project_manpower_assign", assignId, new { Id = assignId },
                             new { plan_code = aRow["plan_code"], project_code = aRow["project_code"], emp_code = aRow["emp_code"], actual_salary = aRow["actual_salary"], actual_allowances = aRow["actual_allowances"], actual_total = aRow["actual_total"], start_date = aRow["start_date"], end_date = aRow["end_date"], status = aRow["status"], transfer_to_project = aRow["transfer_to_project"], transfer_date = aRow["transfer_date"], notes = aRow["notes"], is_deleted = aRow["is_deleted"], company_id = aRow["company_id"] });
                     }
-                }
-                if (sync != null)
-                {
                     DataTable newAssignRow = DatabaseHelper.ExecuteQuery(
                         $"SELECT TOP 1 * FROM project_manpower_assign WHERE project_code=N'{newProject}' AND emp_code=N'{empEsc}' AND status='Active' AND is_deleted=0 ORDER BY Id DESC");
                     if (newAssignRow != null && newAssignRow.Rows.Count > 0)
