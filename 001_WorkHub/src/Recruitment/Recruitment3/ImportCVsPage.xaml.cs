@@ -535,20 +535,6 @@ namespace Work_Hub.Recruitment.Recruitment3
             catch { return "CND" + DateTime.Now.ToString("yyMMddHHmmss"); }
         }
 
-        private string GenerateApplicationCode(int cid)
-        {
-            try
-            {
-                var dt = DatabaseHelper.ExecuteQuery(
-                    "SELECT MAX(application_code) FROM job_applications WHERE application_code LIKE N'APP%'");
-                if (dt.Rows.Count > 0 && dt.Rows[0][0] != DBNull.Value &&
-                    int.TryParse(dt.Rows[0][0].ToString()!.Substring("APP".Length), out int n))
-                    return "APP" + (n + 1).ToString("D5");
-                return "APP00001";
-            }
-            catch { return "APP" + DateTime.Now.ToString("yyMMddHHmmss"); }
-        }
-
         // ══════════════════════════════════════════════════════
         //  Buttons
         // ══════════════════════════════════════════════════════
