@@ -216,6 +216,7 @@ LEFT JOIN site_weather_types w ON LTRIM(RTRIM(r.weather_code)) = LTRIM(RTRIM(w.c
                 string safety = txtSafety.Text?.Trim() ?? "";
 
                 string dateVal = DateTime.TryParse(dpDate.Text, out DateTime dt) ? $"'{dt:yyyy-MM-dd}'" : "NULL";
+                DateTime? reportDate = dateVal == "NULL" ? null : dt;
 
                 if (isEdit)
                 {
@@ -231,7 +232,7 @@ LEFT JOIN site_weather_types w ON LTRIM(RTRIM(r.weather_code)) = LTRIM(RTRIM(w.c
                         _syncService.TrackUpdate(TABLE_NAME, 0, new
                         {
                             code = _editId,
-                            report_date = dateVal == "NULL" ? (DateTime?)null : dt,
+                            report_date = reportDate,
                             project_code = prjCode,
                             site_engineer = engCode,
                             weather_code = wcode,
@@ -249,7 +250,7 @@ LEFT JOIN site_weather_types w ON LTRIM(RTRIM(r.weather_code)) = LTRIM(RTRIM(w.c
                         }, new
                         {
                             code = _editId,
-                            report_date = dateVal == "NULL" ? (DateTime?)null : dt,
+                            report_date = reportDate,
                             project_code = prjCode,
                             site_engineer = engCode,
                             weather_code = wcode,
@@ -281,7 +282,7 @@ LEFT JOIN site_weather_types w ON LTRIM(RTRIM(r.weather_code)) = LTRIM(RTRIM(w.c
                         _syncService.TrackInsert(TABLE_NAME, 0, new
                         {
                             code = newCode,
-                            report_date = dateVal == "NULL" ? (DateTime?)null : dt,
+                            report_date = reportDate,
                             project_code = prjCode,
                             site_engineer = engCode,
                             weather_code = wcode,

@@ -345,6 +345,8 @@ LEFT JOIN employees e ON LTRIM(RTRIM(w.responsible)) = LTRIM(RTRIM(e.emp_code))
                 var location = txtLocation.Text?.Trim() ?? "";
                 var notes = txtNotes.Text?.Trim() ?? "";
                 string dateSql = DateTime.TryParse(dpDate.Text, out var d) ? $"'{d:yyyy-MM-dd}'" : "NULL";
+                DateTime? entryDate = dateSql == "NULL" ? null : d;
+                string? contractItem = cmbContractItem.SelectedValue?.ToString()?.Trim() is { Length: > 0 } ci ? ci : null;
 
                 if (isUpdate)
                 {
@@ -360,12 +362,12 @@ LEFT JOIN employees e ON LTRIM(RTRIM(w.responsible)) = LTRIM(RTRIM(e.emp_code))
                     // ========== سحابي: رفع UPDATE لصف موجود ==========
                     if (_syncService != null)
                     {
-                        var data = new { code = _editId, entry_date = dateSql == "NULL" ? (DateTime?)null : d, project_code = prj, activity_code = activity, item_desc = itemDesc,
+                        var data = new { code = _editId, entry_date = entryDate, project_code = prj, activity_code = activity, item_desc = itemDesc,
                             location = location, unit_code = unit, total_qty = total, planned_to_date = planned,
                             prev_qty = prev, today_qty = today, cumulative_qty = cumulative,
                             actual_pct = actual, planned_pct = planPct, deviation_pct = deviation,
                             responsible = resp, progress_status = status, notes = notes,
-                            contract_item_code = cmbContractItem.SelectedValue?.ToString()?.Trim() is { Length: > 0 } ci ? ci : null, qty_approved = chkQtyApproved.IsChecked ?? false };
+                            contract_item_code = contractItem, qty_approved = chkQtyApproved.IsChecked ?? false };
                         _syncService.TrackUpdate(TABLE_NAME, 0, data, data);
                     }
                     UpdateStatus(_language == 0 ? "✅ تم التحديث" : "✅ Updated", true);
@@ -385,12 +387,12 @@ LEFT JOIN employees e ON LTRIM(RTRIM(w.responsible)) = LTRIM(RTRIM(e.emp_code))
                     // ========== سحابي: رفع INSERT لصف جديد ==========
                     if (_syncService != null)
                     {
-                        var data = new { code = code, entry_date = dateSql == "NULL" ? (DateTime?)null : d, project_code = prj, activity_code = activity, item_desc = itemDesc,
+                        var data = new { code = code, entry_date = entryDate, project_code = prj, activity_code = activity, item_desc = itemDesc,
                             location = location, unit_code = unit, total_qty = total, planned_to_date = planned,
                             prev_qty = prev, today_qty = today, cumulative_qty = cumulative,
                             actual_pct = actual, planned_pct = planPct, deviation_pct = deviation,
                             responsible = resp, progress_status = status, notes = notes,
-                            contract_item_code = cmbContractItem.SelectedValue?.ToString()?.Trim() is { Length: > 0 } ci ? ci : null, qty_approved = chkQtyApproved.IsChecked ?? false, is_deleted = false };
+                            contract_item_code = contractItem, qty_approved = chkQtyApproved.IsChecked ?? false, is_deleted = false };
                         _syncService.TrackInsert(TABLE_NAME, 0, data);
                     }
                     UpdateStatus(_language == 0 ? "✅ تم الحفظ: " + code : "✅ Saved: " + code, true);
